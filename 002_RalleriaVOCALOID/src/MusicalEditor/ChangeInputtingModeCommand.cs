@@ -1,0 +1,22 @@
+namespace Ralleria.VOCALOID.MusicalEditor
+{
+    public class ChangeInputtingModeCommand:
+        DelegateCommand
+    {
+        public ChangeInputtingModeCommand() : base()
+        {
+            Set(ExecuteBody);
+        }
+        private void ExecuteBody(object parameter)
+        {
+            var vm = MusicalEditorVM;
+            if (vm is null)
+            {
+                return;
+            }
+            // Toggles between the two modes; any other value becomes SYLLABIC.
+            vm.LyricInputMode = vm.LyricInputMode == LyricInputModeEnum.SYLLABIC ?
+                LyricInputModeEnum.PHONEMIC : LyricInputModeEnum.SYLLABIC;
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using Ralleria.VOCALOID.VSM;
+using System.Windows;
+using System.Windows.Input;
+
+namespace Ralleria.VOCALOID.MusicalEditor
+{
+    /// <summary>
+    /// Idle-state behavior for the line tool: shows the cursor guide and starts a line insertion on
+    /// a left click inside a part.
+    /// </summary>
+    public class ParameterViewLineIdleBehavior : ParameterViewIdleBehaviorBase
+    {
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+
+            AssociatedObject.MouseMove += OnMouseMove;
+            AssociatedObject.MouseLeftButtonDown += OnMouseLeftButtonDown;
+            AssociatedObject.MouseRightButtonDown += OnMouseRightButtonDown;
+            AssociatedObject.MouseLeave += OnMouseLeave;
+            InvokeMouseMove();
+        }
+
+        protected override void OnDetaching()
+        {
+            base.OnDetaching();
+
+            AssociatedObject.MouseMove -= OnMouseMove;
+            AssociatedObject.MouseLeftButtonDown -= OnMouseLeftButtonDown;
+            AssociatedObject.MouseRightButtonDown -= OnMouseRightButtonDown;
+            AssociatedObject.MouseLeave -= OnMouseLeave;
+        }
+
+        private void OnMouseMove(object sender, MouseEventArgs e)
+        {
+            if (Mode != BehaviorMode.MouseIdle) return;
+
+            AssociatedObject.Cursor = VocCursors.LinePencil;
+
+            var point = e.GetPosition(AssociatedObject);
+            ZoomScrollViewer? parameterViewer = (AssociatedObject.DataContext as MusicalEditorViewModel)?.ParameterViewer;
+            if (parameterViewer == null) { return; }
+
+            // The guide is only moved while the pointer is inside the parameter viewport.
+            if (parameterViewer.ViewportRect().Contains(point))
+            {
+                AssociatedObject.UpdateMouseCursorGuide(point);
+            }
+        }
+
+        private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (Mode != BehaviorMode.MouseIdle) return;
+
+            Point point = e.GetPosition(AssociatedObject);
+            // Clicks outside every part of the active track are ignored before capturing the
+            // mouse.
+            if (!IsInsidePart(point.X)) return;
+
+            MusicalEditorViewModel? viewModel = AssociatedObject.DataContext as MusicalEditorViewModel;
+            Sequence? sequence;
+            if (viewModel == null || viewModel.ActiveTrack == null)
+            {
+                return;
+            }
+            sequence = viewModel.Sequence;
+            if (sequence == null) { return; }
+
+            bool catchMouse = AssociatedObject.CaptureMouse();
+            if (!catchMouse) { return; }
+
+            AssociatedObject.xToolTip.Visibility = Visibility.Collapsed;
+
+            AssociatedObject.UpdateMouseCursorGuide(point);
+
+            using (new SelectionNotifier(sequence))
+            {
+                MouseDownPoint = point;
+                // The quantized tick is the start point of the line; the unquantized tick below is
+                // used to find the part.
+                MouseDownPosTick = viewModel.CalcViewPositionToTick(MouseDownPoint.X, QuantizeStrategy.Nearest);
+
+                TargetPart = null;
+
+                VSMAbsTick tick = viewModel.CalcViewPositionToTick(MouseDownPoint.X, QuantizeStrategy.None);
+                // With no break the last matching part wins, so where two parts touch at one tick
+                // the later one in the list is chosen.
+                foreach (WIVSMMidiPart part in viewModel.ActiveTrack.MidiParts)
+                {
+                    if (part.AbsBeginTick.Value <= tick && tick <= part.AbsEndTick.Value)
+                    {
+                        TargetPart = part;
+                    }
+                }
+
+                if (TargetPart == null) { return; }
+
+                // The active part is only set when none exists; an existing active part is left as
+                // it is even if the click is in another part.
+                if (viewModel.ActivePart == null)
+                {
+                    viewModel.ChangeActivePart(TargetPart);
+                }
+
+                Mode = BehaviorMode.ParameterLineInsertWait;
+
+                // Points from any earlier drag are cleared so the new insertion starts empty.
+                AssociatedObject.ClearNominees();
+                AssociatedObject.DragPoints.Clear();
+            }
+        }
+
+        private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (Mode != BehaviorMode.MouseIdle) return;
+
+            Mode = BehaviorMode.ParameterSingleSelect;
+        }
+
+        private void OnMouseLeave(object sender, MouseEventArgs e)
+        {
+            AssociatedObject.xToolTip.Visibility = Visibility.Collapsed;
+            AssociatedObject.xMouseCursorGuide.Visibility = Visibility.Collapsed;
+        }
+    }
+}

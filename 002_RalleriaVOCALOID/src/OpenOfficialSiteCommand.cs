@@ -1,0 +1,35 @@
+using System.Diagnostics;
+using Ralleria.VOCALOID.Properties;
+
+namespace Ralleria.VOCALOID
+{
+    /// <summary>
+    /// OpenOfficialSite コマンドです。
+    /// </summary>
+    public class OpenOfficialSiteCommand : DelegateCommand
+    {
+        /// <summary>
+        /// コンストラクタです。
+        /// </summary>
+        public OpenOfficialSiteCommand()
+        {
+            Set(ExecuteBody);
+        }
+
+        /// <summary>
+        /// 実行本体です。
+        /// </summary>
+        private void ExecuteBody(
+            object? parameter)
+        {
+            if (!(MainVM is MainViewModel mainVM))
+                return;
+
+            // Temporary settings are cleared before focus leaves the app for the browser.
+            mainVM.ClearTemporarySettings();
+            // UseShellExecute is required on .NET 8 so that the URL opens in the default browser
+            // instead of being run as a program.
+            Process.Start(new ProcessStartInfo(Resources.String_OpenOfficialSiteURL) { UseShellExecute = true });
+        }
+    }
+}

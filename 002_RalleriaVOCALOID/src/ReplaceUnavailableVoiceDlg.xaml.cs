@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.Windows;
+
+namespace Ralleria.VOCALOID;
+
+/// <summary>
+/// 「利用できなくなった歌声を置換」ダイアログ.
+/// </summary>
+public partial class ReplaceUnavailableVoiceDlg : DialogBase
+{
+    /// <summary>
+    /// This default list instance is shared by every dialog instance until the constructor replaces
+    /// it.
+    /// </summary>
+    public static readonly DependencyProperty ReplaceVoiceInfoListProperty = DependencyProperty.Register(nameof(ReplaceVoiceInfoList), typeof(List<ReplaceVoiceInfo>), typeof(ReplaceUnavailableVoiceDlg), new PropertyMetadata(new List<ReplaceVoiceInfo>()));
+
+    public List<ReplaceVoiceInfo> ReplaceVoiceInfoList
+    {
+        get => (List<ReplaceVoiceInfo>)GetValue(ReplaceVoiceInfoListProperty); private set => SetValue(ReplaceVoiceInfoListProperty, value);
+    }
+
+    public ReplaceUnavailableVoiceDlg(List<ReplaceVoiceInfo> voiceInfo)
+    {
+        InitializeComponent();
+
+        Icon = Assets.Icon;
+
+        // The caller's list is bound as is; later changes to it do not refresh the ListView, since
+        // List raises no change notifications.
+        ReplaceVoiceInfoList = voiceInfo;
+    }
+
+    private void OnClickOKButton(object sender, RoutedEventArgs e) => DialogResult = true;
+}

@@ -1,0 +1,41 @@
+using System;
+
+using Ralleria.VOCALOID.VSM;
+
+
+namespace Ralleria.VOCALOID.StyleEditor
+{
+    // StyleEditorのView更新通知
+    public delegate void UpdateViewCallback(
+        Object sender,
+        UpdateViewTypeFlag typeFlags,
+        UpdateObserverNotifyEventArgs observer = null,
+        object addition = null
+    );
+
+    /// <summary>
+    /// StyleEditor側で行われたView更新に関するイベントの種別
+    /// </summary>
+    public enum UpdateViewTypeFlag
+    {
+        /// <summary>
+        /// 更新なし
+        /// </summary>
+        Null = 0,
+
+        /// <summary>
+        /// スタイル及び歌唱スキルの変更
+        /// </summary>
+        StyleAndSingingSkillChanged = 1,
+
+        /// <summary>
+        /// MidiPartInspectorの更新
+        /// </summary>
+        RefreshMidiPartInspector = 2,
+
+        /// <summary>
+        /// modelの変更
+        /// </summary>
+        ModelChanged = 3,
+    };
+}

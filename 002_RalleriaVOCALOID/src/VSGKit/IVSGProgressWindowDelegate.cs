@@ -1,0 +1,16 @@
+#nullable enable
+
+using System.Windows;
+using Ralleria.VOCALOID.VSGKit.Utility;
+
+namespace Ralleria.VOCALOID.VSGKit
+{
+    /// <summary>
+    /// The window reports user cancel here, and the receiver decides how to stop the work.
+    /// </summary>
+    public interface IVSGProgressWindowDelegate
+    {
+        // ユーザーによるキャンセルが行われた時の通知
+        void CanceledByUser(VSGProgressWindow window);
+    }
+}
