@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Ralleria.VOCALOID
+{
+    public partial class App : Application
+    {
+    }
+}
