@@ -7,7 +7,7 @@ namespace Ralleria.VOCALOID
     /// 実行処理と実行可否判定をデリゲートで受け取るコマンドの基底クラスです。
     /// 派生クラスはコンストラクタで Set を呼び、処理を登録します。
     /// </summary>
-    public class DelegateCommand : ICommand
+    public partial class DelegateCommand : ICommand
     {
         private Func<object?, bool> canExecute;
 
