@@ -31,14 +31,14 @@ namespace Ralleria.VOCALOID
         public enum ModuleResult
         {
             Success = 0,
-            DatabaseError = -20001,
-            MediaError = -20002,
-            StyleError = -20003,
-            SingingSkillError = -20004,
-            SequenceManagerError = -20005,
+            SequenceManagerError = -20001,
+            DatabaseError = -20002,
+            MediaError = -20003,
+            StyleError = -20004,
+            LuaManagerError = -20005,
             LuaControllerError = -20006,
             EffectEngineError = -20007,
-            LicenseError = -20008,
+            DSEError = -20008,
         }
 
         private Mutex appLock;
