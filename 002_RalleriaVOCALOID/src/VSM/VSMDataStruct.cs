@@ -843,6 +843,24 @@ namespace Ralleria.VOCALOID.VSM
         S5ModelLocked,
     }
 
+    /// <summary>
+    /// パートのレンダリング進捗(百分率)。ブロックレンダリング時は [0, FirstEnd) と
+    /// [SecondBegin, SecondEnd) の 2 区間、それ以外は SecondEnd だけを使う。
+    /// ネイティブ側と値渡しするので並びを変えないこと。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMRendererProgress
+    {
+        public Int32 FirstEnd;
+        public Int32 SecondBegin;
+        public Int32 SecondEnd;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool BlockRenderingEnabled;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool IsPaused;
+    };
+
     // C#側で作ったレンダラオブザーバ(パートレンダリング)
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     [System.CLSCompliant(false)]
