@@ -10,13 +10,10 @@ namespace Ralleria.VOCALOID
     using System.Threading.Tasks;
     using System.Reflection;
 
-    using Ralleria.VOCALOID.UI.Com;
     using Ralleria.VOCALOID.Analytics;
     using Ralleria.VOCALOID.Design;
-    using Ralleria.VOCALOID.UI.Com.Operations;
     using Ralleria.VOCALOID.VAE;
     using Ralleria.VOCALOID.VDM;
-    using Ralleria.VOCALOID.UI.Com.ContextMenus;
     using Ralleria.VOCALOID.VEM;
     using Ralleria.VOCALOID.VSM;
     using Ralleria.VOCALOID.VSStyle;

@@ -137,7 +137,7 @@ namespace Ralleria.VOCALOID
             }
 
             var error = VEAudioEngine.AddOrReplaceAudioPlacement(busNo, placement, requestId);
-            if (error != VE_ERROR.VE_ERROR_NONE)
+            if (error != VEAudioEngineError.Success)
             {
                 // On a synchronous failure no result will arrive, so the pending entry is dropped
                 // here to keep IsFinishedRequest from staying false.
@@ -195,7 +195,7 @@ namespace Ralleria.VOCALOID
             }
 
             var error = VEAudioEngine.RemoveAudioPlacement(placement.BusNo, key, requestId);
-            if (error != VE_ERROR.VE_ERROR_NONE)
+            if (error != VEAudioEngineError.Success)
             {
                 lock (requestLock)
                 {

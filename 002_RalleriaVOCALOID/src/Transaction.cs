@@ -1,7 +1,6 @@
 namespace Ralleria.VOCALOID
 {
     using System;
-    using VSM = Ralleria.VOCALOID.VSM;
 
     /// <summary>
     /// Disposing ends the staged edit on the sequence: it commits and marks the project changed

@@ -37,7 +37,7 @@ namespace Ralleria.VOCALOID.VAE {
             IntPtr handle;
             // On failure the constructor throws, so no object holds a zero handle from a failed
             // create.
-            if(VAECreateAudioBufferList(out handle) != VEAudioEngineError.VAERR_Success) {
+            if(VAECreateAudioBufferList(out handle) != VEAudioEngineError.Success) {
                 throw new ApplicationException("オーディオバッファリスト生成失敗");
             }
             Handle = handle;
@@ -78,7 +78,7 @@ namespace Ralleria.VOCALOID.VAE {
                 return false;
             }
 
-            if(VAEAddAudioBuffer(Handle, audioBuffer) != VEAudioEngineError.VAERR_Success) {
+            if(VAEAddAudioBuffer(Handle, audioBuffer) != VEAudioEngineError.Success) {
                 return false;
             }
 

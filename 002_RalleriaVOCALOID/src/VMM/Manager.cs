@@ -271,7 +271,7 @@ namespace Ralleria.VOCALOID.VMM
                     additionalUserPaths, additionalUserPaths != null ? additionalUserPaths.Length : 0, ref result));
                 // On an error code the wrapper is dropped without Dispose, so its native handle is
                 // only released when the finalizer runs.
-                return result != VMMError.NONE ? null : manager;
+                return result != VMMError.None ? null : manager;
             }
             catch
             {

@@ -844,6 +844,146 @@ namespace Ralleria.VOCALOID.VSM
     }
 
     /// <summary>
+    /// シーケンスを作る/開くときの設定。ネイティブ側に参照渡しするので並びを変えないこと。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMSequenceData
+    {
+        public VSMSamplingRate SamplingRate;
+        public Int32 MaxNumTracks;
+        public Int32 MaxUndoCount;
+    };
+
+    /// <summary>
+    /// 拍子(分子/分母)。ネイティブ側と受け渡すので並びを変えないこと。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMTimeSigEvent
+    {
+        public Int32 Numer;
+        public Int32 Denom;
+
+        public VSMTimeSigEvent(int numer, int denom)
+        {
+            this.Numer = numer;
+            this.Denom = denom;
+        }
+    };
+
+    /// <summary>
+    /// ノートの長さ[Tick]、ノートナンバー、ベロシティ。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMNoteEvent
+    {
+        public Int32 Duration;
+        public Int32 Number;
+        public Int32 Velocity;
+
+        public VSMNoteEvent(int duration, int number, int velocity)
+        {
+            this.Duration = duration;
+            this.Number = number;
+            this.Velocity = velocity;
+        }
+    };
+
+    /// <summary>
+    /// ノート表情付け。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMNoteExpression
+    {
+        public Int32 Accent;
+        public Int32 Decay;
+        public Int32 BendDepth;
+        public Int32 BendLength;
+        public Int32 Opening;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool RisePort;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool FallPort;
+    };
+
+    /// <summary>
+    /// AI ノート表情付け(ピッチ、振幅、ビブラート)。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMAiNoteExpression
+    {
+        public float PitchFine;
+        public float PitchDriftStart;
+        public float PitchDriftEnd;
+        public float PitchScalingCenter;
+        public float PitchScalingOrigin;
+        public float PitchTransitionStart;
+        public float PitchTransitionEnd;
+        public float AmplitudeWhole;
+        public float AmplitudeStart;
+        public float AmplitudeEnd;
+        public float VibratoLeadingDepth;
+        public float VibratoFollowingDepth;
+    };
+
+    /// <summary>
+    /// ノート内の相対位置[Tick]とダイレクトピッチの値。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMDirectPitchData
+    {
+        public Int32 Tick;
+        public float Value;
+    };
+
+    /// <summary>
+    /// MIDI エフェクトのパラメータが取り得る値の範囲。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMMidiEffectSetting
+    {
+        public Int32 LowerBoundValue;
+        public Int32 UpperBoundValue;
+    };
+
+    /// <summary>
+    /// オーディオパートが波形のどこを鳴らすか(波形先頭からの Tick)。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMAudioPartRegion
+    {
+        public Int32 TickBegin;
+        public Int32 TickEnd;
+
+        public VSMAudioPartRegion(int tickBegin, int tickEnd)
+        {
+            this.TickBegin = tickBegin;
+            this.TickEnd = tickEnd;
+        }
+
+        public VSMRelTick DurationTick => new VSMRelTick((long)this.TickEnd - this.TickBegin);
+    };
+
+    /// <summary>
+    /// プロジェクトファイル(vpr)のバージョン。
+    /// </summary>
+    [System.CLSCompliant(false)]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VSMVprVersion
+    {
+        public Int32 Major;
+        public Int32 Minor;
+        public Int32 Revision;
+    };
+
+    /// <summary>
     /// パートのレンダリング進捗(百分率)。ブロックレンダリング時は [0, FirstEnd) と
     /// [SecondBegin, SecondEnd) の 2 区間、それ以外は SecondEnd だけを使う。
     /// ネイティブ側と値渡しするので並びを変えないこと。

@@ -5,9 +5,9 @@ namespace Ralleria.VOCALOID.VSM
     /// <summary>
     /// A position in musical time: a bar, a beat within it, and a clock within the beat.
     /// </summary>
-    public struct VSMSequenceTime
+    public struct VSMBeatTime
     {
-        public VSMSequenceTime(int bar, int beat, int clock)
+        public VSMBeatTime(int bar, int beat, int clock)
         {
             this.Bar = bar;
             this.Beat = beat;
@@ -17,5 +17,13 @@ namespace Ralleria.VOCALOID.VSM
         public int Bar { get; set; }
         public int Beat { get; set; }
         public int Clock { get; set; }
+
+        /// <summary>
+        /// 表示用の "小節:拍:クロック"。どれも 1 始まりで、クロックは 120 Tick 単位。
+        /// </summary>
+        public string ToDisplayString()
+        {
+            return $"{this.Bar + 1}:{this.Beat + 1}:{this.Clock / 120 + 1}";
+        }
     }
 }

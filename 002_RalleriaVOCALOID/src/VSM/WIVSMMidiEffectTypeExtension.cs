@@ -20,7 +20,7 @@ public static class WIVSMMidiEffectTypeExtension
         "Take" // テイクエフェクト
     });
 
-    public static string GetMidiEffectID(VSMMidiEffectType type)
+    public static string GetMidiEffectID(this VSMMidiEffectType type)
     {
         // A value outside 0 to 4 throws ArgumentOutOfRangeException from the list indexer.
         return MidiEffectIDList[(int)type];

@@ -196,7 +196,7 @@ namespace Ralleria.VOCALOID.VSStyle
         public UInt64 ParseErrorOffset
         {
             // The native size_t offset is widened to UInt64 by the shared helper.
-            get { return VST_VSStyle_Base.Interop.ValidCountFromUIntPtr(StyleCreationResult_parseErrorOffset(CppObjPtr)); }
+            get { return Interop.ValidCountFromUIntPtr(StyleCreationResult_parseErrorOffset(CppObjPtr)); }
         }
 
 
@@ -426,13 +426,13 @@ namespace Ralleria.VOCALOID.VSStyle
         public UInt64 NumSystemStyleCreationResult
         {
             get
-            { return VST_VSStyle_Base.Interop.ValidCountFromUIntPtr(StyleManager_numSystemStyleCreationResult(CppObjPtr)); }
+            { return Interop.ValidCountFromUIntPtr(StyleManager_numSystemStyleCreationResult(CppObjPtr)); }
         }
 
         public UInt64 NumSystemStyle
         {
             get
-            { return VST_VSStyle_Base.Interop.ValidCountFromUIntPtr(StyleManager_numSystemStyle(CppObjPtr)); }
+            { return Interop.ValidCountFromUIntPtr(StyleManager_numSystemStyle(CppObjPtr)); }
         }
 
         public string UserStyleDirPath
@@ -443,13 +443,13 @@ namespace Ralleria.VOCALOID.VSStyle
         public UInt64 NumUserStyleCreationResult
         {
             get
-            { return VST_VSStyle_Base.Interop.ValidCountFromUIntPtr(StyleManager_numUserStyleCreationResult(CppObjPtr)); }
+            { return Interop.ValidCountFromUIntPtr(StyleManager_numUserStyleCreationResult(CppObjPtr)); }
         }
 
         public UInt64 NumUserStyle
         {
             get
-            { return VST_VSStyle_Base.Interop.ValidCountFromUIntPtr(StyleManager_numUserStyle(CppObjPtr)); }
+            { return Interop.ValidCountFromUIntPtr(StyleManager_numUserStyle(CppObjPtr)); }
         }
         #endregion
 
@@ -734,7 +734,7 @@ namespace Ralleria.VOCALOID.VSStyle
                 var manager = new StyleManager(p);
                 // On a non-Ok result the wrapper is dropped without Dispose and is released only
                 // by its finalizer. That finalizer destroys any handle that is not zero.
-                return (result != VSStyleError.Ok) ? null : manager;
+                return (result != VSStyleError.None) ? null : manager;
             }
             catch {
                 return null;

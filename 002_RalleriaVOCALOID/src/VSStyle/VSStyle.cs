@@ -379,7 +379,7 @@ public class MutableStyle : Style
         IntPtr pUserStyle = MutableStyle_save(CppObjPtr, prettify, ref error);
         // Only the error code is checked here; a zero pointer with no error still reaches the
         // UserStyle constructor.
-        if (error != VSStyleError.VSSTYLE_ERROR_NONE)
+        if (error != VSStyleError.None)
         {
             return null;
         }
@@ -392,7 +392,7 @@ public class MutableStyle : Style
     public UserStyle? Overwrite(String styleID, bool prettify, ref VSStyleError error)
     {
         IntPtr pUserStyle = MutableStyle_overwrite(CppObjPtr, styleID, prettify, ref error);
-        if (error != VSStyleError.VSSTYLE_ERROR_NONE)
+        if (error != VSStyleError.None)
         {
             return null;
         }

@@ -72,7 +72,10 @@ namespace Ralleria.VOCALOID.VSStyle
         /// <summary>
         /// This sits after the SDF group, so its number depends on every entry above it.
         /// </summary>
-        DuplicatedName
+        DuplicatedName,
+
+        // 管理側だけで使う値: ネイティブ関数が結果を返す前に失敗した
+        Unknown = -1
     };
 
     // JSON 解析エラー

@@ -1,0 +1,18 @@
+using System.Collections.ObjectModel;
+
+namespace Ralleria.VOCALOID.VSM;
+
+/// <summary>
+/// WIVSMEffectManager と スタイルのエフェクトをつなぐための定義。
+/// </summary>
+public static class WIVSMEffectManagerExtension
+{
+    /// <summary>
+    /// スタイルのエフェクトとして扱わない MIDI エフェクトの ID。
+    /// テイクはパートごとに選ぶレーンで、スタイルでは切り替えない。
+    /// </summary>
+    public static ReadOnlyCollection<string> IgnoringMidiEffectIds => Array.AsReadOnly(new[]
+    {
+        VSMMidiEffectType.Take.GetMidiEffectID()
+    });
+}
