@@ -5,7 +5,7 @@ namespace Ralleria.VOCALOID
         /// <summary>
         /// Display label for an export bit depth; any other value gives an empty string.
         /// </summary>
-        public static string GetText(MixdownBitDepth bitDepth)
+        public static string GetText(this MixdownBitDepth bitDepth)
         {
             switch (bitDepth)
             {

@@ -5,7 +5,7 @@ namespace Ralleria.VOCALOID
         /// <summary>
         /// Unknown values fall back to 44100 Hz, so callers always get a usable rate.
         /// </summary>
-        public static int GetValue(MixdownSampleRate sampleRate)
+        public static int GetValue(this MixdownSampleRate sampleRate)
         {
             switch (sampleRate)
             {

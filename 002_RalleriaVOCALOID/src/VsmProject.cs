@@ -8,7 +8,8 @@ namespace Ralleria.VOCALOID
     public enum MidiImportTrackType
     {
         AI,
-        VOCALOID
+        VOCALOID,
+        None
     }
 
     public enum MixdownBitDepth
