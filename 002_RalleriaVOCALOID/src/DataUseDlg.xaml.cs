@@ -19,7 +19,7 @@ namespace Ralleria.VOCALOID
         {
             // UseShellExecute must be true on .NET 8 so the URL opens in the default browser
             // rather than being started as an executable.
-            Process.Start(new ProcessStartInfo(Resources.PrivacyPolicy_URL) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(Properties.Resources.PrivacyPolicy_URL) { UseShellExecute = true });
         }
 
         private void OnClickAllowance(object sender, RoutedEventArgs e)
