@@ -1,11 +1,8 @@
 using System;
 using System.Net.Http;
 using System.Threading;
-using Ralleria.VOCALOID.STAND.Framework.RuntimeLogger;
 using Newtonsoft.Json;
-using Ralleria.VOCALOID.Banks;
 
-using Ralleria.VOCALOID.VCSLib.BankInstList;
 using System.Net.NetworkInformation;
 using Ralleria.VOCALOID.DSE;
 using static System.Net.Mime.MediaTypeNames;

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace Ralleria.VOCALOID.WebConfig
+{
+    /// <summary>
+    /// Addresses of the content service, the activation service and the analytics endpoint, and
+    /// the service credentials, read from "services.json" in the user settings folder. Every
+    /// address has the example host as its default, so a run points at another machine by
+    /// writing the file; credentials have no default, so without the file no authenticated
+    /// request is sent.
+    /// </summary>
+    public class ServiceSettings
+    {
+        public const string FileName = "services.json";
+
+        [JsonProperty("contentServiceUrl")]
+        public string ContentServiceUrl { get; set; } = "https://api.content-service.example/api/v2";
+
+        [JsonProperty("activationServiceUrl")]
+        public string ActivationServiceUrl { get; set; } = "https://activate.content-service.example/activation";
+
+        [JsonProperty("analyticsEndpointUrl")]
+        public string AnalyticsEndpointUrl { get; set; } = GoogleAnalytics.EndPointUrl.AbsoluteUri;
+
+        /// <summary>
+        /// Keyed by the name of a DSE credential type ("Server", "Activation", "GA", "GASandbox").
+        /// </summary>
+        [JsonProperty("credentials")]
+        public Dictionary<string, ServiceCredential> Credentials { get; set; } = new Dictionary<string, ServiceCredential>();
+
+        private static ServiceSettings shared;
+
+        /// <summary>
+        /// Read once from the settings folder; a missing file gives the defaults.
+        /// </summary>
+        public static ServiceSettings Shared
+        {
+            get
+            {
+                if (shared == null)
+                {
+                    shared = Load(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VOCALOID6", "Settings", FileName));
+                }
+                return shared;
+            }
+        }
+
+        /// <summary>
+        /// A missing file gives the defaults; a file that is not valid JSON throws, so a broken
+        /// setting is not silently replaced.
+        /// </summary>
+        public static ServiceSettings Load(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                return new ServiceSettings();
+            }
+            return Parse(File.ReadAllText(path));
+        }
+
+        public static ServiceSettings Parse(string json)
+        {
+            var settings = JsonConvert.DeserializeObject<ServiceSettings>(json) ?? new ServiceSettings();
+            settings.Credentials ??= new Dictionary<string, ServiceCredential>();
+            return settings;
+        }
+    }
+
+    public class ServiceCredential
+    {
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("value")]
+        public string Value { get; set; }
+    }
+}
