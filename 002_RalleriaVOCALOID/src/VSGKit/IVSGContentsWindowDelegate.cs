@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.VCSLib;
-using Ralleria.VOCALOID.VSGKit.Utility;
 
 namespace Ralleria.VOCALOID.VSGKit
 {

@@ -1,7 +1,6 @@
 #nullable enable
 
 using System.Windows;
-using Ralleria.VOCALOID.VSGKit.Utility;
 
 namespace Ralleria.VOCALOID.VSGKit
 {

@@ -1,0 +1,61 @@
+using System.ComponentModel;
+using Ralleria.VOCALOID.VCSLib;
+
+namespace Ralleria.VOCALOID.VSGKit
+{
+    /// <summary>
+    /// One row of the contents window: the content, whether it is picked for install, and its
+    /// install status. Changes are announced so the row follows them.
+    /// </summary>
+    public class VSGContentItem : INotifyPropertyChanged
+    {
+        private bool isChecked;
+        private VSGInstallStatus status;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public VCSContentDetail Detail { get; }
+
+        public bool IsChecked
+        {
+            get => isChecked;
+            set
+            {
+                isChecked = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsChecked)));
+            }
+        }
+
+        public VSGInstallStatus Status
+        {
+            get => status;
+            set
+            {
+                status = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Status)));
+            }
+        }
+
+        public VSGContentItem(VCSContentDetail detail, VSGInstallStatus status, bool isChecked)
+        {
+            Detail = detail;
+            this.status = status;
+            this.isChecked = isChecked;
+        }
+    }
+
+    /// <summary>
+    /// The outcome of one content in an install run.
+    /// </summary>
+    public class VSGInstallItem
+    {
+        public VCSContentDetail Detail { get; }
+        public VSGInstallStatus Status { get; set; }
+
+        public VSGInstallItem(VCSContentDetail detail, VSGInstallStatus status)
+        {
+            Detail = detail;
+            Status = status;
+        }
+    }
+}

@@ -1,0 +1,191 @@
+using System.Collections.ObjectModel;
+using System.Reflection;
+using Newtonsoft.Json;
+using Ralleria.VOCALOID.DSE;
+using Ralleria.VOCALOID.VCSLib;
+using Ralleria.VOCALOID.VSGKit;
+using Ralleria.VOCALOID.WebConfig;
+using Xunit;
+
+namespace RalleriaVOCALOID.Tests
+{
+    public class ServicesTests
+    {
+        private static readonly DateTime SignDate = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+
+        private static object CallPrivate(object target, Type type, string name, params object[] args)
+        {
+            var method = type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
+            return method.Invoke(method.IsStatic ? null : target, args);
+        }
+
+        // Activation signing: canonical string in its fixed field order, SHA-256 of it as hex,
+        // then HMAC-SHA256 of that hex keyed with the secret.
+        [Fact]
+        public void ActivationRequestSignsTheCanonicalString()
+        {
+            var api = VCSActivationAPI.Shared();
+            var canonical = (string)CallPrivate(api, typeof(VCSActivationAPI), "CanonicalString",
+                "POST", "/activation/validate", "{\"products\":[]}", "AK", SignDate);
+            Assert.Equal("POST\n/activation/validate\n{\"products\":[]}\nAK\n2024-01-02T03:04:05+00:00", canonical);
+
+            var signature = (string)CallPrivate(api, typeof(VCSActivationAPI), "Signature",
+                "POST", "/activation/validate", "{\"products\":[]}", SignDate, "AK", "SK");
+            Assert.Equal("89b1b3c769bf5e9c661cb40eb073f14d14c0add4f67cb3388e92d27ebbcd705a", signature);
+        }
+
+        [Fact]
+        public void ContentServerSignsWithUnixSeconds()
+        {
+            var canonical = (string)CallPrivate(VCSServerAPI.Shared(), typeof(VCSServerAPI), "CanonicalString",
+                "POST", "/api/v2/contents/7", "{}", "user", SignDate);
+            Assert.Equal("POST\n/api/v2/contents/7\n{}\nuser\n1704164645", canonical);
+        }
+
+        [Fact]
+        public void CryptoMatchesKnownDigests()
+        {
+            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", VCSCrypto.sha256HexString("abc"));
+            Assert.Equal("f7bc83f430538424b13298e6aa6fb143ef4d59a14946175997479dbc2d1a3cd8",
+                VCSCrypto.hmacsha256HexString("The quick brown fox jumps over the lazy dog", "key"));
+            Assert.Equal("dXNlcjpwYXNz", VCSCrypto.Base64Encode("user:pass"));
+        }
+
+        [Fact]
+        public void ValidationRequestBodyListsProductsInFixedOrder()
+        {
+            var param = new VCSValidationParam(new Collection<VCSValidationParamProduct>
+            {
+                new VCSValidationParamProduct("S-1", new Collection<string> { "C1", "C2" }, "00AA", true),
+            });
+            Assert.Equal("{\"products\":[{\"serialCode\":\"S-1\",\"componentIDs\":[\"C1\",\"C2\"],\"macAddress\":\"00AA\",\"detail\":true}]}",
+                param.ToJsonString());
+        }
+
+        [Fact]
+        public void ValidationResponseReadsProductsAndOptionalFields()
+        {
+            var response = new VCSValidationResponse(
+                "{\"data\":{\"products\":[{\"serialCode\":\"S-1\",\"timeLimit\":\"\",\"results\":[" +
+                "{\"componentID\":\"C1\",\"activatedTime\":\"2024-01-02T03:04:05Z\",\"remainingCount\":2,\"totalCount\":3,\"validity\":true}," +
+                "{\"componentID\":\"C2\",\"remainingCount\":1.5,\"validity\":false}]}]}}");
+            var product = Assert.Single(response.Products);
+            Assert.Equal("S-1", product.SerialCode);
+            Assert.Null(product.TimeLimit);
+            Assert.True(product.Results[0].Validity);
+            Assert.Equal(2, product.Results[0].RemainingCount);
+            Assert.NotNull(product.Results[0].ActivatedTime);
+            Assert.False(product.Results[1].Validity);
+            Assert.Null(product.Results[1].RemainingCount);
+            Assert.Null(product.Results[1].ActivatedTime);
+
+            Assert.Empty(new VCSValidationResponse("null").Products);
+            // A result without validity is not taken as valid: the parse fails.
+            Assert.ThrowsAny<Exception>(() => new VCSValidationResponse(
+                "{\"data\":{\"products\":[{\"serialCode\":\"S\",\"results\":[{\"componentID\":\"C\"}]}]}}"));
+        }
+
+        [Fact]
+        public void ActivationErrorResponseReadsCodeAndMessage()
+        {
+            var error = new VCSActivationErrorResponse("{\"error\":{\"code\":401,\"message\":\"denied\"}}");
+            Assert.Equal(401, error.ErrorCode);
+            Assert.Equal("denied", error.ErrorMessage);
+            Assert.Equal(0, new VCSActivationErrorResponse("null").ErrorCode);
+            Assert.ThrowsAny<Exception>(() => new VCSActivationErrorResponse("{\"other\":1}"));
+        }
+
+        [Fact]
+        public void ServerStatusGroupsCodesByThousands()
+        {
+            var ok = new VCSServerStatusResponse(JsonConvert.DeserializeObject<dynamic>("{\"status\":\"ok\",\"code\":\"200123\",\"message\":\"\"}"));
+            Assert.True(ok.IsSuccess);
+            var notFound = new VCSServerStatusResponse(JsonConvert.DeserializeObject<dynamic>("{\"status\":\"ng\",\"code\":\"404001\"}"));
+            Assert.True(notFound.IsNotFound);
+            Assert.True(notFound.IsClientError);
+            var broken = new VCSServerStatusResponse(JsonConvert.DeserializeObject<dynamic>("{\"status\":\"ng\",\"code\":\"x\"}"));
+            Assert.Equal(499999, broken.Code);
+            Assert.False(broken.IsSuccess);
+        }
+
+        [Fact]
+        public void ContentAndNewsResponsesParseTheirLists()
+        {
+            var contents = new VCSContentResponse(
+                "{\"status\":\"ok\",\"code\":\"200000\",\"total_entries\":2,\"contents\":[" +
+                "{\"id\":7,\"drp\":\"000060\",\"name\":\"Pack\",\"kind\":\"Media\",\"date\":\"2024-05-01T00:00:00\",\"file_size\":1200}," +
+                "{\"id\":8,\"drp\":\"000060\",\"name\":\"Skill\",\"kind\":\"SingingSkill\",\"file_size\":null}]}");
+            Assert.True(contents.StatusResponse.IsSuccess);
+            Assert.Equal(2, contents.TotalEntries);
+            Assert.Equal(1200, contents.Contents[0].FileSize);
+            Assert.Equal(new DateTime(2024, 5, 1), contents.Contents[0].Date);
+            Assert.Null(contents.Contents[1].FileSize);
+            Assert.Equal(string.Empty, contents.Contents[1].Url);
+
+            var detail = new VCSContentDetailResponse("{\"status\":\"ok\",\"code\":\"200000\",\"content\":{\"id\":7,\"drp\":\"000060\",\"name\":\"Pack\",\"kind\":\"Media\",\"url\":\"https://files.example/7.zip\"}}");
+            Assert.Equal("https://files.example/7.zip", detail.Content.Url);
+
+            var news = new VCSNewsResponse(
+                "{\"status\":\"ok\",\"code\":\"200000\",\"total_entries\":1,\"news\":[{\"id\":1,\"title\":\"T\",\"body\":\"B\",\"date\":\"2024-05-01T00:00:00\"," +
+                "\"products\":[{\"drp\":\"000060\",\"en_name\":\"Editor\"}],\"tags\":[\"a\"]}]}");
+            var article = Assert.Single(news.News);
+            Assert.Equal("Editor", article.Products[0].ENName);
+            Assert.Equal(string.Empty, article.Products[0].JPName);
+            Assert.Equal(string.Empty, article.ArticleUrl);
+            Assert.Empty(article.Images);
+        }
+
+        [Fact]
+        public void QueryStringsKeepFixedOrderAndSkipUnsetParts()
+        {
+            var content = new VCSContentParam { Num = 20, DateSort = true };
+            content.Tags.Add("a");
+            content.Drps.Add("000060");
+            Assert.Equal("num=20&date_sort=desc&tags[]=a&drps[]=000060", content.QueryString);
+            Assert.Equal(string.Empty, new VCSContentParam().QueryString);
+
+            var news = new VCSNewsParam { Num = 10, Page = 2, Lang = "en" };
+            news.Drps.Add("000060");
+            Assert.Equal("num=10&page=2&lang=en&drps[]=000060", news.QueryString);
+        }
+
+        [Fact]
+        public void VersionsCompareByMajorMinorRevision()
+        {
+            Assert.True(new VCSAppVersion("5.9.9").Less(new VCSAppVersion("6.0.0")));
+            Assert.True(new VCSAppVersion("6.1.2").Less(new VCSAppVersion(6, 1, 3)));
+            Assert.False(new VCSAppVersion("6.1.3").Less(new VCSAppVersion("6.1.3")));
+            Assert.False(new VCSAppVersion("6.1.3").Less(null));
+            Assert.True(new VCSAppVersion("6.1").Equal(new VCSAppVersion(0, 0, 0)));
+            Assert.Equal("6.1.2", new VCSAppVersion("6.1.2.9").DisplayDescription());
+            Assert.Throws<FormatException>(() => new VCSAppVersion("6.x.1"));
+
+            Assert.False(new VCSVoiceBankVersion("1.10.0").Less(new VCSVoiceBankVersion("1.9.5")));
+            Assert.True(new VCSVoiceBankVersion(1, 9, 5).Less(new VCSVoiceBankVersion("1.10.0")));
+
+            var response = new VCSAppVersionResponse("{\"status\":\"ok\",\"code\":\"200000\",\"version\":{\"major\":6,\"minor\":2,\"revision\":0}}");
+            Assert.True(new VCSAppVersion("6.1.9").Less(response.Version));
+            Assert.Null(new VCSVoiceBankVersionResponse("{\"status\":\"ok\",\"code\":\"200000\"}").Version);
+        }
+
+        // No setting holds a key by default, so no authenticated request (activation, content,
+        // news) can be sent.
+        [Fact]
+        public void CredentialsComeOnlyFromTheSettings()
+        {
+            var defaults = ServiceSettings.Parse("{}");
+            Assert.Equal("https://activate.content-service.example/activation", defaults.ActivationServiceUrl);
+            var empty = new DSEManager();
+            Assert.Equal(DSEResult.Successful, empty.Initialize(defaults));
+            Assert.Null(empty.GetCredential(DSECredentialType.Activation));
+
+            var settings = ServiceSettings.Parse(
+                "{\"contentServiceUrl\":\"http://127.0.0.1:3000/api/v2\",\"credentials\":{\"Server\":{\"name\":\"user\",\"value\":\"key\"}}}");
+            var manager = new DSEManager();
+            Assert.Equal(DSEResult.Successful, manager.Initialize(settings));
+            Assert.Equal("user", manager.GetCredential(DSECredentialType.Server).Name);
+            Assert.Null(manager.GetCredential(DSECredentialType.Activation));
+            Assert.Equal(DSEResult.Error, manager.Initialize(null));
+        }
+    }
+}
