@@ -168,6 +168,17 @@ namespace RalleriaVOCALOID.Tests
             Assert.Null(new VCSVoiceBankVersionResponse("{\"status\":\"ok\",\"code\":\"200000\"}").Version);
         }
 
+        [Fact]
+        public void NewsPagesRoundUpAndStopAt99()
+        {
+            var service = new VCSNewsService { TotalEntries = 23 };
+            Assert.Equal(3, service.PageCount);
+            service.TotalEntries = 1500;
+            Assert.Equal(99, service.PageCount);
+            service.CountPerPage = 0;
+            Assert.Equal(0, service.PageCount);
+        }
+
         // No setting holds a key by default, so no authenticated request (activation, content,
         // news) can be sent.
         [Fact]

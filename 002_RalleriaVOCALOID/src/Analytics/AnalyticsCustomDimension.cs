@@ -8,7 +8,7 @@ namespace Ralleria.VOCALOID.Analytics
     /// Name is recomputed from CustomDimension on every read, so it follows any change to that
     /// property.
     /// </summary>
-    public class AnalyticsCustomDimension
+    public class AnalyticsCustomDimension : IAnalyticsCustomDimension
     {
         public Dimension CustomDimension { get; set; }
         public string Name => CustomDimension.GetItemName();
