@@ -50,7 +50,7 @@ namespace Ralleria.VOCALOID
                 System.Globalization.CultureInfo.CurrentCulture.Name == App.CultureKindEnum.Japanese.GetItemName()
                 ? App.CultureKindEnum.Japanese
                 : App.CultureKindEnum.Other;
-            this.newsPresenter.Lang = cultureLanguage == App.CultureKindEnum.Japanese ? VCSLang.Japanese : VCSLang.English;
+            this.newsPresenter.Lang = cultureLanguage == App.CultureKindEnum.Japanese ? VCSLang.JP : VCSLang.EN;
 
             if (UserSettings.Instance.RecentDocuments != null)
             {

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
 using Newtonsoft.Json;
+using Ralleria.VOCALOID.Analytics;
 using Ralleria.VOCALOID.DSE;
 using Ralleria.VOCALOID.VCSLib;
 using Ralleria.VOCALOID.VSGKit;
@@ -177,6 +178,30 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(99, service.PageCount);
             service.CountPerPage = 0;
             Assert.Equal(0, service.PageCount);
+        }
+
+        private sealed class StyleChanged : ITrackedEvent
+        {
+            public TrackedEventKind Kind => TrackedEventKind.ChangeStylePreset;
+        }
+
+        // A style change is reported only when it was marked inside the guarded scope; the events
+        // are read once the scope has ended.
+        [Fact]
+        public void TrackerKeepsEventsMarkedInsideTheScope()
+        {
+            var tracker = ScopedEventTracker.Instance;
+            Assert.False(tracker.MarkEvent(new StyleChanged()));
+            using (new ScopedEventTrackerGuard(tracker, [TrackedEventKind.ChangeStylePreset]))
+            {
+                Assert.True(tracker.MarkEvent(new StyleChanged()));
+                Assert.Empty(tracker.Events(TrackedEventKind.ChangeStylePreset));
+            }
+            Assert.Single(tracker.Events(TrackedEventKind.ChangeStylePreset));
+            using (new ScopedEventTrackerGuard(tracker, [TrackedEventKind.ChangeStylePreset]))
+            {
+            }
+            Assert.Empty(tracker.Events(TrackedEventKind.ChangeStylePreset));
         }
 
         // No setting holds a key by default, so no authenticated request (activation, content,

@@ -3,40 +3,30 @@ using System.Linq;
 
 namespace Ralleria.VOCALOID.Analytics
 {
-    //inherit SessionEvent to emit event with some detail
+    //implement ITrackedEvent to emit event with some detail
 
-    public enum SessionEventKind
-    {
-        ChangeStylePreset,
-    }
-
-    public abstract class SessionEvent
-    {
-        public abstract SessionEventKind Kind { get; }
-    }
-
-    public class SessionEventTracker
+    public class ScopedEventTracker
     {
         private bool sessionIsActive;
-        private static SessionEventTracker instance;
-        public static SessionEventTracker Instance
+        private static ScopedEventTracker instance;
+        public static ScopedEventTracker Instance
         {
             get
             {
                 if (instance == null)
-                    instance = new SessionEventTracker();
+                    instance = new ScopedEventTracker();
                 return instance;
             }
         }
 
-        private Dictionary<SessionEventKind, List<SessionEvent>> recordedEvents = new Dictionary<SessionEventKind, List<SessionEvent>>();
+        private Dictionary<TrackedEventKind, List<ITrackedEvent>> recordedEvents = new Dictionary<TrackedEventKind, List<ITrackedEvent>>();
 
-        private SessionEventTracker()
+        private ScopedEventTracker()
         {
 
         }
 
-        public bool BeginSession(IEnumerable<SessionEventKind> trackedKinds)
+        public bool BeginSession(IEnumerable<TrackedEventKind> trackedKinds)
         {
             // Sessions do not nest: a second BeginSession leaves the current session and its
             // tracked kinds unchanged.
@@ -44,11 +34,11 @@ namespace Ralleria.VOCALOID.Analytics
                 return false;
             // Distinct keeps ToDictionary from throwing on duplicate kinds. Replacing the
             // dictionary drops the events of the previous session.
-            recordedEvents = trackedKinds.Distinct().ToDictionary(kind => kind, kind => new List<SessionEvent>());
+            recordedEvents = trackedKinds.Distinct().ToDictionary(kind => kind, kind => new List<ITrackedEvent>());
             sessionIsActive = true;
             return true;
         }
-        public bool MarkEvent(SessionEvent ev)
+        public bool MarkEvent(ITrackedEvent ev)
         {
             // Null events, events outside a session and kinds not tracked are dropped.
             if (ev == null || !sessionIsActive || !recordedEvents.ContainsKey(ev.Kind))
@@ -61,34 +51,34 @@ namespace Ralleria.VOCALOID.Analytics
             sessionIsActive = false;
         }
 
-        public List<SessionEvent> Events(SessionEventKind kind)
+        public List<ITrackedEvent> Events(TrackedEventKind kind)
         {
             // Events can only be read after EndSession. The list returned is the tracker's own and
             // stays until the next BeginSession.
             if (sessionIsActive)
-                return new List<SessionEvent>();
+                return new List<ITrackedEvent>();
             if (recordedEvents.TryGetValue(kind, out var result))
                 return result;
-            return new List<SessionEvent>();
+            return new List<ITrackedEvent>();
         }
     }
 
-    public sealed class SessionEventGuard : System.IDisposable
+    public sealed class ScopedEventTrackerGuard : System.IDisposable
     {
-        private readonly SessionEventTracker tracker;
-        private readonly HashSet<SessionEventKind> kinds;
-        private readonly System.Action<SessionEventKind, List<SessionEvent>> postAction;
+        private readonly ScopedEventTracker tracker;
+        private readonly HashSet<TrackedEventKind> kinds;
+        private readonly System.Action<TrackedEventKind, List<ITrackedEvent>> postAction;
 
-        public SessionEventGuard(SessionEventTracker tracker,
-            IEnumerable<SessionEventKind> trackedKinds)
+        public ScopedEventTrackerGuard(ScopedEventTracker tracker,
+            IEnumerable<TrackedEventKind> trackedKinds)
         {
             this.tracker = tracker;
             this.kinds = trackedKinds.ToHashSet();
             this.tracker.BeginSession(trackedKinds);
         }
-        public SessionEventGuard(SessionEventTracker tracker,
-            IEnumerable<SessionEventKind> trackedKinds,
-            System.Action<SessionEventKind, List<SessionEvent>> postAction)
+        public ScopedEventTrackerGuard(ScopedEventTracker tracker,
+            IEnumerable<TrackedEventKind> trackedKinds,
+            System.Action<TrackedEventKind, List<ITrackedEvent>> postAction)
         {
             this.tracker = tracker;
             this.kinds = trackedKinds.ToHashSet();
@@ -103,7 +93,7 @@ namespace Ralleria.VOCALOID.Analytics
             tracker.EndSession();
             if (postAction != null)
             {
-                foreach (SessionEventKind kind in kinds)
+                foreach (TrackedEventKind kind in kinds)
                     postAction.Invoke(kind, tracker.Events(kind));
             }
         }

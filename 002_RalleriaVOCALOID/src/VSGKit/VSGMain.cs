@@ -19,8 +19,10 @@ namespace Ralleria.VOCALOID.VSGKit
 
             VCSServerAPI server = VCSServerAPI.Shared();
             VCSActivationAPI activateAPI = VCSActivationAPI.Shared();
-            server.BaseURL = "https://api.content-service.example/api/v2";
-            activateAPI.BaseURL = "https://activate.content-service.example/activation";
+            // The addresses are settings (the example hosts by default), so a run can point them
+            // at another machine.
+            server.BaseURL = WebConfig.ServiceSettings.Shared.ContentServiceUrl;
+            activateAPI.BaseURL = WebConfig.ServiceSettings.Shared.ActivationServiceUrl;
 
             // Must run before any request, because the server timeout comes from the user setting
             // while the activation timeout stays fixed at 5 seconds.
@@ -64,6 +66,17 @@ namespace Ralleria.VOCALOID.VSGKit
                 return string.Empty;
             }
             return json;
+        }
+
+        /// <summary>
+        /// Japanese for a Japanese culture, English otherwise (the language of the update page
+        /// and of the news).
+        /// </summary>
+        public static VCSLang CurrentLang()
+        {
+            return System.Globalization.CultureInfo.CurrentCulture.Name == App.CultureKindEnum.Japanese.GetItemName()
+                ? VCSLang.JP
+                : VCSLang.EN;
         }
 
         public static bool ReadCheckForUpdatesOnLaunching()
