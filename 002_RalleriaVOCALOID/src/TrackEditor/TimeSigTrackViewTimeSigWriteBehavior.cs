@@ -1,7 +1,6 @@
 #nullable enable
 
 using Microsoft.Xaml.Behaviors;
-using ReactiveUI.Fody.Helpers;
 using System.Buffers;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

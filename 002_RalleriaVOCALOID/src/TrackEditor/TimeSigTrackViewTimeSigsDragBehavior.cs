@@ -1,7 +1,6 @@
 #nullable enable
 
 using Microsoft.Xaml.Behaviors;
-using ReactiveUI.Fody.Helpers;
 using System;
 using System.Buffers;
 using System.Linq;
