@@ -7,10 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xaml;
-using Ralleria.VOCALOID.Commands.UndoRedo;
 using Ralleria.VOCALOID.Properties;
-using Ralleria.VOCALOID.UI;
-using Ralleria.VOCALOID.VDM.Models;
 using Ralleria.VOCALOID.VSM;
 
 

@@ -8,9 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xaml;
-using Ralleria.VOCALOID.Commands.UndoRedo;
-using Ralleria.VOCALOID.UI;
-using Ralleria.VOCALOID.VDM.Models;
 using Ralleria.VOCALOID.VSM;
 
 

@@ -4,11 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
-using Ralleria.VOCALOID.Internal;
-using Ralleria.VOCALOID.Utility.Command;
 using Ralleria.VOCALOID.VSM;
 using static Ralleria.VOCALOID.TrackEditor.HeaderViewBehaviorBase;
-using static Ralleria.VOCALOID.TrackEditor.MainViewModel;
+using static Ralleria.VOCALOID.MainViewModel;
 
 namespace Ralleria.VOCALOID.TrackEditor;
 

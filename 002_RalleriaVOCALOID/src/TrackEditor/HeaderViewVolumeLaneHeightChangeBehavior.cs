@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
-using Ralleria.VOCALOID.Utility.Command;
 using Ralleria.VOCALOID.VSM;
 using static Ralleria.VOCALOID.TrackEditor.HeaderViewBehaviorBase;
 

@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSM.Native;
 
 namespace Ralleria.VOCALOID.TrackEditor
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 
-using Ralleria.VOCALOID.Lyric.Presenters.TrackEditors;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.TrackEditor

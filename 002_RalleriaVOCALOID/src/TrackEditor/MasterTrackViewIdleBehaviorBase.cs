@@ -3,8 +3,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSM.Native;
-using Ralleria.VOCALOID.Lyric.Presenters.TrackEditors;
 
 namespace Ralleria.VOCALOID.TrackEditor
 {

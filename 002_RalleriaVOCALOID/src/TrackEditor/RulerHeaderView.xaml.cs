@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ralleria.VOCALOID.Mixer;
-using Ralleria.VOCALOID.Moji;
 using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VSM;
 

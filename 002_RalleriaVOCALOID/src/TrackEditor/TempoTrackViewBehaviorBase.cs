@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.Log;
 using Microsoft.Xaml.Behaviors;
 
 namespace Ralleria.VOCALOID.TrackEditor

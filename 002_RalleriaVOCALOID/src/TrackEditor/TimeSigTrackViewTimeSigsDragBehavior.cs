@@ -8,7 +8,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Resource;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.TrackEditor

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.Drawing;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.Design;
 

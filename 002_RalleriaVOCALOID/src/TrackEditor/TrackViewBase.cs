@@ -3,7 +3,6 @@ namespace Ralleria.VOCALOID.TrackEditor
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using Ralleria.VOCALOID.UndoRedo;
     using Ralleria.VOCALOID.VSM;
 
     /// <summary>

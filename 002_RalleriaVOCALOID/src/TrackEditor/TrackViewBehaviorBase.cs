@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.RALLERIA;
 using Ralleria.VOCALOID.WaveEditor;
 
 namespace Ralleria.VOCALOID.TrackEditor;

@@ -5,7 +5,6 @@ using Microsoft.Xaml.Behaviors;
 using System.Windows.Threading;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VV;
 using Ralleria.VOCALOID.WaveEditor;
 using WPF = System.Windows;
 using WPFControls = System.Windows.Controls;

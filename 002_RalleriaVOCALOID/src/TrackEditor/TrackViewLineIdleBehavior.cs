@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
 using System.Windows.Threading;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VV;
 using WPF = System.Windows;
 using WPFControls = System.Windows.Controls;
 using WPFMedia = System.Windows.Media;

@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using Ralleria.VOCALOID.Application;
-using Ralleria.VOCALOID.Application.Editing;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
 using Ralleria.VOCALOID.VSM;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using Ralleria.VOCALOID.WOR;
 using Ralleria.VOCALOID.Properties;
-using Ralleria.VOCALOID.AudioASm;
 
 namespace Ralleria.VOCALOID.TrackEditor;
 

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Application;
-using Ralleria.VOCALOID.Application.Editing;
 using Ralleria.VOCALOID.MusicalEditor;
 
 namespace Ralleria.VOCALOID.TrackEditor

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Application;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.TrackEditor

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Application;
-using Ralleria.VOCALOID.Application.Editing;
 using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VSM;
 
