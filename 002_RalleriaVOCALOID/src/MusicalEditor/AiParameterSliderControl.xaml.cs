@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
 using Ralleria.VOCALOID.Design;
-using Ralleria.VOCALOID.Recorder;
 using Ralleria.VOCALOID.StyleEditor;
 using Ralleria.VOCALOID.VSM;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using Ralleria.VOCALOID.Plugin;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

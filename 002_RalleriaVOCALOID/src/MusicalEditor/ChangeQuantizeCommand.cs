@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Ralleria.SmartMusic.Analytics;
 using Ralleria.VOCALOID.Analytics;
 using Ralleria.VOCALOID.MusicalEditor;
 

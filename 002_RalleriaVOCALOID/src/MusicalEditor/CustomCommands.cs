@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows;
 using Ralleria.VOCALOID.Analytics;
-using Ralleria.VOCALOID.MusicalEditor.PhoneticSymbolEditor;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor

@@ -1,5 +1,3 @@
-using Ralleria.VOCALOID.Interop;
-using Ralleria.VOCALOID.Plugin;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor

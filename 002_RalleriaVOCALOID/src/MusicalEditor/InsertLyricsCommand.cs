@@ -4,8 +4,6 @@ using System.Windows;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VST3;
-using Ralleria.VOCALOID.WinAPIWrapper;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

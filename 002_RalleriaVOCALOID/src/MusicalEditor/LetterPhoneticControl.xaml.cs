@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Interop;
-using Ralleria.VOCALOID.Plugin;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

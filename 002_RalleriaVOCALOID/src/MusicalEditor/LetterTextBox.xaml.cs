@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Interop;
-using Ralleria.VOCALOID.Plugin;
 using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VSM;
 

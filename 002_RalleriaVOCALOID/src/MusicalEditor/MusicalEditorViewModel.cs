@@ -5,16 +5,10 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Ralleria.VOCALOID.Command;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.Design.UI;
 using Ralleria.VOCALOID.G2PA;
-using Ralleria.VOCALOID.G2PA.Data;
-using Ralleria.VOCALOID.G2PA.Filters;
-using Ralleria.VOCALOID.G2PA.Rules.EquivalentMap;
-using Ralleria.VOCALOID.NML;
 using Ralleria.VOCALOID.VDM;
-using Ralleria.VOCALOID.VDS;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VSStyle;
 using Ralleria.VOCALOID.TrackEditor;
@@ -23,7 +17,7 @@ using Ralleria.VOCALOID.Properties;
 namespace Ralleria.VOCALOID.MusicalEditor
 {
     using static Ralleria.VOCALOID.VSM.VSMSequenceLimitation;
-    using static UI.Musical;
+    using static Ralleria.VOCALOID.Design.UI.Musical;
     using BarList = List<Bar>;
     using MidiCtrlList = List<WIVSMMidiController>;
     using NoteList = List<WIVSMNote>;

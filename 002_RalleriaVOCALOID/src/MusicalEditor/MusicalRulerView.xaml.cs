@@ -6,9 +6,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using Microsoft.Xaml.Behaviors;
-using Ralleria.VOCALOID.BaseTypes;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.Core.AudioEngine;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
 using Ralleria.VOCALOID.VSM;
-using VsmLplWrapper;
 
 namespace Ralleria.VOCALOID.MusicalEditor {
 	/// <summary>

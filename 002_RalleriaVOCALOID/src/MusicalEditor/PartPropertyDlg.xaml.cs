@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Vocaloid.VSQ.KnbResource;
 using Ralleria.VOCALOID.Controls;
-using Ralleria.VOCALOID.EstimationAndSearchLyrics;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor

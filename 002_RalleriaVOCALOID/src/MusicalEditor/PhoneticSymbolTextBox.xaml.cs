@@ -2,8 +2,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Interop;
-using Ralleria.VOCALOID.Plugin;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor

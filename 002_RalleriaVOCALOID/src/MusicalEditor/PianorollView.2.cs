@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Xaml.Behaviors;
-using Ralleria.VOCALOID.Common;
 using Ralleria.VOCALOID.TrackEditor;
 using Ralleria.VOCALOID.VSM;
 

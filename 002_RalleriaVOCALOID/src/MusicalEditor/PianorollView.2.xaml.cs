@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ralleria.VOCALOID.Design;
-using Ralleria.VOCALOID.Diagnostics;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.VSM;
 
@@ -610,7 +609,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                             UINomineeNote nominee = new UINomineeNote
                             {
                                 Note = u.Note,
-                                RelPosTick = (VSMRelTick)u.Note.AbsPosTick.Value,
+                                RelPosTick = u.Note.RelPosTick,
                                 OriginalRelPosTick = u.Note.RelPosTick,
                                 DurationTick = u.Note.DurationTick,
                                 Number = u.Note.NoteNumber,

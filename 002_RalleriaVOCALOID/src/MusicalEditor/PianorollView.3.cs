@@ -12,7 +12,6 @@ using System.Collections.Immutable;
 
 using Ralleria.VOCALOID.VSM;
 
-using Data = Ralleria.VOCALOID.VSM.Data;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

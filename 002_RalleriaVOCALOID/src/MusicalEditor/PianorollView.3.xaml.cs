@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
-using Ralleria.VOCALOID.Component;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.Design.UI;
-using Ralleria.VOCALOID.Plugin;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor

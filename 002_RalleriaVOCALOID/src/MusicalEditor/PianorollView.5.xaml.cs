@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Windows.Input;
 
-using VocaloMontage.Ui;
-using Ralleria.VOCALOID.MusicalEditor.Message;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor;

@@ -144,12 +144,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
             this.xHandleValue.Hide();
         }
 
-        public enum VibratoHandleDrawState
-        {
-            AllShown,
-            ShowDurationAndRightSideHandle,
-            AllHidden
-        }
         /// <summary>
         /// A note narrower than a handle shows no handles. A note at least RateHandleVisibleLimitH
         /// wide shows all of them. Widths in between show only the duration, depth and
@@ -280,12 +274,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
             this.xHandleValue.Hide();
         }
 
-        public enum AmplitudeHandleDrawState
-        {
-            AllShown,
-            ShowWhole,
-            AllHidden
-        }
         /// <summary>
         /// Notes narrower than a handle hide every handle. Notes at least HandleHorizontalLimit
         /// wide show all three. Widths in between show only the Whole handle.

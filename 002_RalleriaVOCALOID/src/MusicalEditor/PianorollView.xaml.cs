@@ -7,19 +7,8 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using CadFieldValidators;
 using Ralleria.VOCALOID;
-using Ralleria.VOCALOID.Entities;
-using Ralleria.VOCALOID.Import;
-using Ralleria.VOCALOID.Internal;
-using Ralleria.VOCALOID.Internal.Hardware.X86;
-using Ralleria.VOCALOID.LaunchPad;
-using Ralleria.VOCALOID.MusicalEditor.Lyrics;
-using Ralleria.VOCALOID.NativeClient;
-using Ralleria.VOCALOID.Services;
-using Ralleria.VOCALOID.Utilities;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSM.InteropServices;
 
 namespace Ralleria.VOCALOID.MusicalEditor;
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 
 using Microsoft.Xaml.Behaviors;
 
-using Ralleria.VOCALOID.Command;
 using Ralleria.VOCALOID.TrackEditor;
 using Ralleria.VOCALOID.VSM;
 

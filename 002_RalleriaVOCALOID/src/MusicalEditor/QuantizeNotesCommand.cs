@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Ralleria.SmartMusic.Analytics;
-using Ralleria.SmartMusic.Design;
 using Ralleria.VOCALOID.Analytics;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.WinAPIWrapper;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

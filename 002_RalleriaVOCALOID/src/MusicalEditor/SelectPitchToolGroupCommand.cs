@@ -1,5 +1,4 @@
 using System;
-using Ralleria.VOCALOID.VST3;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor

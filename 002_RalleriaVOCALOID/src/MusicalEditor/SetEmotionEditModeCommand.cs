@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VST3;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

@@ -1,6 +1,5 @@
 using System;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VST3;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

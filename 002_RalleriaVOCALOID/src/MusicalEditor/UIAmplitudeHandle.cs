@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSM.Edit;
 using VSMAbsTick = Ralleria.VOCALOID.VSM.VSMAbsTick;
 using DesignNote = Ralleria.VOCALOID.Design.UI.Note;
 

@@ -3,7 +3,6 @@ using System.Windows.Media;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.VSM;
 using VSMAbsTick = Ralleria.VOCALOID.VSM.VSMAbsTick;
-using Ralleria.VOCALOID.VSM.Edit;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSM.Edit;
 using VSMAbsTick = Ralleria.VOCALOID.VSM.VSMAbsTick;
 using DesignNote = Ralleria.VOCALOID.Design.UI.Note;
 

@@ -5,7 +5,6 @@ using System.Windows.Shapes;
 
 using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.View;
 using Ralleria.VOCALOID.Design.UI;
 
 namespace Ralleria.VOCALOID.MusicalEditor

@@ -4,8 +4,6 @@ using System.Windows.Media;
 using Ralleria.VOCALOID.VSM;
 using System.Linq;
 using Ralleria.VOCALOID.Design.UI;
-using Ralleria.VOCALOID.Design.UI.Musical;
-using Ralleria.VOCALOID.Design.Command;
 using System.Windows.Input;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.Design;

@@ -1,10 +1,8 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Ralleria.VOCALOID.Components;
 using Ralleria.VOCALOID.Design.UI;
 using Ralleria.VOCALOID.VSM;
 

@@ -9,8 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Jammer.VOCALOID.Mvc;
-using Jammer.VOCALOID.VsqxIO.v5;
 using Microsoft.Xaml.Behaviors;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.TrackEditor;
@@ -19,8 +17,6 @@ using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {
-   public delegate void ParameterViewHideToolGroupListEvent();
-
    /// <summary>
    ///     ParameterView.xaml の相互作用ロジック
    /// </summary>

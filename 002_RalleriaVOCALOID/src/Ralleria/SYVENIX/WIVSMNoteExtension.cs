@@ -1,7 +1,7 @@
-using Ralleria.SYVENIX.VDM;
-using Ralleria.SYVENIX.VSM;
+using Ralleria.VOCALOID.VDM;
+using Ralleria.VOCALOID.VSM;
 
-namespace Ralleria.SYVENIX
+namespace Ralleria.VOCALOID
 {
 	public static class WIVSMNoteExtension
 	{

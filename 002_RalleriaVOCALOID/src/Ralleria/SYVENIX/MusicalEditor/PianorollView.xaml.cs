@@ -6,9 +6,9 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Ralleria.SYVENIX.VSM;
+using Ralleria.VOCALOID.VSM;
 
-namespace Ralleria.SYVENIX.MusicalEditor
+namespace Ralleria.VOCALOID.MusicalEditor
 {
     /// <summary>
     /// PianorollView.xaml の相互作用ロジック
@@ -107,7 +107,7 @@ namespace Ralleria.SYVENIX.MusicalEditor
         /// TrackEditorVM also yields null whenever MainVM is null, because the null-conditional
         /// access carries the null through.
         /// </summary>
-        private static Ralleria.SYVENIX.TrackEditor.TrackEditorViewModel TrackEditorVM { get { return MainVM?.TrackEditorVM; } }
+        private static Ralleria.VOCALOID.TrackEditor.TrackEditorViewModel TrackEditorVM { get { return MainVM?.TrackEditorVM; } }
         /// <summary>
         /// The value is fixed at 5.0, so every lookup that uses it sees the same range.
         /// </summary>
