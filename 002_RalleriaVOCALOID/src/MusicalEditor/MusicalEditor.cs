@@ -6,6 +6,7 @@ using System.Diagnostics;
 
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.Design;
+using Ralleria.VOCALOID.G2PA;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {

@@ -32,8 +32,8 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     // A non-None nominee type on either handle means a threshold drag is in
                     // progress. The curve is then drawn with IsHandleDragging set, so a drag left
                     // open by a window deactivation does not change the drawn pen.
-                    if (xNomineePitchHandle.Type != NomineeType.None ||
-                        xNomineeVibratoHandle.Type != NomineeType.None) {
+                    if (xNomineePitchHandle.Type != PitchHandleType.None ||
+                        xNomineeVibratoHandle.Type != VibratoHandleType.None) {
                         isHandleDragging = true;
                     }
                     FastCanvas? fastCanvas = pitchCurveType switch {

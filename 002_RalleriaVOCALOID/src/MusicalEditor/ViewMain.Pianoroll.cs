@@ -346,7 +346,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
             string firstGroup, secondGroup;
             // In Normal input mode the lyric comes first and the phonemes follow in brackets. In
             // the other mode the order is reversed, with the lyric after a space.
-            if (vm.LyricInputMode == LyricInputModeME.Normal) {
+            if (vm.LyricInputMode == LyricInputModeEnum.Letter) {
                 firstGroup = lyrics;
                 secondGroup = " [" + phonemes + "]";
             } else {

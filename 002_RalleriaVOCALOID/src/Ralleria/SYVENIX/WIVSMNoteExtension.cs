@@ -1,4 +1,5 @@
 using Ralleria.VOCALOID.VDM;
+using Ralleria.VOCALOID.G2PA;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID
