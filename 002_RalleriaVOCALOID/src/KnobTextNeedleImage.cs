@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Media = System.Windows.Media;
 
 namespace Ralleria.VOCALOID {
     /// <summary>
@@ -14,7 +13,7 @@ namespace Ralleria.VOCALOID {
         /// </summary>
         public static readonly DependencyProperty NeedleBrushProperty = DependencyProperty.Register(
             "NeedleBrush",
-            typeof(Media.SolidColorBrush),
+            typeof(System.Windows.Media.SolidColorBrush),
             typeof(KnobTextNeedleImage),
             new PropertyMetadata(null, (d, e) => {
                 KnobTextNeedleImage target = d as KnobTextNeedleImage;
@@ -51,8 +50,8 @@ namespace Ralleria.VOCALOID {
         /// <summary>
         /// 針ブラシゲッタ、セッタ
         /// </summary>
-        public Media.SolidColorBrush NeedleBrush {
-            get { return (Media.SolidColorBrush)GetValue(NeedleBrushProperty); }
+        public System.Windows.Media.SolidColorBrush NeedleBrush {
+            get { return (System.Windows.Media.SolidColorBrush)GetValue(NeedleBrushProperty); }
             set { SetValue(NeedleBrushProperty, value); }
         }
 
@@ -87,7 +86,7 @@ namespace Ralleria.VOCALOID {
         /// レンダラオーバーライド
         /// </summary>
         /// <param name="drawingContext">描画内容</param>
-        protected override void OnRender(Media.DrawingContext drawingContext) {
+        protected override void OnRender(System.Windows.Media.DrawingContext drawingContext) {
             base.OnRender(drawingContext);
             // Guards against a null context before drawing.
             if (drawingContext is null) {
@@ -102,12 +101,12 @@ namespace Ralleria.VOCALOID {
         /// ビュー構築
         /// </summary>
         /// <param name="drawingContext">描画内容</param>
-        private void BuildView(Media.DrawingContext drawingContext) {
+        private void BuildView(System.Windows.Media.DrawingContext drawingContext) {
             if (drawingContext is null) {
                 return;
             }
 
-            Media.SolidColorBrush needle = this.NeedleBrush;
+            System.Windows.Media.SolidColorBrush needle = this.NeedleBrush;
             // Six 15-degree steps give a 90-degree dead zone, leaving 270 degrees of travel.
             var hold_angle = 15.0 + 15.0 + 15.0 + 15.0 + 15.0 + 15.0;    //中央値に持たせている針の動かない領域角度
             // Degrees per unit of value: with Minimum 0 and Maximum 1 this is 270.
@@ -124,14 +123,14 @@ namespace Ralleria.VOCALOID {
             var center_r = size / (8.0 * 2.0);
             var length = size / 4.0;
 
-            Media.Pen needlePen = new Media.Pen(needle, stroke);
+            System.Windows.Media.Pen needlePen = new System.Windows.Media.Pen(needle, stroke);
             Point center = new Point(base.ActualWidth / 2.0, base.ActualHeight / 2.0);
             Point end = new Point(
                 center.X + length * Math.Cos(new_angle * Math.PI / 180.0),
                 center.Y + length * Math.Sin(new_angle * Math.PI / 180.0));
             // The round cap softens the outer tip; the filled circle drawn next covers the inner
             // end at the centre.
-            needlePen.EndLineCap = Media.PenLineCap.Round;
+            needlePen.EndLineCap = System.Windows.Media.PenLineCap.Round;
             drawingContext.DrawLine(needlePen, center, end);
             drawingContext.DrawEllipse(needle, null, center, center_r, center_r);
         }
