@@ -779,5 +779,302 @@ namespace Ralleria.VOCALOID.AudioEffect
         }
 
         #endregion
+    
+        #region Dependency properties
+
+        /// <summary>
+        /// FreqValuePreview Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty FreqValuePreviewProperty = 
+            DependencyProperty.Register("FreqValuePreview", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.FreqValuePreviewPropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// FreqValuePreview
+        /// </summary>
+        public double FreqValuePreview {
+            get {
+                return ((double)(this.GetValue(FreqValuePreviewProperty)));
+            }
+            set {
+                this.SetValue(FreqValuePreviewProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// FreqValue Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty FreqValueProperty = 
+            DependencyProperty.Register("FreqValue", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.FreqValuePropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// FreqValue
+        /// </summary>
+        public double FreqValue {
+            get {
+                return ((double)(this.GetValue(FreqValueProperty)));
+            }
+            set {
+                this.SetValue(FreqValueProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// SyncNoteValuePreview Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty SyncNoteValuePreviewProperty = 
+            DependencyProperty.Register("SyncNoteValuePreview", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.SyncNoteValuePreviewPropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// SyncNoteValuePreview
+        /// </summary>
+        public double SyncNoteValuePreview {
+            get {
+                return ((double)(this.GetValue(SyncNoteValuePreviewProperty)));
+            }
+            set {
+                this.SetValue(SyncNoteValuePreviewProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// SyncNoteValue Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty SyncNoteValueProperty = 
+            DependencyProperty.Register("SyncNoteValue", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.SyncNoteValuePropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// SyncNoteValue
+        /// </summary>
+        public double SyncNoteValue {
+            get {
+                return ((double)(this.GetValue(SyncNoteValueProperty)));
+            }
+            set {
+                this.SetValue(SyncNoteValueProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// DepthValuePreview Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty DepthValuePreviewProperty = 
+            DependencyProperty.Register("DepthValuePreview", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.DepthValuePreviewPropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// DepthValuePreview
+        /// </summary>
+        public double DepthValuePreview {
+            get {
+                return ((double)(this.GetValue(DepthValuePreviewProperty)));
+            }
+            set {
+                this.SetValue(DepthValuePreviewProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// DepthValue Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty DepthValueProperty = 
+            DependencyProperty.Register("DepthValue", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.DepthValuePropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// DepthValue
+        /// </summary>
+        public double DepthValue {
+            get {
+                return ((double)(this.GetValue(DepthValueProperty)));
+            }
+            set {
+                this.SetValue(DepthValueProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// FeedbackValuePreview Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty FeedbackValuePreviewProperty = 
+            DependencyProperty.Register("FeedbackValuePreview", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.FeedbackValuePreviewPropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// FeedbackValuePreview
+        /// </summary>
+        public double FeedbackValuePreview {
+            get {
+                return ((double)(this.GetValue(FeedbackValuePreviewProperty)));
+            }
+            set {
+                this.SetValue(FeedbackValuePreviewProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// FeedbackValue Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty FeedbackValueProperty = 
+            DependencyProperty.Register("FeedbackValue", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.FeedbackValuePropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// FeedbackValue
+        /// </summary>
+        public double FeedbackValue {
+            get {
+                return ((double)(this.GetValue(FeedbackValueProperty)));
+            }
+            set {
+                this.SetValue(FeedbackValueProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// OffsetValuePreview Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty OffsetValuePreviewProperty = 
+            DependencyProperty.Register("OffsetValuePreview", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.OffsetValuePreviewPropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// OffsetValuePreview
+        /// </summary>
+        public double OffsetValuePreview {
+            get {
+                return ((double)(this.GetValue(OffsetValuePreviewProperty)));
+            }
+            set {
+                this.SetValue(OffsetValuePreviewProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// OffsetValue Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty OffsetValueProperty = 
+            DependencyProperty.Register("OffsetValue", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.OffsetValuePropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// OffsetValue
+        /// </summary>
+        public double OffsetValue {
+            get {
+                return ((double)(this.GetValue(OffsetValueProperty)));
+            }
+            set {
+                this.SetValue(OffsetValueProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// DryWetValuePreview Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty DryWetValuePreviewProperty = 
+            DependencyProperty.Register("DryWetValuePreview", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.DryWetValuePreviewPropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// DryWetValuePreview
+        /// </summary>
+        public double DryWetValuePreview {
+            get {
+                return ((double)(this.GetValue(DryWetValuePreviewProperty)));
+            }
+            set {
+                this.SetValue(DryWetValuePreviewProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// DryWetValue Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty DryWetValueProperty = 
+            DependencyProperty.Register("DryWetValue", typeof(double), typeof(Chorus), new PropertyMetadata(0d, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.DryWetValuePropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// DryWetValue
+        /// </summary>
+        public double DryWetValue {
+            get {
+                return ((double)(this.GetValue(DryWetValueProperty)));
+            }
+            set {
+                this.SetValue(DryWetValueProperty, value);
+            }
+        }
+        
+        /// <summary>
+        /// IsNotSelectedChorus2 Dependency Property
+        /// </summary>
+        public static readonly DependencyProperty IsNotSelectedChorus2Property = 
+            DependencyProperty.Register("IsNotSelectedChorus2", typeof(bool), typeof(Chorus), new PropertyMetadata(true, (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.IsNotSelectedChorus2PropertyChanged(e);
+            }));
+
+        /// <summary>
+        /// IsNotSelectedChorus2
+        /// </summary>
+        public bool IsNotSelectedChorus2 {
+            get {
+                return ((bool)(this.GetValue(IsNotSelectedChorus2Property)));
+            }
+            set {
+                this.SetValue(IsNotSelectedChorus2Property, value);
+            }
+        }
+        
+        public static readonly DependencyProperty PresetSelectedIndexProperty = 
+            DependencyProperty.Register("PresetSelectedIndex", typeof(int), typeof(Chorus), new PropertyMetadata((-1), (d, e) =>
+            {
+                var control = d as Chorus;
+                control?.PresetSelectedIndexPropertyChanged(e);
+            }));
+
+        #endregion
     }
 }
