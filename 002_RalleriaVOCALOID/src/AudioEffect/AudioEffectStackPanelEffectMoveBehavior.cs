@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Ralleria.VOCALOID.VSM;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

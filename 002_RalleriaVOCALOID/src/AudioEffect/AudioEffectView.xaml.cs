@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Ralleria.VOCALOID.Base;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.VEM;
 using Ralleria.VOCALOID.VSM;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect;
 
@@ -105,7 +105,7 @@ public partial class AudioEffectView : UserControl
 
     private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
     {
-        if (typeFlags == UpdateViewTypeFlag.None) { return; }
+        if (typeFlags == UpdateViewTypeFlag.Null) { return; }
         
         // Compared by equality, so a combination of several flags matches no case and is ignored.
         switch (typeFlags)

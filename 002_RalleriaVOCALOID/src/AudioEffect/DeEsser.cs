@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Ralleria.VOCALOID.VEM;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VUI.UserControls;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

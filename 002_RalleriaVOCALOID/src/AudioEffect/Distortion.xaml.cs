@@ -6,6 +6,7 @@ using System.Windows.Documents;
 using Ralleria.VOCALOID.VEM;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.AudioEffect;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

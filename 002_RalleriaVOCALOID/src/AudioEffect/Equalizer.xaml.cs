@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.VEM;
 using Ralleria.VOCALOID.VSM;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

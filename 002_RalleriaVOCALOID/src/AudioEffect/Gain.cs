@@ -69,7 +69,7 @@ namespace Ralleria.VOCALOID.AudioEffect
         protected override void OnUpdateAudioEffectValue(int index, float valueNormalized)
         {
             if ((ParamIndex)index == ParamIndex.GAIN && this.EffectController != null)
-                this.xGainSlider.RefreshUI(this.EffectController.NormalizedParamToPlain((ulong)index, valueNormalized), updateControl: true);
+                this.xGainSlider.RefreshUI(this.EffectController.NormalizedParamToPlain((ulong)index, valueNormalized), true);
         }
 
         private void OnGainValuePreviewChanged(object sender, RoutedEventArgs e)

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Ralleria.VOCALOID.VEM;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

@@ -7,6 +7,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using Ralleria.VOCALOID.VEM;
 using Ralleria.VOCALOID.VSM;
+using Ralleria.SYVENIX.AudioEffect;
 
 namespace Ralleria.VOCALOID.AudioEffect
 {

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 
 using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.Utility;
 using Ralleria.VOCALOID.Properties;
 
 namespace Ralleria.VOCALOID.Mixer
@@ -450,7 +449,7 @@ namespace Ralleria.VOCALOID.Mixer
 			object sender,UpdateViewTypeFlag typeFlags,
 			UpdateObserverNotifyEventArgs observer = null,object addition = null
 		) {
-			if(typeFlags == UpdateViewTypeFlag.None)
+			if(typeFlags == UpdateViewTypeFlag.Null)
 			{
 				return;
 			}

@@ -49,7 +49,7 @@ public partial class MixerView : UserControl
 
     private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
     {
-        if (typeFlags == UpdateViewTypeFlag.None) return;
+        if (typeFlags == UpdateViewTypeFlag.Null) return;
 
         var vm = this.DataContext as MixerViewModel;
         if (vm?.VSMSequence == null) return;

@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Ralleria.VOCALOID;
+using Ralleria.VOCALOID.AudioEffect;
 
 namespace Ralleria.SYVENIX.AudioEffect
 {

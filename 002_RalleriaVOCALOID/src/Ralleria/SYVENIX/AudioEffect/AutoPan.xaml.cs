@@ -2,8 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.SYVENIX.AudioEffect;
-using Ralleria.SYVENIX.VEM;
-using Ralleria.SYVENIX.VSM;
+using Ralleria.VOCALOID.VEM;
+using Ralleria.VOCALOID.VSM;
+using Ralleria.VOCALOID;
+using Ralleria.VOCALOID.AudioEffect;
 
 namespace Ralleria.SYVENIX.AudioEffect
 {
