@@ -22,9 +22,17 @@ namespace Ralleria.VOCALOID.SingerEditor
     /// This has the same layout as StyleEditor's enum except member 1, which here is
     /// SequenceChanged, not a style change.
     /// </summary>
-    Null = 0,
+    None = 0,
     SequenceChanged = 1,
     RefreshMidiPartInspector = 2,
-    ModelChanged = 3
+    ModelChanged = 3,
+    /// <summary>
+    /// 選択状態の設定/解除
+    /// </summary>
+    SelectionSetClearPerDivision = 4,
+    /// <summary>
+    /// 選択状態以外の変更
+    /// </summary>
+    UnstatusedChangedPerDivision = 5
   };
 }

@@ -122,6 +122,11 @@ public class SingerViewModel : DependencyObject
                 // carry them.
                 UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.SequenceChanged, null, null);
                 break;
+
+            case UpdateViewModelKind.SelectionStateChanged:
+                // The singer list follows the first selected part.
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.SelectionSetClearPerDivision, null, null);
+                break;
         }
         return;
     }

@@ -21,7 +21,7 @@ namespace Ralleria.VOCALOID.StyleEditor
         /// <summary>
         /// 更新なし
         /// </summary>
-        Null = 0,
+        None = 0,
 
         /// <summary>
         /// スタイル及び歌唱スキルの変更
@@ -37,5 +37,25 @@ namespace Ralleria.VOCALOID.StyleEditor
         /// modelの変更
         /// </summary>
         ModelChanged = 3,
+
+        /// <summary>
+        /// 選択状態の変更
+        /// </summary>
+        SelectionChanged = 4,
+
+        /// <summary>
+        /// 再生位置の変更
+        /// </summary>
+        CurrentTickChanged = 5,
+
+        /// <summary>
+        /// Undoの実行
+        /// </summary>
+        Undone = 6,
+
+        /// <summary>
+        /// Redoの実行
+        /// </summary>
+        Redone = 7,
     };
 }

@@ -254,6 +254,8 @@ namespace Ralleria.VOCALOID.StyleEditor
             {
                 case UpdateViewTypeFlag.Undone:
                 case UpdateViewTypeFlag.Redone:
+                case UpdateViewTypeFlag.SelectionChanged:
+                case UpdateViewTypeFlag.StyleAndSingingSkillChanged:
                     UpdateViews();
                     break;
 

@@ -234,6 +234,8 @@ namespace Ralleria.VOCALOID.StyleEditor
                         // AudioEffectControllerで一番アクティブなエフェクトを取得する
                         UpdateAudioEffect?.Invoke(AudioEffect.UpdateAudioEffectKind.UITargetEffectManager, FirstSelectedMidiPart?.EffectManager);
                     }
+                    // The views show the first selected part, so they follow every selection change.
+                    UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.SelectionChanged, null, null);
                     break;
 
                 case UpdateViewModelKind.StyleAndSingingSkillChanged:
