@@ -1,7 +1,8 @@
-using Ralleria.SYVENIX.VDM;
-using Ralleria.SYVENIX.VSM;
+using Ralleria.VOCALOID.VDM;
+using Ralleria.VOCALOID.G2PA;
+using Ralleria.VOCALOID.VSM;
 
-namespace Ralleria.SYVENIX
+namespace Ralleria.VOCALOID
 {
 	public static class WIVSMNoteExtension
 	{
