@@ -62,8 +62,6 @@ namespace Ralleria.VOCALOID
 
         public static LuaControllerManager LuaControllerManager { get; private set; }
 
-        public static DSEManager DSEManager { get; private set; }
-
         /// <summary>
         /// プラグインとして動いているときの、ホストとの窓口 (単体起動では null)
         /// </summary>
@@ -212,14 +210,12 @@ namespace Ralleria.VOCALOID
 
             if (DSEManager == null)
             {
-                try
-                {
-                    DSEManager = new DSEManager();
-                }
-                catch (ApplicationException)
+                var dseManager = new DSEManager();
+                if (dseManager.Initialize() != DSEResult.Successful)
                 {
                     return Fail(splash, Resources.MsgBox_DSEManagerInitialization_Error, ModuleResult.DSEError);
                 }
+                DSEManager = dseManager;
             }
 
             SystemShortcutManagers ??= LoadSystemShortcutManagers();

@@ -311,9 +311,9 @@ namespace Ralleria.VOCALOID
                 return;
             }
             var loopRange = vsmSequence.LoopRange;
-            VEAudioEngine.SetLoopRange(new VETimeRange(
-                vsmSequence.GetTimeFromTick(new VSMAbsTick(loopRange.Begin)),
-                vsmSequence.GetTimeFromTick(new VSMAbsTick(loopRange.End))));
+            var beginTime = vsmSequence.GetTimeFromTick(new VSMAbsTick(loopRange.Begin));
+            var endTime = vsmSequence.GetTimeFromTick(new VSMAbsTick(loopRange.End));
+            VEAudioEngine.SetLoopRange(new VETimeRange(beginTime, endTime - beginTime));
             VEAudioEngine.SetLoopEnabled(vsmSequence.IsLoopOn);
         }
 
@@ -432,7 +432,7 @@ namespace Ralleria.VOCALOID
         /// ホストがオフライン (書き出し) 処理中かをエンジンに設定します。
         /// </summary>
         public void SetVSTMixdownEnabled(bool enabled)
-            => VEAudioEngine.SetMixdownMode(enabled ? VEMixdownMode.VST : VEMixdownMode.None);
+            => VEAudioEngine.SetMixdownMode(enabled ? VEMixdownMode.VST : VEMixdownMode.Play);
 
         public void Dispose()
         {
