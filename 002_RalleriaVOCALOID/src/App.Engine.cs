@@ -50,17 +50,9 @@ namespace Ralleria.VOCALOID
 
         public static WEffectController EffectEngine { get; private set; }
 
-        public static DatabaseManager DatabaseManager { get; private set; }
-
-        public static MediaManager MediaManager { get; private set; }
-
-        public static StyleManager StyleManager { get; private set; }
-
         public static WIVSMSequenceManager SequenceManager { get; private set; }
 
         public static LuaManager LuaManager { get; private set; }
-
-        public static LuaControllerManager LuaControllerManager { get; private set; }
 
         /// <summary>
         /// プラグインとして動いているときの、ホストとの窓口 (単体起動では null)
@@ -76,11 +68,6 @@ namespace Ralleria.VOCALOID
         /// 使用中のショートカットキー
         /// </summary>
         public static ShortcutManager CurrentShortcutManager { get; set; }
-
-        /// <summary>
-        /// インストールされているエディションの制限。歌声合成エンジンが答えるもので、それ以外は設定しません。
-        /// </summary>
-        public static YVS Yvs { get; private set; }
 
         /// <summary>
         /// プラグインの起動で、ホストのプロセスにアプリケーションを作り、リソース (App.xaml) を読み込みます。

@@ -1,5 +1,10 @@
 using System.Threading;
 using System.Windows;
+using Ralleria.VOCALOID.VDM;
+using Ralleria.VOCALOID.VLC;
+using Ralleria.VOCALOID.VMM;
+using Ralleria.VOCALOID.VSM;
+using Ralleria.VOCALOID.VSStyle;
 using static Ralleria.VOCALOID.EnumExtension;
 
 namespace Ralleria.VOCALOID
@@ -52,6 +57,31 @@ namespace Ralleria.VOCALOID
         /// 動いているアプリケーション
         /// </summary>
         public static App Shared { get; private set; }
+
+        /// <summary>
+        /// 歌声ライブラリのデータベース
+        /// </summary>
+        public static DatabaseManager DatabaseManager { get; private set; }
+
+        /// <summary>
+        /// メディア (クリップ) の管理
+        /// </summary>
+        public static MediaManager MediaManager { get; private set; }
+
+        /// <summary>
+        /// スタイルプリセットの管理
+        /// </summary>
+        public static StyleManager StyleManager { get; private set; }
+
+        /// <summary>
+        /// Lua スクリプトの実行環境
+        /// </summary>
+        public static LuaControllerManager LuaControllerManager { get; private set; }
+
+        /// <summary>
+        /// インストールされているエディションの制限。歌声合成エンジンが答えるもので、それ以外は設定しません。
+        /// </summary>
+        public static YVS Yvs { get; private set; }
 
         /// <summary>
         /// メインウィンドウの内容が描画され終わったか

@@ -1,0 +1,39 @@
+using System.Linq;
+using Ralleria.VOCALOID;
+using Xunit;
+
+namespace RalleriaVOCALOID.Tests
+{
+    public class ShellTests
+    {
+        [Fact]
+        public void QuantizeItemNameAndDenominatorComeFromTheAttributes()
+        {
+            Assert.Equal("1/8T", QuantizeTypeEnum.Eighth_Triplet.GetItemName());
+            Assert.Equal(12.0, QuantizeTypeEnum.Eighth_Triplet.GetDenom());
+            Assert.Equal("OFF", QuantizeTypeEnum.Off.GetItemName());
+            Assert.Equal(double.MaxValue, EnumExtension.GetDenom(QuantizeTypeEnum.Off));
+        }
+
+        [Fact]
+        public void EnumWithoutAttributesFallsBackToNameAndWholeDenominator()
+        {
+            Assert.Equal("MediaBrowser", RightZoneTypeEnum.MediaBrowser.GetItemName());
+            Assert.Equal(1.0, RightZoneTypeEnum.MediaBrowser.GetDenom());
+        }
+
+        [Fact]
+        public void EveryPlainQuantizeHasTheTripletThatFillsTwoOfItsStepsWithThree()
+        {
+            // The quantize commands find a triplet by "plain denominator * 3 == triplet * 2".
+            var values = System.Enum.GetValues<QuantizeTypeEnum>();
+            var plain = values.Where(q => q >= QuantizeTypeEnum.Half && q <= QuantizeTypeEnum.SixtyFourth);
+            var triplets = values.Where(q => q.ToString().EndsWith("_Triplet")).ToList();
+            foreach (var q in plain)
+            {
+                var triplet = Assert.Single(triplets, t => q.GetDenom() * 3 == t.GetDenom() * 2);
+                Assert.Equal(q.GetItemName() + "T", triplet.GetItemName());
+            }
+        }
+    }
+}
