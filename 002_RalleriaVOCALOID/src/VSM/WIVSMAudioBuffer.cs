@@ -33,6 +33,15 @@ namespace Ralleria.VOCALOID.VSM {
 
         public IntPtr CppObjPtr { get; private set; } = System.IntPtr.Zero;
 
+        /// <summary>
+        /// 他 (オーディオエンジン) が持っていた参照を 1 つ放す
+        /// </summary>
+        public static void Release(IntPtr pIVSMAudioBuffer) {
+            if(pIVSMAudioBuffer != IntPtr.Zero) {
+                VIS_VSM_WIVSMAudioBuffer_release(pIVSMAudioBuffer);
+            }
+        }
+
         public WIVSMAudioBuffer(IntPtr pIVSMAudioBuffer) {
             if(pIVSMAudioBuffer == System.IntPtr.Zero) {
                 // A zero pointer leaves an empty wrapper whose getters return zero, instead of

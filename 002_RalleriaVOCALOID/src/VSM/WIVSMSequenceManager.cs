@@ -24,6 +24,10 @@ namespace Ralleria.VOCALOID.VSM
 
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        private static extern YVS VIS_VSM_WIVSMSequenceManager_yvs(IntPtr cppobjptr);
+
+        [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
         private static extern IntPtr VIS_VSM_WIVSMSequenceManager_createSequence(IntPtr cppobjptr, [In] ref VSMSequenceData data);
 
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
@@ -109,6 +113,11 @@ namespace Ralleria.VOCALOID.VSM
         /// 最後の読み込みでエディションの制限が働いたかどうか(トラックを削除した等)。
         /// </summary>
         public YVSResult LastYVSResult => VIS_VSM_WIVSMSequenceManager_lastYVSResult(this.cppObjPtr);
+
+        /// <summary>
+        /// インストールされているエディション (App.Yvs の元)。
+        /// </summary>
+        public YVS Yvs => VIS_VSM_WIVSMSequenceManager_yvs(this.cppObjPtr);
 
         /// <summary>
         /// 新しいシーケンスを作る。失敗したら null。
