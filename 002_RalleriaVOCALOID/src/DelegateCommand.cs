@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Input;
 
 namespace Ralleria.VOCALOID
@@ -12,6 +13,17 @@ namespace Ralleria.VOCALOID
         private Func<object?, bool> canExecute;
 
         private Action<object?> execute;
+
+        /// <summary>
+        /// メインウィンドウのビューモデル
+        /// </summary>
+        protected static MainViewModel MainVM => Application.Current?.MainWindow?.DataContext as MainViewModel;
+
+        /// <summary>
+        /// メインウィンドウの中でフォーカスを持つ要素
+        /// </summary>
+        protected static IInputElement FocusedElementInMainWindow
+            => Application.Current?.MainWindow is { } window ? FocusManager.GetFocusedElement(window) : null;
 
         /// <summary>
         /// 実行可否が変わったかもしれないときに発生します (WPF の再評価要求に従います)。
