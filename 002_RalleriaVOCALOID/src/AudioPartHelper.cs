@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.Views.Dialogs;
 
 namespace Ralleria.VOCALOID;
 

@@ -1,4 +1,4 @@
-using EnumExtension;
+using static Ralleria.VOCALOID.EnumExtension;
 using System;
 
 namespace Ralleria.VOCALOID

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ralleria.VOCALOID.Models;
-using Ralleria.VOCALOID.VOCANETSkin;
-using Ralleria.VOCALOID.Views;
 
 namespace Ralleria.VOCALOID
 {
