@@ -1,14 +1,12 @@
 #nullable enable
 
 using Microsoft.Xaml.Behaviors;
-using ReactiveUI.Fody.Helpers;
 using System.Buffers;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Resource;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.TrackEditor
