@@ -699,7 +699,7 @@ namespace Ralleria.VOCALOID
 
             // 読み込みに失敗した、壊れた部分を捨てた等
             FixSequenceError = vsmSequence.LastError;
-            if (FixSequenceError == VSMResult.OK)
+            if (FixSequenceError == VSMResult.NoError)
             {
                 IsFixedSequence = vsmSequence.IsDirty;
             }
@@ -735,7 +735,7 @@ namespace Ralleria.VOCALOID
 
             // 読み込みに失敗した、壊れた部分を捨てた等
             FixSequenceError = vsmSequence.LastError;
-            if (FixSequenceError == VSMResult.OK)
+            if (FixSequenceError == VSMResult.NoError)
             {
                 IsFixedSequence = vsmSequence.IsDirty;
             }

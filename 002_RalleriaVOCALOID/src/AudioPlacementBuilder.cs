@@ -56,7 +56,7 @@ public static class AudioPlacementBuilder
             return null;
         }
 
-        if (part.Type is WIVSMType.WIVSMVocaloidPart)
+        if (part.Type is VSMPartType.Midi)
         {
             // VOCALOID parts fade over the presend time, matching the earlier start set in
             // CreateTimeRange.
@@ -99,7 +99,7 @@ public static class AudioPlacementBuilder
             return timeRange;
         }
 
-        double presendTimeSec = part.Type is WIVSMType.WIVSMVocaloidPart ? vsmSequence.PresendTimeSec : 0;
+        double presendTimeSec = part.Type is VSMPartType.Midi ? vsmSequence.PresendTimeSec : 0;
 
         // timeRange は、パートの開始位置と長さを秒数で表したもの。
         // VOCALOID パートはプリセンド時間分だけ前から開始する。

@@ -78,7 +78,7 @@ namespace Ralleria.VOCALOID
 
             foreach (var track in vsmSequence.Tracks)
             {
-                if (track.Type == VSM.TRACK_TYPE.TRACK_TYPE_MIDI)
+                if (track.Type != VSM.VSMTrackType.Audio)
                 {
                     var midiTrack = new VSM.WIVSMMidiTrack(track);
                     // A frozen track is placed as one audio block for the whole track, and its

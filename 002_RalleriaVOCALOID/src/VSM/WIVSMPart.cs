@@ -263,7 +263,7 @@ namespace Ralleria.VOCALOID.VSM {
                 // other than Singing is treated as audio.
                 switch (this.Type)
                 {
-                    case VSMPartType.Singing:
+                    case VSMPartType.Midi:
                         WIVSMMidiPart midi_part = new WIVSMMidiPart(this);
                         return midi_part.AbsEndTick;
                     default:
@@ -335,7 +335,7 @@ namespace Ralleria.VOCALOID.VSM {
                 // the region offset, for example position 480 plus region begin 120 gives 600.
                 switch (this.Type)
                 {
-                    case VSMPartType.Singing:
+                    case VSMPartType.Midi:
                         WIVSMMidiPart midi_part = new WIVSMMidiPart(this);
                         return midi_part.AbsPosTick;
                     default:
@@ -352,7 +352,7 @@ namespace Ralleria.VOCALOID.VSM {
             {
                 switch (this.Type)
                 {
-                    case VSMPartType.Singing:
+                    case VSMPartType.Midi:
                         WIVSMMidiPart midi_part = new WIVSMMidiPart(this);
                         return midi_part.DurationTick;
                     default:
@@ -373,7 +373,7 @@ namespace Ralleria.VOCALOID.VSM {
                 // which treat every such type as audio.
                 switch (this.Type)
                 {
-                    case VSMPartType.Singing:
+                    case VSMPartType.Midi:
                         WIVSMMidiPart midi_part = new WIVSMMidiPart(this);
                         return midi_part.EffectManager;
                     case VSMPartType.Audio:
@@ -394,7 +394,7 @@ namespace Ralleria.VOCALOID.VSM {
                 var result = string.Empty;
                 switch (this.Type)
                 {
-                    case VSMPartType.Singing:
+                    case VSMPartType.Midi:
                         // This is a type test and not a new wrapper, so a plain WIVSMPart gives an
                         // empty path even for a singing part.
                         if (this is WIVSMMidiPart midiPart)
