@@ -1920,7 +1920,7 @@ namespace Ralleria.VOCALOID
         }
 
         // 選択した WSVMMIDIPart に対して、Style情報設定
-        public bool SetStyleToSelectedMidiParts(Style? style)
+        public bool SetStyleToSelectedMidiParts(VSStyle.Style? style)
         {
             if (style is null)
             {

@@ -310,7 +310,7 @@ namespace Ralleria.VOCALOID {
                 VSM.WIVSMEffectValue effectValue = vsmEffect.GetValueByName(name);
                 if (effectValue != null) {
                     // ほんとはこの手の処理はWEffectController内でやりたかったんだがパラメータの値のタイプごとの対応をやらされてしまうのがね。
-                    if (effect.Type == VSStyle.VSStyleEffectType.Native && effectBlock != null && controller != null) {
+                    if (effect.Type == VSStyle.VSStyleEffectType.Audio && effectBlock != null && controller != null) {
                         // For a native effect, a float raw value is converted to the plain int
                         // scale before comparing. If PrepareForUse fails, the comparison is
                         // skipped and the value counts as equal.

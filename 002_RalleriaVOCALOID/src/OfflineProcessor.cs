@@ -90,7 +90,7 @@ namespace Ralleria.VOCALOID
             }
 
             WaveFile waveFile = new WaveFile();
-            if (waveFile.ReadWave(path) != WORError.None)
+            if (waveFile.ReadWave(path) != WaveFileError.None)
             {
                 return null;
             }
@@ -128,8 +128,8 @@ namespace Ralleria.VOCALOID
 
             // 一時ファイルに書き出し
             string regionFilePath = FileManager.TemporaryWaveFilePath;
-            WORError error = regionFile.WriteWave(regionFilePath);
-            if (error != WORError.None)
+            WaveFileError error = regionFile.WriteWave(regionFilePath);
+            if (error != WaveFileError.None)
             {
                 // The partly written temporary file is deleted so a failed write leaves nothing
                 // behind.

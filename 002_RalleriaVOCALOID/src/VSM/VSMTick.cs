@@ -33,6 +33,7 @@ namespace Ralleria.VOCALOID.VSM
         public static VSMRelTick operator -(VSMAbsTick a, VSMAbsTick b) => new VSMRelTick(a.Value - b.Value);
         public static VSMAbsTick operator +(VSMAbsTick a, long b) => new VSMAbsTick(a.Value + b);
         public static VSMAbsTick operator -(VSMAbsTick a, long b) => new VSMAbsTick(a.Value - b);
+        public static VSMAbsTick operator /(VSMAbsTick a, long b) => new VSMAbsTick(a.Value / b);
 
         public static bool operator ==(VSMAbsTick a, VSMAbsTick b) => a.Value == b.Value;
         public static bool operator !=(VSMAbsTick a, VSMAbsTick b) => a.Value != b.Value;
@@ -78,6 +79,7 @@ namespace Ralleria.VOCALOID.VSM
         public static VSMRelTick operator -(VSMRelTick a, long b) => new VSMRelTick(a.Value - b);
         public static VSMRelTick operator *(VSMRelTick a, long b) => new VSMRelTick(a.Value * b);
         public static VSMRelTick operator /(VSMRelTick a, long b) => new VSMRelTick(a.Value / b);
+        public static VSMRelTick operator *(VSMRelTick a, double b) => new VSMRelTick((long)Math.Round(a.Value * b));
 
         public static bool operator ==(VSMRelTick a, VSMRelTick b) => a.Value == b.Value;
         public static bool operator !=(VSMRelTick a, VSMRelTick b) => a.Value != b.Value;

@@ -1,11 +1,13 @@
 using System.Collections.ObjectModel;
 
-namespace Ralleria.VOCALOID.VSM;
+using Ralleria.VOCALOID.VSM;
+
+namespace Ralleria.VOCALOID;
 
 /// <summary>
 /// WIVSMEffectManager と スタイルのエフェクトをつなぐための定義。
 /// </summary>
-public static class WIVSMEffectManagerExtension
+public static partial class WIVSMEffectManagerExtension
 {
     /// <summary>
     /// スタイルのエフェクトとして扱わない MIDI エフェクトの ID。
