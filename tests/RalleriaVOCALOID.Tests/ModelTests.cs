@@ -76,5 +76,113 @@ namespace RalleriaVOCALOID.Tests
             Assert.False(GUID.Equals(device, none));
             Assert.True(GUID.Equals(none, new GUID()));
         }
+    
+        private static string WriteTestWave(string path, uint sampleRate, short[] left, short[] right)
+        {
+            using var writer = new System.IO.BinaryWriter(System.IO.File.Create(path));
+            uint dataSize = (uint)(left.Length * 4);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            writer.Write(36 + dataSize);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVE"));
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("LIST"));
+            writer.Write(4u);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("INFO"));
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("fmt "));
+            writer.Write(16u);
+            writer.Write((ushort)1);
+            writer.Write((ushort)2);
+            writer.Write(sampleRate);
+            writer.Write(sampleRate * 4);
+            writer.Write((ushort)4);
+            writer.Write((ushort)16);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            writer.Write(dataSize);
+            for (int i = 0; i < left.Length; i++)
+            {
+                writer.Write(left[i]);
+                writer.Write(right[i]);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void WaveFileReadsSplitsChannelsAndWritesBack()
+        {
+            using var dir = new TemporaryDirectory();
+            string src = WriteTestWave(System.IO.Path.Combine(dir.Path, "src.wav"), 44100, new short[] { 1, -5, 7, 3 }, new short[] { 10, 20, -30, 40 });
+            var wave = new WaveFile();
+            Assert.Equal(WaveFileError.None, wave.ReadWave(src));
+            Assert.Equal(2, wave.ChannelCount);
+            Assert.Equal(4, wave.NumSamples);
+            Assert.Equal(-30, wave.SampleAtIndex(2, 1));
+            Assert.Equal(0, wave.SampleAtIndex(9, 0));
+            var thumb = wave.Thumb(0, 3, 0).Value;
+            Assert.Equal(-5, thumb.Min);
+            Assert.Equal(7, thumb.Max);
+            Assert.Null(wave.Thumb(3, 3, 0));
+
+            var copy = new WaveFile();
+            Assert.True(copy.DuplicateWaveHeader(wave));
+            copy.SetupSamples(2);
+            copy.SetSampleAtIndex(1, 0, 123);
+            string dst = System.IO.Path.Combine(dir.Path, "dst.wav");
+            Assert.Equal(WaveFileError.None, copy.WriteWave(dst));
+            var back = new WaveFile();
+            Assert.Equal(WaveFileError.None, back.ReadWave(dst));
+            Assert.Equal(2, back.NumSamples);
+            Assert.Equal(123, back.SampleAtIndex(1, 0));
+            Assert.Equal(System.Tuple.Create(2L, 44100), AudioFileTool.GetAssetProperty(dst));
+        }
+
+        [Fact]
+        public void WaveFileRejectsOtherRatesAndMissingFiles()
+        {
+            using var dir = new TemporaryDirectory();
+            string src = WriteTestWave(System.IO.Path.Combine(dir.Path, "48k.wav"), 48000, new short[] { 1 }, new short[] { 2 });
+            Assert.Equal(WaveFileError.InvalidFormat, new WaveFile().ReadWave(src));
+            Assert.Equal(WaveFileError.FileNotExist, new WaveFile().ReadWave(System.IO.Path.Combine(dir.Path, "none.wav")));
+            Assert.Equal(System.Tuple.Create(0L, 0), AudioFileTool.GetAssetProperty(src));
+        }
+
+        [Fact]
+        public void AugmentedAudioBufferKeepsPathAndGivesThumbsPerChannel()
+        {
+            using var dir = new TemporaryDirectory();
+            string src = WriteTestWave(System.IO.Path.Combine(dir.Path, "a.wav"), 44100, new short[] { 4, -8 }, new short[] { 100, 50 });
+            var buffer = new AugmentedAudioBuffer();
+            Assert.False(buffer.Load(System.IO.Path.Combine(dir.Path, "missing.wav")));
+            Assert.Equal(string.Empty, buffer.Path);
+            Assert.True(buffer.Load(src));
+            Assert.Equal(src, buffer.Path);
+            IVSMSampleEnumerator samples = buffer;
+            Assert.Equal(2, samples.NumSamples);
+            Assert.Equal(2 / 44100.0, samples.TimeLength, 9);
+            var thumbs = samples.ThumbWithRange(0, 2);
+            Assert.Equal(2, thumbs.Count);
+            Assert.Equal(-8, thumbs[0].Value.Min);
+            Assert.Equal(100, thumbs[1].Value.Max);
+        }
+
+        [Fact]
+        public void TemporaryFilesAreUniqueAndCleanedUp()
+        {
+            string a = FileManager.TemporaryWaveFilePath;
+            Assert.NotEqual(a, FileManager.TemporaryWaveFilePath);
+            Assert.EndsWith(".wav", a);
+            string path;
+            using (var dir = new TemporaryDirectory())
+            {
+                path = dir.Path;
+                string src = System.IO.Path.Combine(path, "x.txt");
+                string dst = System.IO.Path.Combine(path, "y.txt");
+                System.IO.File.WriteAllText(src, "x");
+                FileManager.MoveFile(src, dst);
+                Assert.True(System.IO.File.Exists(dst) && !System.IO.File.Exists(src));
+                FileManager.RemoveFile(dst);
+                Assert.False(System.IO.File.Exists(dst));
+                FileManager.RemoveFile(null);
+            }
+            Assert.False(System.IO.Directory.Exists(path));
+        }
     }
 }

@@ -2,7 +2,6 @@ using Ralleria.VOCALOID.VSM;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Ralleria.VOCALOID.VSTI;
 
 
 namespace Ralleria.VOCALOID.VST
