@@ -8,7 +8,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Ralleria.VOCALOID.DSE;
 using Ralleria.VOCALOID.PathResource;
-using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VEM;
@@ -48,7 +47,7 @@ namespace Ralleria.VOCALOID
 
         public static AudioPlayer AudioPlayer { get; private set; }
 
-        public static WEffectController EffectEngine { get; private set; }
+        public static WEffectEngine EffectEngine { get; private set; }
 
         public static WIVSMSequenceManager SequenceManager { get; private set; }
 
@@ -129,7 +128,7 @@ namespace Ralleria.VOCALOID
             SequenceManager ??= WVSMModuleIF.CreateManager(appID, appVersion);
             if (SequenceManager == null)
             {
-                return Fail(splash, Resources.MsgBox_VSMInitialization_Error, ModuleResult.SequenceManagerError);
+                return Fail(splash, VOCALOID.Properties.Resources.MsgBox_VSMInitialization_Error, ModuleResult.SequenceManagerError);
             }
             Yvs = SequenceManager.Yvs;
 
@@ -139,19 +138,19 @@ namespace Ralleria.VOCALOID
                 DatabaseManager = DatabaseManagerIF.CreateDatabaseManager(appID, DirectoryPath.ExpressionLibrary, ref vdmError);
                 if (DatabaseManager == null)
                 {
-                    return Fail(splash, Resources.MsgBox_DatabaseManagerInitialization_Error, ModuleResult.DatabaseError);
+                    return Fail(splash, VOCALOID.Properties.Resources.MsgBox_DatabaseManagerInitialization_Error, ModuleResult.DatabaseError);
                 }
             }
 
             if (MediaManager == null)
             {
-                VMMError vmmError = VMMError.NONE;
+                VMMError vmmError = VMMError.None;
                 MediaManager = MediaManagerIF.CreateMediaManager(appID,
                     ResourceType.Media.SystemPrimaryPath(), ResourceType.Media.UserPrimaryPath(),
                     ResourceType.Media.SystemExtraPaths(), ResourceType.Media.UserExtraPaths(), ref vmmError);
                 if (MediaManager == null)
                 {
-                    return Fail(splash, Resources.MsgBox_MediaManagerInitialization_Error, ModuleResult.MediaError);
+                    return Fail(splash, VOCALOID.Properties.Resources.MsgBox_MediaManagerInitialization_Error, ModuleResult.MediaError);
                 }
             }
 
@@ -160,7 +159,7 @@ namespace Ralleria.VOCALOID
                 ResourceType.StylePreset.SystemExtraPaths(), ResourceType.StylePreset.UserExtraPaths(), out _);
             if (StyleManager == null)
             {
-                return Fail(splash, Resources.MsgBox_StyleManagerInitialization_Error, ModuleResult.StyleError);
+                return Fail(splash, VOCALOID.Properties.Resources.MsgBox_StyleManagerInitialization_Error, ModuleResult.StyleError);
             }
 
             if (LuaManager == null)
@@ -171,7 +170,7 @@ namespace Ralleria.VOCALOID
                 }
                 catch (ApplicationException)
                 {
-                    return Fail(splash, Resources.MsgBox_LuaManagerInitialization_Error, ModuleResult.LuaManagerError);
+                    return Fail(splash, VOCALOID.Properties.Resources.MsgBox_LuaManagerInitialization_Error, ModuleResult.LuaManagerError);
                 }
             }
 
@@ -180,19 +179,21 @@ namespace Ralleria.VOCALOID
                 var luaControllerManager = new LuaControllerManager(LuaControllerIF.CreateController());
                 if (luaControllerManager.CppObjPtr == IntPtr.Zero)
                 {
-                    return Fail(splash, Resources.MsgBox_LuaControllerInitialization_Error, ModuleResult.LuaControllerError);
+                    return Fail(splash, VOCALOID.Properties.Resources.MsgBox_LuaControllerInitialization_Error, ModuleResult.LuaControllerError);
                 }
                 LuaControllerManager = luaControllerManager;
             }
 
             if (EffectEngine == null)
             {
-                var effectEngine = new WEffectController();
-                if (!VEAudioEngine.SetEffectManager((IntPtr)effectEngine))
+                try
                 {
-                    return Fail(splash, Resources.MsgBox_AudioEngineInitialization_Error, ModuleResult.EffectEngineError);
+                    EffectEngine = new WEffectEngine();
                 }
-                EffectEngine = effectEngine;
+                catch (ApplicationException)
+                {
+                    return Fail(splash, VOCALOID.Properties.Resources.MsgBox_AudioEngineInitialization_Error, ModuleResult.EffectEngineError);
+                }
             }
 
             if (DSEManager == null)
@@ -200,7 +201,7 @@ namespace Ralleria.VOCALOID
                 var dseManager = new DSEManager();
                 if (dseManager.Initialize() != DSEResult.Successful)
                 {
-                    return Fail(splash, Resources.MsgBox_DSEManagerInitialization_Error, ModuleResult.DSEError);
+                    return Fail(splash, VOCALOID.Properties.Resources.MsgBox_DSEManagerInitialization_Error, ModuleResult.DSEError);
                 }
                 DSEManager = dseManager;
             }
@@ -310,7 +311,7 @@ namespace Ralleria.VOCALOID
                 }
                 else
                 {
-                    MessageBoxDeliverer.GeneralError(Resources.MsgBox_DoubleStart_Error);
+                    MessageBoxDeliverer.GeneralError(VOCALOID.Properties.Resources.MsgBox_DoubleStart_Error);
                     Shutdown();
                 }
                 return;
@@ -318,7 +319,7 @@ namespace Ralleria.VOCALOID
 
             if (InitEngine(VEConnectMode.StandAlone, null) != 0)
             {
-                MessageBoxDeliverer.GeneralError(Resources.MsgBox_AudioEngineInitialization_Error);
+                MessageBoxDeliverer.GeneralError(VOCALOID.Properties.Resources.MsgBox_AudioEngineInitialization_Error);
                 Shutdown();
                 return;
             }

@@ -4,9 +4,6 @@ using System.Reactive.Subjects;
 using System.Windows;
 using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.ViewModels;
-using Ralleria.VOCALOID.Views;
-using Ralleria.VOCALOID.Views.Dialogs;
 
 namespace Ralleria.VOCALOID;
 
@@ -312,7 +309,7 @@ public class AudioDeviceManager
         bool result;
         VEDeviceConfig NewConfig = default;
         NewConfig.Init();
-        if (VEAudioEngine.SetAudioDeviceConfig(ref audioDeviceConfig, out NewConfig) == VEResult.NoError)
+        if (VEAudioEngine.SetAudioDeviceConfig(ref audioDeviceConfig, out NewConfig) == VEAudioEngineError.Success)
         {
             result = true;
             audioDeviceConfig.BufferSample = NewConfig.BufferSample;
