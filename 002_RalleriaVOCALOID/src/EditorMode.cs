@@ -23,7 +23,7 @@ namespace Ralleria.VOCALOID
         }
 
         /// <summary>
-        /// Only Curve and Pencil are remembered as the paint tool group mode, so other modes leave
+        /// Only Line and Pencil are remembered as the paint tool group mode, so other modes leave
         /// it unchanged.
         /// </summary>
         private EditMode mode = EditMode.Pencil;
@@ -35,7 +35,7 @@ namespace Ralleria.VOCALOID
                 mode = value;
                 switch (mode)
                 {
-                    case EditMode.Curve:
+                    case EditMode.Line:
                     case EditMode.Pencil:
                         this.PaintToolGroupMode = this.mode;
                         break;
@@ -57,7 +57,7 @@ namespace Ralleria.VOCALOID
         {
             switch (mode)
             {
-                case EditMode.Curve:
+                case EditMode.Line:
                 case EditMode.Pencil:
                     this.PaintToolGroupMode = mode;
                     break;
