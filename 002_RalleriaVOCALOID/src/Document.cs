@@ -82,13 +82,13 @@ namespace Ralleria.VOCALOID
         {
             CloseSequence();
             DocumentUri = null;
-            var sequence = new Sequence();
-            if (!sequence.New())
+            // 作成中も App.Shared.Document.Sequence から見えるようにする (エンジンのループ同期などが参照する)
+            Sequence = new Sequence();
+            if (!Sequence.New())
             {
-                sequence.Dispose();
+                CloseSequence();
                 return false;
             }
-            Sequence = sequence;
             return true;
         }
 
@@ -101,18 +101,18 @@ namespace Ralleria.VOCALOID
         {
             CloseSequence();
             DocumentUri = null;
-            var sequence = new Sequence();
-            var result = sequence.Load(path);
+            // 読み込み中も App.Shared.Document.Sequence から見えるようにする (エンジンのループ同期などが参照する)
+            Sequence = new Sequence();
+            var result = Sequence.Load(path);
             if (result != Sequence.LoadResult.Success)
             {
-                sequence.Dispose();
+                CloseSequence();
                 MessageBoxDeliverer.GeneralError(result == Sequence.LoadResult.UnsupportedVersion
                     ? Resources.MsgBox_Open_Sequence_UnsupportedVersion
                     : Resources.MsgBox_Open_Sequence_Error);
                 New();
                 return result;
             }
-            Sequence = sequence;
             if (Sequence.HasV5Extension(path))
             {
                 DocumentUri = new Uri(Path.GetFullPath(path));

@@ -493,6 +493,28 @@ namespace Ralleria.VOCALOID
         }
 
         /// <summary>
+        /// 変更のあるシーケンスを閉じる前に保存するか尋ねます。続けてよければ true です
+        /// (保存しない、保存できた)。取り消し、保存の失敗では false です。
+        /// </summary>
+        public bool ConfirmSaveBeforeClose()
+        {
+            if (VSMSequence is not { IsDirty: true } || Document is not { } document)
+            {
+                return true;
+            }
+            switch (MessageBoxDeliverer.GeneralYesNoCancelQuestion(document.SaveConfirmationMessage))
+            {
+                case MessageBoxResult.No:
+                    return true;
+                case MessageBoxResult.Cancel:
+                case MessageBoxResult.None:
+                    return false;
+                default:
+                    return Save();
+            }
+        }
+
+        /// <summary>
         /// 上書き保存します。保存先が無いとき (新規、移行元から開いたもの) は名前を付けて保存します。
         /// </summary>
         public bool Save()

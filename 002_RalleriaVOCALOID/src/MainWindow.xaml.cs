@@ -321,24 +321,9 @@ namespace Ralleria.VOCALOID
                 return;
             }
             _vm.ClearTemporarySettings();
-            if (_vm.VSMSequence is { IsDirty: true } && App.Shared?.Document is { } document)
+            if (!_vm.ConfirmSaveBeforeClose())
             {
-                switch (MessageBoxDeliverer.GeneralYesNoCancelQuestion(document.SaveConfirmationMessage))
-                {
-                    case MessageBoxResult.No:
-                        break;
-                    case MessageBoxResult.Cancel:
-                    case MessageBoxResult.None:
-                        e.Cancel = true;
-                        return;
-                    default:
-                        if (!_vm.Save())
-                        {
-                            e.Cancel = true;
-                            return;
-                        }
-                        break;
-                }
+                e.Cancel = true;
             }
         }
 
