@@ -40,6 +40,41 @@ public static class WIVSMMidiPartExtension
     }
 
     /// <summary>
+    /// XSynth の 2 つ目の歌声(AI パートなら AI 歌声)。未設定またはデータベースに無ければ null。
+    /// </summary>
+    public static VoiceBank? SecondaryVoiceBank(this WIVSMMidiPart part)
+    {
+        if (part == null)
+        {
+            return null;
+        }
+        string compID = part.IsAi ? part.SecondaryAiVoiceBankID : part.SecondaryVoiceBankID;
+        if (string.IsNullOrEmpty(compID))
+        {
+            return null;
+        }
+        return App.DatabaseManager?.GetVoiceBankByCompID(compID, part.VoiceBankType());
+    }
+
+    /// <summary>
+    /// 表示するスタイル名: 設定中のスタイルが見つかればその名前、無ければパートに保存された名前。
+    /// </summary>
+    public static string DisplayStyleName(this WIVSMMidiPart part)
+    {
+        if (part == null)
+        {
+            return string.Empty;
+        }
+        return FindStyle(part.StylePresetID)?.Name ?? part.StyleName ?? string.Empty;
+    }
+
+    /// <summary>
+    /// 表示するパート名。
+    /// </summary>
+    public static string DisplayPartName(this WIVSMPart part)
+        => part?.Name ?? string.Empty;
+
+    /// <summary>
     /// Dse 歌声の母語。歌声が無ければ -1。
     /// </summary>
     public static int NativeLangIDFromVoiceBank(WIVSMMidiPart part)
