@@ -24,6 +24,9 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(length, VSMRelTick.Max(VSMRelTick.Zero, length));
             VSMRelTick fromLong = 240L;
             Assert.Equal(240L, (long)fromLong);
+            Assert.Equal(480, (length * 0.5).Value);
+            Assert.Equal(320, (length * (1 / 3.0)).Value);
+            Assert.Equal(new VSMAbsTick(960), (begin.Value + end) / 2);
         }
 
         [Fact]
