@@ -1,4 +1,3 @@
-using CommonUtility.Util.Text;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -10,6 +9,11 @@ namespace Ralleria.VOCALOID {
     /// AudioMixdownDlg.xaml の相互作用ロジック
     /// </summary>
     public partial class AudioMixdownDlg : ModalDialogBase {
+        public AudioMixdownDlg() {
+            InitializeComponent();
+            Icon = Assets.Icon;
+        }
+
         /// <summary>
         /// ミキシングをするタイプを獲得できるプロパティ
         /// </summary>

@@ -1,4 +1,3 @@
-using CommonUtility.Util.Text;
 using System.Collections.Generic;
 using System.Windows;
 
@@ -9,6 +8,11 @@ namespace Ralleria.VOCALOID {
     /// AudioMixdownPartDlg.xaml の相互作用ロジック
     /// </summary>
     public partial class AudioMixdownPartDlg : ModalDialogBase {
+        public AudioMixdownPartDlg() {
+            InitializeComponent();
+            Icon = Assets.Icon;
+        }
+
         /// <summary>
         /// 選択可能なサンプルレートのリスト
         /// </summary>
