@@ -120,7 +120,7 @@ namespace Ralleria.VOCALOID
             new Dictionary<string, List<RoutedUICommand>>
             {
                 {
-                    Resources.MainMenu_File_Header,
+                    Properties.Resources.MainMenu_File_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.FileNewCommand,
@@ -135,7 +135,7 @@ namespace Ralleria.VOCALOID
                     }
                 },
                 {
-                    Resources.MainMenu_Edit_Header,
+                    Properties.Resources.MainMenu_Edit_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.EditUndoCommand,
@@ -190,7 +190,7 @@ namespace Ralleria.VOCALOID
                     }
                 },
                 {
-                    Resources.MainMenu_Job_Header,
+                    Properties.Resources.MainMenu_Job_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.AddPartToMediaCommand,
@@ -216,7 +216,7 @@ namespace Ralleria.VOCALOID
                     }
                 },
                 {
-                    Resources.MainMenu_Transport_Header,
+                    Properties.Resources.MainMenu_Transport_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.StartPlaybackCommand,
@@ -242,7 +242,7 @@ namespace Ralleria.VOCALOID
                     }
                 },
                 {
-                    Resources.MainMenu_View_Header,
+                    Properties.Resources.MainMenu_View_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.ToggleTimeSigTrackCommand,
@@ -263,7 +263,7 @@ namespace Ralleria.VOCALOID
                     }
                 },
                 {
-                    Resources.MainMenu_Settings_Header,
+                    Properties.Resources.MainMenu_Settings_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.PreferencesCommand,
@@ -271,7 +271,7 @@ namespace Ralleria.VOCALOID
                     }
                 },
                 {
-                    Resources.MainMenu_Help_Header,
+                    Properties.Resources.MainMenu_Help_Header,
                     new List<RoutedUICommand>
                     {
                         CommandLibrary.ShowAboutCommand,
@@ -339,7 +339,7 @@ namespace Ralleria.VOCALOID
 
             TextBoxPlaceholder.SetPlaceholder(
                 xCommandsSearchTextBox,
-                Resources.CustomizeShortcutDlg_CommandsSearchTextBoxPlaceholder);
+                Properties.Resources.CustomizeShortcutDlg_CommandsSearchTextBoxPlaceholder);
 
             // The search reruns on both events. Text equal to the placeholder string is treated as
             // an empty search.
@@ -407,7 +407,7 @@ namespace Ralleria.VOCALOID
             var presetProperty = (PresetProperty?)xPresetComboBox.SelectedItem;
             if (presetProperty == null)
             {
-                MessageBoxDeliverer.GeneralError(this, Resources.CustomizeShortcutDlg_MessageClosingError);
+                MessageBoxDeliverer.GeneralError(this, Properties.Resources.CustomizeShortcutDlg_MessageClosingError);
                 return;
             }
 
@@ -519,7 +519,7 @@ namespace Ralleria.VOCALOID
                 lastUsedFilePath : Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             var openFileDialog = new OpenFileDialog
             {
-                Filter = Resources.FileDlg_ShortcutKey_Filter,
+                Filter = Properties.Resources.FileDlg_ShortcutKey_Filter,
                 FilterIndex = 0,
                 InitialDirectory = initDir,
             };
@@ -537,7 +537,7 @@ namespace Ralleria.VOCALOID
                     isShowingModalDialog = true;
                     MessageBoxDeliverer.GeneralError(
                         this,
-                        Resources.CustomizeShortcutDlg_MessageOpenShortcutKeyPresetFileError);
+                        Properties.Resources.CustomizeShortcutDlg_MessageOpenShortcutKeyPresetFileError);
                     isShowingModalDialog = false;
                     return;
                 }
@@ -561,7 +561,7 @@ namespace Ralleria.VOCALOID
                     isShowingModalDialog = true;
                     MessageBoxDeliverer.GeneralError(
                         this,
-                        Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
+                        Properties.Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
                     isShowingModalDialog = false;
                     return;
                 }
@@ -571,7 +571,7 @@ namespace Ralleria.VOCALOID
                 // restored right after, to either the imported preset or the previous one.
                 LoadPresetProperties();
                 isShowingModalDialog = true;
-                var importResult = MessageBoxDeliverer.GeneralOKQuestion(this, Resources.CustomizeShortcutDlg_ChageedImportPresetFile);
+                var importResult = MessageBoxDeliverer.GeneralOKQuestion(this, Properties.Resources.CustomizeShortcutDlg_ChageedImportPresetFile);
                 isShowingModalDialog = false;
                 // Selecting the imported preset runs the preset switch handler, which loads it
                 // into the nominee.
@@ -601,7 +601,7 @@ namespace Ralleria.VOCALOID
             isShowingModalDialog = true;
             var dlg = new SaveFileDialog
             {
-                Filter = Resources.FileDlg_ShortcutKey_Filter,
+                Filter = Properties.Resources.FileDlg_ShortcutKey_Filter,
                 FileName = presetProperty.PresetName,
                 ValidateNames = false,
                 InitialDirectory = initDir,
@@ -635,7 +635,7 @@ namespace Ralleria.VOCALOID
             {
                 isShowingModalDialog = true;
                 var confirm = MessageBoxDeliverer.GeneralOKQuestion(
-                    this, Resources.CustomizeShortcutDlg_PresetFileOverWrite);
+                    this, Properties.Resources.CustomizeShortcutDlg_PresetFileOverWrite);
                 isShowingModalDialog = false;
                 if (confirm != MessageBoxResult.OK)
                     return;
@@ -647,7 +647,7 @@ namespace Ralleria.VOCALOID
             if (NomineeShortcutManager.SerializePresetFile(directory, fileName) == false)
             {
                 isShowingModalDialog = true;
-                MessageBoxDeliverer.GeneralError(this, Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
+                MessageBoxDeliverer.GeneralError(this, Properties.Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
                 isShowingModalDialog = false;
                 return;
             }
@@ -666,7 +666,7 @@ namespace Ralleria.VOCALOID
                 if (SaveNomineeShortcutManager(presetProperty) == false)
                 {
                     isShowingModalDialog = true;
-                    MessageBoxDeliverer.GeneralError(this, Resources.CustomizeShortcutDlg_MessageConfirmationButtonError);
+                    MessageBoxDeliverer.GeneralError(this, Properties.Resources.CustomizeShortcutDlg_MessageConfirmationButtonError);
                     isShowingModalDialog = false;
                     RestoreNomineeShortcutManager();
                 }
@@ -679,7 +679,7 @@ namespace Ralleria.VOCALOID
         void OnClickDiscardButton(object sender, RoutedEventArgs e)
         {
             isShowingModalDialog = true;
-            var confirm = MessageBoxDeliverer.GeneralOKQuestion(this, Resources.CustomizeShortcutDlg_MessageDiscardPreset);
+            var confirm = MessageBoxDeliverer.GeneralOKQuestion(this, Properties.Resources.CustomizeShortcutDlg_MessageDiscardPreset);
             isShowingModalDialog = false;
             if (confirm == MessageBoxResult.OK)
             {
@@ -703,7 +703,7 @@ namespace Ralleria.VOCALOID
                 return;
 
             isShowingModalDialog = true;
-            var confirm = MessageBoxDeliverer.GeneralOKQuestion(this, Resources.CustomizeShortcutDlg_MessageShortcutKeyDelete);
+            var confirm = MessageBoxDeliverer.GeneralOKQuestion(this, Properties.Resources.CustomizeShortcutDlg_MessageShortcutKeyDelete);
             isShowingModalDialog = false;
             // Only None and Cancel abort. Any other answer deletes.
             switch (confirm)
@@ -754,7 +754,7 @@ namespace Ralleria.VOCALOID
 
             isShowingModalDialog = true;
             var result = MessageBoxDeliverer.GeneralOKQuestion(this,
-                Resources.CustomizeShortcutDlg_MessageResetShortcutKey);
+                Properties.Resources.CustomizeShortcutDlg_MessageResetShortcutKey);
             isShowingModalDialog = false;
             if (result != MessageBoxResult.OK)
                 return;
@@ -941,7 +941,7 @@ namespace Ralleria.VOCALOID
             if (isDuplicated || isSelected)
             {
                 isShowingModalDialog = true;
-                var confirm = MessageBoxDeliverer.GeneralOKQuestion(this, Resources.CustomizeShortcutDlg_MessageOverWrite);
+                var confirm = MessageBoxDeliverer.GeneralOKQuestion(this, Properties.Resources.CustomizeShortcutDlg_MessageOverWrite);
                 isShowingModalDialog = false;
                 switch (confirm)
                 {
@@ -1046,7 +1046,7 @@ namespace Ralleria.VOCALOID
                     isShowingModalDialog = true;
                     MessageBoxDeliverer.GeneralError(
                         this,
-                        Resources.CustomizeShortcutDlg_MessageOpenShortcutKeyPresetFileError);
+                        Properties.Resources.CustomizeShortcutDlg_MessageOpenShortcutKeyPresetFileError);
                     isShowingModalDialog = false;
                     xPresetComboBox.SelectedItem = beforeSelectedItem;
                     return;
@@ -1124,7 +1124,7 @@ namespace Ralleria.VOCALOID
                     isShowingModalDialog = true;
                     MessageBoxDeliverer.GeneralError(
                         this,
-                        Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
+                        Properties.Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
                     isShowingModalDialog = false;
                     NomineeShortcutManager.PresetName = beforePresetName;
                     return;
@@ -1148,7 +1148,7 @@ namespace Ralleria.VOCALOID
             var confirm =
                 MessageBoxDeliverer.GeneralOKQuestion(
                     this,
-                    Resources.CustomizeShortcutDlg_MessageDeletePresetFile);
+                    Properties.Resources.CustomizeShortcutDlg_MessageDeletePresetFile);
             isShowingModalDialog = false;
             if (confirm != MessageBoxResult.OK)
                 return;
@@ -1173,7 +1173,7 @@ namespace Ralleria.VOCALOID
                 catch
                 {
                     isShowingModalDialog = true;
-                    MessageBoxDeliverer.GeneralError(this, Resources.CustomizeShortcutDlg_MessageDeletePresetFileError);
+                    MessageBoxDeliverer.GeneralError(this, Properties.Resources.CustomizeShortcutDlg_MessageDeletePresetFileError);
                     isShowingModalDialog = false;
                     return;
                 }
@@ -1753,7 +1753,7 @@ namespace Ralleria.VOCALOID
                 }
 
                 isShowingModalDialog = true;
-                var confirm = MessageBoxDeliverer.GeneralYesNoCancelQuestion(this, Resources.CustomizeShortcutDlg_SaveEditPresetFile);
+                var confirm = MessageBoxDeliverer.GeneralYesNoCancelQuestion(this, Properties.Resources.CustomizeShortcutDlg_SaveEditPresetFile);
                 isShowingModalDialog = false;
                 switch (confirm)
                 {
@@ -1761,7 +1761,7 @@ namespace Ralleria.VOCALOID
                         if (this.SaveNomineeShortcutManager(presetProperty) == false)
                         {
                             isShowingModalDialog = true;
-                            MessageBoxDeliverer.GeneralError(this, Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
+                            MessageBoxDeliverer.GeneralError(this, Properties.Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
                             isShowingModalDialog = false;
                         }
                         break;
@@ -1849,7 +1849,7 @@ namespace Ralleria.VOCALOID
             if (SaveNomineeShortcutManager(property) == false)
             {
                 isShowingModalDialog = true;
-                MessageBoxDeliverer.GeneralError(this, Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
+                MessageBoxDeliverer.GeneralError(this, Properties.Resources.CustomizeShortcutDlg_MessageWriteShortcutKeyPresetFileError);
                 isShowingModalDialog = false;
             }
 
@@ -1911,7 +1911,7 @@ namespace Ralleria.VOCALOID
         /// </summary>
         bool SetTreeItemsVisibility(ShortcutKeyTreeBranch branch)
         {
-            var isDisplayAllElement = CommandsSearchText == Resources.CustomizeShortcutDlg_CommandsSearchTextBoxPlaceholder;
+            var isDisplayAllElement = CommandsSearchText == Properties.Resources.CustomizeShortcutDlg_CommandsSearchTextBoxPlaceholder;
             // A null search, or text equal to the placeholder, shows everything. An empty string
             // shows everything too, since IndexOf of an empty string returns 0.
             var isEmptyText = ((CommandsSearchText is null) || isDisplayAllElement);
