@@ -1,4 +1,4 @@
-using EnumExtension;
+using static Ralleria.VOCALOID.EnumExtension;
 
 namespace Ralleria.VOCALOID.Analytics
 {

@@ -172,11 +172,11 @@ namespace Ralleria.VOCALOID.VSGKit
 
             if (failed)
             {
-                message = Resources.DownloadContent_Stopped + System.Environment.NewLine + failReason?.DisplayDescription;
+                message = Properties.Resources.DownloadContent_Stopped + System.Environment.NewLine + failReason?.DisplayDescription;
             }
             else
             {
-                message = Resources.DownloadContent_Completed;
+                message = Properties.Resources.DownloadContent_Completed;
             }
 
             MessageBoxDeliverer.GeneralInformation(this, message);
