@@ -7,6 +7,7 @@ using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSStyle;
 using System.Linq;
 using Clip = Ralleria.VOCALOID.VMM.Clip;
+using Effect = Ralleria.VOCALOID.VMM.Effect;
 using Ralleria.VOCALOID.Analytics;
 using Ralleria.VOCALOID.MusicalEditor;
 
