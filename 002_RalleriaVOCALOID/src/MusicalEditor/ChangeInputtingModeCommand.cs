@@ -14,9 +14,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                 return;
             }
-            // Toggles between the two modes; any other value becomes SYLLABIC.
-            vm.LyricInputMode = vm.LyricInputMode == LyricInputModeEnum.SYLLABIC ?
-                LyricInputModeEnum.PHONEMIC : LyricInputModeEnum.SYLLABIC;
+            // Toggles between the two modes; any other value becomes Letter.
+            vm.LyricInputMode = vm.LyricInputMode == LyricInputModeEnum.Letter ?
+                LyricInputModeEnum.PhoneticSymbol : LyricInputModeEnum.Letter;
         }
     }
 }
