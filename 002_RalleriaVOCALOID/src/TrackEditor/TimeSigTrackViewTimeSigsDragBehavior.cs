@@ -1,7 +1,6 @@
 #nullable enable
 
 using Microsoft.Xaml.Behaviors;
-using ReactiveUI.Fody.Helpers;
 using System;
 using System.Buffers;
 using System.Linq;
@@ -9,7 +8,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Resource;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.TrackEditor
