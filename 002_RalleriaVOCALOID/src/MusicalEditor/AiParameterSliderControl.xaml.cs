@@ -30,7 +30,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             // Typed input is limited by a pattern and a maximum length taken from Sequence.
             xTextBox.Regex = new System.Text.RegularExpressions.Regex(Sequence.aiParameterRegexPattern);
-            xTextBox.MaxLength = Sequence.maxAiParameterTextLength;
+            xTextBox.MaxLength = Design.Sequence.maxAiParameterTextLength;
         }
 
         protected override FrameworkElement FindActualTrackObject()

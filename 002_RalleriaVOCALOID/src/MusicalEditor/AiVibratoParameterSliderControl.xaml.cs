@@ -23,7 +23,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             InitializeComponent();
             this.Initialize(PART_Slider, xTextBox);
             this.xTextBox.Regex = new Regex(Sequence.aiParameterRegexPattern);
-            this.xTextBox.MaxLength = Sequence.maxAiParameterTextLength;
+            this.xTextBox.MaxLength = Design.Sequence.maxAiParameterTextLength;
         }
 
         /// <summary>

@@ -101,9 +101,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             string textToInsert = lyricsLines.Any() ? string.Join("\n", lyricsLines) : string.Empty;
             // The text is cut to the sequence's maximum insertable length, so a longer text keeps
             // only its leading characters.
-            if (Sequence.maxInsertLyricsTextLength < textToInsert.Length)
+            if (Design.Sequence.maxInsertLyricsTextLength < textToInsert.Length)
             {
-                textToInsert = textToInsert.Substring(0, Sequence.maxInsertLyricsTextLength);
+                textToInsert = textToInsert.Substring(0, Design.Sequence.maxInsertLyricsTextLength);
             }
 
             // No dialog is shown and nothing is reported when there is no text to show.

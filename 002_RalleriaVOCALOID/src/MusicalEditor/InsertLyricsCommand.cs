@@ -116,9 +116,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // The text shown in the dialog is cut to the sequence's length limit, and so is
                 // the text returned from it.
                 var input = lines.Any() ? string.Join("\n", lines) : string.Empty;
-                if (input.Length > Sequence.maxInsertLyricsTextLength)
+                if (input.Length > Design.Sequence.maxInsertLyricsTextLength)
                 {
-                    input = input.Substring(0, Sequence.maxInsertLyricsTextLength);
+                    input = input.Substring(0, Design.Sequence.maxInsertLyricsTextLength);
                 }
 
                 var dlg = new InsertLyricsDlg
@@ -134,9 +134,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     {
                         return;
                     }
-                    if (lyrics.Length > Sequence.maxInsertLyricsTextLength)
+                    if (lyrics.Length > Design.Sequence.maxInsertLyricsTextLength)
                     {
-                        lyrics = lyrics.Substring(0, Sequence.maxInsertLyricsTextLength);
+                        lyrics = lyrics.Substring(0, Design.Sequence.maxInsertLyricsTextLength);
                     }
 
                     var note = activePart.FirstSelectedNote;

@@ -761,7 +761,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             VSMAbsTick newDurStart = VSMAbsTick.Max(vm.CalcViewPositionToTick(pt.X, QuantizeStrategy.Nearest, quantize), VSMAbsTick.Zero);
             // The left edge may not come closer to the end than the minimum note length. With
             // quantize on, this limit is rounded down so that it stays on the grid.
-            VSMAbsTick newDurEnd = targetNote.AbsEndTick - Sequence.minNoteTick;
+            VSMAbsTick newDurEnd = targetNote.AbsEndTick - Design.Sequence.minNoteTick;
             if (quantize != QuantizeTypeEnum.Off)
             {
                 newDurEnd = sequence.GetQuantizedTick(newDurEnd, QuantizeStrategy.Down, quantize);
@@ -780,7 +780,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     // Each preview is limited by its own end minus the minimum length, rounded
                     // down to the grid. A short note therefore stops moving earlier than the
                     // target note.
-                    VSMAbsTick end = VSMAbsTick.Max(posPart + nominee.OriginalEndPosTick - Sequence.minNoteTick, VSMAbsTick.Zero);
+                    VSMAbsTick end = VSMAbsTick.Max(posPart + nominee.OriginalEndPosTick - Design.Sequence.minNoteTick, VSMAbsTick.Zero);
                     if (quantize != QuantizeTypeEnum.Off)
                     {
                         end = sequence.GetQuantizedTick(end, QuantizeStrategy.Down, quantize);
@@ -819,7 +819,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             VSMAbsTick newDurEnd = VSMAbsTick.Max(vm.CalcViewPositionToTick(pt.X, QuantizeStrategy.Nearest, quantize), VSMAbsTick.Zero);
             // Mirror of the left edge: the right edge must stay at least the minimum length after
             // the start. With quantize on, that limit is rounded up onto the grid.
-            VSMAbsTick newDurStart = targetNote.AbsPosTick + Sequence.minNoteTick;
+            VSMAbsTick newDurStart = targetNote.AbsPosTick + Design.Sequence.minNoteTick;
             if (quantize != QuantizeTypeEnum.Off)
             {
                 newDurStart = sequence.GetQuantizedTick(newDurStart, QuantizeStrategy.Up, quantize);
@@ -835,7 +835,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     // Each preview's earliest allowed end is its own start plus the minimum
                     // length, rounded up to the grid.
-                    VSMAbsTick start = VSMAbsTick.Max(posPart + nominee.OriginalRelPosTick + Sequence.minNoteTick, VSMAbsTick.Zero);
+                    VSMAbsTick start = VSMAbsTick.Max(posPart + nominee.OriginalRelPosTick + Design.Sequence.minNoteTick, VSMAbsTick.Zero);
                     if (quantize != QuantizeTypeEnum.Off)
                     {
                         start = sequence.GetQuantizedTick(start, QuantizeStrategy.Up, quantize);

@@ -351,25 +351,25 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                case ControlParameterTypeEnum.PitchBend:
                   parameterTextBox.Regex = PitchBendControlParameterRegex;
-                  parameterTextBox.MaxLength = Sequence.maxPitchBendControlParameterTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxPitchBendControlParameterTextLength;
                   break;
                case ControlParameterTypeEnum.PitchBendSensitivity:
                   parameterTextBox.Regex = PitchBendSensControlParameterRegex;
-                  parameterTextBox.MaxLength = Sequence.maxPitchBendSensControlParameterTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxPitchBendSensControlParameterTextLength;
                   break;
                case ControlParameterTypeEnum.Exciter:
                case ControlParameterTypeEnum.Character:
                case ControlParameterTypeEnum.S5Character:
                   parameterTextBox.Regex = ControlParameterPanRegex;
-                  parameterTextBox.MaxLength = Sequence.maxControlParameterPanTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxControlParameterPanTextLength;
                   break;
                case ControlParameterTypeEnum.S5Air:
                   parameterTextBox.Regex = ControlParameterS5AirRegex;
-                  parameterTextBox.MaxLength = Sequence.maxControlParameterS5AirTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxControlParameterS5AirTextLength;
                   break;
                default:
                   parameterTextBox.Regex = ControlParameterRegex;
-                  parameterTextBox.MaxLength = Sequence.maxControlParameterTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxControlParameterTextLength;
                   break;
             }
 
