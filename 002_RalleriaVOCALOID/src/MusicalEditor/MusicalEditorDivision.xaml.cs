@@ -1031,7 +1031,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 								case EditModeME.Pitch:
 								case EditModeME.Vibrato:
 								case EditModeME.Amplitude:
-								case EditModeME.Timing:
+								case EditModeME.PhonemeTiming:
 								{
 									this._vm.EditorMode.ChangeMode(EditModeME.Arrow);
 									break;

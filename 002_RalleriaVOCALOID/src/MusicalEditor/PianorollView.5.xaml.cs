@@ -136,10 +136,7 @@ public partial class PianorollView : ViewBase
                 // the waveform. All other modes only refresh the note layers.
                 switch (viewModel.EditorMode.Mode)
                 {
-                    case EditModeME.VibratoWidth:
-                    case EditModeME.VibratoPeriod:
-                    case EditModeME.VibratoRiseTime:
-                    case EditModeME.VibratoFallTime:
+                    case EditModeME.Vibrato:
                         DrawVibratoPitchCurveCanvas();
                         DrawPitchBendPitchCurveCanvas();
                         DrawAmplitudeCurveCanvas(viewModel);

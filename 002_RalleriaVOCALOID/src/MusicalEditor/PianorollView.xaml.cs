@@ -312,21 +312,21 @@ public partial class PianorollView : ViewBase, IComponentConnector
 		switch (activeTrack.Type)
 		{
 		case VSMTrackType.Midi:
-			xMenuItemPaintToolGroup.IsChecked = EditMode == EditModeME.Note || EditMode == EditModeME.Select;
+			xMenuItemPaintToolGroup.IsChecked = EditMode == EditModeME.Pencil || EditMode == EditModeME.Line;
 			xMenuItemEmotion.Visibility = Visibility.Visible;
 			xMenuItemPitchToolGroup.Visibility = Visibility.Visible;
-			xMenuItemPitchToolGroup.IsChecked = EditMode == EditModeME.PitchPencil || EditMode == EditModeME.PitchCurve;
+			xMenuItemPitchToolGroup.IsChecked = EditMode == EditModeME.PitchPencil || EditMode == EditModeME.Pitch;
 			xMenuItemVibrato.Visibility = Visibility.Collapsed;
 			xMenuItemAmplitude.Visibility = Visibility.Collapsed;
 			xMenuItemPhonemeTiming.Visibility = Visibility.Collapsed;
 			break;
 		case VSMTrackType.MidiAi:
-			xMenuItemPaintToolGroup.IsChecked = EditMode == EditModeME.Note || EditMode == EditModeME.Select;
+			xMenuItemPaintToolGroup.IsChecked = EditMode == EditModeME.Pencil || EditMode == EditModeME.Line;
 			xMenuItemEmotion.Visibility = Visibility.Collapsed;
 			xMenuItemPitchToolGroup.Visibility = Visibility.Visible;
 			// Pitch Eraser counts toward the pitch tool group only on MidiAi tracks. On Midi
 			// tracks it does not check the group.
-			xMenuItemPitchToolGroup.IsChecked = EditMode == EditModeME.PitchPencil || EditMode == EditModeME.PitchEraser || EditMode == EditModeME.PitchCurve;
+			xMenuItemPitchToolGroup.IsChecked = EditMode == EditModeME.PitchPencil || EditMode == EditModeME.PitchEraser || EditMode == EditModeME.Pitch;
 			xMenuItemVibrato.Visibility = Visibility.Visible;
 			xMenuItemAmplitude.Visibility = Visibility.Visible;
 			xMenuItemPhonemeTiming.Visibility = Visibility.Visible;

@@ -232,10 +232,10 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             switch (vm.EditorMode.Mode)
             {
-                case EditModeME.Selection:
-                case EditModeME.Edit:
-                case EditModeME.Lyric:
-                case EditModeME.None:
+                case EditModeME.Arrow:
+                case EditModeME.Pencil:
+                case EditModeME.Line:
+                case EditModeME.Pitch:
                     // A move after a ctrl-press on a note turns into a resize or move wait state,
                     // chosen by which note edge was hit on mouse-down. The waiting behavior then
                     // decides whether the drag exceeds the threshold.

@@ -18,12 +18,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     return;
                 }
                 switch (vm.EditorMode.Mode) {
-                    case EditModeME.Pianoroll:
-                    case EditModeME.Roll:
-                    case EditModeME.RillPlus3:
-                    case EditModeME.RillPlus5:
-                    case EditModeME.RillMinus3:
-                    case EditModeME.RillMinus5: {
+                    default: {
                             foreach (var control in xNoteInsideActiveTrackCanvas.VirtualChildren) {
                                 if (control is UINote note) {
                                     // Horizontal extent is the duration in ticks times the zoom
@@ -157,13 +152,13 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     // The fill rules must match InsertNoteInsideActiveTrack, or a selection change
                     // would recolour notes differently from a fresh insert.
                     switch (this.EditMode) {
-                        case EditModeME.Roll:
-                        case EditModeME.RillPlus3:
-                        case EditModeME.RillPlus5:
-                        case EditModeME.RillMinus3:
-                        // In the roll and dotted modes only selected notes are filled; unselected
-                        // ones stay transparent, so only the outline shows.
-                        case EditModeME.RillMinus5: {
+                        case EditModeME.Pitch:
+                        case EditModeME.PitchPencil:
+                        case EditModeME.PitchEraser:
+                        case EditModeME.Vibrato:
+                        // In the pitch, vibrato and amplitude modes only selected notes are filled;
+                        // unselected ones stay transparent, so only the outline shows over the curves.
+                        case EditModeME.Amplitude: {
                                 if (wivsmNote.IsSelected) {
                                     fillBrush = this.brushDottedNoteHighlight;
                                 } else {
@@ -250,11 +245,11 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 
             // The brush choice per mode mirrors RedrawSelectChangedNotes.
             switch (this.EditMode) {
-                case EditModeME.Roll:
-                case EditModeME.RillPlus3:
-                case EditModeME.RillPlus5:
-                case EditModeME.RillMinus3:
-                case EditModeME.RillMinus5: {
+                case EditModeME.Pitch:
+                case EditModeME.PitchPencil:
+                case EditModeME.PitchEraser:
+                case EditModeME.Vibrato:
+                case EditModeME.Amplitude: {
                         if (note.IsSelected) {
                             fillBrush = this.brushDottedNoteHighlight;
                         } else {

@@ -3027,12 +3027,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
                   }
                }
 
-               // In Tracking and Drums modes the bank is shown as read-only text. Other modes show
-               // the picker.
+               // In the Pencil and Line modes, which draw on the lane, the bank is shown as read-only
+               // text. Other modes show the picker.
                switch (EditMode)
                {
-                  case EditModeME.Tracking:
-                  case EditModeME.Drums:
+                  case EditModeME.Pencil:
+                  case EditModeME.Line:
                      xXSynthSecondaryVoiceBankComboBox.Visibility = Visibility.Collapsed;
                      xXSynthSecondaryVoiceName.Visibility = Visibility.Visible;
 
@@ -3073,8 +3073,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             switch (EditMode)
             {
-               case EditModeME.Tracking:
-               case EditModeME.Drums:
+               case EditModeME.Pencil:
+               case EditModeME.Line:
                   xXSynthSecondaryVoiceBankComboBox.Visibility = Visibility.Collapsed;
                   xXSynthSecondaryVoiceName.Visibility = Visibility.Visible;
 
