@@ -7,7 +7,7 @@ namespace Ralleria.VOCALOID.G2PA
 {
     /// <summary>
     /// ひとつの言語の歌詞を音節に分け、歌詞から発音記号を作る（G2PA）管理クラスです。
-    /// 発音記号への変換はパートが持つエンジン側の G2PA が行い、パートは直近に処理したノートを
+    /// 発音記号への変換はエンジン側の G2PA が行い、パートは直近に処理したノートを
     /// G2paManagerTargetNote として覚えます。
     /// </summary>
     public class G2PAManager
@@ -19,11 +19,9 @@ namespace Ralleria.VOCALOID.G2PA
             CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
         [return: MarshalAs(UnmanagedType.U1)]
-        private static extern bool VIS_VSM_WIVSMMidiPart_resetPhonemes(
+        private static extern bool VIS_VSM_WIVSMNote_resetPhonemes(
             IntPtr cppobjptr,
-            IntPtr beginNote,
-            IntPtr endNote,
-            int langID);
+            IntPtr endNote);
 
         #endregion
 
@@ -46,16 +44,17 @@ namespace Ralleria.VOCALOID.G2PA
         }
 
         /// <summary>
-        /// note から endNote の手前までのノートの発音記号を、歌詞から作り直します。
+        /// note から endNote の手前までのノートの発音記号を、それぞれのノートの歌詞と言語から作り直します。
         /// endNote が null のときはパートの最後のノートまでです。発音記号がロックされたノートは変わりません。
+        /// 変換したノートはパートの G2paManagerTargetNote に残ります。
         /// </summary>
-        public bool ResetPhonemes(WIVSMNote note, WIVSMNote endNote)
+        public static bool ResetPhonemes(WIVSMNote note, WIVSMNote endNote)
         {
-            if (note?.Parent is not WIVSMMidiPart part)
+            if (note?.Parent is null)
             {
                 return false;
             }
-            return VIS_VSM_WIVSMMidiPart_resetPhonemes((IntPtr)part, (IntPtr)note, (IntPtr)endNote, (int)this.LangID);
+            return VIS_VSM_WIVSMNote_resetPhonemes((IntPtr)note, (IntPtr)endNote);
         }
     }
 
@@ -160,11 +159,7 @@ namespace Ralleria.VOCALOID.G2PA
             {
                 return false;
             }
-            if (GetManager(note.LangID) is not G2PAManager manager)
-            {
-                return false;
-            }
-            return manager.ResetPhonemes(note, endNote);
+            return G2PAManager.ResetPhonemes(note, endNote);
         }
 
         /// <summary>
