@@ -23,7 +23,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private readonly List<WIVSMNote> targetNotes;
 
-        private List<TW.Controls.PropertyItem<NoteProperty>> propertyItems = [];
+        private List<Controls.PropertyItem<NoteProperty>> propertyItems = [];
 
         public NotePropertyDlg(List<WIVSMNote> notes)
         {
@@ -98,7 +98,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void InitializePropertyItems()
         {
-            List<TW.Controls.PropertyItem<NoteProperty>> pitch =
+            List<Controls.PropertyItem<NoteProperty>> pitch =
             [
                 new(xPitchTransitionStartCheck, NoteProperty.PitchTransitionStart),
                 new(xPitchFineCheck, NoteProperty.PitchFine),
@@ -108,7 +108,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 new(xPitchDriftEndCheck, NoteProperty.PitchDriftEnd)
             ];
 
-            List<TW.Controls.PropertyItem<NoteProperty>> vibrato =
+            List<Controls.PropertyItem<NoteProperty>> vibrato =
             [
                 new(xAiVibratoAssistCheck, NoteProperty.AiVibratoAssist),
                 new(xVibratoRateCheck, NoteProperty.VibratoRate),
@@ -118,21 +118,21 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 new(xVibratoFollowingDepthCheck, NoteProperty.VibratoFollowingDepth)
             ];
 
-            List<TW.Controls.PropertyItem<NoteProperty>> expression =
+            List<Controls.PropertyItem<NoteProperty>> expression =
             [
                 new(xExpressionStartCheck, NoteProperty.AmplitudeStart),
                 new(xExpressionWholeCheck, NoteProperty.AmplitudeWhole),
                 new(xExpressionEndCheck, NoteProperty.AmplitudeEnd)
             ];
 
-            List<TW.Controls.PropertyItem<NoteProperty>> aiParameter =
+            List<Controls.PropertyItem<NoteProperty>> aiParameter =
             [
                 new(xPitchCheck, xPitchNode, pitch),
                 new(xVibratoCheck, xVibratoNode, vibrato),
                 new(xExpressionCheck, xExpressionNode, expression)
             ];
 
-            List<TW.Controls.PropertyItem<NoteProperty>> parameter =
+            List<Controls.PropertyItem<NoteProperty>> parameter =
             [
                 new(xAttackCheck, NoteProperty.Attack),
                 new(xReleaseCheck, NoteProperty.Release)
@@ -160,7 +160,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// Returns (checked, enabled, expanded) so that a parent group can derive its own state
         /// from its children.
         /// </summary>
-        private (bool, bool, bool) UpdatePropertyCheckbox(TW.Controls.PropertyItem<NoteProperty> item)
+        private (bool, bool, bool) UpdatePropertyCheckbox(Controls.PropertyItem<NoteProperty> item)
         {
             var checkbox = item.Checkbox;
             if (checkbox is null) return (false, false, false);
@@ -250,7 +250,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// Builds the value to store in user settings, walking groups recursively and summing leaf
         /// flags.
         /// </summary>
-        private static int UserSettingValue(TW.Controls.PropertyItem<NoteProperty> item)
+        private static int UserSettingValue(Controls.PropertyItem<NoteProperty> item)
         {
             var value = 0;
             var children = item.Children;
