@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.VSStyle;
+using Style = Ralleria.VOCALOID.VSStyle.Style;
 
 namespace Ralleria.VOCALOID.StyleEditor
 {
