@@ -30,7 +30,7 @@ namespace Ralleria.VOCALOID.StyleEditor
 			{
 				// The view is reloaded only after a successful remove; on failure the lists are
 				// left as they were.
-				if (des.Remove() == VSStyle.VSStyleError.Success)
+				if (des.Remove() == VSStyle.VSStyleError.None)
 				{
 					styleVM.ReloadStyleAndSingingSkill();
 					mainVM.UpdateViewModel?.Invoke(UpdateViewModelKind.StyleAndSingingSkillChanged, null);

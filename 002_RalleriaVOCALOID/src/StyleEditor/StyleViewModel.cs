@@ -412,7 +412,7 @@ namespace Ralleria.VOCALOID.StyleEditor
 
         /// <summary>
         /// Returns true only when every field and every effect was copied and the store reported
-        /// Success. Empty tag lists are allowed; null lists and an empty name are not.
+        /// no error (None). Empty tag lists are allowed; null lists and an empty name are not.
         /// </summary>
         public bool SaveStyle(SaveType saveType, string id, string styleName, List<string> subGenres, List<string> colors)
         {
@@ -426,8 +426,8 @@ namespace Ralleria.VOCALOID.StyleEditor
             if (!SetMutableStyle(newMutableStyle, styleName, subGenres, colors))
                 return false;
             // Starts as a failure value so that success depends on Save or Overwrite actually
-            // setting Success.
-            VSStyleError error = VSStyleError.SetMessageFailed;
+            // setting None.
+            VSStyleError error = VSStyleError.Unknown;
             UserStyle savedStyle;
             switch (saveType)
             {
@@ -452,7 +452,7 @@ namespace Ralleria.VOCALOID.StyleEditor
                     return false;
             }
             // A returned style with a non-success error code still counts as a failure.
-            if (savedStyle == null || error != VSStyleError.Success)
+            if (savedStyle == null || error != VSStyleError.None)
                 return false;
             return true;
         }
