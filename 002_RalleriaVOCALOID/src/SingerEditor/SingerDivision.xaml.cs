@@ -211,7 +211,7 @@ namespace Ralleria.VOCALOID.SingerEditor
         {
             _vm?.ReloadLanguageAndVoiceBank();
 
-            if (MainWindow is { IsInspectorShown: true, InspectorType: InspectorTabTypes.Singer })
+            if (MainWindow is { IsInspectorShown: true, InspectorType: InspectorTypeEnum.MidiPart })
             {
                 UpdateLanguageTagComboBox();
                 ReloadAndUpdateVoiceBank();

@@ -66,8 +66,8 @@ namespace Ralleria.VOCALOID.StyleEditor
                         {
                             switch(observer.NotifyType)
                             {
-                                case VSMNotifyType.DidUpdateStyle:
-                                case VSMNotifyType.DidUpdateStyleExpressionsList:
+                                case VSMNotifyType.DidUpdateStylePresetID:
+                                case VSMNotifyType.DidUpdateStyleName:
                                     {
                                         // Style or expression-list changes count only when the
                                         // changed parts include the first selected part. A change

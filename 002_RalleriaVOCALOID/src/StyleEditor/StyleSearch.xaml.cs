@@ -268,8 +268,8 @@ namespace Ralleria.VOCALOID.StyleEditor
                             var switch_on_type = observer.NotifyType;
                             switch (switch_on_type)
                             {
-                                case VSM.VSMNotifyType.PartStylePresetIDChanged:
-                                case VSM.VSMNotifyType.PartStyleNameChanged:
+                                case VSM.VSMNotifyType.DidUpdateStylePresetID:
+                                case VSM.VSMNotifyType.DidUpdateStyleName:
                                     // Only changes that touch the first selected part matter,
                                     // because that part drives which item the list highlights.
                                     var targetPart = StyleViewModel.FirstSelectedMidiPart;
@@ -301,7 +301,7 @@ namespace Ralleria.VOCALOID.StyleEditor
             var mainWindow = MainWindow;
             // The list is rebuilt only while the Style inspector is visible, which avoids
             // reloading a hidden panel.
-            if (mainWindow != null && mainWindow.IsInspectorShown && mainWindow.InspectorType == InspectorType.Style)
+            if (mainWindow != null && mainWindow.IsInspectorShown && mainWindow.InspectorType == InspectorTypeEnum.MidiPart)
             {
                 ReloadAndUpdateStyleList();
             }
