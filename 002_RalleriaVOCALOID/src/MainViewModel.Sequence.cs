@@ -427,6 +427,68 @@ namespace Ralleria.VOCALOID
         public void ClearActivePartAndTrack() => Sequence?.ClearActivePartAndTrack();
 
         /// <summary>
+        /// SMF のテンポと拍子で、このシーケンスのテンポと拍子を置き換えます。
+        /// </summary>
+        public void ImportTempoAndTimeSig(string path)
+        {
+            if (Sequence is not { } sequence || VSMSequence is not { } vsmSequence)
+            {
+                return;
+            }
+            var (loaded, _) = sequence.LoadMidiFile(path, out var smfSequence, UserSettings.Instance.EncodingOfSmfImport, false);
+            if (!loaded || smfSequence == null)
+            {
+                MessageBoxDeliverer.GeneralError(Resources.MsgBox_Open_Sequence_Error);
+                return;
+            }
+            try
+            {
+                using (new Transaction(vsmSequence))
+                {
+                    var importedTempos = smfSequence.Tempos;
+                    foreach (var tempo in vsmSequence.Tempos.Where(t => !importedTempos.Any(i => i.RelPosTick == t.RelPosTick)).ToList())
+                    {
+                        vsmSequence.RemoveTempo(tempo);
+                    }
+                    foreach (var imported in importedTempos)
+                    {
+                        if (vsmSequence.Tempos.FirstOrDefault(t => t.RelPosTick == imported.RelPosTick) is { } tempo)
+                        {
+                            tempo.Value = imported.Value;
+                        }
+                        else
+                        {
+                            vsmSequence.InsertTempo(imported.RelPosTick, imported.Value);
+                        }
+                    }
+
+                    var importedTimeSigs = smfSequence.TimeSigs;
+                    foreach (var timeSig in vsmSequence.TimeSigs.Where(t => !importedTimeSigs.Any(i => i.PosBar == t.PosBar)).ToList())
+                    {
+                        vsmSequence.RemoveTimeSig(timeSig);
+                    }
+                    foreach (var imported in importedTimeSigs)
+                    {
+                        if (vsmSequence.TimeSigs.FirstOrDefault(t => t.PosBar == imported.PosBar) is { } timeSig)
+                        {
+                            timeSig.SetTimeSig(imported.Numer, imported.Denom);
+                        }
+                        else
+                        {
+                            vsmSequence.InsertTimeSig(imported.PosBar, imported.Value);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                smfSequence.Close();
+            }
+            App.EffectEngine?.RecreateTempoInfo(sequence);
+            UpdateViewModel(UpdateViewModelKind.ImportedTempoTimeSig, null);
+        }
+
+        /// <summary>
         /// 新しい VOCALOID パートに使う歌声ライブラリ
         /// </summary>
         public VoiceBank GetDefaultVoiceBank()
