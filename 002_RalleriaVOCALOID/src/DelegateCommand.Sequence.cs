@@ -8,7 +8,7 @@ namespace Ralleria.VOCALOID
     /// </summary>
     public partial class DelegateCommand
     {
-        protected static MainWindow MainWindow => Application.Current?.MainWindow as MainWindow;
+        protected MainWindow MainWindow => Application.Current?.MainWindow as MainWindow;
 
         protected static Document Document => App.Shared?.Document;
 

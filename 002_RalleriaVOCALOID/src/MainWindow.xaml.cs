@@ -60,6 +60,7 @@ namespace Ralleria.VOCALOID
             CreateMixerDivision();
             CreateRightZone();
             BindCommands();
+            HookShortcutKeys();
 
             xPencilTool_ToolGroupList.ItemsSource = new[] { EditMode.Pencil, EditMode.Line };
             LowerZoneKind = LowerZoneKindEnum.Musical;
@@ -89,6 +90,8 @@ namespace Ralleria.VOCALOID
         partial void CreateRightZone();
 
         partial void BindCommands();
+
+        partial void HookShortcutKeys();
 
         /// <summary>
         /// 右のゾーンに出す内容を切り替えます。

@@ -1,0 +1,41 @@
+using Ralleria.VOCALOID.WaveEditor;
+
+namespace Ralleria.VOCALOID
+{
+    /// <summary>
+    /// 波形エディタの区画をメインウィンドウの下の区画に置きます。
+    /// </summary>
+    public partial class MainWindow
+    {
+        /// <summary>
+        /// 波形エディタ
+        /// </summary>
+        public WaveEditorDivision xWaveEditorDiv { get; private set; }
+
+        partial void CreateWaveEditorDivision()
+        {
+            xWaveEditorDiv = new WaveEditorDivision();
+            xWaveEditorHost.Content = xWaveEditorDiv;
+            if (xWaveEditorDiv.DataContext is WaveEditorViewModel waveEditorVM)
+            {
+                waveEditorVM.ConnectUpdateViewModel(_vm);
+                _vm.BindSharedProperties(waveEditorVM);
+            }
+        }
+    }
+
+    public partial class MainViewModel
+    {
+        public WaveEditorViewModel WaveEditorVM => MainWindow?.xWaveEditorDiv?.DataContext as WaveEditorViewModel;
+
+        /// <summary>
+        /// 波形エディタが下の区画に出ているか
+        /// </summary>
+        public bool IsWaveEditorShown => MainWindow is { IsLowerZoneHidden: false, LowerZoneKind: LowerZoneKindEnum.Wave };
+    }
+
+    public partial class DelegateCommand
+    {
+        protected static WaveEditorViewModel WaveEditorVM => MainVM?.WaveEditorVM;
+    }
+}
