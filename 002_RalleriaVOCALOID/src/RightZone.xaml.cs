@@ -3,11 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Ralleria.VOCALOID;
-using Ralleria.VOCALOID.Command;
 using Ralleria.VOCALOID.Media;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.Properties;
-using Ralleria.VOCALOID.SMF;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.WaveEditor;
 

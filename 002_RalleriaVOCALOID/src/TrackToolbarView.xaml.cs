@@ -9,7 +9,6 @@ namespace Ralleria.VOCALOID
     using System.Threading.Tasks;
     using VSM = Ralleria.VOCALOID.VSM;
     using VAE = Ralleria.VOCALOID.VAE;
-    using Ralleria.VOCALOID.Componentmodel;
     using System.Windows.Shapes;
     using Ralleria.VOCALOID.TrackEditor;
 
