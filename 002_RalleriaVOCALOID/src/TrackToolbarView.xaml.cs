@@ -171,7 +171,7 @@ namespace Ralleria.VOCALOID
 
         protected void UpdateView(object sender, UpdateViewTypeFlag typeFlags, VSM.UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (UpdateViewTypeFlag.None == typeFlags)
+            if (UpdateViewTypeFlag.Null == typeFlags)
             {
                 return;
             }
@@ -197,6 +197,10 @@ namespace Ralleria.VOCALOID
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             this.DataContext = (Application.Current?.MainWindow as MainWindow)?.DataContext;
+            if (this.DataContext is MainViewModel vm)
+            {
+                vm.UpdateViewEvent += this.UpdateView;
+            }
             this.Loaded -= this.OnLoaded;
         }
 
