@@ -48,6 +48,24 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void MidiEffectIdsMapBothWaysAndTakeIsNotAStyleEffect()
+        {
+            foreach (VSMMidiEffectType type in System.Enum.GetValues(typeof(VSMMidiEffectType)))
+            {
+                Assert.Equal(type, WIVSMMidiEffectTypeExtension.GetMidiEffectType(type.GetMidiEffectID()));
+            }
+            Assert.Null(WIVSMMidiEffectTypeExtension.GetMidiEffectType("take"));
+            Assert.Equal(new[] { "Take" }, WIVSMEffectManagerExtension.IgnoringMidiEffectIds);
+        }
+
+        [Fact]
+        public void AudioPlacementRefusesMissingSourceBeforeAskingTheEngine()
+        {
+            Assert.Throws<System.ArgumentException>(() => new VEAudioPlacement(string.Empty, VETimeRange.Zero, 0.0, new System.IntPtr(1), 0));
+            Assert.Throws<System.ArgumentException>(() => new VEAudioPlacement(System.IntPtr.Zero, new VETimeRange(1.0, 2.0), 0.0, new System.IntPtr(1), 0));
+        }
+
+        [Fact]
         public void TickRangeNormalizesAndShiftsToAbsolute()
         {
             var range = new VSMTickRange(960, 480);
