@@ -402,6 +402,15 @@ namespace Ralleria.VOCALOID.VDM
             }
         }
 
+        /// <summary>
+        /// The name shown in lists: a bank this version cannot synthesize carries the reason after
+        /// its name.
+        /// </summary>
+        public string GetNameWithUnavailableReason()
+        {
+            return IsSynthesizableVersion ? Name : $"{Name} ({Properties.Resources.VerifyLicense_UnsynthesizableVersion})";
+        }
+
         public bool SetDefault(VDMVoiceBankType type = VDMVoiceBankType.Dse)
         {
             return VDM_VoiceBank_setDefault(CppObjPtr, type);
