@@ -19,7 +19,6 @@ namespace Ralleria.VOCALOID
             if (xWaveEditorDiv.DataContext is WaveEditorViewModel waveEditorVM)
             {
                 waveEditorVM.ConnectUpdateViewModel(_vm);
-                _vm.BindSharedProperties(waveEditorVM);
             }
         }
     }

@@ -62,6 +62,15 @@ namespace Ralleria.VOCALOID
             BindCommands();
             HookShortcutKeys();
 
+            // 区画のビューモデルが共有する依存関係プロパティ (再生位置、ループ、自動スクロール ...) を結び付ける
+            foreach (var host in new[] { xTrackEditorHost, xMusicalEditorHost, xWaveEditorHost, xMixerHost })
+            {
+                if ((host.Content as FrameworkElement)?.DataContext is DependencyObject divisionViewModel)
+                {
+                    _vm.BindSharedProperties(divisionViewModel);
+                }
+            }
+
             xPencilTool_ToolGroupList.ItemsSource = new[] { EditMode.Pencil, EditMode.Line };
             LowerZoneKind = LowerZoneKindEnum.Musical;
             RightZoneType = RightZoneTypeEnum.Empty;

@@ -1,0 +1,39 @@
+using System.Windows;
+using Ralleria.VOCALOID.MusicalEditor;
+using Ralleria.VOCALOID.TrackEditor;
+
+namespace Ralleria.VOCALOID
+{
+    /// <summary>
+    /// メインのビューモデルのうち、トラックエディタと音楽エディタに届く部分です。
+    /// </summary>
+    public partial class MainViewModel
+    {
+        public TrackEditorDivision TrackEditorDiv => MainWindow?.xTrackEditorDiv;
+
+        public TrackEditorViewModel TrackEditorVM => TrackEditorDiv?.DataContext as TrackEditorViewModel;
+
+        /// <summary>
+        /// オートメーションの計算 (トラックエディタとミキサーが共有する)
+        /// </summary>
+        public AutomationCalculator AutomationUI { get; } = new AutomationCalculator();
+
+        public MusicalEditorDivision MusicalEditorDiv => MainWindow?.xMusicalEditorDiv;
+
+        /// <summary>
+        /// 音楽エディタが下のゾーンに出ているか
+        /// </summary>
+        public bool IsMusicalEditorShown => MainWindow is { IsLowerZoneHidden: false, LowerZoneKind: LowerZoneKindEnum.Musical };
+
+        /// <summary>
+        /// 要素が音楽エディタの中にあるか (音楽エディタがフォーカスを持っているか)
+        /// </summary>
+        public bool MusicalEditorTabHasFocus(DependencyObject element)
+            => element != null && MusicalEditorDiv is { } division && (division == element || division.IsAncestorOf(element));
+    }
+
+    public partial class DelegateCommand
+    {
+        protected static TrackEditorDivision TrackEditorDiv => MainVM?.TrackEditorDiv;
+    }
+}
