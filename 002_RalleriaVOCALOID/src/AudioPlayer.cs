@@ -13,7 +13,7 @@ namespace Ralleria.VOCALOID
     /// オーディオエンジン (VAE) を包み、再生・ループ・ミキサー・オーディオ配置をシーケンスとつなぎます。
     /// App.InitEngine が 1 つ作り、App.AudioPlayer で参照されます。
     /// </summary>
-    public sealed class AudioPlayer : IDisposable
+    public sealed partial class AudioPlayer : IDisposable
     {
         /// <summary>
         /// メディアブラウザの試聴に使うガイド音のバス
