@@ -5,6 +5,7 @@ namespace Ralleria.VOCALOID
     /// </summary>
     public partial class MainViewModel
     {
+        public static DelegateCommand AudioMixdownCommand { get; private set; } = new AudioMixdownCommand();
         public static DelegateCommand ProjectSettingCommand { get; private set; } = new ProjectSettingCommand();
         public static DelegateCommand PreferencesCommand { get; private set; } = new PreferencesCommand();
         public static DelegateCommand ShowAboutCommand { get; private set; } = new ShowAboutCommand();

@@ -11,6 +11,7 @@ namespace Ralleria.VOCALOID
         {
             (RoutedUICommand, DelegateCommand)[] commands =
             [
+                (CommandLibrary.AudioMixdownCommand, MainViewModel.AudioMixdownCommand),
                 (CommandLibrary.ProjectSettingCommand, MainViewModel.ProjectSettingCommand),
                 (CommandLibrary.PreferencesCommand, MainViewModel.PreferencesCommand),
                 (CommandLibrary.ShowAboutCommand, MainViewModel.ShowAboutCommand),
