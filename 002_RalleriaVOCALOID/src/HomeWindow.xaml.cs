@@ -64,7 +64,7 @@ namespace Ralleria.VOCALOID
 
                 // Trims from the end, keeping the first maxRecentFiles entries in the order the
                 // settings hold them.
-                while (RecentFilePaths.Count > Sequence.maxRecentFiles)
+                while (RecentFilePaths.Count > Design.Sequence.maxRecentFiles)
                     this.RecentFilePaths.RemoveAt(this.RecentFilePaths.Count - 1);
             }
         }

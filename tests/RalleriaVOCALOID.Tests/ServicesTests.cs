@@ -180,6 +180,63 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(0, service.PageCount);
         }
 
+        private static VCSContentDetail Content(int id, string name, string kind, string date, long? size)
+        {
+            return new VCSContentDetail(JsonConvert.DeserializeObject<dynamic>(
+                "{\"id\":" + id + ",\"drp\":\"000060\",\"name\":\"" + name + "\",\"kind\":\"" + kind + "\",\"date\":\"" + date + "\"" +
+                (size.HasValue ? ",\"file_size\":" + size.Value : string.Empty) + "}"));
+        }
+
+        // Newest first by default; a click on the same column flips it, another column becomes
+        // the primary one; ties fall back to the name.
+        [Fact]
+        public void ContentsSortByColumnAndDirection()
+        {
+            var items = new List<VSGContentItem>
+            {
+                new VSGContentItem(Content(1, "B", "Media", "2024-01-01T00:00:00", 10), new VSGInstallStatus(), true),
+                new VSGContentItem(Content(2, "A", "Media", "2024-03-01T00:00:00", 30), new VSGInstallStatus(), true),
+                new VSGContentItem(Content(3, "C", "Media", "2024-01-01T00:00:00", 20), new VSGInstallStatus(), true),
+            };
+            var sorter = new ContentItemSorter();
+            items.Sort(sorter);
+            Assert.Equal(new[] { 2, 1, 3 }, items.Select(item => item.Detail.Id));
+
+            sorter.Flip(sorter.Primary);
+            items.Sort(sorter);
+            Assert.Equal(new[] { 1, 3, 2 }, items.Select(item => item.Detail.Id));
+
+            sorter.Primary = CellColumn.headerNameToCellColumn("SizeDescription");
+            items.Sort(sorter);
+            Assert.Equal(new[] { 1, 3, 2 }, items.Select(item => item.Detail.Id));
+            sorter.Flip(sorter.Primary);
+            items.Sort(sorter);
+            Assert.Equal(new[] { 2, 3, 1 }, items.Select(item => item.Detail.Id));
+        }
+
+        private sealed class InstallRecorder : IVSGContentsInstallerDelegate
+        {
+            public List<VSGInstallItem> Completed;
+            public void ContentsInstallProgressNotification(VSGContentsInstaller installer, float progress) { }
+            public void ContentsInstallDidComplete(VSGContentsInstaller installer, List<VSGInstallItem> items) => Completed = items;
+            public VCSContentDetailKey ContentsInstallGetDetailKey(string drp) => new VCSContentDetailKey();
+            public Dictionary<string, string> ContentsInstallGetInstallPathDictionary() => new Dictionary<string, string> { { "Media", "/tmp/media" } };
+        }
+
+        // A content whose kind has no install folder fails before anything is asked of the
+        // service, and the run still reports every content at its end.
+        [Fact]
+        public async Task ContentOfUnknownKindFailsWithoutRequest()
+        {
+            var recorder = new InstallRecorder();
+            var installer = new VSGContentsInstaller(recorder);
+            await installer.Install(new List<VCSContentDetail> { Content(9, "X", "Unknown", "2024-01-01T00:00:00", 1) });
+            var item = Assert.Single(recorder.Completed);
+            Assert.Equal(VSGInstallStatus.EnumVSGInstallStatus.Failed, item.Status.Value);
+            Assert.Equal(VSGFailReason.EnumVSGFailReason.Other, item.Status.Reason.Value.Value);
+            Assert.False(installer.IsInstalling);
+        }
+
         private sealed class StyleChanged : ITrackedEvent
         {
             public TrackedEventKind Kind => TrackedEventKind.ChangeStylePreset;
