@@ -109,7 +109,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             this.xTrackNameTextBox.MaxLength = Ralleria.VOCALOID.Design.Sequence.maxTrackNameLength;
             this.xTrackCountTextBox.Regex = new(Ralleria.VOCALOID.Design.Sequence.trackCountTextRegexPattern);
             this.xTrackCountTextBox.MaxLength = Ralleria.VOCALOID.Design.Sequence.maxTrackCountTextLength;
-            this.xPartDurationTextBox.Regex = new(Sequence.partDurationTextRegexPattern);
+            this.xPartDurationTextBox.Regex = new(Design.Sequence.partDurationTextRegexPattern);
             this.xPartDurationTextBox.MaxLength = Ralleria.VOCALOID.Design.Sequence.maxPartDurationTextLength;
 
             Loaded += OnLoaded;
@@ -459,11 +459,11 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // still added.
                 if (selectedVB.IsVersionTooOld)
                 {
-                    MessageBoxDeliverer.GeneralError(this, Resources.MsgBox_Wave_OldVoiceBank_Error ?? "");
+                    MessageBoxDeliverer.GeneralError(this, Properties.Resources.MsgBox_Wave_OldVoiceBank_Error ?? "");
                 }
                 else if (selectedVB.IsVersionTooNew)
                 {
-                    MessageBoxDeliverer.GeneralError(this, Resources.MsgBox_Wave_OldEditor_Error ?? "");
+                    MessageBoxDeliverer.GeneralError(this, Properties.Resources.MsgBox_Wave_OldEditor_Error ?? "");
                 }
             }
 
@@ -558,7 +558,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             List<VoiceBank> voiceBanks = new();
 
             ulong voiceBankCount = isAi ? dbManager.NumAiVoiceBanks : dbManager.NumVoiceBanks;
-            var voiceBankType = isAi ? VDMVoiceBankType.Ai : VDMVoiceBankType.Normal;
+            var voiceBankType = isAi ? VDMVoiceBankType.Dnn : VDMVoiceBankType.Dse;
             for (ulong i = 0; i < voiceBankCount; i++)
             {
                 VoiceBank? voiceBank = dbManager.GetVoiceBankByIndex(i, voiceBankType);

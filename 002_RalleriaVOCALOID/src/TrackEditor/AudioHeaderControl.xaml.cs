@@ -181,7 +181,7 @@ public partial class AudioHeaderControl : HeaderControlBase
     protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
     {
         // None carries no change, so it is dropped before the data-context checks.
-        if (typeFlags == UpdateViewTypeFlag.None)
+        if (typeFlags == UpdateViewTypeFlag.Null)
             return;
 
         if (!(this.DataContext is TrackEditorViewModel trackEditorVM && MainVM is MainViewModel mainVM))

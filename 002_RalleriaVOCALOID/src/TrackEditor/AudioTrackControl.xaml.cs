@@ -186,7 +186,7 @@ namespace Ralleria.VOCALOID.TrackEditor {
         /// </summary>
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null) {
             // TrackEditorViewModel vmと変数が競合しないように注意。
-            if (typeFlags == UpdateViewTypeFlag.None) {
+            if (typeFlags == UpdateViewTypeFlag.Null) {
                 return;
             }
 

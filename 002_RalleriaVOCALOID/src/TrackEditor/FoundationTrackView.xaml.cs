@@ -95,7 +95,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         protected override void UpdateView(object? sender, UpdateViewTypeFlag typeFlags, VSM.UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }

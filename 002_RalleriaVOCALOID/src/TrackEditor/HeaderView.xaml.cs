@@ -265,7 +265,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// <param name="addition">追加情報</param>
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }

@@ -82,16 +82,16 @@ namespace Ralleria.VOCALOID.TrackEditor
                         }
                         else
                         {
-                            type = (App.DatabaseManager?.NumAiVoiceBanks ?? 0) > 0 ? VSMTrackType.MidiAi : VSMTrackType.MidiVocaloid;
+                            type = (App.DatabaseManager?.NumAiVoiceBanks ?? 0) > 0 ? VSMTrackType.MidiAi : VSMTrackType.Midi;
                         }
 
-                        (WIVSMTrack? newTrack, AddTrackReuslt t) = _vm.AddTrack(type);
+                        (WIVSMTrack? newTrack, AddTrackReuslt t) = _vm.AddTrack(type, isAddLast: true);
                         if (newTrack is WIVSMMidiTrack newMidiTrack)
                         {
                             // Result marks the transaction as succeeded; on failure it is set
                             // false below.
                             transac.Result = true;
-                            sequence.SelectTrack(newMidiTrack);
+                            sequence.SelectTrack(newMidiTrack, true);
                             // 追加したトラックのMIDIレコーディングを無効にする
                             newMidiTrack.IsEnabledMidiRecording = false;
                             // IndexOf yields a ulong only when the track is found, so the

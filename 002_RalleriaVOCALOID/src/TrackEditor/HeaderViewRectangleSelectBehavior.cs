@@ -109,7 +109,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     {
                         // Without Ctrl covered tracks are added, and tracks already selected
                         // elsewhere stay selected.
-                        sequence.SelectTrack(track);
+                        sequence.SelectTrack(track, true);
                     }
                 }
                 _vm.DoUpdateView(this, UpdateViewTypeFlag.TrackSelectionChanged);

@@ -189,7 +189,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                         if (_s_HeaderControl.Track != null)
                         {
                             // 対象となったトラックのみ選択させる
-                            sequence.SelectTrack(_s_HeaderControl.Track);
+                            sequence.SelectTrack(_s_HeaderControl.Track, true);
                             // The index is the header's place in the stack panel, taken to match
                             // the track order.
                             _vm.LastSelectedTrackIndex = (ulong)base.AssociatedObject.xHeaderStackPanel.Children.IndexOf(_s_HeaderControl);

@@ -340,6 +340,71 @@ namespace Ralleria.VOCALOID.TrackEditor
             NomineeLane.InvalidateVisual();
         }
 
+        /// <summary>
+        /// BreakPointを移動する際のノミニー更新: the previews keep their original tick and value
+        /// and get the offset of the drag (pt) from its start (ptStart); values are shown values
+        /// and stay inside the lane range. The selection is kept from moving left of tick 0. The
+        /// offsets are handed back for the drop.
+        /// </summary>
+        public void UpdateMoveNominee(Point pt, Point ptStart, LaneBreakPoint bp,
+            ref VSMRelTick horizontalOffset, ref int verticalOffset)
+        {
+            if (DataContext is not TrackEditorViewModel vm || bp?.BreakPoint == null)
+            {
+                return;
+            }
+
+            VSMRelTick baseTick = bp.BreakPoint.RelPosTick;
+            VSMRelTick destTick = (VSMRelTick)vm.CalcViewPositionToTick(pt.X, QuantizeStrategy.None).Value;
+            if (destTick < 0L)
+            {
+                destTick = VSMRelTick.Zero;
+            }
+
+            int minValue = MinValueBreakPoint;
+            int maxValue = MaxValueBreakPoint;
+            int baseYIndex = maxValue - minValue - (int)((ptStart.Y / DrawHeight) * (maxValue - minValue)) - maxValue;
+            int destYIndex = maxValue - minValue - (int)((pt.Y / DrawHeight) * (maxValue - minValue)) - maxValue;
+
+            VSMRelTick offsetX = destTick - baseTick;
+            int offsetH = destYIndex - baseYIndex;
+
+            // 先頭の選択BreakPointのTickが負値になる場合は、オフセットを制限する
+            var nominees = NomineeLane.Bps;
+            if (nominees.Count > 0)
+            {
+                VSMRelTick headTick = nominees[0].OriginalRelPosTick;
+                foreach (var nominee in nominees)
+                {
+                    if (nominee != null && nominee.OriginalRelPosTick < headTick)
+                    {
+                        headTick = nominee.OriginalRelPosTick;
+                    }
+                }
+                if (headTick + offsetX < 0L)
+                {
+                    offsetX = -headTick;
+                }
+            }
+
+            foreach (var nominee in nominees)
+            {
+                if (nominee == null)
+                {
+                    continue;
+                }
+                int shownValue = InvertPanpotYHandler != null
+                    ? InvertPanpotYHandler(nominee.OriginalValue, minValue, maxValue)
+                    : nominee.OriginalValue;
+                nominee.RelPosTick = nominee.OriginalRelPosTick + offsetX;
+                nominee.Value = Math.Max(minValue, Math.Min(maxValue, shownValue + offsetH));
+            }
+
+            horizontalOffset = offsetX;
+            verticalOffset = offsetH;
+            NomineeLane.InvalidateVisual();
+        }
+
         private NomineeLaneBreakPoint MakeDragNominee(Point pt)
         {
             return new NomineeLaneBreakPoint

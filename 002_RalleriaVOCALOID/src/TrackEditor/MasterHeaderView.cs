@@ -71,7 +71,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.Nothing)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }

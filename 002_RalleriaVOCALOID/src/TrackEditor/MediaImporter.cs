@@ -93,7 +93,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 else
                 {
                     var (newTrack, result) = vm.AddTrack(type, true);
-                    if (newTrack is not WIVSMMidiTrack { } midiTrack || result != AddTrackReuslt.Success)
+                    if (newTrack is not WIVSMMidiTrack { } midiTrack || result != AddTrackReuslt.NoError)
                     {
                         // A track limit gets a warning, since the user can act on it. Any other
                         // failure is reported as an error.
@@ -242,7 +242,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     // The wave file is read before the track is added, so an unreadable file never
                     // leaves an empty new track.
                     var (newTrack, result_) = vm.AddTrack(PPT.Audio, true);
-                    if (result_ != AddTrackReuslt.Success)
+                    if (result_ != AddTrackReuslt.NoError)
                     {
                         MessageBoxDeliverer.GeneralWarning(Properties.Resources.MsgBox_TrackCouldNotBeAdded);
                         transaction.Result = false;

@@ -172,7 +172,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
 		protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
 		{
-			if (typeFlags == UpdateViewTypeFlag.None) return;
+			if (typeFlags == UpdateViewTypeFlag.Null) return;
 
 			if (DataContext is not TrackEditorViewModel vm) return;
 

@@ -34,11 +34,11 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         private bool HasMuteTrack => VSMSequence?.Tracks.FirstOrDefault(track => AudioPlayer.IsMute(track)) is not null;
 
-        private bool HasGlobalMuteTrack => VSMSequence?.Tracks.FirstOrDefault(track => track.GlobalMute != VSMGlobalMute.Off) is not null;
+        private bool HasGlobalMuteTrack => VSMSequence?.Tracks.FirstOrDefault(track => track.GlobalMute != VSMGlobalMuteState.Off) is not null;
 
         private bool HasSoloTrack => VSMSequence?.Tracks.FirstOrDefault(track => AudioPlayer.IsSolo(track)) is not null;
 
-        private bool HasGlobalSoloTrack => VSMSequence?.Tracks.FirstOrDefault(track => track.GlobalSolo != VSMGlobalSolo.Off) is not null;
+        private bool HasGlobalSoloTrack => VSMSequence?.Tracks.FirstOrDefault(track => track.GlobalSolo != VSMGlobalSoloState.Off) is not null;
 
         private void OnPushToggleButtonMouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -69,7 +69,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// </summary>
         protected override void UpdateView(object? sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.Nothing)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -106,7 +106,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             // one.
             if ((!sequence.CanAddMidiTrack && !sequence.CanAddAudioTrack) || currentTrackCount == maxTrackCount)
             {
-                MessageBoxDeliverer.GeneralWarning(Resources.MsgBox_TrackCouldNotBeAdded);
+                MessageBoxDeliverer.GeneralWarning(Properties.Resources.MsgBox_TrackCouldNotBeAdded);
                 vm.TrackView?.Focus();
                 return;
             }

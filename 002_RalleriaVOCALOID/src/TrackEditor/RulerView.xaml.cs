@@ -257,7 +257,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             // typeFlags is compared by equality, so a combined flag value matches no case and only
             // the default branch runs.
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
                 return;
 
             // viewModel

@@ -78,7 +78,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             UpdateObserverNotifyEventArgs observer = null,
             object addition = null)
         {
-            if(typeFlags == UpdateViewTypeFlag.None) {
+            if(typeFlags == UpdateViewTypeFlag.Null) {
                 // 更新の必要はない
                 return;
             }

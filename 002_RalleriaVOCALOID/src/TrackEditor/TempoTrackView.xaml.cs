@@ -228,12 +228,12 @@ namespace Ralleria.VOCALOID.TrackEditor
             tempoTextBox.ContextMenuClosing += OnTempoContextMenuClosing;
             // Typed text is limited by the sequence's pattern and maximum length. Parsing and
             // clamping still happen on commit.
-            tempoTextBox.Regex = new Regex(Sequence.tempoTextRegexPattern);
-            tempoTextBox.MaxLength = Sequence.maxTempoTextLength;
+            tempoTextBox.Regex = new Regex(Design.Sequence.tempoTextRegexPattern);
+            tempoTextBox.MaxLength = Design.Sequence.maxTempoTextLength;
 
             // Setup SongPosition Line
             pathSongPos.Data = new LineGeometry();
-            pathSongPos.Style = FindResource("SongPositionStyle") as Style;
+            pathSongPos.Style = FindResource("SongPositionStyle") as System.Windows.Style;
             pathSongPos.RenderTransform = songPosTranslate;
             pathSongPos.Name = "SongPos";
             xGuideCanvas.Children.Add(pathSongPos);
@@ -403,7 +403,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             UpdateObserverNotifyEventArgs? observer = null,
             object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None) { return; }
+            if (typeFlags == UpdateViewTypeFlag.Null) { return; }
 
             if (DataContext is not TrackEditorViewModel vm) { return; }
 

@@ -51,7 +51,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         protected override void UpdateView(object? sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
             // None carries no change, so nothing is recomputed.
-            if (typeFlags == UpdateViewTypeFlag.None) return;
+            if (typeFlags == UpdateViewTypeFlag.Null) return;
             if (DataContext is not TrackEditorViewModel vm) return;
 
             // Whole flag values are matched, so a value combining several flags falls through and

@@ -260,7 +260,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None) { return; }
+            if (typeFlags == UpdateViewTypeFlag.Null) { return; }
             if (!(this.DataContext is TrackEditorViewModel vm)) { return; }
 
             // Flags are compared for equality, so a combined flag value matches no case and does
@@ -523,7 +523,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // A paused drag shows no ghost time signatures. The canvas has already been cleared
             // above.
-            if (dragTimeSigs.State == DragState.Pausing)
+            if (dragTimeSigs.State == DragTimeSigsState.Idle)
             {
                 return;
             }

@@ -524,8 +524,8 @@ namespace Ralleria.VOCALOID.TrackEditor
             // The offset is measured against the part under the pointer and is then applied to
             // every preview part. Because of this, all selected parts keep the same relative
             // movement.
-            VSMAbsTick diffAbsTick = VM.CalcViewPositionToTick(curPosOnTrack.X, QuantizeStrategy.Nearest)
-                         - part.AbsBeginTick.Value;
+            VSMRelTick diffAbsTick = VM.CalcViewPositionToTick(curPosOnTrack.X, QuantizeStrategy.Nearest)
+                         - part.AbsBeginTick;
             foreach(object child in AssociatedObject.xPartNomineeCanvas.Children)
             {
                 if(child is UINomineePart part2 && part2.Part is { } part3)

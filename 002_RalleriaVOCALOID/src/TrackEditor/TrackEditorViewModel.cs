@@ -16,6 +16,7 @@ using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.WOR;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.Design.UI;
+using UI = Ralleria.VOCALOID.Design.UI;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.Mixer;
@@ -289,7 +290,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         public static double HalfTempoCoef { get { return 2.0; } }
 
-        public (bool, int, double) VerticalZoomCenterTrackParam { get; set; } = (false, 0, 0.0);
+        public (bool enable, int trackNo, double y) VerticalZoomCenterTrackParam { get; set; } = (false, 0, 0.0);
 
         #region Static Properties
 
@@ -350,7 +351,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         public static DelegateCommand QuantizeOffCommand { get; private set; } = new ChangeQuantizeCommand(ChangeQuantizeCommand.QuantizeChange.Off);
         public static DelegateCommand RewindByGridCommand { get; private set; } = new MoveSongPositionByGridCommand(false);
         public static DelegateCommand ForwardByGridCommand { get; private set; } = new MoveSongPositionByGridCommand(true);
-        public static DelegateCommand PastePartPropertyCommand { get; private set; } = new MusicalEditor.PastePartPropertyCommand();
+        public static DelegateCommand PastePartPropertyCommand { get; private set; } = new Design.PastePartPropertyCommand();
 
         #endregion
 
@@ -1057,7 +1058,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             return null;
         }
 
-        public (WIVSMTrack, AddTrackReuslt) AddTrack(VSMTrackType trackType, bool isAddLast)
+        public (WIVSMTrack vsmTrack, AddTrackReuslt result) AddTrack(VSMTrackType trackType, bool isAddLast)
         {
             if (VSMSequence is null || !VSMSequence.GetTrackInsertIndex(isAddLast, out ulong trackIndex)) { return (null, AddTrackReuslt.InitializeError); }
             return AddTrackByIndex(trackType, trackIndex);
@@ -1828,6 +1829,91 @@ namespace Ralleria.VOCALOID.TrackEditor
             if (isSkipped)
             {
                 MessageBoxDeliverer.GeneralWarning(Ralleria.VOCALOID.Properties.Resources.MsgBox_TrackCouldNotBeAdded);
+            }
+        }
+
+        /// <summary>
+        /// Pastes the clipboard at the song position, keeping the distances between the copied
+        /// objects: time signatures, tempos (only while tempo may be edited) and master volumes go
+        /// to the sequence; the parts, volumes and panpots of each copied track go, in the saved
+        /// track order, to the first selected track and the ones below it. A copied track whose
+        /// target is missing or of another track type is left out. The pasted objects become the
+        /// selection.
+        /// </summary>
+        public void PasteObjects()
+        {
+            if (Clipboard is null || Sequence is not { } sequence || VSMSequence is not { } vsmSequence || MainVM is not { } mainVM) { return; }
+
+            var firstPosition = VSMAbsTick.Min(Clipboard.GetFirstPositionPushedParts(), GetFirstPositionOfPushedObjects(vsmSequence));
+            // long.MaxValue means nothing was pushed.
+            if (firstPosition.Value == long.MaxValue) { return; }
+            VSMRelTick offset = mainVM.SongPosition - firstPosition;
+
+            var pasteObjects = CreatePasteObjects();
+            var targetTracks = CreatePasteTargetTracks();
+
+            using (new SelectionNotifier(sequence))
+            {
+                sequence.SelectAllTrackEditorEvents(false);
+                using (Transaction transaction = new Transaction(vsmSequence))
+                {
+                    void error()
+                    {
+                        MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Paste_Error);
+                        transaction.Result = false;
+                    }
+
+                    for (ulong i = 0; i < Clipboard.NumTimeSig; i++)
+                    {
+                        if (Clipboard.GetTimeSig(i) is not { } timeSig) { continue; }
+                        int bar = vsmSequence.GetMostRecentBarFromTick(vsmSequence.GetTickFromBar(timeSig.PosBar) + offset);
+                        if (vsmSequence.DuplicateTimeSig(bar, timeSig) is not { } newTimeSig) { error(); return; }
+                        newTimeSig.IsSelected = true;
+                    }
+
+                    if (CanEditTempo)
+                    {
+                        for (ulong i = 0; i < Clipboard.NumTempo; i++)
+                        {
+                            if (Clipboard.GetTempo(i) is not { } tempo) { continue; }
+                            if (vsmSequence.DuplicateTempo(tempo.RelPosTick + offset, tempo) is not { } newTempo) { error(); return; }
+                            newTempo.IsSelected = true;
+                        }
+                    }
+
+                    for (ulong i = 0; i < Clipboard.NumMasterVolume; i++)
+                    {
+                        if (Clipboard.GetMasterVolume(i) is not { } masterVolume) { continue; }
+                        if (vsmSequence.DuplicateMasterVolume(masterVolume.RelPosTick + offset, masterVolume) is not { } newMasterVolume) { error(); return; }
+                        newMasterVolume.IsSelected = true;
+                    }
+
+                    for (int i = 0; i < pasteObjects.Count && i < targetTracks.Count; i++)
+                    {
+                        var pasteObject = pasteObjects[i];
+                        var track = targetTracks[i];
+                        if (track.Type != pasteObject.TrackType) { continue; }
+
+                        foreach (var part in pasteObject.Parts)
+                        {
+                            var absTick = part is WIVSMAudioPart audioPart ? GetAudioPartPosition(audioPart, offset) : part.AbsPosTick + offset;
+                            if (track.DuplicatePart(absTick, part) is not { } newPart) { error(); return; }
+                            sequence.SelectPart(newPart, true);
+                        }
+                        foreach (var volume in pasteObject.Volumes)
+                        {
+                            if (track.DuplicateVolume(volume.RelPosTick + offset, volume) is not { } newVolume) { error(); return; }
+                            newVolume.IsSelected = true;
+                        }
+                        foreach (var panpot in pasteObject.Panpots)
+                        {
+                            if (track.DuplicatePanpot(panpot.RelPosTick + offset, panpot) is not { } newPanpot) { error(); return; }
+                            newPanpot.IsSelected = true;
+                        }
+                    }
+                }
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.PartSelectionChanged);
             }
         }
 
@@ -3193,7 +3279,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     // temp copy is made.
                     tempFilePath = filePath;
                 }
-                else if (resultRender != WORError.NoError)
+                else if (resultRender != WORError.None)
                 {
                     MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Load_WavFile_Error);
                     return null;
@@ -3201,7 +3287,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             }
 
             WaveFile waveFile = new WaveFile();
-            if (waveFile.ReadWave(tempFilePath, true) != ReadWaveResult.NoError)
+            if (waveFile.ReadWave(tempFilePath, true) != WaveFileError.None)
             {
                 MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Load_WavFile_Error);
                 return null;

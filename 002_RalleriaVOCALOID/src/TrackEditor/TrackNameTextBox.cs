@@ -41,7 +41,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             KeyDown += OnKeyDown;
             PreviewKeyDown += OnPreviewKeyDown;
 
-            MaxLength = Sequence.maxTrackNameLength;
+            MaxLength = Design.Sequence.maxTrackNameLength;
 
             ContextMenuOpening += OnContextMenuOpening;
             ContextMenuClosing += OnContextMenuClosing;

@@ -18,8 +18,8 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             Initialize(PART_Slider, xTextBox, LostFocusTextBox);
 
-            xTextBox.Regex = new(Sequence.panTextRegexPattern);
-            xTextBox.MaxLength = Sequence.maxPanpotTextLength;
+            xTextBox.Regex = new(Design.Sequence.panTextRegexPattern);
+            xTextBox.MaxLength = Design.Sequence.maxPanpotTextLength;
         }
 
         protected override FrameworkElement? FindActualTrackObject()
@@ -43,7 +43,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             {
                 return;
             }
-            int panpotValue;
+            int panpotValue = 0;
             // Escape always restores the text; parse failure does too, and so does a value equal
             // to the current one.
             var result = (!e.ByEscapeKey && MixerViewModel.ConvertTextToPanpotValue(xTextBox.Text, out panpotValue));

@@ -20,7 +20,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// </summary>
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
                 return;
 
             if (!(DataContext is TrackEditorViewModel viewModel))

@@ -1161,7 +1161,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                             // and the dialog locks the choice.
                             if (track is WIVSMMidiTrack)
                             {
-                                defTrackType = track.Type == VSMTrackType.MidiAi ? MidiImportTrackType.VocaloidAi : MidiImportTrackType.Vocaloid;
+                                defTrackType = track.Type == VSMTrackType.MidiAi ? MidiImportTrackType.AI : MidiImportTrackType.VOCALOID;
                                 isFixed = true;
                             }
                             var importParamDlg = new ImportSMFSettingsDlg

@@ -4,9 +4,10 @@ namespace Ralleria.VOCALOID.TrackEditor
     using System.Windows;
     using System.Windows.Ink;
     using System.Windows.Input;
+    using Ralleria.VOCALOID.VSM;
 
     /// <summary>
-    /// Idle behavior for the arrow tool. It only acts while Mode is None: a button press picks a
+    /// Idle behavior for the arrow tool. It only acts while Mode is Idle: a button press picks a
     /// target and moves Mode into a wait state, and the move and button-up handling that follows it
     /// is done outside this file.
     /// </summary>
@@ -47,7 +48,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             // Once a press has started a drag or double-click mode, hover cursor changes are
             // suppressed so they do not override the cursor of that operation.
-            if (Mode is not BehaviorMode.None)
+            if (Mode is not BehaviorMode.Idle)
             {
                 return;
             }
@@ -61,7 +62,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// <param name="e"></param>
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode is not BehaviorMode.None)
+            if (Mode is not BehaviorMode.Idle)
             {
                 return;
             }
@@ -377,7 +378,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// <param name="e"></param>
         private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode is not BehaviorMode.None)
+            if (Mode is not BehaviorMode.Idle)
             {
                 return;
             }

@@ -87,7 +87,7 @@ public class TrackViewBreakPointInsertWaitBehavior : TrackViewBehaviorBase
 			// share one transaction, so they form a single edit.
 			using (Transaction transaction2 = new Transaction(vsmSequence))
 			{
-				sequence.SelectAllTrackEditorEvents(isSelected: false);
+				sequence.SelectAllTrackEditorEvents(false);
 				vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
 				// Uses the press point, not the release point, and turns it into tick (X) and
 				// value (Y) in place.
@@ -156,7 +156,7 @@ public class TrackViewBreakPointInsertWaitBehavior : TrackViewBehaviorBase
 			}
 			using (Transaction transaction = new Transaction(vsmSequence2))
 			{
-				sequence2.SelectAllTrackEditorEvents(isSelected: false);
+				sequence2.SelectAllTrackEditorEvents(false);
 				vm2.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
 				Point point = TrackViewBehaviorBase.PtDownTrackControlCanvasGrid;
 				lane2?.ConvertViewPointToBreakPointValue(ref point);

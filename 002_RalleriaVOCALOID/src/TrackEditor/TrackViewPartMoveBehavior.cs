@@ -115,8 +115,8 @@ namespace Ralleria.VOCALOID.TrackEditor
 
                 Point ptCurrPos = args.GetPosition(TargetTrackControlCanvasGrid);
                 // Get Current Part Posision
-                VSMAbsTick currPartPosTick = vm.CalcViewPositionToTick(ptCurrPos.X);
-                VSMAbsTick currNomineePartPosTick = vm.CalcViewPositionToTick(PtDownTrackView.X);
+                VSMAbsTick currPartPosTick = vm.CalcViewPositionToTick(ptCurrPos.X, QuantizeStrategy.None);
+                VSMAbsTick currNomineePartPosTick = vm.CalcViewPositionToTick(PtDownTrackView.X, QuantizeStrategy.None);
                 // This is the raw new start of the grabbed part. It is the cursor tick minus the
                 // distance between the press point and the part start, so the part keeps its grip
                 // offset. For example, pressing at tick 1200 on a part that starts at 960 gives an

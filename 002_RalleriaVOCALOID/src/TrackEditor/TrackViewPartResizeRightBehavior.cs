@@ -144,7 +144,7 @@ public class TrackViewPartResizeRightBehavior : TrackViewPartResizeBehaviorBase
 			UINomineePart uINomineePart = child as UINomineePart;
 			// Unchanged nominees and non-MIDI parts are skipped in this pass; audio parts are
 			// handled below.
-			if (uINomineePart?.Part == null || uINomineePart.OriginalDurationTick == uINomineePart.DurationTick || uINomineePart.Part.Type != VSMPartType.MIDI)
+			if (uINomineePart?.Part == null || uINomineePart.OriginalDurationTick == uINomineePart.DurationTick || uINomineePart.Part.Type != VSMPartType.Midi)
 			{
 				continue;
 			}

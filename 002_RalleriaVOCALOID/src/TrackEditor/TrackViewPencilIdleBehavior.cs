@@ -54,7 +54,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             // Hover feedback applies only while idle; once a press has chosen a mode, the drag
             // handling owns the cursor.
-            if (this.Mode != BehaviorMode.None) { return; }
+            if (this.Mode != BehaviorMode.Idle) { return; }
 
             // マウスカーソルを変更します.
             ChangeCursorMouseOver(e);
@@ -64,7 +64,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (this.Mode != BehaviorMode.None) { return; }
+            if (this.Mode != BehaviorMode.Idle) { return; }
 
             var vm = VM;
             // Every branch below needs the main view model, the VSM sequence and the sequence, so
@@ -127,20 +127,20 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // current selection is left alone here.
                 if (part.UIPart == null || part.UIPart.Part == null)
                 {
-                    this.TargetUIPart = null;
+                    TargetUIPart = null;
 
                     // リサイズの判定
                     IsEdgeLeft = false;
                     IsEdgeRight = false;
 
-                    this.TargetBreakPoint = null;
+                    TargetBreakPoint = null;
 
                     // 動作モード変更
                     Mode = BehaviorMode.MidiPartInsertWait;
                 }
                 else
                 {
-                    this.TargetUIPart = part.UIPart;
+                    TargetUIPart = part.UIPart;
 
                     // リサイズの判定
                     IsEdgeLeft = part.IsEdgeLeft;
@@ -148,10 +148,10 @@ namespace Ralleria.VOCALOID.TrackEditor
 
                     // The UI part's selection is synced from the model part, and OrgIsSelected
                     // keeps that state so a later stage can tell whether the press changed it.
-                    this.TargetUIPart.IsSelected = part.UIPart.Part.IsSelected;
-                    this.TargetBreakPoint = null;
+                    TargetUIPart.IsSelected = part.UIPart.Part.IsSelected;
+                    TargetBreakPoint = null;
 
-                    this.OrgIsSelected = this.TargetUIPart.IsSelected;
+                    OrgIsSelected = TargetUIPart.IsSelected;
 
                     // Records the track of the last selected part, if any, as a reference for
                     // range selection.
@@ -182,13 +182,13 @@ namespace Ralleria.VOCALOID.TrackEditor
                 {
                     seq.SelectAllTrackEditorEvents(false);
                     vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
-                    this.TargetUIPart = null;
+                    TargetUIPart = null;
 
                     // リサイズの判定
                     IsEdgeLeft = false;
                     IsEdgeRight = false;
 
-                    this.TargetBreakPoint = null;
+                    TargetBreakPoint = null;
 
                     // 動作モード変更
                     Mode = BehaviorMode.SongPositionJump;
@@ -201,16 +201,16 @@ namespace Ralleria.VOCALOID.TrackEditor
                     // None.
                     if (spart != null)
                     {
-                        this.TargetUIPart = part.UIPart;
+                        TargetUIPart = part.UIPart;
 
                         // リサイズの判定
                         IsEdgeLeft = part.IsEdgeLeft;
                         IsEdgeRight = part.IsEdgeRight;
 
-                        this.TargetUIPart.IsSelected = spart.IsSelected;
-                        this.TargetBreakPoint = null;
+                        TargetUIPart.IsSelected = spart.IsSelected;
+                        TargetBreakPoint = null;
 
-                        this.OrgIsSelected = this.TargetUIPart.IsSelected;
+                        OrgIsSelected = TargetUIPart.IsSelected;
 
                         if (0 < vsm.SelectedParts.Count)
                         {
@@ -237,13 +237,13 @@ namespace Ralleria.VOCALOID.TrackEditor
                 TargetTrackControlCanvasGrid = lane.CanvasGrid;
                 PtDownTrackControlCanvasGrid =
                     e.GetPosition(lane.CanvasGrid);
-                this.TargetUIPart = null;
+                TargetUIPart = null;
 
                 // リサイズの判定
                 IsEdgeLeft = false;
                 IsEdgeRight = false;
 
-                this.TargetBreakPoint = null;
+                TargetBreakPoint = null;
 
                 this.AssociatedObject.UpdateMouseCursorGuide(
                     lane, PtDownTrackView, PtDownTrackControlCanvasGrid);
@@ -261,13 +261,13 @@ namespace Ralleria.VOCALOID.TrackEditor
                 TargetTrackControlCanvasGrid = lane.CanvasGrid;
                 PtDownTrackControlCanvasGrid =
                     e.GetPosition(lane.CanvasGrid);
-                this.TargetUIPart = null;
+                TargetUIPart = null;
 
                 // リサイズの判定
                 IsEdgeLeft = false;
                 IsEdgeRight = false;
 
-                this.TargetBreakPoint = null;
+                TargetBreakPoint = null;
 
                 this.AssociatedObject.UpdateMouseCursorGuide(
                     lane, PtDownTrackView, PtDownTrackControlCanvasGrid);
@@ -281,16 +281,16 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // stale track stays targeted for the song position jump.
                 seq.SelectAllTrackEditorEvents(false);
                 vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
-                this.TargetTrackControl = null;
-                this.TargetTrackIndex = 0;
-                this.TargetTrackControlCanvasGrid = null;
-                this.TargetUIPart = null;
+                TargetTrackControl = null;
+                TargetTrackIndex = 0;
+                TargetTrackControlCanvasGrid = null;
+                TargetUIPart = null;
 
                 // リサイズの判定
                 IsEdgeLeft = false;
                 IsEdgeRight = false;
 
-                this.TargetBreakPoint = null;
+                TargetBreakPoint = null;
 
                 // 動作モード変更
                 Mode = BehaviorMode.SongPositionJump;

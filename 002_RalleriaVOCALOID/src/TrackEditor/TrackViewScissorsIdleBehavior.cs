@@ -46,7 +46,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             // Split previews are shown only while idle, never during a gesture already started by
             // a press.
-            if (this.Mode != BehaviorMode.None) { return; }
+            if (this.Mode != BehaviorMode.Idle) { return; }
 
             var trkView = VM;
             if (trkView == null) { return; }
@@ -163,7 +163,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// </summary>
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (this.Mode != BehaviorMode.None) { return; }
+            if (this.Mode != BehaviorMode.Idle) { return; }
 
             var vm = VM;
             if (vm == null || vm.VSMSequence == null || vm.Sequence == null) { return; }
@@ -205,7 +205,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 {
                     seq.SelectAllTrackEditorEvents(false);
                     VM.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
-                    this.TargetUIPart = null;
+                    TargetUIPart = null;
 
                     // 動作モード変更
                     Mode = BehaviorMode.SongPositionJump;
@@ -213,7 +213,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 }
                 else
                 {
-                    this.TargetUIPart = part.UIPart;
+                    TargetUIPart = part.UIPart;
 
                     // 動作モード変更
                     Mode = BehaviorMode.MidiPartDivide;
@@ -234,7 +234,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 {
                     seq.SelectAllTrackEditorEvents(false);
                     vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
-                    this.TargetUIPart = null;
+                    TargetUIPart = null;
 
                     // 動作モード変更
                     Mode = BehaviorMode.SongPositionJump;
@@ -242,7 +242,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 }
                 else
                 {
-                    this.TargetUIPart = part.UIPart;
+                    TargetUIPart = part.UIPart;
 
                     // 動作モード変更
                     Mode = BehaviorMode.AudioPartDivide;
@@ -268,13 +268,13 @@ namespace Ralleria.VOCALOID.TrackEditor
                         seq.SelectAllTrackEditorEvents(false);
                         VM.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
                     }
-                    this.TargetUIPart = null;
+                    TargetUIPart = null;
 
                     // リサイズの判定
                     IsEdgeLeft = false;
                     IsEdgeRight = false;
 
-                    this.TargetBreakPoint = null;
+                    TargetBreakPoint = null;
 
                     // 動作モード変更
                     Mode = BehaviorMode.SongPositionJump;
@@ -284,7 +284,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 {
                     var spoint = bp.BreakPoint;
                     if (spoint == null) { return; }
-                    this.OrgIsSelected = spoint.IsSelected;
+                    OrgIsSelected = spoint.IsSelected;
                     // Ctrl adds the point to the selection without clearing others; both lane
                     // kinds are refreshed because the point may be a volume or pan point.
                     if (IsPressedCtrlKey)
@@ -313,17 +313,17 @@ namespace Ralleria.VOCALOID.TrackEditor
                             }
                         }
                     }
-                    this.TargetUIPart = null;
+                    TargetUIPart = null;
 
                     // リサイズの判定
                     IsEdgeLeft = false;
                     IsEdgeRight = false;
 
-                    this.TargetBreakPoint = bp;
+                    TargetBreakPoint = bp;
                     var bppos = bp.BreakPoint;
                     if (bppos != null)
                     {
-                        this.TargetBreakPoint.IsSelected = bppos.IsSelected;
+                        TargetBreakPoint.IsSelected = bppos.IsSelected;
                     }
 
                     // A plain double click goes to the point's double-click handling; Ctrl with a
@@ -344,10 +344,10 @@ namespace Ralleria.VOCALOID.TrackEditor
             {
                 seq.SelectAllTrackEditorEvents(false);
                 vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelectionChanged);
-                this.TargetTrackControl = null;
-                this.TargetTrackIndex = 0;
-                this.TargetTrackControlCanvasGrid = null;
-                this.TargetUIPart = null;
+                TargetTrackControl = null;
+                TargetTrackIndex = 0;
+                TargetTrackControlCanvasGrid = null;
+                TargetUIPart = null;
 
                 // 動作モード変更
                 Mode = BehaviorMode.SongPositionJump;

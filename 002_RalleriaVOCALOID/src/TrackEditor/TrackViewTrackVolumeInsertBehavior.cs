@@ -48,7 +48,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // ガイドの更新
             Point ptCursorPos = args.GetPosition(AssociatedObject);
-            _ = AssociatedObject.UpdateMouseCursorGuide(lane, ptCursorPos, ptCur);
+            AssociatedObject.UpdateMouseCursorGuide(lane, ptCursorPos, ptCur);
 
             // 自動スクロールの為の値を差し出しておく
             tvm.HorizontalDragScroll = ptCursorPos.X;

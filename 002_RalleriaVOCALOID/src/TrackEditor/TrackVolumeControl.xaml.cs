@@ -19,8 +19,8 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             Initialize(PART_Slider, xTextBox, LostFocusTextBox);
 
-            xTextBox.Regex = new(Sequence.volumeTextRegexPattern);
-            xTextBox.MaxLength = Sequence.maxVolumeTextLength;
+            xTextBox.Regex = new(Design.Sequence.volumeTextRegexPattern);
+            xTextBox.MaxLength = Design.Sequence.maxVolumeTextLength;
 
             PART_Slider.PreviewKeyDown += OnPreviewKeyDown;
         }
@@ -45,7 +45,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             {
                 return;
             }
-            double value;
+            double value = 0;
             // Escape or text that does not parse restores the text from the slider; otherwise the
             // typed value is converted with Common.CalcVolume before it is stored.
             var result = !e.ByEscapeKey && double.TryParse(xTextBox.Text, out value);

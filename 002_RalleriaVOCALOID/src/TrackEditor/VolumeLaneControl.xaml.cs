@@ -251,7 +251,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             // Flags are compared by equality in the switch, so a combined flag value matches no
             // case and is ignored.
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }

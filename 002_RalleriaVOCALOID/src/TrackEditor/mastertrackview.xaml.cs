@@ -353,7 +353,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             // ソング・ポジション
             pathSongPos.Data = new LineGeometry();
             // FindResource throws if "SongPositionStyle" is not found.
-            pathSongPos.Style = base.FindResource("SongPositionStyle") as Style;
+            pathSongPos.Style = base.FindResource("SongPositionStyle") as System.Windows.Style;
             pathSongPos.RenderTransform = songPosTranslate;
             pathSongPos.Name = "SongPos";
             xGuideCanvas.Children.Add(pathSongPos);
@@ -578,7 +578,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags,
             UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -1006,7 +1006,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// <param name="end">終了Tick</param>
         /// <param name="isAllDelete">全部削除するか 指定範囲削除の場合にリストを使う場合には true 挿入時は選択状態に関わらずに削除して使用するので false</param>
         /// <returns>true 削除成功 false 削除失敗</returns>
-        public bool RemoveMasterVolume(VSMRelTick start, VSMRelTick end, bool isAllDelete)
+        public bool RemoveMasterVolume(VSMRelTick start, VSMRelTick end, bool isAllDelete = true)
         {
             if (!(DataContext is TrackEditorViewModel vm) || vm.VSMSequence == null)
             {
@@ -1542,7 +1542,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // becomes offset -30.
                 if (headBp.RelPosTick + offsetX < 0L)
                 {
-                    offsetX.Value -= headBp.RelPosTick.Value + offsetX.Value;
+                    offsetX -= headBp.RelPosTick.Value + offsetX.Value;
                 }
             }
 
