@@ -351,25 +351,25 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                case ControlParameterTypeEnum.PitchBend:
                   parameterTextBox.Regex = PitchBendControlParameterRegex;
-                  parameterTextBox.MaxLength = Sequence.maxPitchBendControlParameterTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxPitchBendControlParameterTextLength;
                   break;
                case ControlParameterTypeEnum.PitchBendSensitivity:
                   parameterTextBox.Regex = PitchBendSensControlParameterRegex;
-                  parameterTextBox.MaxLength = Sequence.maxPitchBendSensControlParameterTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxPitchBendSensControlParameterTextLength;
                   break;
                case ControlParameterTypeEnum.Exciter:
                case ControlParameterTypeEnum.Character:
                case ControlParameterTypeEnum.S5Character:
                   parameterTextBox.Regex = ControlParameterPanRegex;
-                  parameterTextBox.MaxLength = Sequence.maxControlParameterPanTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxControlParameterPanTextLength;
                   break;
                case ControlParameterTypeEnum.S5Air:
                   parameterTextBox.Regex = ControlParameterS5AirRegex;
-                  parameterTextBox.MaxLength = Sequence.maxControlParameterS5AirTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxControlParameterS5AirTextLength;
                   break;
                default:
                   parameterTextBox.Regex = ControlParameterRegex;
-                  parameterTextBox.MaxLength = Sequence.maxControlParameterTextLength;
+                  parameterTextBox.MaxLength = Design.Sequence.maxControlParameterTextLength;
                   break;
             }
 
@@ -3027,12 +3027,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
                   }
                }
 
-               // In Tracking and Drums modes the bank is shown as read-only text. Other modes show
-               // the picker.
+               // In the Pencil and Line modes, which draw on the lane, the bank is shown as read-only
+               // text. Other modes show the picker.
                switch (EditMode)
                {
-                  case EditModeME.Tracking:
-                  case EditModeME.Drums:
+                  case EditModeME.Pencil:
+                  case EditModeME.Line:
                      xXSynthSecondaryVoiceBankComboBox.Visibility = Visibility.Collapsed;
                      xXSynthSecondaryVoiceName.Visibility = Visibility.Visible;
 
@@ -3073,8 +3073,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             switch (EditMode)
             {
-               case EditModeME.Tracking:
-               case EditModeME.Drums:
+               case EditModeME.Pencil:
+               case EditModeME.Line:
                   xXSynthSecondaryVoiceBankComboBox.Visibility = Visibility.Collapsed;
                   xXSynthSecondaryVoiceName.Visibility = Visibility.Visible;
 
