@@ -77,7 +77,7 @@ public class TrackViewPartResizeRightBehavior : TrackViewPartResizeBehaviorBase
 		// Drag delta is the snapped mouse tick minus the target part's current end, applied
 		// equally to every nominee, so all selected parts grow or shrink by the same amount.
 		VSMAbsTick val2 = val - part.AbsEndTick.Value;
-		WIVSMTimeSig timeSig = vSMSequence.GetTimeSig(val, reverse: true);
+		WIVSMTimeSig timeSig = vSMSequence.GetTimeSig(val, true, false);
 		int ticksPerMeasure = vSMSequence.GetTicksPerMeasure(timeSig);
 		// Floor on a plain resize: one quantize step, or the minimum part length when quantize is
 		// off, so a part never collapses to zero width.
