@@ -121,12 +121,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             {
                 foreach (var selectedTrack in selectedTracks)
                 {
-                    // Tracks whose Color is null are left unchanged, so a track with no color
-                    // never gets one from this popup.
-                    if (selectedTrack.Color is not int instanceId2)
-                    {
-                        continue;
-                    }
+                    int instanceId2 = selectedTrack.Color;
                     if (instanceId2 == instanceId)
                     {
                         continue;

@@ -377,7 +377,8 @@ namespace Ralleria.VOCALOID.TrackEditor
             }
             // LoopRange is checked again because it may have changed since CanExecute ran. A
             // zero-length range would delete nothing.
-            if (vsmSequence.LoopRange is not VSMTickRange loopRange || loopRange.DurationTick == 0L)
+            VSMTickRange loopRange = vsmSequence.LoopRange;
+            if (loopRange.DurationTick == 0L)
             {
                 return;
             }
