@@ -291,7 +291,6 @@ public partial class AudioHeaderControl : HeaderControlBase
                         switch (notifyType)
                         {
                             case VSMNotifyType.DidRemove:
-                            case VSMNotifyType.DidRemoveRange:
                                 // After a removal the volume control's enabled state is
                                 // recomputed, since the track may no longer have editable volume.
                                 if (Track != null && Track.Equals(trackVolume?.Parent) && trackEditorVM.AutomationUI is { } automation1)
@@ -320,7 +319,6 @@ public partial class AudioHeaderControl : HeaderControlBase
                         switch (notifyType)
                         {
                             case VSMNotifyType.DidRemove:
-                            case VSMNotifyType.DidRemoveRange:
                                 if (Track != null && Track.Equals(panpot?.Parent) && trackEditorVM.AutomationUI is { } automation1)
                                 {
                                     xTrackPanpotControl.IsEnabled = Track.IsEditablePanpot;

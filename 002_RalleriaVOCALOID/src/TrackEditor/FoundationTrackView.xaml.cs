@@ -129,10 +129,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                         VSM.VSMNotifyType notifyType = observer.NotifyType;
                         switch (notifyType)
                         {
-                            case VSM.VSMNotifyType.AddTimeSig:
-                            case VSM.VSMNotifyType.InsertTimeSig:
-                            case VSM.VSMNotifyType.RemoveTimeSig:
-                            case VSM.VSMNotifyType.ModifyTimeSig:
+                            case VSM.VSMNotifyType.DidInsert:
+                            case VSM.VSMNotifyType.DidUpdatePos:
+                            case VSM.VSMNotifyType.DidRemove:
+                            case VSM.VSMNotifyType.DidUpdateValue:
                                 this.xGridLine?.InvalidateVisual();
                                 break;
                         }

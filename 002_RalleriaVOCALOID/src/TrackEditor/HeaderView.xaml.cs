@@ -317,7 +317,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                         VSMNotifyType notifyType = observer.NotifyType;
                         switch (notifyType)
                         {
-                            case VSMNotifyType.DidUpdate:
+                            case VSMNotifyType.Unknown:
                                 break;
                             case VSMNotifyType.DidInsert:
                                 {

@@ -408,7 +408,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                             {
                                 // Insert and remove of a track are not handled here.
                                 case VSMNotifyType.DidInsert:
-                                case VSMNotifyType.WillRemove:
+                                case VSMNotifyType.DidRemove:
                                     break;
 
                                 case VSMNotifyType.DidUpdateName:
@@ -462,7 +462,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                             switch (notifyType)
                             {
                                 case VSMNotifyType.DidInsert:
-                                case VSMNotifyType.WillRemove:
+                                case VSMNotifyType.DidRemove:
                                     if (Track is not null && Track.Equals(volume?.Parent))
                                     {
                                         if (vm.AutomationUI is not { } calculator) break;
@@ -502,7 +502,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                             switch (notifyType)
                             {
                                 case VSMNotifyType.DidInsert:
-                                case VSMNotifyType.WillRemove:
+                                case VSMNotifyType.DidRemove:
                                     if (Track is not null && vm.AutomationUI is { } calculator &&
                                         Track.Equals(panpot?.Parent))
                                     {

@@ -281,11 +281,8 @@ namespace Ralleria.VOCALOID.TrackEditor
                             switch (notifyType)
                             {
                                 case VSMNotifyType.DidInsert:
-                                // WillRemove also redraws, so the lane reflects the list before
-                                // removal as well as after it.
-                                case VSMNotifyType.WillRemove:
                                 case VSMNotifyType.DidRemove:
-                                case VSMNotifyType.DidSort:
+                                case VSMNotifyType.DidUpdatePos:
                                     this.DrawBreakPointCanvas(vm);
                                     break;
                             }

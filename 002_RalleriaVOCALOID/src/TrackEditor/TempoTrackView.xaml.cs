@@ -484,10 +484,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 {
                                     default:
                                         return;
-                                    case VSMNotifyType.DidAddTempo:
-                                    case VSMNotifyType.DidRemoveTempo:
-                                    case VSMNotifyType.DidUpdateTempoValue:
-                                    case VSMNotifyType.DidUpdateTempoTick:
+                                    case VSMNotifyType.DidInsert:
+                                    case VSMNotifyType.DidRemove:
+                                    case VSMNotifyType.DidUpdateValue:
+                                    case VSMNotifyType.DidUpdatePos:
                                         DrawBreakPointCanvas(vm);
                                         break;
                                 }

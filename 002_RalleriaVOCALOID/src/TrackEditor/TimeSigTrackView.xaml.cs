@@ -310,10 +310,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                     if (observer != null && observer.ObjectsType == typeof(WIVSMTimeSig))
                     {
                         VSMNotifyType notifyType = observer.NotifyType;
-                        if (notifyType == VSMNotifyType.Add ||
-                            notifyType == VSMNotifyType.Modify ||
-                            notifyType == VSMNotifyType.Remove ||
-                            notifyType == VSMNotifyType.RemoveAll)
+                        if (notifyType == VSMNotifyType.DidInsert ||
+                            notifyType == VSMNotifyType.DidUpdateValue ||
+                            notifyType == VSMNotifyType.DidRemove ||
+                            notifyType == VSMNotifyType.DidUpdatePos)
                         {
                             DrawTimeSigCanvas(vm);
                         }

@@ -628,10 +628,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                         && observer.ObjectsType == typeof(WIVSMMasterVolume))
                     {
                         var type = observer.NotifyType;
-                        if (type == VSMNotifyType.ItemsAdded
-                            || type == VSMNotifyType.ItemsRemoved
-                            || type == VSMNotifyType.ItemsMoved
-                            || type == VSMNotifyType.ItemChanged)
+                        if (type == VSMNotifyType.DidInsert
+                            || type == VSMNotifyType.DidRemove
+                            || type == VSMNotifyType.DidUpdatePos
+                            || type == VSMNotifyType.DidUpdateValue)
                         {
                             DrawBreakPointCanvas(vm);
                         }
