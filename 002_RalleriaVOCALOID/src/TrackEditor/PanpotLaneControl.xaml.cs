@@ -184,7 +184,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -281,11 +281,8 @@ namespace Ralleria.VOCALOID.TrackEditor
                             switch (notifyType)
                             {
                                 case VSMNotifyType.DidInsert:
-                                // WillRemove also redraws, so the lane reflects the list before
-                                // removal as well as after it.
-                                case VSMNotifyType.WillRemove:
                                 case VSMNotifyType.DidRemove:
-                                case VSMNotifyType.DidSort:
+                                case VSMNotifyType.DidUpdatePos:
                                     this.DrawBreakPointCanvas(vm);
                                     break;
                             }
