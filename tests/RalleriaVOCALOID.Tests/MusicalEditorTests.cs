@@ -50,5 +50,25 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal("k a N", Syllables.NormalizePhonemes("  k\ta   N \r\n"));
             Assert.Equal(string.Empty, Syllables.NormalizePhonemes(" \t"));
         }
+
+        [Fact]
+        public void JapaneseMoraicNasalFormsAreKindsOfN()
+        {
+            foreach (var n in new[] { "N\\", "N", "N'", "m", "m'", "J", "n" })
+            {
+                Assert.True(PhonemeTool.Japanese.IsKindOfN(n), n);
+            }
+            Assert.False(PhonemeTool.Japanese.IsKindOfN("a"));
+            Assert.False(PhonemeTool.Japanese.IsKindOfN("k"));
+            Assert.False(PhonemeTool.Japanese.IsKindOfN(null));
+        }
+
+        [Fact]
+        public void JapaneseVowelsAreTheFiveVowelSymbols()
+        {
+            Assert.True(PhonemeTool.Japanese.IsVowel("M"));
+            Assert.False(PhonemeTool.Japanese.IsVowel("u"));
+            Assert.False(PhonemeTool.Japanese.IsVowel("N\\"));
+        }
     }
 }

@@ -46,7 +46,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         // Update the corresponding control contents.
         private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -84,8 +84,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         break;
                     }
                     VSMNotifyType notifyType = observer.NotifyType;
-                    if (notifyType != VSMNotifyType.DidRemoveItems &&
-                        notifyType != VSMNotifyType.DidUpdateItems &&
+                    if (notifyType != VSMNotifyType.DidRemove &&
+                        notifyType != VSMNotifyType.DidUpdateValue &&
                         notifyType != VSMNotifyType.DidUpdateSinger)
                     {
                         break;

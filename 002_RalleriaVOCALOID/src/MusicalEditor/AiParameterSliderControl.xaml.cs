@@ -29,7 +29,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             Initialize(PART_Slider, xTextBox);
 
             // Typed input is limited by a pattern and a maximum length taken from Sequence.
-            xTextBox.Regex = new System.Text.RegularExpressions.Regex(Sequence.aiParameterRegexPattern);
+            xTextBox.Regex = new System.Text.RegularExpressions.Regex(Design.Sequence.aiParameterRegexPattern);
             xTextBox.MaxLength = Design.Sequence.maxAiParameterTextLength;
         }
 

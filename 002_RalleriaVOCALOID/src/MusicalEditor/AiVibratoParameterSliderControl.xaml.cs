@@ -22,7 +22,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             InitializeComponent();
             this.Initialize(PART_Slider, xTextBox);
-            this.xTextBox.Regex = new Regex(Sequence.aiParameterRegexPattern);
+            this.xTextBox.Regex = new Regex(Design.Sequence.aiParameterRegexPattern);
             this.xTextBox.MaxLength = Design.Sequence.maxAiParameterTextLength;
         }
 

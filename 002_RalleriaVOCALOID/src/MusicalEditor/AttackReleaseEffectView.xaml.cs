@@ -43,7 +43,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.NONE)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -64,8 +64,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
             case UpdateViewTypeFlag.NoteChanged:
                 this.UpdateAttackReleaseEffectControl(false);
                 break;
-            case UpdateViewTypeFlag.DefaultTrackChanged:
-            case UpdateViewTypeFlag.DefaultTrackExpChanged:
+            case UpdateViewTypeFlag.NoteAttackReleaseEffectChanged:
+            case UpdateViewTypeFlag.DvqmAttackReleaseEffectChanged:
                 this.UpdateAttackReleaseEffectControl(false);
                 break;
             case UpdateViewTypeFlag.ModelChanged:
@@ -75,8 +75,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     switch (observer.NotifyType)
                     {
-                    case VSMNotifyType.DidAddObject:
-                    case VSMNotifyType.WillRemoveObject:
+                    case VSMNotifyType.DidInsert:
+                    case VSMNotifyType.DidRemove:
                     case VSMNotifyType.DidUpdateSinger:
                         this.UpdateAttackReleaseEffectControl(true);
                         break;
@@ -88,8 +88,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
             case UpdateViewTypeFlag.RefreshNoteInspector:
                 this.UpdateAttackReleaseEffectControl(true);
                 break;
-            case UpdateViewTypeFlag.RefreshLetterPhonetic:
-            case UpdateViewTypeFlag.AllViews:
             default:
                 break;
             }

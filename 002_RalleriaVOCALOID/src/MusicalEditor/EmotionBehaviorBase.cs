@@ -71,7 +71,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         #region Dynamic parameter
 
         /// <summary>編集中のドラック情報</summary>
-        protected static PianorollView.EmotionDragArgs? DragArgs { get; set; }
+        protected static PianorollView.EmotionDragArgs DragArgs { get; set; }
 
         #endregion Dynamic parameter
 

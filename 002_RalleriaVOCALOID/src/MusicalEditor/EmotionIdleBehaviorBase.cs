@@ -40,7 +40,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseWheel(object sender, MouseWheelEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			MusicalEditorViewModel vm = MusicalEditorVM;
@@ -112,7 +112,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseMove(object sender, MouseEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			MusicalEditorViewModel vm = MusicalEditorVM;
@@ -128,7 +128,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseLeave(object sender, MouseEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			MusicalEditorVM?.ClearKeyboardHighlight();
@@ -136,7 +136,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 			ChangeAutoScrollModeToTemporaryOff();
 		}

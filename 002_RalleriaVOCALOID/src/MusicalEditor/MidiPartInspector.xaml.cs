@@ -78,7 +78,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // With no MIDI track, or another track type, the icon is left as it was.
             switch (FirstSelectedMidiTrack?.Type)
             {
-                case VSMTrackType.MidiNormal:
+                case VSMTrackType.Midi:
                     xMIDIHeaderControlIconViewbox.Child = xPartInspectorTitle.FindResource("TrackKindIconV") as Viewbox;
                     break;
 
@@ -111,7 +111,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Flags are compared with ==, so a combined value matches none of the cases below and
             // is ignored.
-            if (typeFlags == UpdateViewTypeFlag.None) return;
+            if (typeFlags == UpdateViewTypeFlag.Null) return;
             // Nothing is refreshed until the main window, its view model and the VSM sequence all
             // exist.
             if (MainWindow is not { } mainWindow || MainVM is not { } || VSMSequence == null) return;
@@ -138,8 +138,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                             case VSMNotifyType.DidUpdateSinger:
                                 UpdateViews();
                                 break;
-                            case VSMNotifyType.WillAddEvent:
-                            case VSMNotifyType.WillRemoveEvent:
+                            case VSMNotifyType.DidInsert:
+                            case VSMNotifyType.DidRemove:
                                 UpdateViews();
                                 break;
                         }

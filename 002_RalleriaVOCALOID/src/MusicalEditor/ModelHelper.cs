@@ -14,7 +14,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// Keyed by the part handle. Each entry pairs the wave file path with the buffer loaded
         /// from that path, so a change of path can be detected.
         /// </summary>
-        private readonly Dictionary<IntPtr, Tuple<string, AugmentedAudioBuffer>> waveDictionary = new Dictionary<IntPtr, Tuple<string, AugmentedAudioBuffer>>();
+        private readonly Dictionary<WIVSMMidiPart, Tuple<string, AugmentedAudioBuffer>> waveDictionary = new Dictionary<WIVSMMidiPart, Tuple<string, AugmentedAudioBuffer>>();
 
         /// <summary>
         /// Create a new instance.
@@ -93,7 +93,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// Keyed by the part handle. Each entry pairs the score file path with the opened score,
         /// and the cache owns and disposes every score it holds.
         /// </summary>
-        private readonly Dictionary<IntPtr, Tuple<string, VSMScoreFile>> renderedScoreDictionary = new Dictionary<IntPtr, Tuple<string, VSMScoreFile>>();
+        private readonly Dictionary<WIVSMMidiPart, Tuple<string, VSMScoreFile>> renderedScoreDictionary = new Dictionary<WIVSMMidiPart, Tuple<string, VSMScoreFile>>();
 
         /// <summary>
         /// Create a new instance.

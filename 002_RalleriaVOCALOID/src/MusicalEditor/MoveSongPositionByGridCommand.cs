@@ -57,7 +57,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     // The last tick of the last allowed bar, snapped down to the grid, so moving
                     // right never goes past the end of the score.
-                    VSMAbsTick sequenceMaxTick = vsmSequence.GetQuantizedTick(vsmSequence.GetTickFromBar(Sequence.MaxBarCount) - 1, QuantizeStrategy.Down, musicalEditorVm.Quantize);
+                    VSMAbsTick sequenceMaxTick = vsmSequence.GetQuantizedTick(vsmSequence.GetTickFromBar(Design.Sequence.MaxBarCount) - 1, QuantizeStrategy.Down, musicalEditorVm.Quantize);
                     // The +1 makes a position already on the grid move to the next grid line
                     // instead of staying put.
                     tick = VSMAbsTick.Min(vsmSequence.GetQuantizedTick(mainVm.SongPosition + 1, QuantizeStrategy.Up, musicalEditorVm.Quantize), sequenceMaxTick);

@@ -235,7 +235,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
                     // Example: LeftSidePos with splitLength 120 on a note at 480 cuts at 600;
                     // otherwise a note ending at 960 is cut at 840.
-                    VSMRelTick divPosTick = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.LeftSidePos ?
+                    VSMRelTick divPosTick = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.NoteOn ?
                         target.RelPosTick + splitLength : target.RelEndTick - splitLength;
 
                     WIVSMNote rightSideNote = miPart.DivideNote(target, divPosTick);
@@ -264,7 +264,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     if (0 != transposedAmount)
                     {
                         // note number change
-                        WIVSMNote transposeNote = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.LeftSidePos ? leftSideNote : rightSideNote;
+                        WIVSMNote transposeNote = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.NoteOn ? leftSideNote : rightSideNote;
                         // The new pitch is based on the left piece in both branches and is kept in
                         // the MIDI range 0 to 127; for example 120 + 12 gives 127.
                         _transaction.Result = transposeNote.SetNoteNumber(Math.Clamp(leftSideNote.NoteNumber + transposedAmount, 0, 127));
@@ -301,14 +301,14 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
                         case SplitNoteInfo.PhoneticSymbolsSplittingStrategy.SpecificPhoneme:
                             {
-                                WIVSMNote frontNote = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.LeftSidePos ? leftSideNote : rightSideNote;
-                                WIVSMNote rearNote = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.LeftSidePos ? rightSideNote : leftSideNote;
+                                WIVSMNote frontNote = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.NoteOn ? leftSideNote : rightSideNote;
+                                WIVSMNote rearNote = splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.NoteOn ? rightSideNote : leftSideNote;
 
                                 // Unprotect, rewrite lyric and phonemes, then protect again, so
                                 // the given symbol is kept on later phoneme regeneration.
                                 frontNote.IsProtected = false;
                                 frontNote.Lyric = newPhoneticSymbol;
-                                frontNote.SetPhonemes(newPhoneticSymbol, preservePhoneticSymbolProtection: true, frontNote.LangID);
+                                frontNote.SetPhonemes(newPhoneticSymbol, true, frontNote.LangID);
                                 frontNote.IsProtected = true;
 
                                 if (shouldProtectPhoneticSymbol)
@@ -376,7 +376,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     }
 
                     // 切り離した音符が操作対象だと後続の操作で切り離し済みの音符を操作できないので選択を切り替える
-                    if (splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.LeftSidePos)
+                    if (splitBasePosition == SplitNoteInfo.NoteSplittingBasePosition.NoteOn)
                     {
                         sequence.SelectNote(leftSideNote, true);
                         sequence.SelectNote(rightSideNote, false);
@@ -487,7 +487,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
 
                 // Protects and deprotects the vowels of this note. If it was intended that the left side is protected, it is protected again.
-                rightNote.SetPhonemes(lastPhoneme, preservePhoneticSymbolProtection: true, rightNote.LangID);
+                rightNote.SetPhonemes(lastPhoneme, true, rightNote.LangID);
 
                 if (leftNote.IsProtected)
                 {

@@ -403,7 +403,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 							var selectedNote = activePart.FirstSelectedNote;
 							if (selectedNote != null)
 							{
-								if (_vm.LyricInputMode == LyricInputModeEnum.Grapheme)
+								if (_vm.LyricInputMode == LyricInputModeEnum.Letter)
 								{
 									this.xPianorollView?.BeginLyricEdit(selectedNote);
 								}
@@ -889,7 +889,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
 		{
-			if (typeFlags == UpdateViewTypeFlag.NoUpdate)
+			if (typeFlags == UpdateViewTypeFlag.Null)
 			{
 				return;
 			}
@@ -1539,7 +1539,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 		/// </summary>
 		private bool ShouldReplacingDefaultStyle(bool isDefaultStyleBeforeChange)
 		{
-			if (UserSettings.Instance.StylePresetChangeMode != StylePresetChangeMode.DoNotAsk)
+			if (UserSettings.Instance.StylePresetChangeMode != StylePresetChangeMode.None)
 			{
 				return false;
 			}
@@ -2130,7 +2130,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 					if (selectedNote != null)
 					{
-						if (_vm.LyricInputMode == LyricInputModeEnum.Grapheme)
+						if (_vm.LyricInputMode == LyricInputModeEnum.Letter)
 						{
 							this.xPianorollView.BeginLyricEdit(selectedNote);
 						}

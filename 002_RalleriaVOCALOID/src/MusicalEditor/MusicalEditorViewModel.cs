@@ -915,13 +915,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 return height >= 0.0 ? height : 0.0;
             }
         }
-        private readonly Dictionary<IntPtr, VSMScoreList> editingScoreListDictionary = new();
+        private readonly Dictionary<WIVSMMidiPart, VSMScoreList> editingScoreListDictionary = new();
 
         private readonly ScoreCache scoreCache = new();
 
         private readonly RenderedWaveCacheManager renderedWaveCacheManager = new();
 
-        private readonly Dictionary<IntPtr, VSMAudioSource> audioSourceDictionary = new();
+        private readonly Dictionary<WIVSMMidiPart, VSMAudioSource> audioSourceDictionary = new();
 
         public WIVSMNote? HighlightedNote { set; get; }
         public MainWindow? MainWindow
@@ -3842,7 +3842,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     case VSMNotifyType.DidInsert:   // same as case VSMNotifyType.DidAdd:
                     case VSMNotifyType.DidRemove:   // same as case VSMNotifyType.DidDelete:
-                    case VSMNotifyType.DidReplace:
                         this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.TrackPosChanged, e);
                         break;
                     case VSMNotifyType.DidUpdateColor:
@@ -3858,7 +3857,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     case VSMNotifyType.DidInsert:
                     case VSMNotifyType.DidRemove:
-                    case VSMNotifyType.DidReplace:
                         this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.TrackPosChanged, e);
                         break;
                     default:
@@ -3877,7 +3875,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         this.UpdatePartInfoVoiceBank();
                         break;
                     case VSMNotifyType.DidUpdateStylePresetID:  // スタイルプリセットIDの変更
-                    case VSMNotifyType.DidUpdateStyleSettingName:   // スタイル名称の変更
+                    case VSMNotifyType.DidUpdateStyleName:   // スタイル名称の変更
                         this.UpdatePartInfoStyle();
                         this.UpdatePartInfoRobotVoice();
                         this.UpdatePartInfoBreath();
@@ -4689,7 +4687,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     {
                         if (midiPart.IsDirtyStyle())
                         {
-                            DirtyStyle modStyle = new (currentStyle) { Name = currentStyle.Name + UI.Style.dirtyStyleNameSuffix };
+                            DirtyStyle modStyle = new (currentStyle) { Name = currentStyle.Name + Design.UI.Style.dirtyStyleNameSuffix };
                             // A modified style is listed right after its base style with a suffix.
                             // A preset that is not found shows as a dangling entry.
                             int dirtyStyleInsertionPosition = styleList.FindIndex (x => x.Id == currentStyle.Id) + 1;
@@ -4723,7 +4721,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     }
                     else
                     {
-                        DirtyStyle danglingStyle = new (midiPart.StyleName + UI.Style.dirtyStyleNameSuffix);
+                        DirtyStyle danglingStyle = new (midiPart.StyleName + Design.UI.Style.dirtyStyleNameSuffix);
                         styleList.Add (danglingStyle);
                         styleList = StyleManager.SortStyle (styleList, true);
                         targetStyle = danglingStyle;

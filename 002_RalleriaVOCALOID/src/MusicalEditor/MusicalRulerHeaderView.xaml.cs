@@ -117,7 +117,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
 
         /// <summary>
-        /// Full draw: background colour, kind icon and number. Track types other than MidiVqm and
+        /// Full draw: background colour, kind icon and number. Track types other than Midi and
         /// MidiAi keep the previous icon.
         /// </summary>
         private void DrawTrackCanvas(MusicalEditorViewModel? vm)
@@ -137,7 +137,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             switch (selectTrack.Type)
             {
-                case VSMTrackType.MidiVqm:
+                case VSMTrackType.Midi:
                     this.xMusicalRulerHeaderIconViewbox.Child = this.xMusicalRulerHeaderView.FindResource("TrackKindIconV") as Viewbox;
                     break;
                 case VSMTrackType.MidiAi:

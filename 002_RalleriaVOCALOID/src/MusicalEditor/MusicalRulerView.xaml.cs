@@ -337,7 +337,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (UpdateViewTypeFlag.None == typeFlags)
+            if (UpdateViewTypeFlag.Null == typeFlags)
             {
                 return;
             }

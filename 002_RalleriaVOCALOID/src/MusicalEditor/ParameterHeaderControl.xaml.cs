@@ -497,7 +497,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void UpdateView(object? sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -529,8 +529,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case UpdateViewTypeFlag.SequenceChanged:
                 case UpdateViewTypeFlag.ControlParameterSelectionChanged:
                 case UpdateViewTypeFlag.AllParameterSelectionChanged:
-                case UpdateViewTypeFlag.PartGainMuteChanged:
-                case UpdateViewTypeFlag.MeasureChanged:
+                case UpdateViewTypeFlag.ControlParameterChanged:
+                case UpdateViewTypeFlag.MeasureOffsetChanged:
                     UpdateControlParameterIndicatedValue(ControlParameterType);
                     break;
                 case UpdateViewTypeFlag.ActiveTrackChanged:
@@ -549,8 +549,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         break;
                     }
                     UpdateControlParameterIndicatedValue(type);
-                    break;
-                case UpdateViewTypeFlag.TrackPropertyChanged:
                     break;
                 case UpdateViewTypeFlag.ControlParameterAreaSizeChanged:
                     xUIControlParameterHeaderGridLine.ViewHeight = viewModel.ViewHeight;

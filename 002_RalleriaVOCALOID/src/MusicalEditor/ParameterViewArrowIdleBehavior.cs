@@ -36,7 +36,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             var point = e.GetPosition(AssociatedObject);
             ControlParameter? controlParameter = AssociatedObject.FindControlParameter(point);
@@ -60,7 +60,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// </summary>
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             AssociatedObject.xToolTip.Visibility = Visibility.Collapsed;
 
@@ -208,7 +208,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// </summary>
         private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
             AssociatedObject.xToolTip.Visibility = Visibility.Collapsed;
 
             Mode = BehaviorMode.ParameterSingleSelect;

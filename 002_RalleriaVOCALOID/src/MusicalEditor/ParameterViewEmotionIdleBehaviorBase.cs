@@ -34,7 +34,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Only reacts when no other gesture is in progress, so a wheel turn during a drag does
             // nothing here.
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             MusicalEditorViewModel? viewModel = AssociatedObject.DataContext as MusicalEditorViewModel;
             if (viewModel == null) { return; }
@@ -87,7 +87,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             MusicalEditorViewModel? viewModel = AssociatedObject.DataContext as MusicalEditorViewModel;
             Sequence? sequence = viewModel?.Sequence;

@@ -30,7 +30,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             MusicalEditorViewModel? viewModel = AssociatedObject.DataContext as MusicalEditorViewModel;
             if (viewModel == null) { return; }
@@ -135,7 +135,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             // Focus is needed so that KeyDown reaches this element for the arrow-key handling.
             AssociatedObject.Focus();

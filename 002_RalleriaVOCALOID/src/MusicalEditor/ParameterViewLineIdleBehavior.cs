@@ -33,7 +33,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             AssociatedObject.Cursor = VocCursors.LinePencil;
 
@@ -50,7 +50,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             Point point = e.GetPosition(AssociatedObject);
             // Clicks outside every part of the active track are ignored before capturing the
@@ -112,7 +112,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             Mode = BehaviorMode.ParameterSingleSelect;
         }

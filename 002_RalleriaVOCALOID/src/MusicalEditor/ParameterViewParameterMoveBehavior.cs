@@ -232,8 +232,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // Pitch bend and dynamics are edited as controller points of each part.
                 VSMControllerType vsmct = MusicalEditorViewModel.CtrlParamTypeToVSMControllerType(this.AssociatedObject.ControlParameterType);
 
-                // An INVALID type produces no edit; the drag simply ends at finish.
-                if (vsmct != VSMControllerType.INVALID)
+                // An invalid type (-1) produces no edit; the drag simply ends at finish.
+                if (vsmct != (VSMControllerType)(-1))
                 {
                     // 移動対象のコントローラを抜き出す
                     //   Removeは遅いので移動対象を一覧化

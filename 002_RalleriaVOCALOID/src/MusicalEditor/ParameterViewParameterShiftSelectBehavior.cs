@@ -146,7 +146,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     MusicalEditorViewModel.CtrlParamTypeToVSMControllerType(AssociatedObject
                         .ControlParameterType);
                 // A lane type with no matching controller type cannot be range-selected.
-                if (ct == VSMControllerType.Invalid)
+                if (ct == (VSMControllerType)(-1))
                 {
                     Mode = BehaviorMode.Idle;
                     AssociatedObject.ReleaseMouseCapture();

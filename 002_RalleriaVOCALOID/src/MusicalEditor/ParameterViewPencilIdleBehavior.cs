@@ -35,7 +35,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             AssociatedObject.Cursor = VocCursors.Pencil;
 
@@ -52,7 +52,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             Point point = e.GetPosition(AssociatedObject);
             // Clicks outside every part of the active track are ignored before capturing the
@@ -114,7 +114,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (Mode != BehaviorMode.MouseIdle) return;
+            if (Mode != BehaviorMode.Idle) return;
 
             Mode = BehaviorMode.ParameterSingleSelect;
         }

@@ -578,7 +578,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     var newPosition = note.AbsPosTick + offset;
                     if (newPosition < VSMAbsTick.Zero)
                     {
-                        offset.Value = offset.Value - newPosition.Value;
+                        offset = offset.Value - newPosition.Value;
                     }
                 }
             }

@@ -14,7 +14,7 @@ public partial class PianorollView : ViewBase
     private void UpdateView(object sender, UpdateViewTypeFlag typeFlags,
         VSM.UpdateObserverNotifyEventArgs observer = null, object addition = null)
     {
-        if (typeFlags == UpdateViewTypeFlag.None)
+        if (typeFlags == UpdateViewTypeFlag.Null)
         {
             return;
         }

@@ -268,8 +268,8 @@ namespace Ralleria.VOCALOID.MusicalEditor {
             }
             VSMAbsTick sequenceBegin = VSMAbsTick.Zero;
             VSMAbsTick sequenceEnd = vm.VSMSequence.AbsTickRange.End;
-            int minAll = Sequence.DefaultBarDuration * Musical.MinBarCountInMinHorizontalZoom;
-            long maxAll = vm.VSMSequence.GetTickFromBar(Sequence.MaxBarCount).Value;
+            int minAll = Design.Sequence.DefaultBarDuration * Musical.MinBarCountInMinHorizontalZoom;
+            long maxAll = vm.VSMSequence.GetTickFromBar(Design.Sequence.MaxBarCount).Value;
             // The span used is at least the minimum bar count at the default bar length, and at
             // most the length up to the maximum bar count. This keeps a short or empty sequence
             // from forcing a very large minimum zoom.
@@ -287,8 +287,8 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                 // Ticks that fit in the viewport: whole beat widths × resolution, plus the
                 // leftover pixels turned into ticks. For example, a 1000 px viewport with 300 px
                 // beats at resolution 480 gives 3 × 480 + (100 × 480 / 300) = 1600.
-                int remainder = (int)((int)(viewportWidth % width) * Sequence.resolution / width);
-                int tickNumPerWidth = intDivisionCountPerWidth * Sequence.resolution + remainder;
+                int remainder = (int)((int)(viewportWidth % width) * Design.Sequence.resolution / width);
+                int tickNumPerWidth = intDivisionCountPerWidth * Design.Sequence.resolution + remainder;
                 if (durationAll < tickNumPerWidth) {
                     break;
                 }
@@ -330,8 +330,8 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     Musical.horizontalZoomRate, Musical.minHorizontalZoomRange, Musical.horizontalZoomStep, 0);
                 double width = General.BeatBaseWidth * magnification;
                 int intDivisionCountPerWidth = (int)(viewportWidth / width);
-                int remainder = (int)((int)(viewportWidth % width) * Sequence.resolution / width);
-                int tickNumPerWidth = intDivisionCountPerWidth * Sequence.resolution + remainder;
+                int remainder = (int)((int)(viewportWidth % width) * Design.Sequence.resolution / width);
+                int tickNumPerWidth = intDivisionCountPerWidth * Design.Sequence.resolution + remainder;
                 if (maximumWidth.Value < tickNumPerWidth) {
                     break;
                 }

@@ -79,7 +79,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     // the width to choose the side of the bubble.
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthShort;
                     this.xHandleValue.SetVibratoParameterValueFormattedText(type, note.VibratoRate);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_Rate.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Right, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_Rate.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Right, MusicalEditorVM.ParameterViewer);
                     Point rateSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xVibratoHandle_Rate.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = rateSpeechBubblePoint.X;
                     tmpMargin.Top = rateSpeechBubblePoint.Y;
@@ -93,7 +93,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     // 0.356 is displayed as 36.
                     int displayDuration = (int)Math.Round(durationStartRatio * 100.0);
                     this.xHandleValue.SetVibratoParameterValueFormattedText(type, displayDuration);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_Duration.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Top, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_Duration.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Top, MusicalEditorVM.ParameterViewer);
                     Point durationSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xVibratoHandle_Duration.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = durationSpeechBubblePoint.X;
                     tmpMargin.Top = durationSpeechBubblePoint.Y;
@@ -103,7 +103,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case VibratoHandleType.Depth:
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthShort;
                     this.xHandleValue.SetVibratoParameterValueFormattedText(type, note.VibratoDepth);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_Depth.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Left, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_Depth.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Left, MusicalEditorVM.ParameterViewer);
                     Point depthSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xVibratoHandle_Depth.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = depthSpeechBubblePoint.X;
                     tmpMargin.Top = depthSpeechBubblePoint.Y;
@@ -113,7 +113,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case VibratoHandleType.LeadingDepth:
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthMid;
                     this.xHandleValue.SetVibratoParameterValueFormattedText(type, note.VibratoLeadingDepth);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_LeadingDepth.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Right, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_LeadingDepth.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Right, MusicalEditorVM.ParameterViewer);
                     Point leadingDepthSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xVibratoHandle_LeadingDepth.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = leadingDepthSpeechBubblePoint.X;
                     tmpMargin.Top = leadingDepthSpeechBubblePoint.Y;
@@ -123,7 +123,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case VibratoHandleType.FollowingDepth:
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthMid;
                     this.xHandleValue.SetVibratoParameterValueFormattedText(type, note.VibratoFollowingDepth);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_FollowingDepth.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Left, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xVibratoHandle_FollowingDepth.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Left, MusicalEditorVM.ParameterViewer);
                     Point FollowingDepthSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xVibratoHandle_FollowingDepth.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = FollowingDepthSpeechBubblePoint.X;
                     tmpMargin.Top = FollowingDepthSpeechBubblePoint.Y;
@@ -237,7 +237,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthVeryLong;
                     // Amplitudes are shown scaled by 100. For example, 0.5 is displayed as 50.
                     this.xHandleValue.SetAmplitudeParameterValueFormattedText(type, aiNoteExpression.AmplitudeStart * 100f);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xAmplitudeHandle_Start.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Right, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xAmplitudeHandle_Start.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Right, MusicalEditorVM.ParameterViewer);
                     Point startSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xAmplitudeHandle_Start.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = startSpeechBubblePoint.X;
                     tmpMargin.Top = startSpeechBubblePoint.Y;
@@ -247,7 +247,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case AmplitudeHandleType.End:
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthVeryLong;
                     this.xHandleValue.SetAmplitudeParameterValueFormattedText(type, aiNoteExpression.AmplitudeEnd * 100f);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xAmplitudeHandle_End.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Left, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xAmplitudeHandle_End.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Left, MusicalEditorVM.ParameterViewer);
                     Point endSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xAmplitudeHandle_End.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = endSpeechBubblePoint.X;
                     tmpMargin.Top = endSpeechBubblePoint.Y;
@@ -257,7 +257,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case AmplitudeHandleType.Whole:
                     this.xHandleValue.Width = Ralleria.VOCALOID.Design.UI.Note.speechBubbleFrameWidthVeryLong;
                     this.xHandleValue.SetAmplitudeParameterValueFormattedText(type, aiNoteExpression.AmplitudeWhole * 100f);
-                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xAmplitudeHandle_Whole.HandleCenterPoint(), this.xHandleValue.Width, Ralleria.VOCALOID.Design.UI.SpeechBubbleType.Bottom, MusicalEditorVM.ParameterViewer);
+                    this.xHandleValue.speechBubbleType = GetSpeechBubbleType(this.xAmplitudeHandle_Whole.HandleCenterPoint(), this.xHandleValue.Width, SpeechBubbleType.Bottom, MusicalEditorVM.ParameterViewer);
                     Point wholeSpeechBubblePoint = GetSpeechBubblePoint(this.xHandleValue.speechBubbleType, this.xAmplitudeHandle_Whole.HandleCenterPoint(), this.xHandleValue.Width, this.xHandleValue.ActualHeight);
                     tmpMargin.Left = wholeSpeechBubblePoint.X;
                     tmpMargin.Top = wholeSpeechBubblePoint.Y;

@@ -43,7 +43,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseMove(object sender, MouseEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			Point   mousePosition = e.GetPosition(AssociatedObject);
@@ -63,7 +63,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 			if (PianorollViewBehaviorBase.MusicalEditorVM is not {} editorVm)
 				return;
@@ -169,7 +169,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 		
 		private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			Mode = BehaviorMode.NoteSingleSelect;

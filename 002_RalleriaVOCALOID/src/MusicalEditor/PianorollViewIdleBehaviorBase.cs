@@ -38,7 +38,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseWheel(object sender, MouseWheelEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			MusicalEditorViewModel vm = MusicalEditorVM;
@@ -103,7 +103,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseMove(object sender, MouseEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			MusicalEditorViewModel vm = MusicalEditorVM;
@@ -169,7 +169,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 		
 		private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			// Focus is taken on click so the KeyDown handlers receive the arrow keys.
@@ -179,7 +179,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 		private void OnMouseLeave(object sender, MouseEventArgs e)
 		{
-			if (Mode != BehaviorMode.Normal)
+			if (Mode != BehaviorMode.Idle)
 				return;
 
 			MusicalEditorVM?.ClearKeyboardHighlight();

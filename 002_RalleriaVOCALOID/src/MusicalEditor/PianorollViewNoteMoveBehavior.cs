@@ -314,13 +314,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         var activePart = vm.ActivePart;
                         foreach (ControlParameterTypeEnum paramType in Enum.GetValues(typeof(ControlParameterTypeEnum)))
                         {
-                            // None and Mouth are skipped; values that map to Unknown are skipped
+                            // An unset type (-1) and Mouth are skipped; values that map to no controller (-1) are skipped
                             // just below.
-                            if (paramType != ControlParameterTypeEnum.None &&
+                            if (paramType != (ControlParameterTypeEnum)(-1) &&
                                 paramType != ControlParameterTypeEnum.Mouth)
                             {
                                 var controllerType = MusicalEditorViewModel.CtrlParamTypeToVSMControllerType(paramType);
-                                if (controllerType != VSMControllerType.Unknown) {
+                                if (controllerType != (VSMControllerType)(-1)) {
                                     var list = activePart.SelectedControlParameter(controllerType);
                                     if (list.Count != 0) {
                                         // Remove control parameters and move existing.

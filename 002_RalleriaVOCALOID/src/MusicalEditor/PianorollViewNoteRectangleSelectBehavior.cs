@@ -79,7 +79,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // has a non-negative width and height.
                 if (tickEnd.Value < tickBegin.Value) {
                     // Invert the order.
-                    (tickBegin.Value, tickEnd.Value) = (tickEnd.Value, tickBegin.Value);
+                    (tickBegin, tickEnd) = (tickEnd, tickBegin);
                 }
                 var numberBegin = startPt.Y;
                 var numberEnd = endPt.Y;

@@ -101,7 +101,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 					// with Ctrl it is kept.
 					if ((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.None) {
 						vm.SelectAllControlParametersInActiveTrack(false);
-						vm.DoUpdateView(this, Ralleria.VOCALOID.UpdateViewTypeFlag.ControlParameterSelectionChanged);
+						vm.DoUpdateView(this, UpdateViewTypeFlag.ControlParameterSelectionChanged);
 					}
 					vm.ChangeActivePart(MouseDownPoint);
 					Mode = BehaviorMode.SongPositionJump;
@@ -135,12 +135,12 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 							vm.ChangeActivePart(notePart);
 						}
 						vm.SelectAllControlParametersInActiveTrack(false);
-						vm.DoUpdateView(this, Ralleria.VOCALOID.UpdateViewTypeFlag.ControlParameterSelectionChanged);
+						vm.DoUpdateView(this, UpdateViewTypeFlag.ControlParameterSelectionChanged);
 						// An already selected note keeps the other selected notes, so a group can
 						// be dragged together.
 						if (!MouseDownNote.IsSelected) {
 							sequence.SelectNoteAndDeselectOtherNotesInActiveTrack(MouseDownNote);
-							vm.DoUpdateView(this, Ralleria.VOCALOID.UpdateViewTypeFlag.NoteSelectionChanged);
+							vm.DoUpdateView(this, UpdateViewTypeFlag.NoteSelectionChanged);
 						}
 
 						// A double click neither plays a sound nor starts a move or resize wait.
@@ -183,7 +183,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 					// handle drag begins.
 					if (!HandleNote.IsSelected) {
 						sequence.SelectNoteAndDeselectOtherNotesInActiveTrack(HandleNote);
-						vm.DoUpdateView(this, Ralleria.VOCALOID.UpdateViewTypeFlag.NoteSelectionChanged);
+						vm.DoUpdateView(this, UpdateViewTypeFlag.NoteSelectionChanged);
 					}
 					vm.PlaybackGuideSound(handlePart, HandleNote.NoteNumber, HandleNote.Phonemes, HandleNote.LangID);
 

@@ -87,7 +87,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 
             // Gender and Mouth are drawn as bars standing on the baseline, one bar per control.
-            if ( (type == ControlParameterTypeEnum.Gender) || (type == ControlParameterTypeEnum.Mouth)) {
+            if ( (type == ControlParameterTypeEnum.Character) || (type == ControlParameterTypeEnum.Mouth)) {
                 if ( this.Ctrls.Count != 0 ) {
                     for ( int i = 0; i < this.Ctrls.Count; i++ ) {
                         Bar bar    = this.Ctrls[i] as Bar;

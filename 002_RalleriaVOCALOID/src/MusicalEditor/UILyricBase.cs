@@ -19,7 +19,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// <summary>
         /// Relative note position, where the track start position is 0, in ticks.
         /// </summary>
-        public Ralleria.VOCALOID.VSM.VSMRelTick? RelPosTick { get; set; }
+        public Ralleria.VOCALOID.VSM.VSMRelTick RelPosTick { get; set; }
 
         /// <summary>
         /// WIVSMNote that is the target of processing.
@@ -29,7 +29,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// <summary>
         /// Note duration, in ticks.
         /// </summary>
-        public Ralleria.VOCALOID.VSM.VSMRelTick? DurationTick { get; set; }
+        public Ralleria.VOCALOID.VSM.VSMRelTick DurationTick { get; set; }
 
         /// <summary>
         /// The note number, where the lowest note on each track is 0. Creating an array when rendering, for example.

@@ -63,7 +63,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             // For Gender and Mouth the preview depends on the tool, and this branch always
             // returns.
-            if ((type == ControlParameterTypeEnum.Gender) || (type == ControlParameterTypeEnum.Mouth)) {
+            if ((type == ControlParameterTypeEnum.Character) || (type == ControlParameterTypeEnum.Mouth)) {
                 switch (nomineeType)
                 {
                     case NomineeEditToolType.Pencil:
@@ -205,7 +205,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
                 // While a tool is active the preview is clipped to the part's horizontal span;
                 // this push must be matched by the Pop further down.
-                if (nomineeType != NomineeEditToolType.None)
+                if (nomineeType != NomineeEditToolType.Other)
                 {
                     RectangleGeometry clipRect = new RectangleGeometry(new Rect(posX, 0, endPosX - posX, viewHeight));
                     drawingContext.PushClip(clipRect);
@@ -334,7 +334,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
 
                 // Balances the PushClip above; the same condition governs both.
-                if (nomineeType != NomineeEditToolType.None)
+                if (nomineeType != NomineeEditToolType.Other)
                 {
                     drawingContext.Pop();
                 }

@@ -42,6 +42,36 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// </summary>
         public Pen FramePen { get; set; }
         #endregion
+
+        /// <summary>
+        /// 指定位置（ピアノロールビューの座標）がノートの矩形の中にあるか。
+        /// </summary>
+        public bool IsHitNote(Point pt)
+        {
+            if (VM == null || Note == null)
+            {
+                return false;
+            }
+            double left = VM.CalcTickToViewPosition(Note.AbsPosTick);
+            double right = VM.CalcTickToViewPosition(Note.AbsEndTick);
+            double top = VM.CalcNoteNumberTopPosition(Note.NoteNumber);
+            return left <= pt.X && pt.X < right && top <= pt.Y && pt.Y < top + VM.OneKeyHeight;
+        }
+
+        /// <summary>
+        /// 矩形選択の範囲とノートが重なるか。範囲の X と幅は tick、Y と高さはビューの座標です。
+        /// </summary>
+        public bool IsHitInside(Rect rect)
+        {
+            if (VM == null || Note == null)
+            {
+                return false;
+            }
+            double top = VM.CalcNoteNumberTopPosition(Note.NoteNumber);
+            bool overlapsTick = Note.AbsPosTick.Value < rect.Right && rect.Left < Note.AbsEndTick.Value;
+            bool overlapsKey = top < rect.Bottom && rect.Top < top + VM.OneKeyHeight;
+            return overlapsTick && overlapsKey;
+        }
     }
 
     /// <summary>
@@ -202,7 +232,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             base.OnRender(drawingContext);
 
-            if (drawingContext == null || VM == null || RelPosTick == null || DurationTick == null) return;
+            if (drawingContext == null || VM == null) return;
 
             long partBegin = Note?.Parent?.AbsBeginTick.Value ?? 0;
             tmpRect.X = (partBegin + RelPosTick.Value) * WidthPerTick;

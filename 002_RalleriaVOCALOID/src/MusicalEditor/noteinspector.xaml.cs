@@ -410,7 +410,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Flags are compared with ==, not bit tests, so a value that combines several flags
             // matches none of these branches and is ignored.
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }

@@ -65,19 +65,19 @@ namespace Ralleria.VOCALOID.MusicalEditor
       /// The patterns and maximum lengths limit what may be typed for each parameter type.
       /// </summary>
       private readonly Regex PitchBendControlParameterRegex =
-         new Regex(Sequence.pitchBendControlParameterTextRegexPattern);
+         new Regex(Design.Sequence.pitchBendControlParameterTextRegexPattern);
 
       private readonly Regex PitchBendSensControlParameterRegex =
-         new Regex(Sequence.pitchBendSensControlParameterTextRegexPattern);
+         new Regex(Design.Sequence.pitchBendSensControlParameterTextRegexPattern);
 
       private readonly Regex ControlParameterS5AirRegex =
-         new Regex(Sequence.controlParameterS5AirTextRegexPattern);
+         new Regex(Design.Sequence.controlParameterS5AirTextRegexPattern);
 
       private readonly Regex ControlParameterPanRegex =
-         new Regex(Sequence.controlParameterPanTextRegexPattern);
+         new Regex(Design.Sequence.controlParameterPanTextRegexPattern);
 
       private readonly Regex ControlParameterRegex =
-         new Regex(Sequence.controlParameterTextRegexPattern);
+         new Regex(Design.Sequence.controlParameterTextRegexPattern);
       private Brush brushBackground;
       private Brush brushControl;
       private Brush brushControlSelected;
@@ -164,7 +164,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
          {
             Background = new SolidColorBrush(Colors.White),
             Foreground = new SolidColorBrush(Colors.Black),
-            FontSize = UI.ParameterTextBox.fontSize,
+            FontSize = Design.UI.ParameterTextBox.fontSize,
             Visibility = Visibility.Hidden,
             GotFocusHandler = OnTextBoxGotFocus,
             LostKeyboardFocusHandler = OnTextBoxLostKeyboardFocus,
@@ -375,19 +375,19 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             parameterTextBox.Target = parameter;
             parameterTextBox.Text = $"{parameter.Value:0}";
-            parameterTextBox.Width = UI.ParameterTextBox.width;
-            parameterTextBox.Height = UI.ParameterTextBox.height;
-            double left = mousePoint.X + UI.ParameterTextBox.horizontalOffset;
-            double top = mousePoint.Y + UI.ParameterTextBox.verticalOffset;
+            parameterTextBox.Width = Design.UI.ParameterTextBox.width;
+            parameterTextBox.Height = Design.UI.ParameterTextBox.height;
+            double left = mousePoint.X + Design.UI.ParameterTextBox.horizontalOffset;
+            double top = mousePoint.Y + Design.UI.ParameterTextBox.verticalOffset;
             Rect viewportRect = vm.ParameterViewer.ViewportRect();
             if (top < viewportRect.Top)
             {
                top = viewportRect.Top;
             }
 
-            if (top + UI.ParameterTextBox.height > viewportRect.Bottom)
+            if (top + Design.UI.ParameterTextBox.height > viewportRect.Bottom)
             {
-               top = viewportRect.Bottom - UI.ParameterTextBox.height;
+               top = viewportRect.Bottom - Design.UI.ParameterTextBox.height;
             }
 
             if (left < viewportRect.Left)
@@ -395,12 +395,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
                left = viewportRect.Left;
             }
 
-            if (left + UI.ParameterTextBox.width > viewportRect.Right)
+            if (left + Design.UI.ParameterTextBox.width > viewportRect.Right)
             {
                // When the box would run off the right edge, it flips to the left of the cursor
                // instead of being clamped.
-               left = mousePoint.X - UI.ParameterTextBox.width
-                     - UI.ParameterTextBox.horizontalOffset;
+               left = mousePoint.X - Design.UI.ParameterTextBox.width
+                     - Design.UI.ParameterTextBox.horizontalOffset;
             }
 
             Canvas.SetTop(parameterTextBox, top);
@@ -596,7 +596,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                   // first at 100 with offset -150 becomes offset -100.
                   if (nomineeFirstBreakPoint.Controller.AbsPosTick + tickOffset < 0L)
                   {
-                     tickOffset.Value -= (nomineeFirstBreakPoint.Controller.AbsPosTick.Value + tickOffset.Value);
+                     tickOffset = tickOffset.Value - (nomineeFirstBreakPoint.Controller.AbsPosTick.Value + tickOffset.Value);
                   }
 
                   if (tickOffset != 0L || 0 != valueOffset)
@@ -1368,7 +1368,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
          // of DrawHeight gives min. Example: min 0, max 127 and DrawHeight 254 give a scale of
          // 0.5, so y = offset + 54 gives (254 - 54) * 0.5 = 100.
          double scale = (double)(max - min) / viewHeight;
-         y -= UI.ControlParamter.maxLineTopOffset;
+         y -= Design.UI.ControlParamter.maxLineTopOffset;
 
          int value = (int)Math.Round(((double)viewHeight - y) * scale + min, MidpointRounding.AwayFromZero);
          value = Math.Max(min, Math.Min(max, value));
@@ -1646,7 +1646,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
          UpdateObserverNotifyEventArgs observer = null,
          object addition = null)
       {
-         if (typeFlags == UpdateViewTypeFlag.None)
+         if (typeFlags == UpdateViewTypeFlag.Null)
          {
             return;
          }
@@ -2306,7 +2306,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             ClearControlParameter();
 
             VSMControllerType vsmControlType = MusicalEditorViewModel.CtrlParamTypeToVSMControllerType(type);
-            if (vsmControlType != VSMControllerType.UndefinedAndInvalid)
+            if (vsmControlType != (VSMControllerType)(-1))
             {
                for (int i = 0; i < midiParts.Count; ++i)
                {
@@ -2972,7 +2972,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // viewport bottom by the label's height.
             double top = viewportRect.Bottom - (viewportRect.Height - vm.DrawHeight + xXSynthPrimaryVoiceName.ActualHeight);
             xXSynthPrimaryVoiceName.Margin = new Thickness(
-               left + UI.ControlParamter.xSynthVoiceNameMarginX, top + UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
+               left + Design.UI.ControlParamter.xSynthVoiceNameMarginX, top + Design.UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
             xXSynthPrimaryVoiceName.Visibility = Visibility.Visible;
          }
          else
@@ -2992,7 +2992,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
          {
             double top = viewportRect.Bottom - (viewportRect.Height - vm.DrawHeight + xXSynthPrimaryVoiceName.ActualHeight);
             xXSynthPrimaryVoiceName.Margin = new Thickness(
-               left + UI.ControlParamter.xSynthVoiceNameMarginX, top + UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
+               left + Design.UI.ControlParamter.xSynthVoiceNameMarginX, top + Design.UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
          }
       }
 
@@ -3012,8 +3012,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                xXSynthSecondaryVoiceBankComboBox.Margin = new Thickness(left, viewportRect.Top, 0, 0);
                xXSynthSecondaryVoiceName.Margin = new Thickness(
-                  left + UI.ControlParamter.xSynthVoiceNameMarginX,
-                  viewportRect.Top + UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
+                  left + Design.UI.ControlParamter.xSynthVoiceNameMarginX,
+                  viewportRect.Top + Design.UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
 
                // The picker's selection follows the part's current bank. A missing bank matches an
                // empty ID.
@@ -3068,8 +3068,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
          {
             xXSynthSecondaryVoiceBankComboBox.Margin = new Thickness(left, viewportRect.Top, 0, 0);
             xXSynthSecondaryVoiceName.Margin = new Thickness(
-               left + UI.ControlParamter.xSynthVoiceNameMarginX,
-               viewportRect.Top + UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
+               left + Design.UI.ControlParamter.xSynthVoiceNameMarginX,
+               viewportRect.Top + Design.UI.ControlParamter.xSynthVoiceNameMarginY, 0, 0);
 
             switch (EditMode)
             {

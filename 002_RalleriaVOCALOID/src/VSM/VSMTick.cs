@@ -27,6 +27,11 @@ namespace Ralleria.VOCALOID.VSM
         public static VSMAbsTick Min(VSMAbsTick a, VSMAbsTick b) => a.Value <= b.Value ? a : b;
         public static VSMAbsTick Max(VSMAbsTick a, VSMAbsTick b) => a.Value >= b.Value ? a : b;
 
+        /// <summary>
+        /// The tick clamped to the sequence start: a position before tick 0 becomes 0.
+        /// </summary>
+        public VSMAbsTick Normalized => Value < 0 ? Zero : this;
+
         public static VSMAbsTick operator +(VSMAbsTick a, VSMRelTick b) => new VSMAbsTick(a.Value + b.Value);
         public static VSMAbsTick operator +(VSMRelTick a, VSMAbsTick b) => new VSMAbsTick(a.Value + b.Value);
         public static VSMAbsTick operator -(VSMAbsTick a, VSMRelTick b) => new VSMAbsTick(a.Value - b.Value);
