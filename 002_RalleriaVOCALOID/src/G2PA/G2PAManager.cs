@@ -235,23 +235,23 @@ namespace Ralleria.VOCALOID.G2PA
     }
 }
 
-namespace Ralleria.VOCALOID.VSM
+namespace Ralleria.VOCALOID
 {
     /// <summary>
-    /// パート単位の発音記号の作り直しです（パートを扱う側が VSM の名前空間だけで使えるよう、そこに置きます）。
+    /// パート単位の発音記号の作り直しです（パートを扱うどの名前空間からも使えるよう、上位の名前空間に置きます）。
     /// </summary>
     public static class WIVSMMidiPartG2PAExtension
     {
         /// <summary>
         /// パートのすべてのノートの発音記号を、歌詞から作り直します。ノートが無いパートでは何もせず成功です。
         /// </summary>
-        public static bool ResetPhonemes(this WIVSMMidiPart part)
+        public static bool ResetPhonemes(this VSM.WIVSMMidiPart part)
         {
             if (part is null)
             {
                 return false;
             }
-            if (part.NumNotes == 0 || part.GetNote(0UL) is not WIVSMNote first)
+            if (part.NumNotes == 0 || part.GetNote(0UL) is not VSM.WIVSMNote first)
             {
                 return true;
             }

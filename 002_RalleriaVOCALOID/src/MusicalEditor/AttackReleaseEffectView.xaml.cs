@@ -104,7 +104,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
 
             var activeTrack = this.MusicalEditorVM?.ActiveTrack;
-            if (activeTrack is null || activeTrack.Type != TrackType.SINGING)
+            if (activeTrack is null || activeTrack.Type != VSMTrackType.Midi)
             {
                 return;
             }
@@ -131,9 +131,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             var attackDvqm = note.GetDvqm(true);
             Boolean isEnableAttackDvqm = false;
             // The slider is enabled only when the note has an effect with a real database ID. An
-            // effect object with INVALID_ID still restores the selection and slider value, but
+            // effect object with ID -1 still restores the selection and slider value, but
             // leaves the slider disabled.
-            if (attackDvqm is not null && attackDvqm.DBID != VSMGlobal.INVALID_ID)
+            if (attackDvqm is not null && attackDvqm.DBID != -1)
             {
                 isEnableAttackDvqm = true;
             }
@@ -147,7 +147,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             this.xReleaseEffectControl.UpdateEffectIcon();
             var releaseDvqm = note.GetDvqm(false);
             Boolean isEnableReleaseDvqm = false;
-            if (releaseDvqm is not null && releaseDvqm.DBID != VSMGlobal.INVALID_ID)
+            if (releaseDvqm is not null && releaseDvqm.DBID != -1)
             {
                 isEnableReleaseDvqm = true;
             }

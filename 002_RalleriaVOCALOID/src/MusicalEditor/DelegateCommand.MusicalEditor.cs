@@ -13,5 +13,11 @@ namespace Ralleria.VOCALOID
         /// </summary>
         protected static MusicalEditorViewModel MusicalEditorVM =>
             ((Application.Current?.MainWindow as MainWindow)?.DataContext as MainViewModel)?.MusicalEditorVM;
+
+        /// <summary>
+        /// ミュージカルエディタ区画。メインウィンドウが無いときは null。
+        /// </summary>
+        protected static MusicalEditorDivision MusicalEditorDiv =>
+            (Application.Current?.MainWindow as MainWindow)?.xMusicalEditorDiv;
     }
 }

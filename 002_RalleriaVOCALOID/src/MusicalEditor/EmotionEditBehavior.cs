@@ -208,7 +208,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                             // Example: a note of 960 ticks gives a 480-tick span, so a release 120
                             // ticks in sets speed 25. This divides by zero if the note has no
                             // length.
-                            var err = (int)(long)((clickTick - attackStartTick) * 100L / (attackEndTick - attackStartTick));
+                            var err = (int)((clickTick.Value - attackStartTick) * 100L / (attackEndTick - attackStartTick));
 
                             var dvqm = note.GetDvqm(isAttack: true);
                             // A note with no attack DVQM is skipped silently, not reported as an
@@ -263,7 +263,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                             // Same backwards percentage as the release speed, but it is then
                             // applied to the whole note length. Example: 50 on a 960-tick note
                             // sets a vibrato of 480 ticks.
-                            VSMAbsTick ratio = (vibEndTick - clickTick) * 100L / (vibEndTick - vibStartTick);
+                            VSMRelTick ratio = (vibEndTick - clickTick) * 100L / (vibEndTick - vibStartTick);
                             var err = note.DurationTick.Value * ratio.Value / 100L;
                             if (err != note.VibratoDurationTick.Value && note.SetVibratoDuration((VSMRelTick)err) == false)
                             {

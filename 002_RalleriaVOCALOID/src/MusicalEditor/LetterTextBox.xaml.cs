@@ -122,7 +122,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                 this.Text = this.Text[..Design.Sequence.maxLyricTextLength];
 
-                MessageBoxDeliverer.GeneralWarning(string.Format(CultureInfo.InvariantCulture, Resources.MsgBox_TooManyCharacters_Warning, Design.Sequence.maxLyricTextLength));
+                MessageBoxDeliverer.GeneralWarning(string.Format(CultureInfo.InvariantCulture, Properties.Resources.MsgBox_TooManyCharacters_Warning, Design.Sequence.maxLyricTextLength));
             }
 
             // 歌詞テキストの前後のスペースは除去

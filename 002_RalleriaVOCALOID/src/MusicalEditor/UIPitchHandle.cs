@@ -26,17 +26,17 @@ namespace Ralleria.VOCALOID.MusicalEditor
             switch (type)
             {
                 case PitchHandleType.Fine:
-                    return Resources.EditHandle_PitchFine_DisplayName;
+                    return Properties.Resources.EditHandle_PitchFine_DisplayName;
                 case PitchHandleType.DriftStart:
-                    return Resources.EditHandle_PitchDriftStart_DisplayName;
+                    return Properties.Resources.EditHandle_PitchDriftStart_DisplayName;
                 case PitchHandleType.DriftEnd:
-                    return Resources.EditHandle_PitchDriftEnd_DisplayName;
+                    return Properties.Resources.EditHandle_PitchDriftEnd_DisplayName;
                 case PitchHandleType.ScalingOrigin:
-                    return Resources.EditHandle_PitchScalingOrigin_DisplayName;
+                    return Properties.Resources.EditHandle_PitchScalingOrigin_DisplayName;
                 case PitchHandleType.TransitionStart:
-                    return Resources.EditHandle_PitchTransitionStart_DisplayName;
+                    return Properties.Resources.EditHandle_PitchTransitionStart_DisplayName;
                 case PitchHandleType.TransitionEnd:
-                    return Resources.EditHandle_PitchTransitionEnd_DisplayName;
+                    return Properties.Resources.EditHandle_PitchTransitionEnd_DisplayName;
                 default:
                     return string.Empty;
             }

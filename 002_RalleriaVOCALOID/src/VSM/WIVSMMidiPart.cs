@@ -1527,7 +1527,7 @@ namespace Ralleria.VOCALOID.VSM
         /// <summary>
         /// ノート編集の元となるスコアリストを更新する。
         /// </summary>
-        public bool UpdateScoreEdit(bool selection, int beginTick, int endTick)
+        public bool UpdateScoreEdit(bool selection = true, int beginTick = 0, int endTick = 0)
         {
             return VIS_VSM_WIVSMMidiPart_updateScoreEdit(CppObjPtr, selection, beginTick, endTick);
         }
