@@ -24,6 +24,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         public AttackReleaseEffectCategory Category { get; set; }
 
+        /// <summary>
+        /// Index of the category keyword (pitch, dynamic, tone or ornamentation), between the image
+        /// name and the preview file name.
+        /// </summary>
+        public const ulong CATEGORY = 1;
+
         private string PreviewFileName { get => this.property.GetKeyword(2) ?? string.Empty; }
 
         public bool IsAttack { get => this.property.IsAttack; }

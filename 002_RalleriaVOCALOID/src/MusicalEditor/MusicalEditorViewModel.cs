@@ -1137,7 +1137,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     this.UpdatePartViews();
                     // Non-MIDI part additions do not refresh the view, but the part info lists are
                     // still updated.
-                    if (addition is not WIVSMPart part || part.Type == VSMTrackType.Midi)
+                    if (addition is not WIVSMPart part || part.Type == VSMPartType.Midi)
                     {
                         this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.ActivePartChanged);
                     }
@@ -1515,7 +1515,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
         private void ScrollToPartHead (WIVSMPart? targetPart, bool exactScroll)
         {
-            if (targetPart is not WIVSMMidiPart { Type: VSMTrackType.Midi } midiPart
+            if (targetPart is not WIVSMMidiPart { Type: VSMPartType.Midi } midiPart
                 || this.MainVM is not { IsMusicalEditorShown: true }
                 || this.PianorollViewer is not ZoomScrollViewer scrollViewer)
             {
@@ -1533,7 +1533,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 VSMRelTick viewWidth = viewRight - viewLeft;
                 // The part head counts as visible if it lies in the left 75% of the viewport, or
                 // if the whole part fits inside it.
-                VSMAbsTick viewPadding = viewLeft + (viewWidth * 0.75);
+                VSMAbsTick viewPadding = viewLeft + (long)(viewWidth.Value * 0.75);
                 if (
                     viewLeft <= midiPart.AbsPosTick.Value && midiPart.AbsPosTick.Value <= viewPadding
                     || viewLeft <= midiPart.AbsPosTick.Value && midiPart.AbsEndTick.Value <= viewRight
@@ -3551,7 +3551,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             return this.ActivePart.HeadSelectedControlParameter (ctrlType);
         }
-        public bool RemoveControlParameter (WIVSMMidiPart? part, VSMRelTick start, VSMRelTick end, bool isAllDelete)
+        public bool RemoveControlParameter (WIVSMMidiPart? part, VSMRelTick start, VSMRelTick end, bool isAllDelete = false)
         {
             if (part is null)
             {

@@ -38,7 +38,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         private void OnOkButtonClick(object sender, RoutedEventArgs e)
         {
             this.DialogResult = true;
-            this.NoteProperty = NoteProperty.None;
+            this.NoteProperty = (NoteProperty)0;
             foreach (var item in propertyItems)
             {
                 // Flags are combined with +, which equals a bitwise OR only while each
@@ -46,7 +46,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 this.NoteProperty += item.Value();
             }
 
-            var userSettingValue = NoteProperty.None;
+            var userSettingValue = (NoteProperty)0;
             foreach (var item in propertyItems)
             {
                 // The saved value differs from NoteProperty above: it also holds remembered bits

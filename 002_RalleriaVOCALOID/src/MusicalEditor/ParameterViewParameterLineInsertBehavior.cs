@@ -290,7 +290,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 									int value = rightDefaultValue ?? 0;
 									VSMRelTick rightMostPlus = rightMost + 1;
 									// 前半設定値以外だとエラーになるので、無いことを確認したうえで設定する。
-									WIVSMMidiController existsController = selectPart.GetController(controllerType, rightMostPlus, useCeil: true, includeEqual: true);
+									WIVSMMidiController existsController = selectPart.GetController(controllerType, rightMostPlus, true, true);
 									// Inserts only if no controller sits exactly at rightMost+1,
 									// since inserting onto an existing one fails.
 									if (existsController == null || existsController.RelPosTick != rightMostPlus) {

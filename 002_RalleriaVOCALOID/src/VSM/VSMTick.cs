@@ -185,6 +185,14 @@ namespace Ralleria.VOCALOID.VSM
         {
             return this.Begin <= tick && tick < this.End;
         }
+
+        /// <summary>
+        /// 共通部分があれば true。端が接しているだけなら false。
+        /// </summary>
+        public bool Overlaps(VSMAbsTickRange other)
+        {
+            return this.Begin < other.End && other.Begin < this.End;
+        }
     }
 
     /// <summary>
