@@ -506,7 +506,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // For example, with a grid of 480 and a note at 500, the offset is 20. A pointer
                 // at 1000 gives 960 and 980, and 980 is chosen because it is nearer.
                 VSMAbsTick positionPrev = sequence.GetQuantizedTick(targetNote.AbsPosTick, QuantizeStrategy.Down, quantize);
-                VSMAbsTick durationToNote = (targetNote.AbsPosTick - positionPrev).Value;
+                VSMRelTick durationToNote = (targetNote.AbsPosTick - positionPrev).Value;
                 VSMAbsTick positionForMove = sequence.GetQuantizedTick(tickPositionFirst, QuantizeStrategy.Down, quantize) + durationToNote;
                 newTick = tickPositionFirst.Nearest(newTick, positionForMove);
                 var nearestTick = VSMAbsTick.Zero;

@@ -32,6 +32,11 @@ namespace Ralleria.VOCALOID.VSM
         /// </summary>
         public VSMAbsTick Normalized => Value < 0 ? Zero : this;
 
+        /// <summary>
+        /// Of the two ticks, the one nearer to this tick; the first one on a tie.
+        /// </summary>
+        public VSMAbsTick Nearest(VSMAbsTick a, VSMAbsTick b) => Math.Abs(a.Value - Value) <= Math.Abs(b.Value - Value) ? a : b;
+
         public static VSMAbsTick operator +(VSMAbsTick a, VSMRelTick b) => new VSMAbsTick(a.Value + b.Value);
         public static VSMAbsTick operator +(VSMRelTick a, VSMAbsTick b) => new VSMAbsTick(a.Value + b.Value);
         public static VSMAbsTick operator -(VSMAbsTick a, VSMRelTick b) => new VSMAbsTick(a.Value - b.Value);
