@@ -43,7 +43,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.NONE)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -64,8 +64,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
             case UpdateViewTypeFlag.NoteChanged:
                 this.UpdateAttackReleaseEffectControl(false);
                 break;
-            case UpdateViewTypeFlag.DefaultTrackChanged:
-            case UpdateViewTypeFlag.DefaultTrackExpChanged:
+            case UpdateViewTypeFlag.NoteAttackReleaseEffectChanged:
+            case UpdateViewTypeFlag.DvqmAttackReleaseEffectChanged:
                 this.UpdateAttackReleaseEffectControl(false);
                 break;
             case UpdateViewTypeFlag.ModelChanged:
@@ -75,8 +75,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     switch (observer.NotifyType)
                     {
-                    case VSMNotifyType.DidAddObject:
-                    case VSMNotifyType.WillRemoveObject:
+                    case VSMNotifyType.DidInsert:
+                    case VSMNotifyType.DidRemove:
                     case VSMNotifyType.DidUpdateSinger:
                         this.UpdateAttackReleaseEffectControl(true);
                         break;
@@ -88,8 +88,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
             case UpdateViewTypeFlag.RefreshNoteInspector:
                 this.UpdateAttackReleaseEffectControl(true);
                 break;
-            case UpdateViewTypeFlag.RefreshLetterPhonetic:
-            case UpdateViewTypeFlag.AllViews:
             default:
                 break;
             }
@@ -106,7 +104,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
 
             var activeTrack = this.MusicalEditorVM?.ActiveTrack;
-            if (activeTrack is null || activeTrack.Type != TrackType.SINGING)
+            if (activeTrack is null || activeTrack.Type != VSMTrackType.Midi)
             {
                 return;
             }
@@ -133,9 +131,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             var attackDvqm = note.GetDvqm(true);
             Boolean isEnableAttackDvqm = false;
             // The slider is enabled only when the note has an effect with a real database ID. An
-            // effect object with INVALID_ID still restores the selection and slider value, but
+            // effect object with ID -1 still restores the selection and slider value, but
             // leaves the slider disabled.
-            if (attackDvqm is not null && attackDvqm.DBID != VSMGlobal.INVALID_ID)
+            if (attackDvqm is not null && attackDvqm.DBID != -1)
             {
                 isEnableAttackDvqm = true;
             }
@@ -149,7 +147,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             this.xReleaseEffectControl.UpdateEffectIcon();
             var releaseDvqm = note.GetDvqm(false);
             Boolean isEnableReleaseDvqm = false;
-            if (releaseDvqm is not null && releaseDvqm.DBID != VSMGlobal.INVALID_ID)
+            if (releaseDvqm is not null && releaseDvqm.DBID != -1)
             {
                 isEnableReleaseDvqm = true;
             }

@@ -27,6 +27,16 @@ namespace Ralleria.VOCALOID.VSM
         public static VSMAbsTick Min(VSMAbsTick a, VSMAbsTick b) => a.Value <= b.Value ? a : b;
         public static VSMAbsTick Max(VSMAbsTick a, VSMAbsTick b) => a.Value >= b.Value ? a : b;
 
+        /// <summary>
+        /// The tick clamped to the sequence start: a position before tick 0 becomes 0.
+        /// </summary>
+        public VSMAbsTick Normalized => Value < 0 ? Zero : this;
+
+        /// <summary>
+        /// Of the two ticks, the one nearer to this tick; the first one on a tie.
+        /// </summary>
+        public VSMAbsTick Nearest(VSMAbsTick a, VSMAbsTick b) => Math.Abs(a.Value - Value) <= Math.Abs(b.Value - Value) ? a : b;
+
         public static VSMAbsTick operator +(VSMAbsTick a, VSMRelTick b) => new VSMAbsTick(a.Value + b.Value);
         public static VSMAbsTick operator +(VSMRelTick a, VSMAbsTick b) => new VSMAbsTick(a.Value + b.Value);
         public static VSMAbsTick operator -(VSMAbsTick a, VSMRelTick b) => new VSMAbsTick(a.Value - b.Value);
@@ -181,6 +191,14 @@ namespace Ralleria.VOCALOID.VSM
         public bool Contains(VSMAbsTick tick)
         {
             return this.Begin <= tick && tick < this.End;
+        }
+
+        /// <summary>
+        /// 共通部分があれば true。端が接しているだけなら false。
+        /// </summary>
+        public bool Overlaps(VSMAbsTickRange other)
+        {
+            return this.Begin < other.End && other.Begin < this.End;
         }
     }
 
