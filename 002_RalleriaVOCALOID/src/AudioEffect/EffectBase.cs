@@ -405,7 +405,7 @@ namespace Ralleria.VOCALOID.AudioEffect
         /// </summary>
         protected float GetGainReductionValue(ulong channel)
         {
-            return EffectBlock?.GetGainReduction(EffectGuid, channel) ?? 1.0f;
+            return EffectBlock?.GetGainReduction(EffectGuid, (int)channel) ?? 1.0f;
         }
 
         #endregion
