@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Input;
 
 namespace Ralleria.VOCALOID
@@ -7,11 +8,22 @@ namespace Ralleria.VOCALOID
     /// 実行処理と実行可否判定をデリゲートで受け取るコマンドの基底クラスです。
     /// 派生クラスはコンストラクタで Set を呼び、処理を登録します。
     /// </summary>
-    public class DelegateCommand : ICommand
+    public partial class DelegateCommand : ICommand
     {
         private Func<object?, bool> canExecute;
 
         private Action<object?> execute;
+
+        /// <summary>
+        /// メインウィンドウのビューモデル
+        /// </summary>
+        protected static MainViewModel MainVM => Application.Current?.MainWindow?.DataContext as MainViewModel;
+
+        /// <summary>
+        /// メインウィンドウの中でフォーカスを持つ要素
+        /// </summary>
+        protected static IInputElement FocusedElementInMainWindow
+            => Application.Current?.MainWindow is { } window ? FocusManager.GetFocusedElement(window) : null;
 
         /// <summary>
         /// 実行可否が変わったかもしれないときに発生します (WPF の再評価要求に従います)。
