@@ -67,6 +67,7 @@ namespace Ralleria.VOCALOID.AudioEffect
                     break;
             }
             UpdateAudioEffect?.Invoke(UpdateAudioEffectKind.UITargetEffectManager, effectManager);
+            ((Application.Current?.MainWindow as MainWindow)?.DataContext as MainViewModel)?.AudioEffectSelectorDidChange(e.NewValue);
         }
     }
 }
