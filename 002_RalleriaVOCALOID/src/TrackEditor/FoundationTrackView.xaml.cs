@@ -95,7 +95,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         protected override void UpdateView(object? sender, UpdateViewTypeFlag typeFlags, VSM.UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -129,10 +129,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                         VSM.VSMNotifyType notifyType = observer.NotifyType;
                         switch (notifyType)
                         {
-                            case VSM.VSMNotifyType.AddTimeSig:
-                            case VSM.VSMNotifyType.InsertTimeSig:
-                            case VSM.VSMNotifyType.RemoveTimeSig:
-                            case VSM.VSMNotifyType.ModifyTimeSig:
+                            case VSM.VSMNotifyType.DidInsert:
+                            case VSM.VSMNotifyType.DidUpdatePos:
+                            case VSM.VSMNotifyType.DidRemove:
+                            case VSM.VSMNotifyType.DidUpdateValue:
                                 this.xGridLine?.InvalidateVisual();
                                 break;
                         }

@@ -265,7 +265,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         /// <param name="addition">追加情報</param>
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
             {
                 return;
             }
@@ -317,7 +317,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                         VSMNotifyType notifyType = observer.NotifyType;
                         switch (notifyType)
                         {
-                            case VSMNotifyType.DidUpdate:
+                            case VSMNotifyType.Unknown:
                                 break;
                             case VSMNotifyType.DidInsert:
                                 {
