@@ -80,7 +80,7 @@ namespace Ralleria.VOCALOID
             }
             App.Shared?.Document?.AssignLastDirectoryPath(shownPath);
 
-            if (!player.Mixdown(mainWindow, jobs))
+            if (player.Mixdown(mainWindow, jobs) != VEMixdownResult.Success)
             {
                 return;
             }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using Ralleria.VOCALOID.VAE;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID
 {
@@ -28,22 +30,27 @@ namespace Ralleria.VOCALOID
                 completionCallback = OnCompletion;
             }
 
-            public bool Succeeded { get; private set; } = true;
+            /// <summary>
+            /// 書き出しの結果。取り消されたら CancelledByUser、失敗したら Error です。
+            /// </summary>
+            public VEMixdownResult Result { get; private set; } = VEMixdownResult.Success;
+
+            private bool Succeeded => Result == VEMixdownResult.Success;
 
             /// <summary>
-            /// 進捗ダイアログを出し、すべてのジョブを書き出します。すべて書けたら true です。
+            /// 進捗ダイアログを出し、すべてのジョブを書き出します。
             /// </summary>
-            public bool Run(Window owner, string title)
+            public VEMixdownResult Run(Window owner, string title)
             {
                 progressDlg = new ProgressDlg(title, jobs.Count, this) { Owner = owner };
                 progressDlg.Loaded += (s, e) => StartNext();
                 progressDlg.ShowDialog();
-                return Succeeded && progressDlg.IsCompleted;
+                return Result;
             }
 
             public void CancelledByUser(ProgressDlg dialog)
             {
-                Succeeded = false;
+                Result = VEMixdownResult.CancelledByUser;
                 VEAudioEngine.CancelMixdown();
             }
 
@@ -57,7 +64,7 @@ namespace Ralleria.VOCALOID
                 var (path, param) = jobs.Dequeue();
                 if (VEAudioEngine.MixdownToFile(path, param, IntPtr.Zero, progressCallback, completionCallback) != VEAudioEngineError.Success)
                 {
-                    Succeeded = false;
+                    Result = VEMixdownResult.Error;
                     progressDlg.ForceClose(false);
                 }
             }
@@ -67,7 +74,10 @@ namespace Ralleria.VOCALOID
                 {
                     if (result != VEMixdownResult.Success)
                     {
-                        Succeeded = false;
+                        if (Succeeded)
+                        {
+                            Result = result;
+                        }
                         progressDlg.ForceClose(false);
                         return;
                     }
@@ -77,13 +87,13 @@ namespace Ralleria.VOCALOID
         }
 
         /// <summary>
-        /// jobs (書き出し先と書き出し方) を順に書き出します。すべて書けたら true、取り消しや失敗では false です。
+        /// jobs (書き出し先と書き出し方) を順に書き出します。すべて書けたら Success です。
         /// </summary>
-        public bool Mixdown(Window owner, IEnumerable<(string Path, VEMixdownParam Param)> jobs)
+        public VEMixdownResult Mixdown(Window owner, IEnumerable<(string Path, VEMixdownParam Param)> jobs)
         {
             if (IsPlaying || VEAudioEngine.SetMixdownMode(VEMixdownMode.Manual) != VEAudioEngineError.Success)
             {
-                return false;
+                return VEMixdownResult.Error;
             }
             try
             {
@@ -93,6 +103,46 @@ namespace Ralleria.VOCALOID
             {
                 VEAudioEngine.SetMixdownMode(VEMixdownMode.Play);
             }
+        }
+
+        /// <summary>
+        /// パートをメディアの試聴・登録用の音声にします。effectsPath にはバスとエフェクトを通した音を書き出し、
+        /// noEffectsPath (null でなければ) にはパートの音 (エフェクトを通す前) を写します。
+        /// </summary>
+        public CreationResult MakeAuditionAndClipAudioFile(WIVSMPart part, string effectsPath, string noEffectsPath)
+        {
+            var dryWavePath = part switch
+            {
+                WIVSMMidiPart midiPart => midiPart.WaveFilePath,
+                WIVSMAudioPart audioPart => audioPart.GetWaveFilePath(),
+                _ => null,
+            };
+            if (string.IsNullOrEmpty(dryWavePath) || !File.Exists(dryWavePath))
+            {
+                return CreationResult.Error;
+            }
+            var param = new VEMixdownParam { UserKey = (IntPtr)part, Channels = (ushort)ChannelType.Stereo, SampleRate = (uint)MixdownSampleRate.SR44100.GetValue(), BitDepthIndex = 0 };
+            switch (Mixdown(Application.Current?.MainWindow, new[] { (effectsPath, param) }))
+            {
+                case VEMixdownResult.Success:
+                    break;
+                case VEMixdownResult.CancelledByUser:
+                    return CreationResult.Cancel;
+                default:
+                    return CreationResult.Error;
+            }
+            if (noEffectsPath != null)
+            {
+                try
+                {
+                    File.Copy(dryWavePath, noEffectsPath, true);
+                }
+                catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+                {
+                    return CreationResult.Error;
+                }
+            }
+            return CreationResult.Success;
         }
     }
 }

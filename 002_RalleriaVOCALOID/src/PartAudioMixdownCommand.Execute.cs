@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Ralleria.VOCALOID.Properties;
+using Ralleria.VOCALOID.VAE;
 
 namespace Ralleria.VOCALOID
 {
@@ -46,7 +47,7 @@ namespace Ralleria.VOCALOID
             App.Shared?.Document?.AssignLastDirectoryPath(fileDlg.FileName);
 
             option.Part = part;
-            if (!player.Mixdown(mainWindow, new[] { (fileDlg.FileName, option.MixdownParam) }))
+            if (player.Mixdown(mainWindow, new[] { (fileDlg.FileName, option.MixdownParam) }) != VEMixdownResult.Success)
             {
                 return;
             }
