@@ -526,7 +526,12 @@ namespace Ralleria.VOCALOID
             EditorMode.Initialize();
             IsTemporaryQuantizeOff = false;
             IsRepeatPlayback = VSMSequence?.IsLoopOn ?? false;
-            SetCurrentPosition(VSMAbsTick.Zero);
+            // 再生位置は先頭から。プラグインではホストの再生位置は動かさない (ホストからの通知で追従する)
+            SongPosition = VSMAbsTick.Zero;
+            if (App.AudioPlayer is { ConnectMode: VEConnectMode.StandAlone } audioPlayer && VSMSequence is { } vsmSequence)
+            {
+                audioPlayer.SetCurrentPosition(vsmSequence, VSMAbsTick.Zero);
+            }
             PlayStartedPosition = VSMAbsTick.Zero;
 
             UpdateViewModel(UpdateViewModelKind.UpdateObserverChanged, null);
