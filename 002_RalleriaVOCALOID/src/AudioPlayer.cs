@@ -21,6 +21,11 @@ namespace Ralleria.VOCALOID
         public const uint MediaPreviewBusNo = 128u;
 
         /// <summary>
+        /// メイン出力の名前 (ミキサーの出力先の表示)
+        /// </summary>
+        private const string MainBusName = "Main";
+
+        /// <summary>
         /// エンジンに渡したコールバック。エンジンが呼ぶ間は GC されないよう保持します。
         /// </summary>
         private VEAudioEngineContext engineContext;
@@ -117,13 +122,13 @@ namespace Ralleria.VOCALOID
         public bool IsFinishedRequest => placementManager.IsFinishedRequest;
 
         /// <summary>
-        /// ホスト (VST) の出力バスの名前
+        /// トラックの出力先の名前。バス番号の順で、0 はメイン出力、1 からホスト (VST) の出力バスです。
         /// </summary>
         public List<string> GetExternalBusNames
         {
             get
             {
-                var names = new List<string>();
+                var names = new List<string> { MainBusName };
                 VEAudioEngine.GetBusInfo(out VEBusInfo busInfo);
                 const int bufferChars = 256;
                 IntPtr buffer = Marshal.AllocHGlobal(bufferChars * sizeof(char));
@@ -131,7 +136,7 @@ namespace Ralleria.VOCALOID
                 {
                     for (uint n = 0; n < busInfo.ExtBusCount; n++)
                     {
-                        if (VEAudioEngine.GetExtBusName(buffer, bufferChars, n) != 0)
+                        if (VEAudioEngine.GetExtBusName(buffer, bufferChars, n) < 0)
                         {
                             break;
                         }
