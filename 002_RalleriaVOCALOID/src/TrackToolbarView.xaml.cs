@@ -7,8 +7,6 @@ namespace Ralleria.VOCALOID
     using System.Windows.Input;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
-    using VSM = Ralleria.VOCALOID.VSM;
-    using VAE = Ralleria.VOCALOID.VAE;
     using System.Windows.Shapes;
     using Ralleria.VOCALOID.TrackEditor;
 
