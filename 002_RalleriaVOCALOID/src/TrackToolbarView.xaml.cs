@@ -195,8 +195,11 @@ namespace Ralleria.VOCALOID
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             this.DataContext = (Application.Current?.MainWindow as MainWindow)?.DataContext;
+            // The constructor finds no view model when the toolbar is built inside the main
+            // window's constructor, so the handler is attached here (once).
             if (this.DataContext is MainViewModel vm)
             {
+                vm.UpdateViewEvent -= this.UpdateView;
                 vm.UpdateViewEvent += this.UpdateView;
             }
             this.Loaded -= this.OnLoaded;
