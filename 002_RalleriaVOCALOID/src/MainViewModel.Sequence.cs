@@ -457,65 +457,6 @@ namespace Ralleria.VOCALOID
         }
 
         /// <summary>
-        /// SMF のトラックのパートを、param.AbsTick を先頭として取り込みます。param.Track があればそのトラックに、
-        /// 無ければ SMF のトラックごとに新しいトラックを作って置きます。
-        /// </summary>
-        public void ImportMidiFile(string path, MidiImportParam param)
-        {
-            if (Sequence is not { } sequence || VSMSequence is not { } vsmSequence || param == null)
-            {
-                return;
-            }
-            var preferMidiAiTrack = param.TrackType == MidiImportTrackType.AI;
-            var (loaded, _) = sequence.LoadMidiFile(path, out var smfSequence, param.CodePage, preferMidiAiTrack);
-            if (!loaded || smfSequence == null)
-            {
-                MessageBoxDeliverer.GeneralError(Resources.MsgBox_Open_Sequence_Error);
-                return;
-            }
-            try
-            {
-                using (new Transaction(vsmSequence))
-                {
-                    foreach (var smfTrack in smfSequence.Tracks.Where(track => track.Type != VSMTrackType.Audio))
-                    {
-                        var target = param.Track;
-                        if (target == null)
-                        {
-                            // 機能制限版ではトラック数の上限まで
-                            if ((App.Yvs == YVS.E9413638C757 && !vsmSequence.CanAddMidiTrack) || !vsmSequence.GetTrackInsertIndex(true, out ulong index))
-                            {
-                                break;
-                            }
-                            target = vsmSequence.InsertTrackEx(index, preferMidiAiTrack ? VSMTrackType.MidiAi : VSMTrackType.Midi, smfTrack.Name);
-                            if (target == null)
-                            {
-                                break;
-                            }
-                        }
-                        foreach (var part in smfTrack.Parts)
-                        {
-                            target.DuplicatePart(param.AbsTick + (part.AbsPosTick - VSMAbsTick.Zero), part);
-                        }
-                    }
-                    if (param.NeedsImportTempoAndTimeSig)
-                    {
-                        ReplaceTempoAndTimeSig(vsmSequence, smfSequence);
-                    }
-                }
-            }
-            finally
-            {
-                smfSequence.Close();
-            }
-            if (param.NeedsImportTempoAndTimeSig)
-            {
-                App.EffectEngine?.RecreateTempoInfo(sequence);
-                UpdateViewModel(UpdateViewModelKind.ImportedTempoTimeSig, null);
-            }
-        }
-
-        /// <summary>
         /// source のテンポと拍子で vsmSequence のテンポと拍子を置き換えます (トランザクションの中で呼びます)。
         /// </summary>
         private static void ReplaceTempoAndTimeSig(WIVSMSequence vsmSequence, WIVSMSequence source)
