@@ -195,23 +195,6 @@ public static class WIVSMMidiPartExtension
     }
 
     /// <summary>
-    /// 全ノートの発音記号を歌詞から作り直す。ノートが無ければ何もせず true。
-    /// </summary>
-    public static bool ResetPhonemes(this WIVSMMidiPart part)
-    {
-        if (part == null)
-        {
-            return false;
-        }
-        if (part.NumNotes == 0)
-        {
-            return true;
-        }
-        WIVSMNote? first = part.GetNote(0);
-        return first != null && G2PAMultiLingualManager.ResetPhonemes(first, null);
-    }
-
-    /// <summary>
     /// パートの長さを range が収まるまで伸ばす(縮めはしない)。Bar なら小節境界まで伸ばし、
     /// UpperBoundEndTick なら終端を range の終端にする(upperBoundEndTick が正ならそこを超えない)。
     /// </summary>
