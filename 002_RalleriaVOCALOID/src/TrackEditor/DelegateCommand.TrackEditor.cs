@@ -8,6 +8,6 @@ namespace Ralleria.VOCALOID
         /// The view model of the main window's track editor division; null before the window and
         /// its division exist.
         /// </summary>
-        protected static TrackEditorViewModel TrackEditorVM => MainWindow?.xTrackEditorDiv?._vm;
+        protected static TrackEditorViewModel TrackEditorVM => TrackEditorDiv?._vm;
     }
 }
