@@ -42,7 +42,7 @@ namespace Ralleria.VOCALOID
             {
                 StartPlay(null);
             }
-            TrackEditorVM?.DoUpdateView(this, UpdateViewTypeFlag.RecordingStart);
+            TrackEditorVM?.DoUpdateView(this, TrackEditor.UpdateViewTypeFlag.RecordingStart);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Ralleria.VOCALOID
                     }
                 }
             }
-            TrackEditorVM?.DoUpdateView(this, UpdateViewTypeFlag.RecordingEnd);
+            TrackEditorVM?.DoUpdateView(this, TrackEditor.UpdateViewTypeFlag.RecordingEnd);
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace Ralleria.VOCALOID
             {
                 smfSequence.Close();
             }
-            trackEditorVM.DoUpdateView(this, UpdateViewTypeFlag.PartSelectionChanged);
+            trackEditorVM.DoUpdateView(this, TrackEditor.UpdateViewTypeFlag.PartSelectionChanged);
         }
     }
 }
