@@ -2194,7 +2194,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // lyrics for.
             return (selectedNoteCounter <= 1) ? string.Empty : insertLyrics;
         }
-        public WIVSMMidiPart? DeterminePartForCreatingNote (VSMAbsTick absPosTick, bool createNewPart)
+        public WIVSMMidiPart? DeterminePartForCreatingNote (VSMAbsTick absPosTick, bool createNewPart = true)
         {
             if (this.ActiveTrack is null || this.VSMSequence is null || this.Sequence is null)
             {

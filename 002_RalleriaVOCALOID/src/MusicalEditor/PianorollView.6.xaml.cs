@@ -87,7 +87,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     // samples per frame ÷ sampling rate. For example, 1000 scores × 256 samples ÷
                     // 44100 Hz ≈ 5.8 s.
                     double sampleDuration = (double)(scoreEnumerator.NumScores * sequence.NumSampleInFrame) /
-                                            sequence.GetSamplingRate();
+                                            (int)sequence.GetSamplingRate();
                     VSMAbsTick partEndTick = sequence.GetTickFromTime(sampleBeginTick, sampleDuration);
                     double partEndViewPosition = vm.CalcTickToViewPosition(partEndTick);
                     int width = 512;
@@ -195,7 +195,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                         double partPosTime = sequence.GetTimeFromTick(part.AbsPosTick) - sequence.PresendTimeSec;
                         double partBeginQuarter = Math.Max(sequence.GetQuarterFromTime(partPosTime), 0);
                         double partBeginPosition = vm.GetViewPositionFromQuarter(partBeginQuarter);
-                        double duration = (double)sampleEnumerator.NumSamples / sequence.GetSamplingRate();
+                        double duration = (double)sampleEnumerator.NumSamples / (int)sequence.GetSamplingRate();
                         // The end quarter is found from the begin quarter and the sample count
                         // divided by the sampling rate. For example, 441000 samples at 44100 Hz
                         // give a length of 10 s.

@@ -385,7 +385,7 @@ public partial class PianorollView : ViewBase, IComponentConnector
 
 	public EmotionModeSearchResults SearchEmotionObject(Point pt)
 	{
-		EmotionModeSearchResults result = new EmotionModeSearchResults(null, HitObjectTypeEnum.None, double.NaN, double.NaN, isEdgeLeft: false);
+		EmotionModeSearchResults result = new EmotionModeSearchResults(null, HitObjectTypeEnum.None, double.NaN, double.NaN, canResize: false);
 		// The first emotion note that reports a hit wins. If none hits, the result is whatever the
 		// last note's IsHit returned, or the NaN default when there are no notes.
 		foreach (UIEmotionNote item in xNoteInsideActiveTrackCanvas.Children.OfType<UIEmotionNote>())

@@ -173,7 +173,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // chosen by the current lyric input mode. Any other press just resets the mode.
             if (e.ClickCount == 2 && MouseDownNote != null && HitObjectType == PianorollView.HitObjectTypeEnum.Note)
             {
-                if (vm.LyricInputMode == LyricInputMode.Lyrics)
+                if (vm.LyricInputMode == LyricInputModeEnum.Letter)
                 {
                     AssociatedObject.BeginLyricEdit(MouseDownNote);
                 }
@@ -396,7 +396,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             // The click X is converted to an absolute tick and then made relative to the active
             // part, since DivideNoteAt works on part-relative ticks.
-            var pos = vm.CalcViewPositionToTick(MouseDownPoint.X) - part.AbsPosTick;
+            var pos = vm.CalcViewPositionToTick(MouseDownPoint.X, QuantizeStrategy.Nearest) - part.AbsPosTick;
             // If the divide fails, an error box is shown and the mode still returns to Idle.
             if (!me.DivideNoteAt(note, pos))
             {

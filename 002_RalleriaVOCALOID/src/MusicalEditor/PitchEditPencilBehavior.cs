@@ -96,7 +96,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 				return;
 			}
 
-			if (!this.PitchEditingPoints.Any()) {
+			if (!PitchEditingPoints.Any()) {
 				finish();
 				return;
 			}

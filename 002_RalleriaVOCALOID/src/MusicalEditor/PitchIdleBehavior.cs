@@ -48,7 +48,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 
 			// A pitch handle hit takes precedence over note edges and the note body for the
 			// cursor.
-			if (result.HitPitchHandleType == PianorollView.PitchHandleType.None) {
+			if (result.HitPitchHandleType == PitchHandleType.None) {
 				if (result.Note == null) {
 					AssociatedObject.Cursor = System.Windows.Input.Cursors.Arrow;
 				}

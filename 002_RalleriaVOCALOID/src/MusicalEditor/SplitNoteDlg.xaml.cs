@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Ralleria.VOCALOID.Design.Job;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.MusicalEditor
@@ -164,6 +165,15 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // PropertyChanged.
                 owner.UpdateOkButtonEnabled();
             }));
+
+        /// <summary>
+        /// The lists the three combo boxes offer.
+        /// </summary>
+        public List<SplitNoteInfo.NoteSplittingLength> SplittingLengths => (List<SplitNoteInfo.NoteSplittingLength>)GetValue(SplittingLengthsProperty);
+
+        public List<SplitNoteInfo.NoteSplittingBasePosition> SplittingBasePositions => (List<SplitNoteInfo.NoteSplittingBasePosition>)GetValue(SplittingBasePositionsProperty);
+
+        public List<SplitNoteInfo.PhoneticSymbolsSplittingStrategy> PhoneticSymbolsSplittingStrategies => (List<SplitNoteInfo.PhoneticSymbolsSplittingStrategy>)GetValue(PhoneticSymbolsSplittingStrategiesProperty);
 
         /// <summary>
         /// Stays on a 32nd-note split until the constructor loads the saved user setting.

@@ -122,9 +122,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // With no breakpoints the lane is a single flat 1-pixel line at StartValue across
                 // the whole part.
                 if ( this.Ctrls.Count == 0 ) {
-                    double startPosY    = CalcHeight( this.StartValue, height, min, max );
+                    double flatPosY     = CalcHeight( this.StartValue, height, min, max );
                     tmpRect1.X          = drawStartPosX;
-                    tmpRect1.Y          = yOffset - startPosY;
+                    tmpRect1.Y          = yOffset - flatPosY;
                     tmpRect1.Width      = width;
                     tmpRect1.Height     = 1;
                     drawingContext.DrawRectangle( BrushControl, null, tmpRect1 );

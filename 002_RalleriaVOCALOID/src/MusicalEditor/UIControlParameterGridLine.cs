@@ -62,7 +62,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             tmpViewRect.Width = ZSV.ViewportWidth;
             tmpViewRect.Height = ZSV.ViewportHeight;
             (int beginBar, int endBar) =
-                VSMSequence.GetBarIndex(MEVM.CalcViewPositionToTick(tmpViewRect.X), MEVM.CalcViewPositionToTick(tmpViewRect.X + tmpViewRect.Width));
+                VSMSequence.GetBarIndex(MEVM.CalcViewPositionToTick(tmpViewRect.X, QuantizeStrategy.None), MEVM.CalcViewPositionToTick(tmpViewRect.X + tmpViewRect.Width, QuantizeStrategy.None));
             // If either viewport edge falls outside any bar, nothing is drawn.
             if (beginBar == -1 || endBar == -1)
             {

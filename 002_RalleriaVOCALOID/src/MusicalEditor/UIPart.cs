@@ -302,7 +302,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
                 // Beat lines appear only while one beat is at least MinWidthToDisplayBeatLine
                 // wide; for a 4/4 bar 120 wide, spanPerBeat is 30.
-                bool drawBeatLine = RulerMeasureLineFromVSTL.MinWidthToDisplayBeatLine <= spanPerBeat;
+                bool drawBeatLine = Design.UI.Musical.MinWidthToDisplayBeatLine <= spanPerBeat;
 
                 // Bar indices are 0-based; MeasureOffset plus one turns index 0 into the displayed
                 // number, for example 1 when MeasureOffset is 0.
@@ -325,7 +325,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 if (isEnabledLineMeasure)
                 {
                     accumWidthMeasure += widthPerMeasure;
-                    if (RulerMeasureLineFromVSTL.MinWidthToDisplayMeasureLine <= accumWidthMeasure)
+                    if (Design.UI.Musical.MinWidthToDisplayMeasureLine <= accumWidthMeasure)
                     {
                         isEnabledLineMeasure = false;
                         accumWidthMeasure = 0;
@@ -335,7 +335,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     // A bar narrower than the minimum is still drawn, but it begins the thinning
                     // run; its own width seeds the running sum.
-                    if (widthPerMeasure < RulerMeasureLineFromVSTL.MinWidthToDisplayMeasureLine)
+                    if (widthPerMeasure < Design.UI.Musical.MinWidthToDisplayMeasureLine)
                     {
                         accumWidthMeasure = widthPerMeasure;
                         isEnabledLineMeasure = true;

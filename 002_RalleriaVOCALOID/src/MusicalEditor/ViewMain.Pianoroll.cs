@@ -18,7 +18,12 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     return;
                 }
                 switch (vm.EditorMode.Mode) {
-                    default: {
+                    case EditModeME.PhonemeTiming:
+                    case EditModeME.Pitch:
+                    case EditModeME.PitchPencil:
+                    case EditModeME.PitchEraser:
+                    case EditModeME.Vibrato:
+                    case EditModeME.Amplitude: {
                             foreach (var control in xNoteInsideActiveTrackCanvas.VirtualChildren) {
                                 if (control is UINote note) {
                                     // Horizontal extent is the duration in ticks times the zoom

@@ -153,8 +153,8 @@ public class RulerViewStartEndMarkerJumpBehavior : RulerViewBehaviorBase
 		}
 		Point position = e.GetPosition((IInputElement)(object)base.AssociatedObject);
 		VSMAbsTick value = vM.CalcViewPositionToTick(position.X, QuantizeStrategy.Nearest);
-		// forceSwap true lets a click past the opposite marker still produce a valid range.
-		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, forceSwap: true);
+		// allowReverse true lets a click past the opposite marker still produce a valid range.
+		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, true);
 		// An unchanged range is not sent, so a click on an existing marker causes no host update.
 		if (vSMSequence.LoopRange.Begin != vSMTickRange.Begin || vSMSequence.LoopRange.End != vSMTickRange.End)
 		{
@@ -215,7 +215,7 @@ public class RulerViewStartEndMarkerMoveBehavior : RulerViewBehaviorBase
 		}
 		Point position = e.GetPosition((IInputElement)(object)base.AssociatedObject);
 		VSMAbsTick value = vM.CalcViewPositionToTick(position.X, QuantizeStrategy.Nearest);
-		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, forceSwap: false);
+		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, false);
 		if (vSMSequence.LoopRange.Begin != vSMTickRange.Begin || vSMSequence.LoopRange.End != vSMTickRange.End)
 		{
 			// During the drag the range is only updated locally. The host gets the final range
@@ -252,7 +252,7 @@ public class RulerViewStartEndMarkerMoveBehavior : RulerViewBehaviorBase
 		}
 		Point position = e.GetPosition((IInputElement)(object)base.AssociatedObject);
 		VSMAbsTick value = vM.CalcViewPositionToTick(position.X, QuantizeStrategy.Nearest);
-		VSMTickRange range = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, forceSwap: false);
+		VSMTickRange range = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, false);
 		// This is sent to the host on every release in this mode, even when the range equals the
 		// one already set during the drag.
 		mainVM.SetLoopRange(range, LoopUpdateTypeEnum.SendToHost);
@@ -314,9 +314,9 @@ public class RulerViewStartEndMarkerMoveWaitBehavior : RulerViewBehaviorBase
 		}
 		Point position = e.GetPosition((IInputElement)(object)base.AssociatedObject);
 		VSMAbsTick value = vM.CalcViewPositionToTick(position.X, QuantizeStrategy.Nearest);
-		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, forceSwap: true);
+		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, true);
 		// Unlike the drag handler, the first movement sends the range to the host right away, and
-		// forceSwap is true, as it is for a plain marker click.
+		// allowReverse is true, as it is for a plain marker click.
 		mainVM.SetLoopRange(vSMTickRange, LoopUpdateTypeEnum.SendToHost);
 		// IsStartMarker is passed to CalcLoopRange, so setting it from whichever edge changed
 		// fixes which marker the following moves act on.
@@ -330,7 +330,7 @@ public class RulerViewStartEndMarkerMoveWaitBehavior : RulerViewBehaviorBase
 		}
 		((FrameworkElement)base.AssociatedObject).Cursor = Cursors.Hand;
 		// From here on, movement is handled by the move behavior, which calls CalcLoopRange with
-		// forceSwap false.
+		// allowReverse false.
 		Mode = BehaviorMode.StartEndMarkerMove;
 	}
 

@@ -139,7 +139,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
       private void OnLoaded(object sender, RoutedEventArgs e)
       {
          pathSongPos.Data = new LineGeometry();
-         pathSongPos.Style = FindResource("SongPositionStyle") as Style;
+         pathSongPos.Style = FindResource("SongPositionStyle") as System.Windows.Style;
          pathSongPos.RenderTransform = songPosTranslate;
          pathSongPos.Name = "SongPos";
          xGuideCanvas.Children.Add(pathSongPos);
