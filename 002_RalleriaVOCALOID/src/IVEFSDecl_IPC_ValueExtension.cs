@@ -426,7 +426,7 @@ namespace Ralleria.VOCALOID {
         }
     }
     public static class VSMAbsTickExtension {
-        public static VSM.VSMAbsTick InterpolateLinear(VSM.VSMAbsTick absTick1, VSM.VSMAbsTick absTick2, float rate) {
+        public static VSM.VSMAbsTick InterpolateLinear(this VSM.VSMAbsTick absTick1, VSM.VSMAbsTick absTick2, float rate) {
             // rate is clamped to 0..1. Example: ticks 100 and 200 at 0.25 give 125.
             float tmp = Math.Clamp(rate, 0.0f, 1.0f);
             // When the ticks are at most 1 apart, any rate above 0 returns absTick2. A rate of 0
