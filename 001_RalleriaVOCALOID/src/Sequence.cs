@@ -699,7 +699,7 @@ namespace Ralleria.VOCALOID
 
             // 読み込みに失敗した、壊れた部分を捨てた等
             FixSequenceError = vsmSequence.LastError;
-            if (FixSequenceError == VSMResult.OK)
+            if (FixSequenceError == VSMResult.NoError)
             {
                 IsFixedSequence = vsmSequence.IsDirty;
             }
@@ -735,7 +735,7 @@ namespace Ralleria.VOCALOID
 
             // 読み込みに失敗した、壊れた部分を捨てた等
             FixSequenceError = vsmSequence.LastError;
-            if (FixSequenceError == VSMResult.OK)
+            if (FixSequenceError == VSMResult.NoError)
             {
                 IsFixedSequence = vsmSequence.IsDirty;
             }
@@ -1920,7 +1920,7 @@ namespace Ralleria.VOCALOID
         }
 
         // 選択した WSVMMIDIPart に対して、Style情報設定
-        public bool SetStyleToSelectedMidiParts(Style? style)
+        public bool SetStyleToSelectedMidiParts(VSStyle.Style? style)
         {
             if (style is null)
             {

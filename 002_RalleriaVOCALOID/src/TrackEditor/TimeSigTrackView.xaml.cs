@@ -260,7 +260,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.None) { return; }
+            if (typeFlags == UpdateViewTypeFlag.Null) { return; }
             if (!(this.DataContext is TrackEditorViewModel vm)) { return; }
 
             // Flags are compared for equality, so a combined flag value matches no case and does
@@ -310,10 +310,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                     if (observer != null && observer.ObjectsType == typeof(WIVSMTimeSig))
                     {
                         VSMNotifyType notifyType = observer.NotifyType;
-                        if (notifyType == VSMNotifyType.Add ||
-                            notifyType == VSMNotifyType.Modify ||
-                            notifyType == VSMNotifyType.Remove ||
-                            notifyType == VSMNotifyType.RemoveAll)
+                        if (notifyType == VSMNotifyType.DidInsert ||
+                            notifyType == VSMNotifyType.DidUpdateValue ||
+                            notifyType == VSMNotifyType.DidRemove ||
+                            notifyType == VSMNotifyType.DidUpdatePos)
                         {
                             DrawTimeSigCanvas(vm);
                         }
@@ -523,7 +523,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // A paused drag shows no ghost time signatures. The canvas has already been cleared
             // above.
-            if (dragTimeSigs.State == DragState.Pausing)
+            if (dragTimeSigs.State == DragTimeSigsState.Idle)
             {
                 return;
             }
