@@ -1,4 +1,3 @@
-using System.Windows;
 using Ralleria.VOCALOID.MusicalEditor;
 
 namespace Ralleria.VOCALOID
@@ -9,25 +8,8 @@ namespace Ralleria.VOCALOID
     public partial class MainViewModel
     {
         /// <summary>
-        /// ミュージカルエディタ区画のビューモデル。区画を作ったときにメインウィンドウが設定します。
+        /// ミュージカルエディタ区画のビューモデル。区画がまだ無いときは null。
         /// </summary>
-        public MusicalEditorViewModel MusicalEditorVM { get; internal set; }
-
-        /// <summary>
-        /// 下のゾーンにミュージカルエディタが表示されているか。
-        /// </summary>
-        public bool IsMusicalEditorShown =>
-            Application.Current?.MainWindow is MainWindow window &&
-            !window.IsLowerZoneHidden && window.LowerZoneKind == LowerZoneKindEnum.Musical;
-
-        /// <summary>
-        /// 指定した要素がミュージカルエディタ区画の中にあるか（区画がキーボードの操作先か）。
-        /// </summary>
-        public bool MusicalEditorTabHasFocus(IInputElement element)
-        {
-            return element is DependencyObject target &&
-                (Application.Current?.MainWindow as MainWindow)?.xMusicalEditorDiv is MusicalEditorDivision division &&
-                (division == target || division.IsAncestorOf(target));
-        }
+        public MusicalEditorViewModel MusicalEditorVM => MusicalEditorDiv?.DataContext as MusicalEditorViewModel;
     }
 }

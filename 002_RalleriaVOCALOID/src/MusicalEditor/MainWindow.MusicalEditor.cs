@@ -14,16 +14,11 @@ namespace Ralleria.VOCALOID
 
         partial void CreateMusicalEditorDivision()
         {
+            // The division creates its own view model in XAML and binds its editing commands on
+            // its own views; the main view model sends it the sequence-wide updates.
             xMusicalEditorDiv = new MusicalEditorDivision();
+            xMusicalEditorDiv._vm.ConnectUpdateViewModel(_vm);
             xMusicalEditorHost.Content = xMusicalEditorDiv;
-
-            // The division creates its own view model in XAML; the main view model reaches it
-            // through MusicalEditorVM and sends it the sequence-wide updates.
-            if (xMusicalEditorDiv.DataContext is MusicalEditorViewModel musicalEditorVM)
-            {
-                _vm.MusicalEditorVM = musicalEditorVM;
-                musicalEditorVM.ConnectUpdateViewModel(_vm);
-            }
         }
     }
 }
