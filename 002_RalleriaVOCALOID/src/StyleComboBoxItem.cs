@@ -1,4 +1,3 @@
-using Ralleria.VOCALOID.Foundation;
 
 namespace Ralleria.VOCALOID
 {
@@ -18,7 +17,7 @@ namespace Ralleria.VOCALOID
         {
             get
             {
-                return Id.Compare(separatorID);
+                return string.Equals(Id, separatorID, StringComparison.Ordinal);
             }
         }
 
