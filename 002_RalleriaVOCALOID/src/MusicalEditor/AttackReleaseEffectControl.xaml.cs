@@ -277,7 +277,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         public void UpdateSliderValue(double value)
         {
             // Rounds to one decimal, half away from zero, e.g. 0.25 shows as 0.3.
-            this.xParameterSlider.RefreshUI(Math.Round(value, 1, MidpointRounding.AwayFromZero), dispatch: true);
+            this.xParameterSlider.RefreshUI(Math.Round(value, 1, MidpointRounding.AwayFromZero), true);
         }
     }
 }

@@ -16,7 +16,6 @@ using Ralleria.VOCALOID.Properties;
 
 namespace Ralleria.VOCALOID.MusicalEditor
 {
-    using static Ralleria.VOCALOID.VSM.VSMSequenceLimitation;
     using static Ralleria.VOCALOID.Design.UI.Musical;
     using BarList = List<Bar>;
     using MidiCtrlList = List<WIVSMMidiController>;
@@ -1382,7 +1381,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
         public bool MusicalEditorTabHasFocus (System.Windows.IInputElement? element)
         {
-            return this.MainVM?.MusicalEditorTabHasFocus (element) ?? false;
+            return this.MainVM?.MusicalEditorTabHasFocus (element as DependencyObject) ?? false;
         }
         public string NoteNumberToName (int noteNumber)
         {

@@ -63,6 +63,24 @@ namespace Ralleria.VOCALOID.VSM
         }
 
         /// <summary>
+        /// The notes are in order of position and none starts before the previous one ends (the
+        /// state every note edit must leave the part in).
+        /// </summary>
+        public bool CheckIntegrityNotes()
+        {
+            WIVSMNote? prev = null;
+            foreach (WIVSMNote note in NotesEnumerator)
+            {
+                if (prev is not null && note.AbsPosTick < prev.AbsEndTick)
+                {
+                    return false;
+                }
+                prev = note;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Notes are read lazily by index, so removing notes while enumerating skips entries. Take
         /// a snapshot with Notes first.
         /// </summary>

@@ -1584,6 +1584,21 @@ namespace Ralleria.VOCALOID.VSM
         }
 
         /// <summary>
+        /// Plays the guide sound of one note while notes are drawn or moved: a quarter note of the
+        /// given key and phonemes, rendered at the part start on the bus of the part's track.
+        /// </summary>
+        public bool PlaybackGuideSound(int noteNumber, string phonemes, int langID)
+        {
+            if (Parent is not WIVSMMidiTrack track)
+            {
+                return false;
+            }
+            const double guideSoundFadeOutSec = 0.05;
+            var noteEvent = new VSMNoteEvent(Design.Sequence.resolution, noteNumber, 64);
+            return RenderGuideSoundAsync(0, noteEvent, phonemes, langID, track.GetBusNo(), guideSoundFadeOutSec, IntPtr.Zero);
+        }
+
+        /// <summary>
         /// Begin, then Update calls, then End bracket one direct pitch edit, with ticks relative to
         /// the part start.
         /// </summary>
