@@ -255,7 +255,7 @@ namespace Ralleria.VOCALOID
                 valueTextbox.LostFocus += new RoutedEventHandler(OnValueTextBoxLostFocus);
                 valueTextbox.MouseDoubleClick += OnValueTextBoxMouseDoubleClick;
                 // Limits how many characters can be typed into the box.
-                valueTextbox.MaxLength = Sequence.maxEffectControlTextLength;
+                valueTextbox.MaxLength = Design.Sequence.maxEffectControlTextLength;
             }
 
             // The converter may have been set before the template existed, so the binding is

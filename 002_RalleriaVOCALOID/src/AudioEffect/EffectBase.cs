@@ -365,14 +365,14 @@ namespace Ralleria.VOCALOID.AudioEffect
         /// <summary>
         /// 正規化値を表示単位の実数に変換する(グラフ用)。表示文字列が数値でなければプレーン値
         /// </summary>
-        protected double ParamNormalizedToRealValue(int index, float value)
+        protected float ParamNormalizedToRealValue(int index, float value)
         {
             if (EffectController == null)
             {
-                return 0.0;
+                return 0.0f;
             }
             if (EffectController.ParamNormalizedToString((ulong)index, value, out string text) &&
-                double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double real))
+                float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float real))
             {
                 return real;
             }

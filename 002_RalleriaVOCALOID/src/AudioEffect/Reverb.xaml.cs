@@ -353,7 +353,7 @@ namespace Ralleria.VOCALOID.AudioEffect
                 if (plainValue == float.MinValue)
                     return null;
 
-                param.Add(new WEffectController.VEMBatchParameterInfo((uint)index, plainValue));
+                param.Add(new WEffectController.VEMBatchParameterInfo((uint)index, EffectBlock.ToPlain(EffectGuid, parameter, plainValue)));
             }
             return param;
         }

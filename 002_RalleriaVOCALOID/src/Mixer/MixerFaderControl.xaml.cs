@@ -506,8 +506,8 @@ namespace Ralleria.VOCALOID.Mixer
 							};
 							switch(observer?.NotifyType)
 							{
-								case VSMNotifyType.DidDelete:
-								case VSMNotifyType.DidChangeDataCount:
+								case VSMNotifyType.DidRemove:
+								case VSMNotifyType.DidInsert:
 								{
 									// Deleting points or changing their count can change whether
 									// the master volume is editable, so the flag is read again
@@ -595,8 +595,8 @@ namespace Ralleria.VOCALOID.Mixer
 									};
 									switch(observer?.NotifyType)
 									{
-										case VSMNotifyType.DidDelete:
-										case VSMNotifyType.DidChangeDataCount:
+										case VSMNotifyType.DidRemove:
+										case VSMNotifyType.DidInsert:
 										{
 											// Deleting points or changing their count can change
 											// whether panpot is editable.
@@ -635,8 +635,8 @@ namespace Ralleria.VOCALOID.Mixer
 
 									switch(observer?.NotifyType)
 									{
-										case VSMNotifyType.DidDelete:
-										case VSMNotifyType.DidChangeDataCount:
+										case VSMNotifyType.DidRemove:
+										case VSMNotifyType.DidInsert:
 										{
 											// Deleting points or changing their count can change
 											// whether the track volume is editable.

@@ -19,8 +19,8 @@ public partial class MixerPanpotControl : BaseSliderTextBoxControl
         Initialize(PART_Slider, xTextBox, LostFocusTextBox);
 
         // The regex and max length limit what can be typed into the text box to pan text.
-        xTextBox.Regex = new Regex(Sequence.panTextRegexPattern);
-        xTextBox.MaxLength = Sequence.maxPanpotTextLength;
+        xTextBox.Regex = new Regex(Design.Sequence.panTextRegexPattern);
+        xTextBox.MaxLength = Design.Sequence.maxPanpotTextLength;
     }
 
 

@@ -432,7 +432,7 @@ public class MixerViewModel : DependencyObject
     /// </summary>
     private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, object? addition = null)
     {
-        if (typeFlags == UpdateViewTypeFlag.None) return;
+        if (typeFlags == UpdateViewTypeFlag.Null) return;
 
         switch (typeFlags)
         {
