@@ -18,6 +18,7 @@ namespace Ralleria.VOCALOID
         {
             xRightZone = new RightZone();
             xRightZoneHost.Content = xRightZone;
+            ConnectSingerAndStyleDivisions();
         }
 
         /// <summary>
