@@ -482,6 +482,30 @@ namespace Ralleria.VOCALOID.VDM
                 return directoryPath;
             }
         }
+
+        /// <summary>
+        /// The voice bank's picture: the first image file (by name, PNG before JPEG and BMP) in its
+        /// folder. Empty when the folder is unknown or missing, or holds no image.
+        /// </summary>
+        public string GetImagePath()
+        {
+            string directoryPath = DirectoryPath;
+            if (string.IsNullOrEmpty(directoryPath) || !System.IO.Directory.Exists(directoryPath))
+            {
+                return string.Empty;
+            }
+            foreach (string pattern in new[] { "*.png", "*.jpg", "*.jpeg", "*.bmp" })
+            {
+                string? imagePath = System.IO.Directory.EnumerateFiles(directoryPath, pattern)
+                    .OrderBy(path => path, StringComparer.OrdinalIgnoreCase)
+                    .FirstOrDefault();
+                if (imagePath != null)
+                {
+                    return imagePath;
+                }
+            }
+            return string.Empty;
+        }
         #endregion
     }
 }
