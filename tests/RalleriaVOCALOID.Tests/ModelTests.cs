@@ -66,6 +66,36 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void PluginRequestsReachTheHostCallbacksWithItsClient()
+        {
+            var client = new System.IntPtr(42);
+            var seen = new System.Collections.Generic.List<string>();
+            Ralleria.VOCALOID.VST.FuncSetDirtyCallback dirty = c => seen.Add("dirty:" + c);
+            Ralleria.VOCALOID.VST.FuncRequestEnableLoopCallback loop = (c, enable) => seen.Add("loop:" + c + ":" + enable);
+            var context = new Ralleria.VOCALOID.VST.VocVstiContext
+            {
+                Client = client,
+                SetDirtyCallback = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(dirty),
+                RequestEnableLoopCallback = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(loop),
+            };
+            Ralleria.VOCALOID.VST.VocVstiContextExtension.SetDirty(context);
+            Ralleria.VOCALOID.VST.VocVstiContextExtension.RequestEnableLoop(context, true);
+            // Callbacks the host left unset are skipped.
+            Ralleria.VOCALOID.VST.VocVstiContextExtension.RequestStartPlayback(context);
+            Assert.Equal(new[] { "dirty:42", "loop:42:1" }, seen);
+            System.GC.KeepAlive(dirty);
+            System.GC.KeepAlive(loop);
+        }
+
+        [Fact]
+        public void KeyDownsCloserThanTwentyMillisecondsCountAsHostLoop()
+        {
+            var controller = new Ralleria.VOCALOID.VST.VSTKeyDownController();
+            Assert.False(controller.IsInfiniteLoop());
+            Assert.True(controller.IsInfiniteLoop());
+        }
+
+        [Fact]
         public void TickRangeNormalizesAndShiftsToAbsolute()
         {
             var range = new VSMTickRange(960, 480);
