@@ -1,3 +1,4 @@
+using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.G2PA;
 using Xunit;
 
@@ -69,6 +70,25 @@ namespace RalleriaVOCALOID.Tests
             Assert.True(PhonemeTool.Japanese.IsVowel("M"));
             Assert.False(PhonemeTool.Japanese.IsVowel("u"));
             Assert.False(PhonemeTool.Japanese.IsVowel("N\\"));
+        }
+
+        // ---- note jobs: split and staccato ----
+
+        [Fact]
+        public void SplitLengthIsTheQuarterNoteResolutionDividedByTheLength()
+        {
+            Assert.Equal(240L, SplitNoteInfo.SplittingLengthToTick(SplitNoteInfo.NoteSplittingLength.Eighth).Value);
+            Assert.Equal(30L, SplitNoteInfo.SplittingLengthToTick(SplitNoteInfo.NoteSplittingLength.SixtyFourth).Value);
+        }
+
+        [Fact]
+        public void StaccatoStrengthSetsVelocityAndFallingAmplitudes()
+        {
+            Assert.Equal(127, StaccatoInfo.GetVelocity(StaccatoInfo.Type.Strong));
+            Assert.True(StaccatoInfo.GetAmplitudeStart(StaccatoInfo.Type.Weak) > StaccatoInfo.GetAmplitudeWhole(StaccatoInfo.Type.Weak));
+            Assert.True(StaccatoInfo.GetAmplitudeWhole(StaccatoInfo.Type.Weak) > StaccatoInfo.GetAmplitudeEnd(StaccatoInfo.Type.Weak));
+            // A value outside the three strengths is treated as Medium.
+            Assert.Equal(StaccatoInfo.GetVelocity(StaccatoInfo.Type.Medium), StaccatoInfo.GetVelocity((StaccatoInfo.Type)99));
         }
     }
 }
