@@ -1,4 +1,5 @@
 using Ralleria.VOCALOID.MusicalEditor;
+using Ralleria.VOCALOID.TrackEditor;
 
 namespace Ralleria.VOCALOID
 {
@@ -19,6 +20,13 @@ namespace Ralleria.VOCALOID
             xMusicalEditorDiv = new MusicalEditorDivision();
             xMusicalEditorDiv._vm.ConnectUpdateViewModel(_vm);
             xMusicalEditorHost.Content = xMusicalEditorDiv;
+
+            // Half and double tempo of the part being edited are offered in the piano roll's
+            // context menu; they act on the selected parts like the track editor's commands, so
+            // they are bound where the piano roll's routed commands arrive outside the division.
+            var commandLibrary = CommandLibrary.Instance;
+            CommandBindings.Add(commandLibrary.MakeCommandBinding(CommandLibrary.PartHalfTempoCommand, TrackEditorViewModel.PartHalfTempoCommand));
+            CommandBindings.Add(commandLibrary.MakeCommandBinding(CommandLibrary.PartDoubleTempoCommand, TrackEditorViewModel.PartDoubleTempoCommand));
         }
     }
 }
