@@ -1,5 +1,6 @@
 using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.G2PA;
+using Ralleria.VOCALOID.MusicalEditor;
 using Xunit;
 
 namespace RalleriaVOCALOID.Tests
@@ -89,6 +90,75 @@ namespace RalleriaVOCALOID.Tests
             Assert.True(StaccatoInfo.GetAmplitudeWhole(StaccatoInfo.Type.Weak) > StaccatoInfo.GetAmplitudeEnd(StaccatoInfo.Type.Weak));
             // A value outside the three strengths is treated as Medium.
             Assert.Equal(StaccatoInfo.GetVelocity(StaccatoInfo.Type.Medium), StaccatoInfo.GetVelocity((StaccatoInfo.Type)99));
+        }
+
+        // ---- quantize settings (1 to 64, triplet, off) ----
+
+        [Fact]
+        public void QuantizeStepIsTheWholeNoteDividedByTheDenominator()
+        {
+            // MainViewModel.GetTickPerQuantize divides the whole note (1920 ticks) by GetDenom.
+            Assert.Equal(240.0, 1920 / QuantizeTypeEnum.Eighth.GetDenom());
+            Assert.Equal(30.0, 1920 / QuantizeTypeEnum.SixtyFourth.GetDenom());
+            // Three triplet steps fill two straight steps.
+            Assert.Equal(2 * (1920 / QuantizeTypeEnum.Quarter.GetDenom()), 3 * (1920 / QuantizeTypeEnum.Quarter_Triplet.GetDenom()));
+            // Off gives a step of almost zero, which rounds to 0 ticks.
+            Assert.Equal(0, (int)(1920 / QuantizeTypeEnum.Off.GetDenom()));
+        }
+
+        [Fact]
+        public void NextAndPreviousWalkFromCoarseToFineAndClampAtTheEnds()
+        {
+            Assert.Equal(QuantizeTypeEnum.Sixteenth, QuantizeSteps.Next(QuantizeTypeEnum.Eighth));
+            Assert.Equal(QuantizeTypeEnum.Off, QuantizeSteps.Next(QuantizeTypeEnum.SixtyFourth));
+            Assert.Equal(QuantizeTypeEnum.Off, QuantizeSteps.Next(QuantizeTypeEnum.Off));
+            Assert.Equal(QuantizeTypeEnum.One, QuantizeSteps.Previous(QuantizeTypeEnum.One));
+            Assert.Equal(QuantizeTypeEnum.SixtyFourth, QuantizeSteps.Previous(QuantizeTypeEnum.Off));
+            // Triplets step among themselves; past the finest is Off, before the coarsest is One.
+            Assert.Equal(QuantizeTypeEnum.Eighth_Triplet, QuantizeSteps.Next(QuantizeTypeEnum.Quarter_Triplet));
+            Assert.Equal(QuantizeTypeEnum.Off, QuantizeSteps.Next(QuantizeTypeEnum.SixtyFourth_Triplet));
+            Assert.Equal(QuantizeTypeEnum.One, QuantizeSteps.Previous(QuantizeTypeEnum.Half_Triplet));
+        }
+
+        [Fact]
+        public void TripletToggleMatchesStraightAndTripletValuesBothWays()
+        {
+            Assert.Equal(QuantizeTypeEnum.Eighth_Triplet, QuantizeSteps.ToggleTriplet(QuantizeTypeEnum.Eighth));
+            Assert.Equal(QuantizeTypeEnum.Eighth, QuantizeSteps.ToggleTriplet(QuantizeTypeEnum.Eighth_Triplet));
+            Assert.True(QuantizeSteps.IsTriplet(QuantizeTypeEnum.SixtyFourth_Triplet));
+            // One and Off have no triplet partner.
+            Assert.Equal(QuantizeTypeEnum.One, QuantizeSteps.ToggleTriplet(QuantizeTypeEnum.One));
+            Assert.Equal(QuantizeTypeEnum.Off, QuantizeSteps.ToggleTriplet(QuantizeTypeEnum.Off));
+        }
+
+        // ---- paste note properties dialog ----
+
+        [Fact]
+        public void LeafStartsFromTheRememberedSettingOnlyWhenTheClipboardCanCopyIt()
+        {
+            var remembered = NoteProperty.LyricsAndPhonemes | NoteProperty.Attack;
+            Assert.Equal((true, true), NotePropertyRules.LeafState(NoteProperty.Attack, true, remembered));
+            Assert.Equal((false, true), NotePropertyRules.LeafState(NoteProperty.Release, true, remembered));
+            Assert.Equal((false, false), NotePropertyRules.LeafState(NoteProperty.Attack, false, remembered));
+        }
+
+        [Fact]
+        public void GroupIsCheckedByAnyChildAndOpensOnPartialSelection()
+        {
+            Assert.Equal((true, true, true), NotePropertyRules.GroupState(3, 1, true, false));
+            Assert.Equal((true, true, false), NotePropertyRules.GroupState(3, 3, true, false));
+            Assert.Equal((false, false, false), NotePropertyRules.GroupState(3, 0, false, false));
+            Assert.Equal((false, true, true), NotePropertyRules.GroupState(2, 0, true, true));
+        }
+
+        [Fact]
+        public void DisabledLeafKeepsItsRememberedBit()
+        {
+            var remembered = NoteProperty.DirectPitch;
+            Assert.Equal((int)NoteProperty.DirectPitch, NotePropertyRules.RememberedValue(NoteProperty.DirectPitch, false, false, remembered));
+            Assert.Equal(0, NotePropertyRules.RememberedValue(NoteProperty.DirectPitch, true, false, remembered));
+            Assert.Equal((int)NoteProperty.Attack, NotePropertyRules.RememberedValue(NoteProperty.Attack, true, true, remembered));
+            Assert.Equal(0, NotePropertyRules.RememberedValue(NoteProperty.Attack, false, true, remembered));
         }
     }
 }
