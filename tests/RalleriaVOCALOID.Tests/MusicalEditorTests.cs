@@ -160,5 +160,32 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal((int)NoteProperty.Attack, NotePropertyRules.RememberedValue(NoteProperty.Attack, true, true, remembered));
             Assert.Equal(0, NotePropertyRules.RememberedValue(NoteProperty.Attack, false, true, remembered));
         }
+
+        // ---- transpose ----
+
+        [Fact]
+        public void TransposeAmountStaysWithinTwoOctavesAndZeroIsRefused()
+        {
+            Assert.Equal(24, TransposeRules.ClampAmount(20 + TransposeRules.OctaveStep));
+            Assert.Equal(-24, TransposeRules.ClampAmount(-30));
+            Assert.True(TransposeRules.CanApply("-12"));
+            Assert.True(TransposeRules.CanApply("+3"));
+            Assert.False(TransposeRules.CanApply("0"));
+            Assert.False(TransposeRules.CanApply("25"));
+            Assert.False(TransposeRules.CanApply("-"));
+            // The typing pattern lets a sign and up to two digits through.
+            Assert.True(TransposeRules.IsAcceptableText("-"));
+            Assert.True(TransposeRules.IsAcceptableText("99"));
+            Assert.False(TransposeRules.IsAcceptableText("123"));
+            Assert.False(TransposeRules.IsAcceptableText("1a"));
+        }
+
+        [Fact]
+        public void TransposedNotesStayOnTheKeyboard()
+        {
+            Assert.Equal(72, TransposeRules.TransposedNoteNumber(60, 12));
+            Assert.Equal(127, TransposeRules.TransposedNoteNumber(120, 24));
+            Assert.Equal(0, TransposeRules.TransposedNoteNumber(5, -24));
+        }
     }
 }

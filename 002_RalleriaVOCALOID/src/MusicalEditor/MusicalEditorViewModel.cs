@@ -3128,9 +3128,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             transaction.Result = false;
             foreach (WIVSMNote? note in noteList)
             {
-                int noteNumber = Math.Clamp (note.NoteNumber + offsetNoteNumber,
-                                             MainViewModel.MinKeyNumber,
-                                             MainViewModel.MaxKeyNumber);
+                int noteNumber = TransposeRules.TransposedNoteNumber (note.NoteNumber, offsetNoteNumber);
                 // Notes already at the clamped value are not written, so an edge note produces no
                 // change.
                 if (note.NoteNumber != noteNumber)

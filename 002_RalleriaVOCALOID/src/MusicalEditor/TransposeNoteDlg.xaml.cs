@@ -15,25 +15,6 @@ namespace Ralleria.VOCALOID.MusicalEditor
     {
         // Definition variables -------------------------------
 
-        private const int TransposeStepDef = 2;
-
-        private const int TransposeStep = 1;
-
-        private const int TransposeOctaveStep = 12;
-
-        /// <summary>
-        /// The allowed range is two octaves down to two octaves up, in semitones.
-        /// </summary>
-        private const int valueMin = -24;
-
-        private const int valueMax = 24;
-
-        /// <summary>
-        /// The pattern accepts an empty string, a lone sign, or up to two digits with an optional
-        /// sign. Range limits are checked separately, so "99" passes here but disables OK.
-        /// </summary>
-        private readonly Regex TransposeNoteRegexNum = new Regex("^[0-9]{0,2}$|^-[0-9]{0,2}$|^\\+[0-9]{0,2}$");
-
         /// <summary>
         /// This holds the last text that passed the pattern, and is restored when an edit produces
         /// invalid text.
@@ -98,11 +79,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
         public void SetTransposeNoteText(int value)
         {
             // Clamping means that 20 plus an octave shows 24, not 32.
-            value = Math.Clamp(value, valueMin, valueMax);
+            value = TransposeRules.ClampAmount(value);
             string text = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(text))
             {
-                text = TransposeStepDef.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                text = TransposeRules.DefaultAmount.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             TransposeNoteString = text;
             // This is kept in sync so OnTextChanged does not revert text set from code.
@@ -132,19 +113,19 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             if (sender.Equals(xTransposeNotePlusButton))
             {
-                transposeValue += TransposeStep;
+                transposeValue += TransposeRules.Step;
             }
             else if (sender.Equals(xTransposeNoteMinusButton))
             {
-                transposeValue -= TransposeStep;
+                transposeValue -= TransposeRules.Step;
             }
             else if (sender.Equals(xTransposeNotePlusOctaveButton))
             {
-                transposeValue += TransposeOctaveStep;
+                transposeValue += TransposeRules.OctaveStep;
             }
             else if (sender.Equals(xTransposeNoteMinusOctaveButton))
             {
-                transposeValue -= TransposeOctaveStep;
+                transposeValue -= TransposeRules.OctaveStep;
             }
             else
             {
@@ -162,7 +143,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             // The inequality check stops the loop. Restoring Text raises TextChanged again, and
             // that second pass matches LastChangedText.
-            if (!TransposeNoteRegexNum.IsMatch(xTextBoxTransposeNote.Text)
+            if (!TransposeRules.IsAcceptableText(xTextBoxTransposeNote.Text)
                 && xTextBoxTransposeNote.Text != LastChangedText)
             {
                 xTextBoxTransposeNote.Text = LastChangedText;
@@ -171,14 +152,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             LastChangedText = xTextBoxTransposeNote.Text;
 
-            if (!int.TryParse(xTextBoxTransposeNote.Text, out int value))
-            {
-                OkButtonEnabled = false;
-                return;
-            }
-
             // Zero also disables OK, since transposing by zero semitones would change nothing.
-            OkButtonEnabled = value >= valueMin && value <= valueMax && value != 0;
+            OkButtonEnabled = TransposeRules.CanApply(xTextBoxTransposeNote.Text);
         }
 
         private void OnPreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -191,7 +166,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // The typed text is rejected when the resulting string, with the selection replaced,
             // fails the pattern.
             e.Handled =
-                !TransposeNoteRegexNum.IsMatch(
+                !TransposeRules.IsAcceptableText(
                     xTextBoxTransposeNote.Text.Remove(
                         xTextBoxTransposeNote.SelectionStart,
                         xTextBoxTransposeNote.SelectionLength).Insert(
