@@ -6,7 +6,7 @@ namespace Ralleria.VOCALOID
     public static class AudioMath
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static float ShortToFloat(short shortValue)
+        public static float ShortToFloat(this short shortValue)
         {
             // Divides by 32767, so short.MinValue maps slightly below -1.
             return shortValue / 32767f;

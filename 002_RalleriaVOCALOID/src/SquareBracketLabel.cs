@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.Design;
-using Ralleria.VOCALOID.Foundation;
 
 namespace Ralleria.VOCALOID
 {

@@ -8,10 +8,10 @@ using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VMM;
 using Ralleria.VOCALOID.VSM;
-using FlatComboBoxN = Ralleria.VOCALOIDEditor.FlatComboBox;
+using FlatComboBoxN = Ralleria.VOCALOID.FlatComboBox;
 using ListBoxN = System.Windows.Controls.ListBox;
-using PushToggleButtonN = Ralleria.VOCALOIDEditor.PushToggleButton;
-using MouseChasableSliderN = Ralleria.VOCALOIDEditor.MouseChasableSlider;
+using PushToggleButtonN = Ralleria.VOCALOID.PushToggleButton;
+using MouseChasableSliderN = Ralleria.VOCALOID.MouseChasableSlider;
 
 namespace Ralleria.VOCALOID.Media;
 
@@ -496,7 +496,7 @@ public partial class MediaBrowser : System.Windows.Controls.UserControl
 
     private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
     {
-        if (typeFlags == UpdateViewTypeFlag.None)
+        if (typeFlags == UpdateViewTypeFlag.Null)
         {
             return;
         }

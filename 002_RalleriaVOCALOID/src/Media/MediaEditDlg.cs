@@ -6,12 +6,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using Ralleria.VOCALOID.Shared.Commands;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VMM;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.Sequence;
 using System.Windows.Input;
 using Key = Ralleria.VOCALOID.VMM.Key;
 
@@ -81,7 +79,7 @@ namespace Ralleria.VOCALOID.Media
         private readonly VMMPartType partType;
         private readonly DialogType dialogType;
 
-        private static Sequence.Sequence Sequence => App.Shared?.Document?.Sequence;
+        private static Sequence Sequence => App.Shared?.Document?.Sequence;
         private static WIVSMSequence VSMSequence => Sequence?.VSMSequence;
         private static MainWindow MainWindow => Application.Current?.MainWindow as MainWindow;
 
@@ -186,7 +184,7 @@ namespace Ralleria.VOCALOID.Media
                 // With the global tempo enabled the part's position is ignored. Otherwise the
                 // tempo at AbsBeginTick is used, falling back to WIVSMTempo.DefaultValue when none
                 // is found there.
-                Tempo = Sequence.IsVSTGlobalTempoEnabled ? VSMSequence.GlobalTempo : VSMSequence.GetTempo(part.AbsBeginTick)?.Value ?? WIVSMTempo.DefaultValue;
+                Tempo = Sequence.IsVSTGlobalTempoEnabled ? VSMSequence.GlobalTempo : VSMSequence.GetTempo(part.AbsBeginTick, true, false)?.Value ?? WIVSMTempo.DefaultValue;
             }
 
             // Any part type other than Midi or Audio leaves both visibilities at their dependency

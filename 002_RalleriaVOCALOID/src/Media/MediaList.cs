@@ -19,6 +19,12 @@ namespace Ralleria.VOCALOID.Media
 
         public static TagType[] ListBoxTagTypes = { TagType.kLanguage, TagType.kType, TagType.kGenre };
         public static TagType[] ComboBoxTagTypes = { TagType.kSingerGroup, TagType.kVendor };
+
+        /// <summary>
+        /// The tag that a clip with no vendor carries: the "unset" item of the vendor combo box
+        /// searches for it.
+        /// </summary>
+        public const string TAG_UNSET_STRING = "";
     }
 
     /// <summary>

@@ -320,7 +320,7 @@ namespace Ralleria.VOCALOID.Media
             // button therefore alternate between ordinal and reverse. Only false maps to Reverse,
             // so a null state also gives Ordinal.
             MediaViewModel.SortOrder order = selectedButton.IsChecked == false ?
-                MediaViewModel.SortOrder.Reverse : MediaViewModel.SortOrder.Ordinal;
+                MediaViewModel.SortOrder.Desc : MediaViewModel.SortOrder.Asc;
 
             // Instead of changing the value of "Rule.Type," we'll replace the rule structure in its entirety.
             // Therefore, Rule should be created for the new one.

@@ -204,9 +204,9 @@ namespace Ralleria.VOCALOID.Media
             dlg.SelectGenres(selectedGenres);
 
             var partType = item.PartType;
-            // Only Vocal and Magic clips load their stored tempo and key into the dialog; other
+            // Only MIDI and AI clips load their stored tempo and key into the dialog; other
             // kinds keep the dialog defaults.
-            if (partType == VMMPartType.Vocal || partType == VMMPartType.Magic)
+            if (partType == VMMPartType.Midi || partType == VMMPartType.MidiAi)
             {
                 dlg.Tempo = item.PartTempo;
                 dlg.InitKey = item.PartKey;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Ralleria.VOCALOID.Dialog;
 using Ralleria.VOCALOID.G2PA;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
@@ -344,7 +343,7 @@ namespace Ralleria.VOCALOID.Media
 
             // save
             var userClip = mutableClip.Save(clipName, true, out VMMError mediaError);
-            if (userClip == null || mediaError != VMMError.Ok)
+            if (userClip == null || mediaError != VMMError.None)
             {
                 return CreationResult.Error;
             }
@@ -454,7 +453,7 @@ namespace Ralleria.VOCALOID.Media
 
             // save
             var userClip = mutableClip.Save(clipName, true, out VMMError mediaError);
-            if (userClip == null || mediaError != VMMError.Ok)
+            if (userClip == null || mediaError != VMMError.None)
             {
                 return CreationResult.Error;
             }
@@ -1143,7 +1142,7 @@ namespace Ralleria.VOCALOID.Media
             {
                 return false;
             }
-            var status = vsmEffect.IsBypassed ? BypassInfo.Status.BYPASS_ON : BypassInfo.Status.BYPASS_OFF;
+            var status = vsmEffect.IsBypassed ? BypassInfo.Status.ON : BypassInfo.Status.OFF;
             bypassParameter.SetValueInt((int)status);
 
             return true;

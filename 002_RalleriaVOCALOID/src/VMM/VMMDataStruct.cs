@@ -65,7 +65,9 @@ namespace Ralleria.VOCALOID.VMM
         // 変ロ短調
         MinorBFlat   = 29,
         // ロ短調
-        MinorB       = 30
+        MinorB       = 30,
+        // 調の数
+        sCNT
     };
 
     //---- VMM Result ----

@@ -464,7 +464,9 @@ namespace Ralleria.VOCALOID.VSM
         DidUpdateIsFrozen,
 
         // メインチューニングの更新
-        DidUpdateMainTuning
+        DidUpdateMainTuning,
+        // 全ての解除.
+        DidUnsetAll
     };
 
     // ミキサーに登録するAudioEffectの初期化を行うメソッド名

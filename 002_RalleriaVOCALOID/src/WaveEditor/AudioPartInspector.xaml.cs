@@ -49,7 +49,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 
         private void UpdateView(Object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = null, Object? addition = null)
         {
-            if (typeFlags.Equals(UpdateViewTypeFlag.None))
+            if (typeFlags.Equals(UpdateViewTypeFlag.Null))
             {
                 return;
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.Analytics;
-using Ralleria.VOCALOID.OfflineProcessor;
+using static Ralleria.VOCALOID.OfflineProcessor;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.Design;
@@ -118,7 +118,7 @@ namespace Ralleria.VOCALOID.WaveEditor
         {
             // Flags are matched by exact value, so a combined flag value matches no case and is
             // ignored.
-            if (typeFlags == UpdateViewTypeFlag.None) return;
+            if (typeFlags == UpdateViewTypeFlag.Null) return;
 
             switch (typeFlags)
             {

@@ -36,10 +36,10 @@ namespace Ralleria.VOCALOID.WaveEditor
             InitializeComponent();
 
             // TextBox
-            this.xTextBox.Regex = new Regex(Sequence.pitchShiftTextRegexPattern);
+            this.xTextBox.Regex = new Regex(Design.Sequence.pitchShiftTextRegexPattern);
             // Limits input length together with the regex, so typed text stays a short pitch
             // value.
-            this.xTextBox.MaxLength = Sequence.maxPitchShiftTextLength;
+            this.xTextBox.MaxLength = Design.Sequence.maxPitchShiftTextLength;
             // イベントの登録
 
             // テキストボックスの LostFocus 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
-using Ralleria.VOCALOID.Plugin.Core.Collections.Generic;
 using Ralleria.VOCALOID.VSM;
 using Microsoft.Xaml.Behaviors;
 using DrawingRect = System.Drawing.Rectangle;

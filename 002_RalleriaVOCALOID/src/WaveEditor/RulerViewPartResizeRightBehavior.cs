@@ -9,11 +9,6 @@ using System.Windows.Threading;
 
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.Design;
-using Ralleria.VOCALOID.Controller;
-using Ralleria.VOCALOID.Design.Av;
-using Ralleria.VOCALOID.WaveEditor.Views.Controls.Adapter;
-using Ralleria.VOCALOID.WaveEditor.Models.General;
-using Ralleria.VOCALOID.WaveEditor.Views.Controls.Views;
 
 namespace Ralleria.VOCALOID.WaveEditor
 {
@@ -135,7 +130,7 @@ namespace Ralleria.VOCALOID.WaveEditor
                 trans.Dispose();
                 if (!result.IsSuccess)
                 {
-                    MessageBoxDeliverer.GeneralError(Resources.MsgBox_Resize_Part_Error);
+                    MessageBoxDeliverer.GeneralError(Properties.Resources.MsgBox_Resize_Part_Error);
                 }
                 finishResize();
             }
@@ -168,9 +163,9 @@ namespace Ralleria.VOCALOID.WaveEditor
                 var region = modifyPart.Region;
                 region.TickEnd += (int)newDur.Value;
                 // Whatever the drag, the region is kept at least Sequence.minPartTick long.
-                if (region.TickEnd - region.TickBegin < Sequence.minPartTick)
+                if (region.TickEnd - region.TickBegin < Design.Sequence.minPartTick)
                 {
-                    region.TickEnd = region.TickBegin + Sequence.minPartTick;
+                    region.TickEnd = region.TickBegin + Design.Sequence.minPartTick;
                 }
                 // The SetRegion result becomes the transaction result before disposal, so the
                 // transaction sees whether the edit succeeded.
@@ -178,7 +173,7 @@ namespace Ralleria.VOCALOID.WaveEditor
                 trans.Dispose();
                 if (!trans.Result)
                 {
-                    MessageBoxDeliverer.GeneralError(Resources.MsgBox_Resize_AudioPart_Error);
+                    MessageBoxDeliverer.GeneralError(Properties.Resources.MsgBox_Resize_AudioPart_Error);
                 }
                 finishResize();
             }

@@ -8,10 +8,6 @@ using System.Windows.Threading;
 
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.Design;
-using Ralleria.VOCALOID.Controller;
-using Ralleria.VOCALOID.Design.Av;
-using Ralleria.VOCALOID.WaveEditor.Views.Controls.Adapter;
-using Ralleria.VOCALOID.WaveEditor.Models.General;
 
 namespace Ralleria.VOCALOID.WaveEditor
 {

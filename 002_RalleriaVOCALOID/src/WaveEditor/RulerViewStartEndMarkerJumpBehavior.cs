@@ -7,8 +7,6 @@ using System.Reactive.Linq;
 using System.Windows.Threading;
 
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.WaveEditor.Views.Controls.Adapter;
-using Ralleria.VOCALOID.WaveEditor.Models.General;
 
 namespace Ralleria.VOCALOID.WaveEditor
 {

@@ -29,7 +29,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 
             // Extends short parts to the minimum loop length; with begin 0, end 100 and a minimum
             // of 480, the loop is 0 to 480.
-            long adjustedEnd = Math.Max(partime.End.Value, partime.Begin.Value + Sequence.minLoopDuration);
+            long adjustedEnd = Math.Max(partime.End.Value, partime.Begin.Value + Design.Sequence.minLoopDuration);
             VSMTickRange tickRange = new(partime.Begin.Value, adjustedEnd);
             // The range is set before turning the loop on, so the loop never starts with the old
             // range.

@@ -33,5 +33,6 @@ namespace Ralleria.VOCALOID.WaveEditor
         VoiceChangedToEmpty,
         SongPositionChanged,
         ARAConnectionChanged,
+        AudioPartAddedToTargetTrack,
     }
 }

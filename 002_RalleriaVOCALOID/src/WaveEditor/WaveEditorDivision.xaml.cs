@@ -97,7 +97,7 @@ public partial class WaveEditorDivision : UserControl
     private void UpdateView(object? sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs? observer = default, object? addition = null)
     {
         // None carries no work, so nothing is refreshed.
-        if (typeFlags == UpdateViewTypeFlag.None)
+        if (typeFlags == UpdateViewTypeFlag.Null)
         {
             return;
         }

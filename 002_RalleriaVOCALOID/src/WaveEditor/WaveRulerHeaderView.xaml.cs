@@ -48,7 +48,7 @@ public partial class WaveRulerHeaderView : UserControl
     /// </summary>
     private void UpdateView(object sender, UpdateViewTypeFlag typeFlags, VSM.UpdateObserverNotifyEventArgs? observer = null, object? addition = null) //このクラスがsenderとは限らない。
     {
-        if (typeFlags == UpdateViewTypeFlag.None)
+        if (typeFlags == UpdateViewTypeFlag.Null)
         {
             return;
         }

@@ -9,7 +9,6 @@ using Microsoft.Xaml.Behaviors;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.WOR;
 using Ralleria.VOCALOID.Design;
-using Ralleria.VOCALOID.WaveEditor.ClipboardHandler;
 using System.Globalization;
 
 namespace Ralleria.VOCALOID.WaveEditor
@@ -124,7 +123,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 
 			// シーク位置の縦線の初期化
 			pathSongPos.Data = new LineGeometry();
-			pathSongPos.Style = this.FindResource("SongPositionStyle") as Style;
+			pathSongPos.Style = this.FindResource("SongPositionStyle") as System.Windows.Style;
 			pathSongPos.RenderTransform = songPosTranslate;
 			pathSongPos.Name = "SongPos";
 			xGuideCanvas.Children.Add(pathSongPos);
@@ -308,7 +307,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 				}
 
 				// 長さの最小化
-				VSMRelTick mintick = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Sequence.minPartTick);
+				VSMRelTick mintick = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
 				if (duration < mintick)
 				{
 					duration = mintick;
@@ -343,7 +342,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 				}
 
 				// 長さの最小化
-				VSMRelTick mintick = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Sequence.minPartTick);
+				VSMRelTick mintick = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
 				if (uiPart.DurationTick < mintick)
 				{
 					uiPart.DurationTick = mintick;
@@ -394,7 +393,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 				return 0;
 			}
 
-			VSMRelTick durationmin = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Sequence.minPartTick);
+			VSMRelTick durationmin = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
 			VSMRelTick duration = VSMRelTick.Max(uiPart.DurationTick, durationmin);
 			// The factor is new length in seconds over the clip's original seconds. For example, a
 			// 2.0 s clip dragged over ticks worth 3.0 s gives 1.5, which is then clamped to the
@@ -408,7 +407,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 		#region protected methods
 		protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
 		{
-			if (typeFlags == UpdateViewTypeFlag.None)
+			if (typeFlags == UpdateViewTypeFlag.Null)
 				return;
 
 			if (this.DataContext is not WaveEditorViewModel viewModel)

@@ -121,7 +121,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
         {
-            if (typeFlags == UpdateViewTypeFlag.Nothing) return;
+            if (typeFlags == UpdateViewTypeFlag.Null) return;
 
             var vm = DataContext as WaveEditorViewModel;
             if (vm == null) return;

@@ -13,7 +13,6 @@ using VEM = Ralleria.VOCALOID.VEM;
 using Ralleria.VOCALOID.Design;
 using Ralleria.VOCALOID.Design.UI;
 using Ralleria.VOCALOID.Properties;
-using Ralleria.VOCALOID.LiveView.UI;
 
 namespace Ralleria.VOCALOID.WaveEditor
 {
@@ -142,7 +141,7 @@ namespace Ralleria.VOCALOID.WaveEditor
                 vm.UpdateViewEvent += UpdateView;
 
             pathSongPos.Data = new LineGeometry();
-            pathSongPos.Style = FindResource("SongPositionStyle") as Style;
+            pathSongPos.Style = FindResource("SongPositionStyle") as System.Windows.Style;
             pathSongPos.RenderTransform = songPosTranslate;
             pathSongPos.Name = "SongPos";
             xGuideCanvas.Children.Add(pathSongPos);
@@ -181,7 +180,7 @@ namespace Ralleria.VOCALOID.WaveEditor
             object addition = null
         )
         {
-            if (typeFlags == UpdateViewTypeFlag.None)
+            if (typeFlags == UpdateViewTypeFlag.Null)
                 return;
 
             if (!(DataContext is WaveEditorViewModel vm))
@@ -831,8 +830,8 @@ namespace Ralleria.VOCALOID.WaveEditor
                 // ticks, so maxShowTick is the number of ticks that fit in the viewport at this
                 // zoom. Example: viewWidth 1000 and 300 px per beat give 3 whole beats plus 100
                 // px, which is a third of Sequence.resolution.
-                int remainedPixels = (int)((int)(viewWidth % maxPixelPerBeat) * Sequence.resolution / maxPixelPerBeat);
-                int maxShowTick = advancedBeats * Sequence.resolution + remainedPixels;
+                int remainedPixels = (int)((int)(viewWidth % maxPixelPerBeat) * Design.Sequence.resolution / maxPixelPerBeat);
+                int maxShowTick = advancedBeats * Design.Sequence.resolution + remainedPixels;
 
                 if (songLength < maxShowTick)
                 {
@@ -892,8 +891,8 @@ namespace Ralleria.VOCALOID.WaveEditor
                 double maxPixelPerBeat = VOCALOID.Design.UI.General.BeatBaseWidth * maxZoom;
 
                 int advancedBeats = (int)(viewWidth / maxPixelPerBeat);
-                int remainedPixels = (int)((int)(viewWidth % maxPixelPerBeat) * Sequence.resolution / maxPixelPerBeat);
-                int maxShowTick = advancedBeats * Sequence.resolution + remainedPixels;
+                int remainedPixels = (int)((int)(viewWidth % maxPixelPerBeat) * Design.Sequence.resolution / maxPixelPerBeat);
+                int maxShowTick = advancedBeats * Design.Sequence.resolution + remainedPixels;
 
                 if (selectedLength < maxShowTick)
                     break;
