@@ -1156,6 +1156,14 @@ namespace Ralleria.VOCALOID.MusicalEditor
 				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.ForwardByGridCommand, MusicalEditorViewModel.ForwardByGridCommand));
 				// 歌詞挿入
 				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.InsertLyricsCommand, MusicalEditorViewModel.InsertLyricsCommand));
+				// 発音記号変換
+				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.ConvertPhoneticSymbolsCommand, MusicalEditorViewModel.ConvertPhoneticSymbolsCommand));
+				// 歌詞入力モードの切り替え、歌詞入力、音素記号入力
+				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.ChangeInputtingModeCommand, MusicalEditorViewModel.ChangeInputtingModeCommand));
+				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.LyricInputModeLetterCommand, MusicalEditorViewModel.LyricInputModeLetterCommand));
+				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.LyricInputModePhoneticSymbolCommand, MusicalEditorViewModel.LyricInputModePhoneticSymbolCommand));
+				// コントロールパラメータ領域を閉じる
+				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.CloseControlParameterAreaCommand, MusicalEditorViewModel.CloseControlParameterAreaCommand));
 				// 再生ガイド音
 				element.CommandBindings.Add(library.MakeCommandBinding(CommandLibrary.TogglePlaybackGuideSoundCommand, MusicalEditorViewModel.TogglePlaybackGuideSoundCommand));
 				// 母音ロック

@@ -346,6 +346,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         public static DelegateCommand LyricInputModePhoneticSymbolCommand { get; private set; } = new SetLyricInputModePhoneticSymbolCommand();
 
+        public static DelegateCommand ConvertPhoneticSymbolsCommand { get; private set; } = new ConvertPhoneticSymbolsCommand();
+
         public static DelegateCommand TogglePhonemeLockCommand { get; private set; } = new TogglePhonemeLockCommand();
 
         public static DelegateCommand TogglePlaybackGuideSoundCommand { get; private set; } = new TogglePlaybackGuideSoundCommand();
@@ -3345,14 +3347,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         note.IsProtected = state;
                         if (!note.IsProtected)
                         {
-                            string lyric = note.Lyric;
                             // For a chain note that is not a melisma, the last character of the
-                            // lyric is dropped before phonemes are rebuilt from it. For example, a
-                            // four-character lyric becomes its first three characters.
-                            if (!note.IsMelismaNote && note.IsChainNote)
-                            {
-                                lyric = note.Lyric[0..(note.Lyric.Length - 1)];
-                            }
+                            // lyric is dropped before phonemes are rebuilt from it.
+                            string lyric = LyricRules.LyricToRebuild (note.Lyric, note.IsMelismaNote, note.IsChainNote);
                             transaction.Result = note.SetLyricsAndResetPhonemes (lyric, note.LangID);
                             if (!transaction.Result)
                             {
@@ -3364,6 +3361,62 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 transaction.Result = true;
             }
             this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.PhoneticSymbolProtectChanged);
+        }
+        /// <summary>
+        /// The languages the active part's voice bank can convert lyrics into: the list of an AI
+        /// voice bank, or the one language of a standard voice bank (none when it has none).
+        /// </summary>
+        public List<G2PAManagerLangID> GetConvertibleLangIDs ()
+        {
+            if (this.ActivePart is not { } part)
+            {
+                return new List<G2PAManagerLangID>();
+            }
+            if (part.IsAi)
+            {
+                return string.IsNullOrEmpty (part.AiVoiceBankID) ? new List<G2PAManagerLangID>() : this.GetG2PALangIDs (part.AiVoiceBankID);
+            }
+            G2PAManagerLangID langID = string.IsNullOrEmpty (part.VoiceBankID) ? (G2PAManagerLangID) (-1) : this.GetG2PALangID (part.VoiceBankID);
+            return (int) langID < 0 ? new List<G2PAManagerLangID>() : new List<G2PAManagerLangID> { langID };
+        }
+        /// <summary>
+        /// The notes a note job works on: the selected notes of the active part, or all of its
+        /// notes when none is selected.
+        /// </summary>
+        public NoteList? GetTargetNotes ()
+        {
+            if (this.ActivePart is not { } part)
+            {
+                return null;
+            }
+            return part.HasSelectedNote ? part.SelectedNotes : part.Notes;
+        }
+        /// <summary>
+        /// Converts the phonetic symbols of the target notes into the given language: each
+        /// unlocked note keeps its lyric and gets its phonemes rebuilt in that language. Locked
+        /// notes keep their phonemes.
+        /// </summary>
+        public void ConvertPhoneticSymbols (int langID)
+        {
+            if (this.VSMSequence is null || langID < 0 || this.GetTargetNotes () is not { Count: > 0 } noteList)
+            {
+                return;
+            }
+            using var transaction = new Transaction (this.VSMSequence);
+            transaction.Result = false;
+            foreach (WIVSMNote note in noteList)
+            {
+                if (note.IsProtected)
+                {
+                    continue;
+                }
+                string lyric = LyricRules.LyricToRebuild (note.Lyric, note.IsMelismaNote, note.IsChainNote);
+                transaction.Result = note.SetLyricsAndResetPhonemes (lyric, langID);
+                if (!transaction.Result)
+                {
+                    return;
+                }
+            }
         }
         public int GetNoteNumber (double height, double y)
         {
