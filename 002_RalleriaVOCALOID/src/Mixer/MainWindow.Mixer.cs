@@ -24,6 +24,19 @@ namespace Ralleria.VOCALOID
             xMixerDiv = new MixerDivision();
             xMixerDiv._vm.ConnectUpdateViewModel(_vm);
             xMixerHost.Content = xMixerDiv;
+            AddRefreshLevelMeterEventHandler(OnRefreshPerformanceMeter);
+        }
+
+        /// <summary>
+        /// ツールバーのパフォーマンスメーターを音声エンジンの負荷で更新します(レベルメーターと同じ周期)。
+        /// </summary>
+        private void OnRefreshPerformanceMeter()
+        {
+            if (App.AudioPlayer == null || xToolbar == null)
+            {
+                return;
+            }
+            xToolbar.xPerformanecMeterView.LevelMeterValue = VAE.VEAudioEngine.GetPerformanceMeterValue();
         }
 
         /// <summary>
