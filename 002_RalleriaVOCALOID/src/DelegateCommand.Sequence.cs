@@ -14,6 +14,6 @@ namespace Ralleria.VOCALOID
 
         protected static Sequence Sequence => Document?.Sequence;
 
-        protected WIVSMSequence VSMSequence => Sequence?.VSMSequence;
+        protected static WIVSMSequence VSMSequence => Sequence?.VSMSequence;
     }
 }

@@ -62,7 +62,7 @@ namespace Ralleria.VOCALOID.Media
             }
 
             WIVSMSequence vsmSequence;
-            if ((vsmSequence = this.VSMSequence) == null)
+            if ((vsmSequence = VSMSequence) == null)
             {
                 return;
             }
