@@ -103,6 +103,7 @@ namespace Ralleria.VOCALOID
                 if (audioPlayer.StartResult != 0)
                 {
                     VEAudioEngine.Terminate();
+                    CloseEngineWindow();
                     return (int)audioPlayer.StartResult;
                 }
                 AudioPlayer = audioPlayer;
@@ -110,8 +111,21 @@ namespace Ralleria.VOCALOID
             }
             catch (DllNotFoundException)
             {
+                CloseEngineWindow();
                 return -1;
             }
+        }
+
+        /// <summary>
+        /// エンジンのために作った見えないウィンドウを閉じます。
+        /// </summary>
+        private static void CloseEngineWindow()
+        {
+            if (engineWindow is HiddenWindow hidden)
+            {
+                hidden.Close();
+            }
+            engineWindow = null;
         }
 
         /// <summary>
@@ -266,11 +280,7 @@ namespace Ralleria.VOCALOID
             if (engineWindow != null)
             {
                 VEAudioEngine.Terminate();
-                if (engineWindow is HiddenWindow hidden)
-                {
-                    hidden.Close();
-                }
-                engineWindow = null;
+                CloseEngineWindow();
             }
             LuaControllerManager?.Dispose();
             LuaControllerManager = null;
