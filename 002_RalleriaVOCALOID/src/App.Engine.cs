@@ -277,6 +277,8 @@ namespace Ralleria.VOCALOID
             Document = null;
             AudioPlayer?.Dispose();
             AudioPlayer = null;
+            EffectEngine?.Dispose();
+            EffectEngine = null;
             if (engineWindow != null)
             {
                 VEAudioEngine.Terminate();
