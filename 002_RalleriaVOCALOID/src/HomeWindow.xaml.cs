@@ -94,7 +94,7 @@ namespace Ralleria.VOCALOID
         {
             OpenFileDialog dialog = new OpenFileDialog
             {
-                Filter = Resources.FileDlg_Openable_Filter,
+                Filter = Properties.Resources.FileDlg_Openable_Filter,
                 FilterIndex = 4,
             };
 

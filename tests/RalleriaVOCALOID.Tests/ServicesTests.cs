@@ -214,6 +214,52 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(new[] { 2, 3, 1 }, items.Select(item => item.Detail.Id));
         }
 
+        // Only real serial codes go to the activation service, one product per serial with all
+        // its components.
+        [Fact]
+        public void ValidationParamGroupsComponentsBySerialAndSkipsPlaceholders()
+        {
+            var components = new Dictionary<string, string>
+            {
+                { "C2", "S-1" }, { "C1", "S-1" }, { "C3", "S-2" }, { "C4", "default" }, { "C5", "splice" },
+            };
+            var param = VSGActivationValidation.BuildValidationParam(components, "00AA");
+            Assert.Equal(2, param.Products.Count);
+            Assert.Equal(new[] { "C1", "C2" }, param.Products[0].ComponentIDs);
+            Assert.Equal("S-2", param.Products[1].SerialCode);
+        }
+
+        // The activation check stays in force: a failed request (no key), an error reply, a
+        // missing or invalid result or a passed time limit all leave the component unvalidated.
+        [Fact]
+        public void OnlyValidResultsActivateComponents()
+        {
+            var param = VSGActivationValidation.BuildValidationParam(new Dictionary<string, string> { { "C1", "S-1" }, { "C2", "S-1" }, { "C3", "S-2" } }, "00AA");
+            var now = new DateTime(2024, 6, 1);
+            Assert.Equal(3, VSGActivationValidation.UnvalidatedComponents(param, new VCSValidationResponseResult(new Exception("invalid credential.")), now).Count);
+            Assert.Equal(3, VSGActivationValidation.UnvalidatedComponents(param,
+                new VCSValidationResponseResult(null, new VCSActivationErrorResponse("{\"error\":{\"code\":401,\"message\":\"denied\"}}")), now).Count);
+
+            var response = new VCSValidationResponse(
+                "{\"data\":{\"products\":[{\"serialCode\":\"S-1\",\"results\":[{\"componentID\":\"C1\",\"validity\":true},{\"componentID\":\"C2\",\"validity\":false}]}," +
+                "{\"serialCode\":\"S-2\",\"timeLimit\":\"2024-05-01T00:00:00\",\"results\":[{\"componentID\":\"C3\",\"validity\":true}]}]}}");
+            Assert.Equal(new[] { "C2", "C3" }, VSGActivationValidation.UnvalidatedComponents(param, new VCSValidationResponseResult(response, null), now));
+            Assert.Equal(new[] { "C2" }, VSGActivationValidation.UnvalidatedComponents(param, new VCSValidationResponseResult(response, null), new DateTime(2024, 4, 1)));
+        }
+
+        // Installed contents (by id in the install list) are shown installed and unpicked.
+        [Fact]
+        public void ContentRowsShowWhatIsInstalled()
+        {
+            var rows = VSGContentItem.FromContents(
+                new[] { Content(7, "A", "Media", "2024-01-01T00:00:00", 1), Content(8, "B", "Media", "2024-01-01T00:00:00", 1) },
+                new Dictionary<string, bool> { { "7", true }, { "8", false } });
+            Assert.Equal(VSGInstallStatus.EnumVSGInstallStatus.Installed, rows[0].Status.Value);
+            Assert.False(rows[0].IsChecked);
+            Assert.Equal(VSGInstallStatus.EnumVSGInstallStatus.NotInstalled, rows[1].Status.Value);
+            Assert.True(rows[1].IsChecked);
+        }
+
         private sealed class InstallRecorder : IVSGContentsInstallerDelegate
         {
             public List<VSGInstallItem> Completed;

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
 using Ralleria.VOCALOID.VCSLib;
 
 namespace Ralleria.VOCALOID.VSGKit
@@ -41,6 +44,28 @@ namespace Ralleria.VOCALOID.VSGKit
             Detail = detail;
             this.status = status;
             this.isChecked = isChecked;
+        }
+
+        /// <summary>
+        /// The key under which a content is kept in the install list: its id.
+        /// </summary>
+        public static string InstallListKey(VCSContentDetail detail)
+        {
+            return detail.Id.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// One row per content: the ones the install list holds as installed are marked so and
+        /// left unpicked, the others are picked.
+        /// </summary>
+        public static List<VSGContentItem> FromContents(IEnumerable<VCSContentDetail> contents, IReadOnlyDictionary<string, bool> installList)
+        {
+            return contents.Select(detail =>
+            {
+                bool installed = installList.TryGetValue(InstallListKey(detail), out var value) && value;
+                var status = new VSGInstallStatus(installed ? VSGInstallStatus.EnumVSGInstallStatus.Installed : VSGInstallStatus.EnumVSGInstallStatus.NotInstalled);
+                return new VSGContentItem(detail, status, !installed);
+            }).ToList();
         }
     }
 
