@@ -540,14 +540,15 @@ namespace Ralleria.VOCALOID {
             // set an index below.
             int changeParameterIndex = int.MinValue;
 
-            if (guid == VEM.WEffectController.GetGuid(VEM.WEffectController.Type.CHORUS)) {
-                changeParameterIndex = (int)AudioEffect.Chorus.ParamIndex.PanDepth;
+            // The pan depth of chorus and phaser is not on their views, so its index is asked of the
+            // effect by name; an effect without it needs no adjustment.
+            if (guid == VEM.WEffectController.GetGuid(VEM.WEffectController.Type.CHORUS)
+                || guid == VEM.WEffectController.GetGuid(VEM.WEffectController.Type.PHASER)) {
+                int panDepthIndex = effectController.ToParameterIndex("PanDepth");
+                changeParameterIndex = panDepthIndex >= 0 ? panDepthIndex : int.MinValue;
             }
             else if(guid == VEM.WEffectController.GetGuid(VEM.WEffectController.Type.REVERB)) {
-                changeParameterIndex = (int)AudioEffect.Reverb.ParamIndex.PreDelay;
-            }
-            else if (guid == VEM.WEffectController.GetGuid(VEM.WEffectController.Type.PHASER)) {
-                changeParameterIndex = (int)AudioEffect.Phaser.ParamIndex.PanDepth;
+                changeParameterIndex = (int)AudioEffect.Reverb.ParamIndex.INITIALDELAY;
             }
 
             if (changeParameterIndex != int.MinValue) {
@@ -599,7 +600,7 @@ namespace Ralleria.VOCALOID {
 
             {VEM.WEffectController.guidList[(int)VEM.WEffectController.Type.TREMOLO], (int[])Enum.GetValues(typeof(AudioEffect.Tremolo.ParamIndex))},
 
-            {VEM.WEffectController.guidList[(int)VEM.WEffectController.Type.AUTOPAN], (int[])Enum.GetValues(typeof(AudioEffect.AutoPan.ParamIndex))},
+            {VEM.WEffectController.guidList[(int)VEM.WEffectController.Type.AUTOPAN], (int[])Enum.GetValues(typeof(Ralleria.SYVENIX.AudioEffect.AutoPan.ParamIndex))},
 
             {VEM.WEffectController.guidList[(int)VEM.WEffectController.Type.DELAY], (int[])Enum.GetValues(typeof(AudioEffect.Delay.ParamIndex))},
 
