@@ -7,7 +7,7 @@ namespace Ralleria.VOCALOID.VSM
     /// アップデートオブザーヴァから届いた変更通知。ObjectsType は Objects に入っているオブジェクトの型
     /// (WIVSMNote, WIVSMMidiPart, ...)。
     /// </summary>
-    public class UpdateObserverNotifyEventArgs : EventArgs
+    public partial class UpdateObserverNotifyEventArgs : EventArgs
     {
         public UpdateObserverNotifyEventArgs(VSMNotifyType notifyType, Type objectsType, List<object> objects)
         {
