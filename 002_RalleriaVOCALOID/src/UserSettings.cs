@@ -969,12 +969,12 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public void RegisterTrackPaintToolGroupForeground(EditMode mode)
         {
-            // Only Pencil and Pointer can be stored for the track tool group. Any other mode
+            // Only Pencil and Arrow can be stored for the track tool group. Any other mode
             // returns without changing the stored value.
             switch (mode)
             {
                 case EditMode.Pencil:
-                case EditMode.Pointer:
+                case EditMode.Arrow:
                     break;
                 default:
                     return;
@@ -987,12 +987,12 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public void RegisterMusicalPaintToolGroupForeground(EditModeME mode)
         {
-            // The grid paint tool group accepts only Pencil and Pointer. Other modes leave the
+            // The grid paint tool group accepts only Pencil and Arrow. Other modes leave the
             // setting unchanged.
             switch (mode)
             {
                 case EditModeME.Pencil:
-                case EditModeME.Pointer:
+                case EditModeME.Arrow:
                     break;
                 default:
                     return;
@@ -1010,8 +1010,8 @@ namespace Ralleria.VOCALOID
             switch (mode)
             {
                 case EditModeME.Pitch:
-                case EditModeME.PencilPitch:
-                case EditModeME.EraserPitch:
+                case EditModeME.PitchPencil:
+                case EditModeME.PitchEraser:
                     break;
                 default:
                     return;
