@@ -618,7 +618,7 @@ namespace Ralleria.VOCALOID
 
             // Check validity of export path name
             PathError pathError = MainViewModel.CheckFullPath(dlg.FileName);
-            if (pathError != PathError.NONE)
+            if (pathError != PathError.Valid)
             {
                 string? errmsg = MainViewModel.CheckFullPathErrorMessage(pathError);
                 if (errmsg != null)

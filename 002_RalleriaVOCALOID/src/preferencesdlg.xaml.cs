@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Ralleria.VOCALOID.Analytics;
+using Ralleria.VOCALOID.MIDIInput;
 using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSGKit;
@@ -1441,7 +1442,7 @@ public partial class PreferencesDlg : DialogBase
 	/// The same guard as the selection handlers applies here, so refilling the lists after the
 	/// player reports a device update does not write the device configuration back.
 	/// </summary>
-	private void CallbackUpdateAsioDeviceSettings(object sender, EventArgs args)
+	private void CallbackUpdateAsioDeviceSettings()
 	{
 		if (!(audioDeviceManager == null))
 		{
@@ -2148,8 +2149,8 @@ public partial class PreferencesDlg : DialogBase
 			}
 			else if (audioDeviceManager.AudioDeviceConfig.DeviceType == VEDeviceType.DS)
 			{
-				int[] dSBufferSizes = AudioDeviceManager.DSBufferSizes;
-				foreach (int num in dSBufferSizes)
+				uint[] dSBufferSizes = AudioDeviceManager.DSBufferSizes;
+				foreach (uint num in dSBufferSizes)
 				{
 					string text2 = string.Format(CultureInfo.InvariantCulture, "{0}", num);
 					list.Add(text2);
