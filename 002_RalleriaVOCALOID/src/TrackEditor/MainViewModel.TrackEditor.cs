@@ -4,10 +4,15 @@ using Ralleria.VOCALOID.VSM;
 namespace Ralleria.VOCALOID
 {
     /// <summary>
-    /// メインのビューモデルのうち、トラックエディタが呼ぶ部分 (テンポ編集の可否、リアルタイム録音、MIDIファイルの読み込み)
+    /// メインのビューモデルのうち、トラックエディタが呼ぶ部分 (メディアへの追加、テンポ編集の可否、リアルタイム録音、MIDIファイルの読み込み)
     /// </summary>
     public partial class MainViewModel
     {
+        /// <summary>
+        /// 選択したパートをメディアに加える (トラックエディタ区画が結び付ける)
+        /// </summary>
+        public static DelegateCommand AddPartToMediaCommand { get; private set; } = new Media.AddPartToMediaCommand();
+
         /// <summary>
         /// テンポを編集できるか (シーケンスが無ければ編集できる扱い)
         /// </summary>
