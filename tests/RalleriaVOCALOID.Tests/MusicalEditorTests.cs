@@ -207,5 +207,41 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(0, LyricRules.InitialLanguage(new[] { 0, 3, 4 }, 1));
             Assert.Equal(-1, LyricRules.InitialLanguage(new int[0], 1));
         }
+
+        // ---- insert a rest, divide notes ----
+
+        [Fact]
+        public void RestLengthIsOneTickToTenWholeNotes()
+        {
+            Assert.Equal(1, InsertRestRules.ClampLength(InsertRestRules.DefaultLength - InsertRestRules.Step));
+            Assert.Equal(19200, InsertRestRules.ClampLength(20000));
+            Assert.True(InsertRestRules.CanApply("480"));
+            Assert.False(InsertRestRules.CanApply("0"));
+            Assert.False(InsertRestRules.CanApply("99999"));
+            Assert.False(InsertRestRules.CanApply(string.Empty));
+            Assert.True(InsertRestRules.IsAcceptableText(string.Empty));
+            Assert.False(InsertRestRules.IsAcceptableText("123456"));
+            Assert.False(InsertRestRules.IsAcceptableText("-1"));
+        }
+
+        [Fact]
+        public void NoteDividesOnlyIntoPiecesOfAtLeastThirtyTicks()
+        {
+            Assert.True(DivideNoteRules.CanDivide(60, 2));
+            Assert.False(DivideNoteRules.CanDivide(59, 2));
+            Assert.True(DivideNoteRules.CanDivide(100, 3));
+            Assert.False(DivideNoteRules.CanDivide(100, 4));
+            Assert.Equal(50, DivideNoteRules.ClampCount(51));
+            Assert.Equal(2, DivideNoteRules.ClampCount(1));
+            Assert.False(DivideNoteRules.IsCountInRange(1));
+        }
+
+        [Fact]
+        public void EqualDivisionCutsFromTheRear()
+        {
+            Assert.Equal(new long[] { 320, 160 }, DivideNoteRules.CutPositions(0, 480, 3));
+            Assert.Equal(new long[] { 1200 }, DivideNoteRules.CutPositions(960, 480, 2));
+            Assert.Empty(DivideNoteRules.CutPositions(0, 480, 1));
+        }
     }
 }

@@ -13,18 +13,10 @@ namespace Ralleria.VOCALOID.MusicalEditor
     {
         #region field
         /// <summary>
-        /// Notes to be divided; CheckDivide tests every one of them against MinLength.
+        /// Notes to be divided; CheckDivide tests every one of them against DivideNoteRules.MinPieceLength.
         /// </summary>
         private readonly List<WIVSMNote> Notes;
 
-        private const int DivideNoteDef = 2;
-        private const int ValueMin = 2;
-        private const int ValueMax = 50;
-        /// <summary>
-        /// Minimum length in ticks each divided part must keep; with 2 parts a 60-tick note passes,
-        /// a 59-tick one fails.
-        /// </summary>
-        private const int MinLength = 30;
         #endregion
 
         #region event
@@ -77,7 +69,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             Notes = notes;
 
-            SetDivideNoteText(DivideNoteDef);
+            SetDivideNoteText(DivideNoteRules.DefaultCount);
 
             xTextBoxDivideNote.Focus();
             xTextBoxDivideNote.SelectAll();
@@ -93,11 +85,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// </summary>
         public void SetDivideNoteText(int value)
         {
-            int newValue = Math.Max(ValueMin, Math.Min(ValueMax, value));
+            int newValue = DivideNoteRules.ClampCount(value);
             string newString = newValue.ToString(CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(newString))
             {
-                newString = DivideNoteDef.ToString(CultureInfo.InvariantCulture);
+                newString = DivideNoteRules.DefaultCount.ToString(CultureInfo.InvariantCulture);
             }
             DivideNoteString = newString;
         }
@@ -125,7 +117,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // Unparsable text is reset to the default of 2 rather than stepped.
             if (!int.TryParse(DivideNoteString, out int value))
             {
-                string oldstring = DivideNoteDef.ToString(CultureInfo.InvariantCulture);
+                string oldstring = DivideNoteRules.DefaultCount.ToString(CultureInfo.InvariantCulture);
                 DivideNoteString = oldstring;
                 return;
             }
@@ -162,9 +154,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 return;
             }
             //enable部分
-            OkButtonEnabled = oldvalue >= ValueMin && oldvalue <= ValueMax;
+            OkButtonEnabled = DivideNoteRules.IsCountInRange(oldvalue);
             // In range, OK stays enabled only if every note can be split into parts of at least
-            // MinLength.
+            // DivideNoteRules.MinPieceLength.
             if (OkButtonEnabled)
             {
                 if (CheckDivide())
@@ -239,7 +231,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
                 // Integer division truncates: a 100-tick note into 3 parts gives 33, which passes;
                 // into 4 gives 25, which fails.
-                if ((i.AbsEndTick - i.AbsPosTick) / target < MinLength)
+                if (!DivideNoteRules.CanDivide((i.AbsEndTick - i.AbsPosTick).Value, target))
                 {
                     return false;
                 }
