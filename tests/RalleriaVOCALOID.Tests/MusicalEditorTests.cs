@@ -243,5 +243,26 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(new long[] { 1200 }, DivideNoteRules.CutPositions(960, 480, 2));
             Assert.Empty(DivideNoteRules.CutPositions(0, 480, 1));
         }
+
+        // ---- extract lyrics ----
+
+        [Fact]
+        public void ExtractedLyricsJoinWordsChainsAndMelismasPerLanguageLine()
+        {
+            var notes = new[]
+            {
+                new LyricRules.LyricNote("Hel-", 1, false, true),
+                new LyricRules.LyricNote("lo", 1, false, false),
+                new LyricRules.LyricNote("-", 1, true, false),
+                new LyricRules.LyricNote("world", 1, false, false),
+                new LyricRules.LyricNote("さ", 0, false, false),
+                new LyricRules.LyricNote("く", 0, false, false),
+            };
+            Assert.Equal("Hello - world\nさ く", LyricRules.ExtractLyricsText(notes, 100));
+            // The text is cut to the maximum length.
+            Assert.Equal("Hello", LyricRules.ExtractLyricsText(notes, 5));
+            // A melisma that starts a line stands on its own line.
+            Assert.Equal("-\nla", LyricRules.ExtractLyricsText(new[] { new LyricRules.LyricNote("-", 1, true, false), new LyricRules.LyricNote("la", 1, false, false) }, 100));
+        }
     }
 }

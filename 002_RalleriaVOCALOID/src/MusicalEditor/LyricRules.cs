@@ -40,5 +40,84 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             return langIDs[0];
         }
+
+        /// <summary>
+        /// One note as the lyric extraction reads it.
+        /// </summary>
+        public readonly record struct LyricNote(string Lyric, int LangID, bool IsMelismaNote, bool IsChainNote);
+
+        /// <summary>
+        /// The text Extract lyrics shows for the notes, in order: words are separated by spaces,
+        /// a chain note joins the next without a space (its chain mark dropped), a melisma is "-",
+        /// and each change of language starts a new line. The text is cut to maxLength.
+        /// </summary>
+        public static string ExtractLyricsText(IEnumerable<LyricNote> notes, int maxLength)
+        {
+            List<string> lyricsLines = new();
+            string lyricsLine = string.Empty;
+            // True while the previous note was a chain note. Its lyric then joins the next one
+            // without a separating space.
+            bool previousIsChain = false;
+            int langId = -1;
+            foreach (var note in notes)
+            {
+                // A change of language starts a new output line. The first note always counts as a
+                // change because the initial value is -1.
+                if (langId != note.LangID)
+                {
+                    if (!string.IsNullOrEmpty(lyricsLine))
+                    {
+                        lyricsLines.Add(lyricsLine);
+                        lyricsLine = string.Empty;
+                    }
+                    previousIsChain = false;
+                    langId = note.LangID;
+                }
+
+                string lyric = note.Lyric ?? string.Empty;
+                if (note.IsMelismaNote)
+                {
+                    // A melisma with no current line text is added as a separate "-" line, not as
+                    // the start of the pending line.
+                    if (string.IsNullOrEmpty(lyricsLine))
+                    {
+                        lyricsLines.Add("-");
+                    }
+                    else if (!previousIsChain)
+                    {
+                        lyricsLine += " -";
+                    }
+                }
+                else if (note.IsChainNote)
+                {
+                    if (!previousIsChain && !string.IsNullOrEmpty(lyricsLine))
+                    {
+                        lyricsLine += " ";
+                    }
+                    // The lyric's last character (the chain mark) is dropped before the note is
+                    // joined.
+                    lyricsLine += LyricToRebuild(lyric, false, true);
+                    previousIsChain = true;
+                }
+                else
+                {
+                    if (!previousIsChain && !string.IsNullOrEmpty(lyricsLine))
+                    {
+                        lyricsLine += " ";
+                    }
+                    lyricsLine += lyric;
+                    previousIsChain = false;
+                }
+            }
+            if (!string.IsNullOrEmpty(lyricsLine))
+            {
+                lyricsLines.Add(lyricsLine);
+            }
+
+            // Lines are joined with "\n": two language runs "a b" and "c" become "a b\nc".
+            string text = string.Join("\n", lyricsLines);
+            // A longer text keeps only its leading characters.
+            return maxLength >= 0 && maxLength < text.Length ? text.Substring(0, maxLength) : text;
+        }
     }
 }
