@@ -264,5 +264,48 @@ namespace RalleriaVOCALOID.Tests
             // A melisma that starts a line stands on its own line.
             Assert.Equal("-\nla", LyricRules.ExtractLyricsText(new[] { new LyricRules.LyricNote("-", 1, true, false), new LyricRules.LyricNote("la", 1, false, false) }, 100));
         }
+
+        // ---- piano keyboard ----
+
+        [Fact]
+        public void WhiteKeysAreTheNaturalNotesOnTheKeyboardOnly()
+        {
+            Assert.True(KeyboardRules.IsWhiteKey(60));
+            Assert.False(KeyboardRules.IsWhiteKey(61));
+            Assert.True(KeyboardRules.IsWhiteKey(71));
+            Assert.False(KeyboardRules.IsWhiteKey(128));
+            Assert.False(KeyboardRules.IsWhiteKey(-1));
+        }
+
+        [Fact]
+        public void SevenWhiteKeysFillTheTwelveRowsOfAnOctave()
+        {
+            double total = 0;
+            for (int key = 60; key < 72; key++)
+            {
+                if (KeyboardRules.IsWhiteKey(key))
+                {
+                    total += KeyboardRules.WhiteKeyHeight(key, 10.0);
+                }
+            }
+            Assert.Equal(120.0, total, 6);
+        }
+
+        [Fact]
+        public void OnlyCKeysAreLabelledWithTheirOctave()
+        {
+            Assert.Equal("C3", KeyboardRules.OctaveLabel(60));
+            Assert.Equal("C-2", KeyboardRules.OctaveLabel(0));
+            Assert.Null(KeyboardRules.OctaveLabel(62));
+        }
+
+        [Fact]
+        public void RowUnderThePointCountsFromTheBottomAndStaysOnTheKeyboard()
+        {
+            Assert.Equal(0, KeyboardRules.NoteNumberAt(1280, 1275, 10));
+            Assert.Equal(60, KeyboardRules.NoteNumberAt(1280, 675, 10));
+            Assert.Equal(127, KeyboardRules.NoteNumberAt(1280, -50, 10));
+            Assert.Equal(0, KeyboardRules.NoteNumberAt(1280, 1300, 10));
+        }
     }
 }

@@ -1226,29 +1226,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             return toType;
         }
-        public static bool IsWhiteKey (int keyNo)
-        {
-            bool isWhiteKey = false;
-            // Numbers outside 0..127 are never white keys.
-            if (0 <= keyNo && keyNo < 128)
-            {
-                switch (keyNo % 12)
-                {
-                    case 0:
-                    case 2:
-                    case 4:
-                    case 5:
-                    case 7:
-                    case 9:
-                    case 11:
-                        isWhiteKey = true;
-                        break;
-                    default:
-                        break;
-                }
-            }
-            return isWhiteKey;
-        }
+        public static bool IsWhiteKey (int keyNo) => KeyboardRules.IsWhiteKey (keyNo);
         public void GetLyrics (WIVSMMidiPart part, out string lyric, out string phoneme, out int langID)
         {
             VSMLanguageID langIDValue = GetLanguageID (part);
@@ -3420,7 +3398,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
         public int GetNoteNumber (double height, double y)
         {
-            return Math.Clamp((int) ((height - y) / this.OneKeyHeight), 0, MainViewModel.MaxKeyCount - 1);
+            return KeyboardRules.NoteNumberAt (height, y, this.OneKeyHeight);
         }
         public bool IsInsideViewport (WIVSMNote? note)
         {
