@@ -307,5 +307,27 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(127, KeyboardRules.NoteNumberAt(1280, -50, 10));
             Assert.Equal(0, KeyboardRules.NoteNumberAt(1280, 1300, 10));
         }
+
+        // ---- control-parameter area: drawing a line ----
+
+        [Fact]
+        public void PointInTheParameterAreaMapsToAValueFromMinToMax()
+        {
+            // Min 0, max 127 over 254 pixels starting 7 pixels down: a scale of 0.5.
+            Assert.Equal(100, ControlParameterRules.ValueAt(7 + 54, 254, 7, 0, 127, 64, false));
+            Assert.Equal(127, ControlParameterRules.ValueAt(0, 254, 7, 0, 127, 64, false));
+            Assert.Equal(0, ControlParameterRules.ValueAt(400, 254, 7, 0, 127, 64, false));
+            // Pitch bend snaps near zero to its default.
+            Assert.Equal(0, ControlParameterRules.ValueAt(7 + 100.5, 201, 7, -8192, 8191, 0, true));
+        }
+
+        [Fact]
+        public void ValueIsDrawnAtTheInverseOfThePointRule()
+        {
+            Assert.Equal(7.0, ControlParameterRules.YOf(127, 254, 7, 0, 127), 6);
+            Assert.Equal(261.0, ControlParameterRules.YOf(0, 254, 7, 0, 127), 6);
+            double y = ControlParameterRules.YOf(100, 254, 7, 0, 127);
+            Assert.Equal(100, ControlParameterRules.ValueAt(y, 254, 7, 0, 127, 64, false));
+        }
     }
 }
