@@ -184,7 +184,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
       {
          // Focuses the view before the menu opens and clears any temporary edit mode and quantize,
          // so menu commands act on normal settings.
-         Keyboard.Focus(sender as FrameworkElement);
+         Keyboard.Focus(this);
          MusicalEditorViewModel vm = DataContext as MusicalEditorViewModel;
          if (vm != null)
          {
