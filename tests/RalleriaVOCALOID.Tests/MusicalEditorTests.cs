@@ -207,5 +207,127 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(0, LyricRules.InitialLanguage(new[] { 0, 3, 4 }, 1));
             Assert.Equal(-1, LyricRules.InitialLanguage(new int[0], 1));
         }
+
+        // ---- insert a rest, divide notes ----
+
+        [Fact]
+        public void RestLengthIsOneTickToTenWholeNotes()
+        {
+            Assert.Equal(1, InsertRestRules.ClampLength(InsertRestRules.DefaultLength - InsertRestRules.Step));
+            Assert.Equal(19200, InsertRestRules.ClampLength(20000));
+            Assert.True(InsertRestRules.CanApply("480"));
+            Assert.False(InsertRestRules.CanApply("0"));
+            Assert.False(InsertRestRules.CanApply("99999"));
+            Assert.False(InsertRestRules.CanApply(string.Empty));
+            Assert.True(InsertRestRules.IsAcceptableText(string.Empty));
+            Assert.False(InsertRestRules.IsAcceptableText("123456"));
+            Assert.False(InsertRestRules.IsAcceptableText("-1"));
+        }
+
+        [Fact]
+        public void NoteDividesOnlyIntoPiecesOfAtLeastThirtyTicks()
+        {
+            Assert.True(DivideNoteRules.CanDivide(60, 2));
+            Assert.False(DivideNoteRules.CanDivide(59, 2));
+            Assert.True(DivideNoteRules.CanDivide(100, 3));
+            Assert.False(DivideNoteRules.CanDivide(100, 4));
+            Assert.Equal(50, DivideNoteRules.ClampCount(51));
+            Assert.Equal(2, DivideNoteRules.ClampCount(1));
+            Assert.False(DivideNoteRules.IsCountInRange(1));
+        }
+
+        [Fact]
+        public void EqualDivisionCutsFromTheRear()
+        {
+            Assert.Equal(new long[] { 320, 160 }, DivideNoteRules.CutPositions(0, 480, 3));
+            Assert.Equal(new long[] { 1200 }, DivideNoteRules.CutPositions(960, 480, 2));
+            Assert.Empty(DivideNoteRules.CutPositions(0, 480, 1));
+        }
+
+        // ---- extract lyrics ----
+
+        [Fact]
+        public void ExtractedLyricsJoinWordsChainsAndMelismasPerLanguageLine()
+        {
+            var notes = new[]
+            {
+                new LyricRules.LyricNote("Hel-", 1, false, true),
+                new LyricRules.LyricNote("lo", 1, false, false),
+                new LyricRules.LyricNote("-", 1, true, false),
+                new LyricRules.LyricNote("world", 1, false, false),
+                new LyricRules.LyricNote("さ", 0, false, false),
+                new LyricRules.LyricNote("く", 0, false, false),
+            };
+            Assert.Equal("Hello - world\nさ く", LyricRules.ExtractLyricsText(notes, 100));
+            // The text is cut to the maximum length.
+            Assert.Equal("Hello", LyricRules.ExtractLyricsText(notes, 5));
+            // A melisma that starts a line stands on its own line.
+            Assert.Equal("-\nla", LyricRules.ExtractLyricsText(new[] { new LyricRules.LyricNote("-", 1, true, false), new LyricRules.LyricNote("la", 1, false, false) }, 100));
+        }
+
+        // ---- piano keyboard ----
+
+        [Fact]
+        public void WhiteKeysAreTheNaturalNotesOnTheKeyboardOnly()
+        {
+            Assert.True(KeyboardRules.IsWhiteKey(60));
+            Assert.False(KeyboardRules.IsWhiteKey(61));
+            Assert.True(KeyboardRules.IsWhiteKey(71));
+            Assert.False(KeyboardRules.IsWhiteKey(128));
+            Assert.False(KeyboardRules.IsWhiteKey(-1));
+        }
+
+        [Fact]
+        public void SevenWhiteKeysFillTheTwelveRowsOfAnOctave()
+        {
+            double total = 0;
+            for (int key = 60; key < 72; key++)
+            {
+                if (KeyboardRules.IsWhiteKey(key))
+                {
+                    total += KeyboardRules.WhiteKeyHeight(key, 10.0);
+                }
+            }
+            Assert.Equal(120.0, total, 6);
+        }
+
+        [Fact]
+        public void OnlyCKeysAreLabelledWithTheirOctave()
+        {
+            Assert.Equal("C3", KeyboardRules.OctaveLabel(60));
+            Assert.Equal("C-2", KeyboardRules.OctaveLabel(0));
+            Assert.Null(KeyboardRules.OctaveLabel(62));
+        }
+
+        [Fact]
+        public void RowUnderThePointCountsFromTheBottomAndStaysOnTheKeyboard()
+        {
+            Assert.Equal(0, KeyboardRules.NoteNumberAt(1280, 1275, 10));
+            Assert.Equal(60, KeyboardRules.NoteNumberAt(1280, 675, 10));
+            Assert.Equal(127, KeyboardRules.NoteNumberAt(1280, -50, 10));
+            Assert.Equal(0, KeyboardRules.NoteNumberAt(1280, 1300, 10));
+        }
+
+        // ---- control-parameter area: drawing a line ----
+
+        [Fact]
+        public void PointInTheParameterAreaMapsToAValueFromMinToMax()
+        {
+            // Min 0, max 127 over 254 pixels starting 7 pixels down: a scale of 0.5.
+            Assert.Equal(100, ControlParameterRules.ValueAt(7 + 54, 254, 7, 0, 127, 64, false));
+            Assert.Equal(127, ControlParameterRules.ValueAt(0, 254, 7, 0, 127, 64, false));
+            Assert.Equal(0, ControlParameterRules.ValueAt(400, 254, 7, 0, 127, 64, false));
+            // Pitch bend snaps near zero to its default.
+            Assert.Equal(0, ControlParameterRules.ValueAt(7 + 100.5, 201, 7, -8192, 8191, 0, true));
+        }
+
+        [Fact]
+        public void ValueIsDrawnAtTheInverseOfThePointRule()
+        {
+            Assert.Equal(7.0, ControlParameterRules.YOf(127, 254, 7, 0, 127), 6);
+            Assert.Equal(261.0, ControlParameterRules.YOf(0, 254, 7, 0, 127), 6);
+            double y = ControlParameterRules.YOf(100, 254, 7, 0, 127);
+            Assert.Equal(100, ControlParameterRules.ValueAt(y, 254, 7, 0, 127, 64, false));
+        }
     }
 }
