@@ -61,7 +61,7 @@ public class InspectorPartNameTextBox : EnableIMETextBox
 	/// </summary>
 	public InspectorPartNameTextBox()
 	{
-		this.MaxLength = Sequence.maxPartNameLength;
+		this.MaxLength = Design.Sequence.maxPartNameLength;
 
 		this.GotFocus += (sender, e) =>
 		{

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows;
 
 
+using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
 using Ralleria.VOCALOID.Analytics;
 

@@ -90,7 +90,7 @@ public class SingerViewModel : DependencyObject
 
     public List<VoiceBank> GetActiveVoiceBanks(VSMTrackType trackType)
     {
-        if (trackType == VSMTrackType.MidiVocal)
+        if (trackType == VSMTrackType.Midi)
         {
             // A copy is returned so that callers cannot reorder or modify the cached lists.
             return new List<VoiceBank>(this.AllVoiceBanks);
@@ -182,7 +182,7 @@ public class SingerViewModel : DependencyObject
 
         switch (track.Type)
         {
-            case VSMTrackType.MidiVocal:
+            case VSMTrackType.Midi:
                 for (var index = 0ul; index < App.DatabaseManager.NumVoiceBanks; index++)
                 {
                     var voiceBank =

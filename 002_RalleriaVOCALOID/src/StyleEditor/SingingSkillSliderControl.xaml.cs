@@ -21,8 +21,8 @@ namespace Ralleria.VOCALOID.StyleEditor
 
             // The text box is restricted to this pattern and maximum length, both taken from the
             // shared Sequence constants.
-            xTextBox.Regex = new Regex(Sequence.singingSkillRegexPattern);
-            xTextBox.MaxLength = Sequence.maxSingingSkillTextLength;
+            xTextBox.Regex = new Regex(Design.Sequence.singingSkillRegexPattern);
+            xTextBox.MaxLength = Design.Sequence.maxSingingSkillTextLength;
         }
 
         protected override FrameworkElement FindActualTrackObject()
@@ -55,8 +55,8 @@ namespace Ralleria.VOCALOID.StyleEditor
             InitializeComponent();
             this.Initialize(PART_Slider, xTextBox);
 
-            xTextBox.Regex = new Regex(Sequence.voiceColorTextRegexPattern);
-            xTextBox.MaxLength = Sequence.maxVoiceColorTextLength;
+            xTextBox.Regex = new Regex(Design.Sequence.voiceColorTextRegexPattern);
+            xTextBox.MaxLength = Design.Sequence.maxVoiceColorTextLength;
         }
 
         /// <summary>
@@ -91,8 +91,8 @@ namespace Ralleria.VOCALOID.StyleEditor
             InitializeComponent();
             this.Initialize(PART_Slider, xTextBox);
 
-            xTextBox.Regex = new Regex(Sequence.voiceColorPanTextRegexPattern);
-            xTextBox.MaxLength = Sequence.maxVoiceColorPanTextLength;
+            xTextBox.Regex = new Regex(Design.Sequence.voiceColorPanTextRegexPattern);
+            xTextBox.MaxLength = Design.Sequence.maxVoiceColorPanTextLength;
         }
 
         protected override FrameworkElement FindActualTrackObject()

@@ -55,7 +55,7 @@ namespace Ralleria.VOCALOID.StyleEditor
                 }
                 if (p.Name == "Bypass")
                 {
-                    if (p.Type != ParameterType.Bool)
+                    if (p.Type != VSStyleEffectParameterType.Int)
                     {
                         return false;
                     }

@@ -1,4 +1,5 @@
 using System;
+using Ralleria.VOCALOID.VSM;
 using System.Runtime.InteropServices;
 
 namespace Ralleria.VOCALOID.WOR
