@@ -15,6 +15,8 @@ namespace Ralleria.VOCALOID
                 (CommandLibrary.ProjectSettingCommand, MainViewModel.ProjectSettingCommand),
                 (CommandLibrary.PreferencesCommand, MainViewModel.PreferencesCommand),
                 (CommandLibrary.ShowAboutCommand, MainViewModel.ShowAboutCommand),
+                (CommandLibrary.CheckUpdateCommand, MainViewModel.CheckUpdateCommand),
+                (CommandLibrary.DownloadContentsCommand, MainViewModel.DownloadContentsCommand),
                 (CommandLibrary.ShowVoiceBanksVersionCommand, MainViewModel.ShowVoiceBanksVersionCommand),
                 (CommandLibrary.OpenNewsCommand, MainViewModel.OpenNewsCommand),
                 (CommandLibrary.PartAudioMixdownCommand, MainViewModel.PartAudioMixdownCommand),

@@ -283,6 +283,48 @@ namespace RalleriaVOCALOID.Tests
             Assert.False(installer.IsInstalling);
         }
 
+        [Fact]
+        public void InstallListRoundTripsThroughJson()
+        {
+            var list = new Dictionary<string, bool> { { "7", true }, { "8", false } };
+            var json = VSGMain.ContentInstallListDicToJSON(list);
+            Assert.Equal(list, VSGMain.ContentInstallListJSONToDic(json));
+            Assert.Empty(VSGMain.ContentInstallListJSONToDic(VSGMain.ContentInstallListDicToJSON(null)));
+            Assert.Empty(VSGMain.ContentInstallListJSONToDic("null"));
+            Assert.ThrowsAny<JsonException>(() => VSGMain.ContentInstallListJSONToDic("{"));
+        }
+
+        private sealed class Sink : AnalyticsService.IMeasurementService
+        {
+            public List<AnalyticsService.MeasurementRequest> Requests = new();
+            public bool Send(AnalyticsService.MeasurementRequest request) { Requests.Add(request); return true; }
+        }
+
+        // Events are formed only with the user's consent (a client id), one per distinct voice
+        // bank, named by the action's report key, with the metrics under their report keys.
+        [Fact]
+        public void AnalyticsEventsNeedConsent()
+        {
+            var sink = new Sink();
+            string clientId = string.Empty;
+            var controller = new AnalyticsController(sink, () => clientId, () => null);
+            controller.SendCloseProject(2, 5);
+            Assert.Empty(sink.Requests);
+
+            clientId = "client";
+            controller.SendUsedVoicebanks(new[] { "A", "B", "A", "" });
+            var request = Assert.Single(sink.Requests);
+            Assert.Equal("client", request.ClientId);
+            Assert.Equal(new[] { "A", "B" }, request.Events.Select(e => (string)e.Parameters["voice_bank_name"]));
+            Assert.All(request.Events, e => Assert.Equal("usedVoicebanks", e.Name));
+
+            controller.SendCloseProject(2, 5);
+            var close = sink.Requests[1].Events.Single();
+            Assert.Equal("close_project", close.Name);
+            Assert.Equal(2, close.Parameters["track_count"]);
+            Assert.Equal(5, close.Parameters["part_count"]);
+        }
+
         private sealed class StyleChanged : ITrackedEvent
         {
             public TrackedEventKind Kind => TrackedEventKind.ChangeStylePreset;

@@ -42,7 +42,7 @@ namespace Ralleria.VOCALOID.WebConfig
             {
                 if (shared == null)
                 {
-                    shared = Load(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VOCALOID6", "Settings", FileName));
+                    shared = Load(Path.Combine(PathResource.DirectoryPath.UserSettings, FileName));
                 }
                 return shared;
             }
