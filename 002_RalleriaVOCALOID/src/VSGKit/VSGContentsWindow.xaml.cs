@@ -48,6 +48,8 @@ namespace Ralleria.VOCALOID.VSGKit
             Contents = items;
             // The list passed in is sorted in place, so the caller's own list is reordered too.
             Contents.Sort(sorter);
+            // Contents raises no change notification, so the list is handed to the view again.
+            listView.ItemsSource = Contents;
 
             UpdateUIControls(true);
         }
