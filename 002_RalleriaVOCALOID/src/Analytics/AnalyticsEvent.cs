@@ -21,4 +21,20 @@ namespace Ralleria.VOCALOID.Analytics
         /// </summary>
         TrackedEventKind Kind { get; }
     }
+
+    /// <summary>
+    /// A part took another style preset; marked by the style setting so that the editors report
+    /// the change.
+    /// </summary>
+    public sealed class ChangeStylePresetEvent : ITrackedEvent
+    {
+        public TrackedEventKind Kind => TrackedEventKind.ChangeStylePreset;
+
+        public string StylePresetID { get; }
+
+        public ChangeStylePresetEvent(string stylePresetID)
+        {
+            StylePresetID = stylePresetID;
+        }
+    }
 }

@@ -245,6 +245,7 @@ public static class WIVSMMidiPartExtension
             return false;
         }
         WIVSMEffectManager? effectManager = part.EffectManager;
+        bool presetChanged = part.StylePresetID != style.Id;
         if (effectManager == null || !part.SetStyleName(style.Name) || !part.SetStylePresetID(style.Id))
         {
             return false;
@@ -270,6 +271,10 @@ public static class WIVSMMidiPartExtension
             {
                 return false;
             }
+        }
+        if (presetChanged)
+        {
+            Analytics.ScopedEventTracker.Instance.MarkEvent(new Analytics.ChangeStylePresetEvent(style.Id));
         }
         return true;
     }
