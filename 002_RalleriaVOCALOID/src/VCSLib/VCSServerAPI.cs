@@ -20,7 +20,12 @@ namespace Ralleria.VOCALOID.VCSLib
 			return shared;
 		}
 
-        private VCSServerAPI() { }
+        // The address comes from the service settings from the first request on; VSGMain.Initialize
+        // sets it again with the user agent and the timeout.
+        private VCSServerAPI()
+        {
+            BaseURL = WebConfig.ServiceSettings.Shared.ContentServiceUrl;
+        }
 
         /// <summary>
         /// Adds a signed header binding method, path, body, access key and timestamp; the timestamp
