@@ -41,6 +41,16 @@ namespace Ralleria.VOCALOID.SingerEditor
         {
         }
 
+        private void OnSingerDivisionIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // The MIDI part inspector has been opened: the voice bank list catches up with the
+            // selected part, as it only follows it while shown.
+            if (e.NewValue is true)
+            {
+                _vm.DoUpdateView(this, UpdateViewTypeFlag.RefreshMidiPartInspector);
+            }
+        }
+
         /// <summary>
         /// Selection is recorded with the click controller so the mouse-up that follows can tell a
         /// real re-click from the click that just changed the selection.
@@ -180,6 +190,7 @@ namespace Ralleria.VOCALOID.SingerEditor
                 
                 case UpdateViewTypeFlag.SelectionSetClearPerDivision:
                 case UpdateViewTypeFlag.UnstatusedChangedPerDivision:
+                case UpdateViewTypeFlag.RefreshMidiPartInspector:
                     UpdateViews();
                     return;
                 

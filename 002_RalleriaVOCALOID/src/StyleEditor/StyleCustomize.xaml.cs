@@ -49,6 +49,7 @@ namespace Ralleria.VOCALOID.StyleEditor
             {
                 case UpdateViewTypeFlag.SelectionChanged:
                 case UpdateViewTypeFlag.CurrentTickChanged:
+                case UpdateViewTypeFlag.RefreshMidiPartInspector:
                     {
                         UpdateViews();
                     } break;

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace Ralleria.VOCALOID.StyleEditor
 {
@@ -9,6 +10,17 @@ namespace Ralleria.VOCALOID.StyleEditor
         public StyleDivision()
         {
             InitializeComponent();
+        }
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // The MIDI part inspector has been opened: the preset list and the customize views
+            // catch up with the selected part, as they only follow it while shown. Posted below
+            // the Loaded priority, so that on the first opening the views have subscribed (on
+            // Loaded) before the refresh reaches them.
+            if (e.NewValue is true)
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => _vm.DoUpdateView(this, UpdateViewTypeFlag.RefreshMidiPartInspector)));
+            }
         }
         private void OnStyleSearchDisclosureButtonClick(object sender, RoutedEventArgs e)
         {

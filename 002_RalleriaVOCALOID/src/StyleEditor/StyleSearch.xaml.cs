@@ -256,6 +256,7 @@ namespace Ralleria.VOCALOID.StyleEditor
                 case UpdateViewTypeFlag.Redone:
                 case UpdateViewTypeFlag.SelectionChanged:
                 case UpdateViewTypeFlag.StyleAndSingingSkillChanged:
+                case UpdateViewTypeFlag.RefreshMidiPartInspector:
                     UpdateViews();
                     break;
 
