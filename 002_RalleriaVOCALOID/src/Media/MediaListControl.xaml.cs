@@ -3,6 +3,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Microsoft.Xaml.Behaviors;
 
 namespace Ralleria.VOCALOID.Media
 {
@@ -91,6 +92,7 @@ namespace Ralleria.VOCALOID.Media
         public MediaListControl()
         {
             InitializeComponent();
+            Interaction.GetBehaviors(xMediaListView).Add(new MediaDragBehavior());
         }
         private void OnListViewDragWillBegin(object sender, RoutedEventArgs e)
         {
