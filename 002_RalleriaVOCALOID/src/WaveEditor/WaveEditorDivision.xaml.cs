@@ -5,6 +5,7 @@ using System.Windows.Controls;
 
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSM;
+using Microsoft.Xaml.Behaviors;
 
 namespace Ralleria.VOCALOID.WaveEditor;
 
@@ -39,6 +40,8 @@ public partial class WaveEditorDivision : UserControl
 
         //Bind shortcut key with command
         InitializeCommandBindings();
+
+        Interaction.GetTriggers(xHorizontalZoomSlider).Add(new Microsoft.Xaml.Behaviors.EventTrigger("ValueChanged") { Actions = { new WaveEditorHorizontalSliderTriggerAction() } });
     }
 
     private void OnLoaded(object sender, RoutedEventArgs e)
