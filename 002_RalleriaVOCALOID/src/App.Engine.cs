@@ -360,12 +360,15 @@ namespace Ralleria.VOCALOID
 
             MainWindow = new MainWindow();
             MainWindow.Show();
+
+            StartServices(MainWindow);
         }
 
         protected override void OnExit(ExitEventArgs e)
         {
             if (PluginController == null && IsLocked)
             {
+                EndServices();
                 Terminate();
                 Unlock();
             }
