@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.WOR
 {

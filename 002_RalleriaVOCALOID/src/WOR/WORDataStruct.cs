@@ -1,4 +1,5 @@
 using System;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.WOR
 {
