@@ -1,6 +1,7 @@
 using System;
 using Ralleria.VOCALOID.VSM;
 using System.Runtime.InteropServices;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.WOR
 {
