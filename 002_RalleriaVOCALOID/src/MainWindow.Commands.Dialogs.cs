@@ -18,6 +18,7 @@ namespace Ralleria.VOCALOID
                 (CommandLibrary.ShowVoiceBanksVersionCommand, MainViewModel.ShowVoiceBanksVersionCommand),
                 (CommandLibrary.OpenNewsCommand, MainViewModel.OpenNewsCommand),
                 (CommandLibrary.PartAudioMixdownCommand, MainViewModel.PartAudioMixdownCommand),
+                (CommandLibrary.CustomizeShortcutsCommand, MainViewModel.CustomizeShortcutsCommand),
                 (CommandLibrary.RewindByBarCommand, MainViewModel.RewindByBarCommand),
                 (CommandLibrary.ForwardByBarCommand, MainViewModel.ForwardByBarCommand),
                 (CommandLibrary.FastRewindByBarCommand, MainViewModel.FastRewindByBarCommand),
