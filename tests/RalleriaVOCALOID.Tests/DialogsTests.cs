@@ -61,5 +61,17 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal("24 bit", MixdownBitDepth.BD24.GetText());
             Assert.Equal(string.Empty, ((MixdownBitDepth)9).GetText());
         }
+
+        [Fact]
+        public void LanguageTablesShareTheirIds()
+        {
+            // Both tables are indexed by the same language ID.
+            Assert.Equal("kor", LanguageManager.GetLanguageAbbreviation(LanguageCodeManager.GetLanguageID("ko")));
+            Assert.True(LanguageManager.Compare("Chinese", LanguageCodeManager.GetLanguageID("zh")));
+            // Codes match exactly: region or case variants are unknown.
+            Assert.Equal(-1, LanguageCodeManager.GetLanguageID("ja-JP"));
+            Assert.Equal(string.Empty, LanguageManager.GetLanguageString(5));
+            Assert.False(LanguageManager.Contains(new List<string> { "Japanese" }, -1));
+        }
     }
 }
