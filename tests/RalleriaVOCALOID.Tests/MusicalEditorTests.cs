@@ -329,5 +329,25 @@ namespace RalleriaVOCALOID.Tests
             double y = ControlParameterRules.YOf(100, 254, 7, 0, 127);
             Assert.Equal(100, ControlParameterRules.ValueAt(y, 254, 7, 0, 127, 64, false));
         }
+
+        // ---- ruler and piano roll scale ----
+
+        [Fact]
+        public void ViewPositionAndTickConvertBothWays()
+        {
+            Assert.Equal(1200L, ViewScaleRules.TickAt(100, 40, 480));
+            Assert.Equal(0L, ViewScaleRules.TickAt(0, 40, 480));
+            // A whole note of four 40-pixel beats is 160 pixels wide.
+            Assert.Equal(100.0, ViewScaleRules.XOf(1200, 160, 480), 6);
+            Assert.Equal(1920L, ViewScaleRules.TickAt(ViewScaleRules.XOf(1920, 160, 480), 40, 480));
+        }
+
+        [Fact]
+        public void HigherNotesSitInHigherRows()
+        {
+            Assert.Equal(0.0, ViewScaleRules.RowTop(127, 10), 6);
+            Assert.Equal(1270.0, ViewScaleRules.RowTop(0, 10), 6);
+            Assert.Equal(60, KeyboardRules.NoteNumberAt(1280, ViewScaleRules.RowTop(60, 10) + 5, 10));
+        }
     }
 }

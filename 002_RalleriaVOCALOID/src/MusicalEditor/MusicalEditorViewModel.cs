@@ -1285,9 +1285,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // The view x is split into whole beats and a remainder, and each beat is worth
             // resolution ticks. For example, with BeatWidth 40 and a resolution of 480, x=100
             // gives 2 beats plus 20 px, which is 960+240 = 1200 ticks, before quantizing.
-            int measure = (int) (x / this.BeatWidth);
-            int offset = (int) ((x - (measure * this.BeatWidth)) * Design.Sequence.resolution / this.BeatWidth);
-            VSMAbsTick absTick = (VSMAbsTick) (long) (measure * Design.Sequence.resolution + offset);
+            VSMAbsTick absTick = (VSMAbsTick) ViewScaleRules.TickAt (x, this.BeatWidth, Design.Sequence.resolution);
             // Without a sequence, the unquantized tick is returned.
             return this.VSMSequence?.GetQuantizedTick (absTick, strategy, quantize) ?? absTick;
         }
@@ -1312,7 +1310,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // This is the inverse of CalcViewPositionToTick when no quantization is applied. It is
             // linear in WidthPerTick.
-            return absTick.Value * this.WidthPerTick;
+            return ViewScaleRules.XOf (absTick.Value, this.WholeNoteWidth, Design.Sequence.resolution);
         }
         public double CalcNoteTopPosition (WIVSMNote? note)
         {
@@ -1326,7 +1324,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Higher note numbers are drawn nearer the top. MinKeyNumber maps to the bottom row,
             // at (MaxKeyCount-1)*OneKeyHeight.
-            return (MainViewModel.MaxKeyCount - 1 - (noteNumber - MainViewModel.MinKeyNumber)) * this.OneKeyHeight;
+            return ViewScaleRules.RowTop (noteNumber, this.OneKeyHeight);
         }
         public VSMRelTick GetMinCreatingNoteDuration (VSMAbsTick mouseDownPosition, QuantizeTypeEnum quantize)
         {
