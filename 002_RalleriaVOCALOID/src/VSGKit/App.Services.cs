@@ -7,22 +7,20 @@ using Ralleria.VOCALOID.VSGKit;
 namespace Ralleria.VOCALOID
 {
     /// <summary>
-    /// The services part of the standalone start and end: the service clients, the consent to data
+    /// The services part of the standalone start and end: the consent to data
     /// use and the usage events, the launch checks for updates of the program and of the voice
     /// banks, and the activation validation of the installed products.
     /// </summary>
     public partial class App
     {
         /// <summary>
-        /// Once the modules are ready (the key store made): sets up the service clients, asks for
-        /// the consent to data use once and sends the start event, runs the launch checks (each
-        /// skipped when the setting turns it off) and validates the activation of the installed
-        /// products.
+        /// Once the modules are ready (the key store made, the service clients set up by
+        /// InitializeModule): asks for the consent to data use once and sends the start event,
+        /// runs the launch checks (each skipped when the setting turns it off) and validates the
+        /// activation of the installed products.
         /// </summary>
         public static void StartServices(Window owner)
         {
-            VSGMain.Initialize();
-
             AnalyticsController.AskDataUseOnce(owner);
             AnalyticsController.Instance.SendInitialization();
 
