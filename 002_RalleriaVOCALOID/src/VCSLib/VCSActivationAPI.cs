@@ -61,7 +61,7 @@ namespace Ralleria.VOCALOID.VCSLib
 
 		private VCSActivationAPI()
 		{
-			BaseURL = WebConfig.ServiceSettings.Shared.ActivationServiceUrl;
+
 		}
 
 		/// <summary>

@@ -20,12 +20,7 @@ namespace Ralleria.VOCALOID.VCSLib
 			return shared;
 		}
 
-        // The address comes from the service settings from the first request on; VSGMain.Initialize
-        // sets it again with the user agent and the timeout.
-        private VCSServerAPI()
-        {
-            BaseURL = WebConfig.ServiceSettings.Shared.ContentServiceUrl;
-        }
+        private VCSServerAPI() { }
 
         /// <summary>
         /// Adds a signed header binding method, path, body, access key and timestamp; the timestamp
