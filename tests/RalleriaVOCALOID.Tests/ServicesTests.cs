@@ -361,7 +361,7 @@ namespace RalleriaVOCALOID.Tests
             Assert.Null(empty.GetCredential(DSECredentialType.Activation));
 
             var settings = ServiceSettings.Parse(
-                "{\"contentServiceUrl\":\"http://127.0.0.1:3000/api/v2\",\"credentials\":{\"Server\":{\"name\":\"user\",\"value\":\"key\"}}}");
+                "{\"contentServiceUrl\":\"http://localhost:3000/api/v2\",\"credentials\":{\"Server\":{\"name\":\"user\",\"value\":\"key\"}}}");
             var manager = new DSEManager();
             Assert.Equal(DSEResult.Successful, manager.Initialize(settings));
             Assert.Equal("user", manager.GetCredential(DSECredentialType.Server).Name);
