@@ -35,5 +35,23 @@ namespace RalleriaVOCALOID.Tests
                 Assert.Equal(q.GetItemName() + "T", triplet.GetItemName());
             }
         }
+
+        [Fact]
+        public void BackupFileKeepsItsTwoPartExtension()
+        {
+            Assert.Equal(".vpr.bak", Document.GetSpecificExtension("projects/song.vpr.bak"));
+            Assert.Equal(".VPR.BAK", Document.GetSpecificExtension("projects/SONG.VPR.BAK"));
+            Assert.Equal("song", Document.GetFileNameWithoutExtension("projects/song.vpr.bak"));
+        }
+
+        [Fact]
+        public void OtherFilesLoseOnlyTheirLastExtension()
+        {
+            Assert.Equal(".vpr", Document.GetSpecificExtension("projects/song.v2.vpr"));
+            Assert.Equal("song.v2", Document.GetFileNameWithoutExtension("projects/song.v2.vpr"));
+            Assert.Equal(".bak", Document.GetSpecificExtension("projects/song.bak"));
+            Assert.Equal("projects", Document.GetDirectoryName("projects/song.vpr"));
+            Assert.Equal(string.Empty, Document.GetDirectoryName(string.Empty));
+        }
     }
 }
