@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Threading;
 using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VST;
@@ -37,6 +38,16 @@ namespace Ralleria.VOCALOID
         private bool isPlaying;
 
         /// <summary>
+        /// 再生中の位置の更新間隔
+        /// </summary>
+        private static readonly TimeSpan PositionInterval = TimeSpan.FromMilliseconds(30);
+
+        /// <summary>
+        /// 再生中、エンジンの再生時刻を読んで再生位置を進めるタイマー
+        /// </summary>
+        private readonly DispatcherTimer positionTimer = new DispatcherTimer(DispatcherPriority.Render) { Interval = PositionInterval };
+
+        /// <summary>
         /// エンジンを指定された接続モードで起動します。エンジンが採用したモードが ConnectMode になります。
         /// </summary>
         public AudioPlayer(VEConnectMode connectMode)
@@ -57,6 +68,7 @@ namespace Ralleria.VOCALOID
                 EngineNTPlacementResult = OnEnginePlacementResult,
             };
             VEAudioEngine.SetAudioEngineContext(ref engineContext);
+            positionTimer.Tick += (sender, e) => ProceedSongPosition();
 
             AudioDeviceManager = new AudioDeviceManager();
             AudioDeviceManager.Init();
@@ -107,6 +119,14 @@ namespace Ralleria.VOCALOID
                     return;
                 }
                 isPlaying = value;
+                if (isPlaying)
+                {
+                    positionTimer.Start();
+                }
+                else
+                {
+                    positionTimer.Stop();
+                }
                 PlaybackStatusChanged?.Invoke();
             }
         }
@@ -297,6 +317,17 @@ namespace Ralleria.VOCALOID
         {
             VEAudioEngine.PlayStop();
             IsPlaying = false;
+        }
+
+        /// <summary>
+        /// エンジンの再生時刻を再生位置 (Tick) にして知らせます。
+        /// </summary>
+        private void ProceedSongPosition()
+        {
+            if (App.Shared?.Document?.Sequence?.VSMSequence is { } vsmSequence)
+            {
+                SongPositionProceed?.Invoke(vsmSequence.GetTickFromTime(VEAudioEngine.GetCurrentTime()));
+            }
         }
 
         /// <summary>
