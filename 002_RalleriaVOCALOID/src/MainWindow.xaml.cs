@@ -78,6 +78,15 @@ namespace Ralleria.VOCALOID
             levelMeterTimer = new DispatcherTimer(DispatcherPriority.Render) { Interval = LevelMeterInterval };
             levelMeterTimer.Tick += (s, e) => RefreshLevelMeter?.Invoke();
 
+            // 出しているインスペクタを、アクティブなパートと選ばれたノートに合わせる
+            _vm.UpdateViewModelEvent += (kind, addition) =>
+            {
+                if (kind is UpdateViewModelKind.ActivePartChanged or UpdateViewModelKind.SelectionStateChanged && IsInspectorShown)
+                {
+                    ShowInspector();
+                }
+            };
+
             Loaded += OnLoaded;
             ContentRendered += OnContentRendered;
             Closing += OnClosing;
