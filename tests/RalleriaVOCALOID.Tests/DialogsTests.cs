@@ -2,10 +2,24 @@ using System.Globalization;
 using System.Reflection;
 using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.Properties;
+using Ralleria.VOCALOID.VSM;
 using Xunit;
 
 namespace RalleriaVOCALOID.Tests
 {
+    internal static class DialogsTestsSettingsFolder
+    {
+        // The user settings are written under the application-data folder; the tests keep them in
+        // a folder of their own.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Redirect()
+        {
+            // The folder must exist: for a missing one the system answers an empty path.
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "RalleriaVOCALOID.Tests", Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+        }
+    }
+
     public class DialogsTests
     {
         [Fact]
@@ -72,6 +86,47 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(-1, LanguageCodeManager.GetLanguageID("ja-JP"));
             Assert.Equal(string.Empty, LanguageManager.GetLanguageString(5));
             Assert.False(LanguageManager.Contains(new List<string> { "Japanese" }, -1));
+        }
+
+        [Fact]
+        public void DefaultLyricTablesGivePhonemes()
+        {
+            Assert.Equal(12, DefaultLyricManager.GetLanguageDefaultLyricsListCount(VSMLanguageID.Japanese));
+            Assert.Equal(-1, DefaultLyricManager.GetLanguageDefaultLyricsListCount((VSMLanguageID)99));
+            Assert.Equal("あ", DefaultLyricManager.GetInitialDefaultLyric(VSMLanguageID.Japanese));
+            Assert.Equal("l y", DefaultLyricManager.GetDefaultPhoneme(VSMLanguageID.Chinese, "lv"));
+            // The lookup is exact: another case finds nothing.
+            Assert.Equal(string.Empty, DefaultLyricManager.GetDefaultPhoneme(VSMLanguageID.English, "OOH"));
+        }
+
+        [Fact]
+        public void DefaultLyricByIndexStaysInTheTable()
+        {
+            Assert.True(DefaultLyricManager.GetDefaultLyricsByIndex(VSMLanguageID.Korean, 19, out string lyric, out string phoneme));
+            Assert.Equal(("리", "l i"), (lyric, phoneme));
+            Assert.False(DefaultLyricManager.GetDefaultLyricsByIndex(VSMLanguageID.Korean, 20, out lyric, out phoneme));
+            Assert.Null(lyric);
+            Assert.False(DefaultLyricManager.GetDefaultLyricsByIndex(VSMLanguageID.Spanish, -1, out lyric, out phoneme));
+        }
+
+        [Fact]
+        public void SettingsSurviveSaveAndLoad()
+        {
+            var settings = UserSettings.Instance;
+            settings.RegisterApiTimeout(9);
+            settings.RegisterApiTimeout(-1);
+            settings.RegisterDefaultLyric(VSMLanguageID.Spanish, "lu", "l u");
+            settings.RegisterLanguagePriorityList(new List<G2PALangParam> { new G2PALangParam(4, false), new G2PALangParam(1, true) });
+            settings.Save();
+
+            // A second instance reads the files the first one wrote.
+            var reloaded = (UserSettings)Activator.CreateInstance(typeof(UserSettings), nonPublic: true);
+            Assert.Equal(9, reloaded.ApiTimeout);
+            Assert.Equal("lu", reloaded.DefaultLyricSpanish);
+            Assert.Equal(new[] { new G2PALangParam(4, false), new G2PALangParam(1, true) }, reloaded.G2PALangPriorityList);
+            // The stored lyric is the one the default lyric lookup gives for new notes.
+            Assert.True(DefaultLyricManager.GetDefaultLyrics(VSMLanguageID.Spanish, "spa", out string lyric, out string phoneme));
+            Assert.Equal(("lu", "l u"), (lyric, phoneme));
         }
     }
 }
