@@ -118,6 +118,8 @@ namespace Ralleria.VOCALOID
                 DocumentUri = new Uri(Path.GetFullPath(path));
             }
             AssignLastDirectoryPath(path);
+            // 読み込みで置き換えた歌声があれば、その一覧を知らせる
+            Sequence.ReplaceVoiceHelper.ShowReplaceVoices(System.Windows.Application.Current?.MainWindow, System.Windows.Application.Current?.MainWindow?.DataContext);
             return result;
         }
 
