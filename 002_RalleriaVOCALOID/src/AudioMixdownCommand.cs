@@ -80,6 +80,10 @@ namespace Ralleria.VOCALOID
             }
             App.Shared?.Document?.AssignLastDirectoryPath(shownPath);
 
+            // マスターは全トラックとマスターの、トラックごとはそのトラックのエフェクトを通さない
+            using var effectBypass = new MixdownEffectBypass(option.IsAudioEffectBypass, optionDlg.AudioMixdownType == AudioMixdownType.MasterTrack
+                ? sequence.Tracks.Select(track => track.EffectManager).Append(sequence.EffectManager)
+                : trackInfos.Where(info => info.IsSelected).Select(info => info.Track.EffectManager));
             if (player.Mixdown(mainWindow, jobs) != VEMixdownResult.Success)
             {
                 return;

@@ -47,6 +47,8 @@ namespace Ralleria.VOCALOID
             App.Shared?.Document?.AssignLastDirectoryPath(fileDlg.FileName);
 
             option.Part = part;
+            // パートとそのトラックのエフェクトを通さない
+            using var effectBypass = new MixdownEffectBypass(option.IsAudioEffectBypass, new[] { part.EffectManager, part.Parent?.EffectManager });
             if (player.Mixdown(mainWindow, new[] { (fileDlg.FileName, option.MixdownParam) }) != VEMixdownResult.Success)
             {
                 return;
