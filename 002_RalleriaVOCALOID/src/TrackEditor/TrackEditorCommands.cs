@@ -138,7 +138,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             { QuantizeChange.Next, CommandLibrary.QuantizeNextCommand.Name },
             { QuantizeChange.Previous, CommandLibrary.QuantizePreviousCommand.Name },
             { QuantizeChange.One, CommandLibrary.Quantize1Command.Name },
-            { QuantizeChange.Half, CommandLibrary.HalfQuantizeNotesCommand.Name },
+            { QuantizeChange.Half, CommandLibrary.Quantize2Command.Name },
             { QuantizeChange.Quarter, CommandLibrary.Quantize4Command.Name },
             { QuantizeChange.Eighth, CommandLibrary.Quantize8Command.Name },
             { QuantizeChange.Sixteenth, CommandLibrary.Quantize16Command.Name },

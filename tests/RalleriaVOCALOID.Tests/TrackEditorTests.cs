@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using Ralleria.VOCALOID;
+using Ralleria.VOCALOID.TrackEditor;
+using Ralleria.VOCALOID.VSM;
+using Xunit;
+
+namespace RalleriaVOCALOID.Tests
+{
+    public class TrackEditorTests
+    {
+        // Add-track dialog: the name a new track gets from MultiTrackAdditionParam.
+
+        [Theory]
+        [InlineData(VSMTrackType.MidiAi, "VOCALOID:AI")]
+        [InlineData(VSMTrackType.Midi, "VOCALOID")]
+        [InlineData(VSMTrackType.Audio, "Audio")]
+        public void EmptyTrackNameTakesTheDefaultOfItsType(VSMTrackType type, string expected)
+        {
+            var param = new MultiTrackAdditionParam { TrackType = type, TrackCount = 2 };
+
+            Assert.True(param.NormalizeTrackName());
+            Assert.Equal(expected, param.TrackName);
+        }
+
+        [Fact]
+        public void GivenTrackNameIsKeptAndUnknownTypeIsRefused()
+        {
+            var named = new MultiTrackAdditionParam { TrackType = VSMTrackType.Audio, TrackName = "Lead" };
+            Assert.True(named.NormalizeTrackName());
+            Assert.Equal("Lead", named.TrackName);
+
+            var unknown = new MultiTrackAdditionParam { TrackType = (VSMTrackType)99 };
+            Assert.False(unknown.NormalizeTrackName());
+            Assert.Equal(string.Empty, unknown.TrackName);
+        }
+
+        // Time-signature track: the list the drag and write behaviors work on.
+
+        [Fact]
+        public void TimeSigListWithoutSourceIsEmptyAndClears()
+        {
+            var list = new TimeSigList(null);
+            Assert.Equal(0, list.Count);
+            Assert.Empty(list.VSMTimeSigs);
+            Assert.Empty(list);
+            list.Clear();
+            Assert.Equal(0, list.Count);
+        }
+
+        // Automation lanes (volume, pan): the value the headers and mixer show at a song position.
+
+        [Fact]
+        public void AutomationRunsStraightBetweenPointsAndHoldsAfterTheLast()
+        {
+            var points = new List<(long Tick, int Value)> { (960, 600), (0, 400) };
+
+            Assert.Equal(400, AutomationCalculator.Calculate(points, 0, 0));
+            Assert.Equal(500, AutomationCalculator.Calculate(points, 480, 0));
+            Assert.Equal(600, AutomationCalculator.Calculate(points, 960, 0));
+            Assert.Equal(600, AutomationCalculator.Calculate(points, 5000, 0));
+        }
+
+        [Fact]
+        public void AutomationStartsFromTheDefaultBeforeTheFirstPoint()
+        {
+            var points = new List<(long Tick, int Value)> { (1000, 200) };
+
+            Assert.Equal(150, AutomationCalculator.Calculate(points, 500, 100));
+            Assert.Equal(100, AutomationCalculator.Calculate(points, -10, 100));
+            Assert.Equal(64, AutomationCalculator.Calculate(new List<(long, int)>(), 700, 64));
+        }
+
+        [Fact]
+        public void AutomationRoundsHalfwayValuesAwayFromZero()
+        {
+            var points = new List<(long Tick, int Value)> { (0, 0), (2, 1) };
+
+            Assert.Equal(1, AutomationCalculator.Calculate(points, 1, 0));
+        }
+
+        // Realtime recording: the range a take covers while the song position moves.
+
+        [Fact]
+        public void RecordingTakeGrowsOnlyOutwards()
+        {
+            var take = new RecPart(null);
+            take.ExpandPartBegin(960);
+            Assert.Equal(960, take.AbsBeginTick.Value);
+            Assert.Equal(0, take.DurationTick.Value);
+
+            take.ExpandPartEnd(1920);
+            take.ExpandPartBegin(480);
+            take.ExpandPartEnd(1000);
+            take.ExpandPartBegin(700);
+
+            Assert.Equal(480, take.AbsBeginTick.Value);
+            Assert.Equal(1920, take.AbsEndTick.Value);
+            Assert.Equal(1440, take.DurationTick.Value);
+            Assert.Null(RecContext.Make(null));
+        }
+    }
+}
