@@ -122,6 +122,8 @@ namespace Ralleria.VOCALOID.AudioEffect
                 // units.
                 xSpatialSlider.ControlDefaultValue = EffectController.NormalizedParamToPlain((uint)ParamIndex.Spatial,
                     EffectController.DefaultParamNormalized((uint)ParamIndex.Spatial));
+                xSpatialSlider.Minimum = EffectController.NormalizedParamToPlain((uint)ParamIndex.Spatial, 0.0f);
+                xSpatialSlider.Maximum = EffectController.NormalizedParamToPlain((uint)ParamIndex.Spatial, 1.0f);
             }
 
             // VSM Setting

@@ -143,6 +143,9 @@ namespace Ralleria.VOCALOID.AudioEffect
                 // normalized default.
                 this.xDriveSlider.ControlDefaultValue = EffectController.NormalizedParamToPlain
                         ((ulong)ParamIndex.DRIVE, (float)EffectController.DefaultParamNormalized((ulong)ParamIndex.DRIVE));
+                // The drive slider's range is the parameter's plain range.
+                this.xDriveSlider.Minimum = EffectController.NormalizedParamToPlain((ulong)ParamIndex.DRIVE, 0.0f);
+                this.xDriveSlider.Maximum = EffectController.NormalizedParamToPlain((ulong)ParamIndex.DRIVE, 1.0f);
             }
 
             //VSMの値を取得

@@ -41,6 +41,13 @@ namespace Ralleria.VOCALOID.AudioEffect
             // パラメータディクショナリに辞書を追加する。
             this.AddParameterDictionary((int)ParamIndex.GAIN);
 
+            // The gain slider works in plain units over the parameter's plain range.
+            if (this.EffectController != null)
+            {
+                this.xGainSlider.Minimum = this.EffectController.NormalizedParamToPlain((ulong)ParamIndex.GAIN, 0.0f);
+                this.xGainSlider.Maximum = this.EffectController.NormalizedParamToPlain((ulong)ParamIndex.GAIN, 1.0f);
+            }
+
             // パラメータ初期化
             int i = (int)ParamIndex.GAIN;
             // Push the engine's current value into the slider once before the observer is
