@@ -266,7 +266,11 @@ namespace Ralleria.VOCALOID
         /// <summary>
         /// プラグインの終了で、エンジンとモジュールを閉じます。
         /// </summary>
-        public void TerminateVST() => Terminate();
+        public void TerminateVST()
+        {
+            EndServices();
+            Terminate();
+        }
 
         /// <summary>
         /// ドキュメントとモジュールを閉じ、エンジンを止めます。

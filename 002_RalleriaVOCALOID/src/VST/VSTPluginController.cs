@@ -840,6 +840,7 @@ public class VSTPluginController : IVSTPluginController
             app.Document.AssignPath(path);
 
             ShowMainWindow();
+            App.StartServices(app.MainWindow);
         }
 
         // The module result is returned to the host as an int.
