@@ -591,8 +591,21 @@ namespace Ralleria.VOCALOID.TrackEditor
         public static readonly DependencyProperty VerticalDragScrollProperty =
             DependencyProperty.Register("VerticalDragScroll", typeof(double), typeof(TrackEditorViewModel));
 
+        /// <summary>
+        /// A change of the song position is told to the views (the headers show the automation
+        /// there) and, while recording, to the track controls that draw the take.
+        /// </summary>
         public static readonly DependencyProperty SongPositionProperty =
-            MainViewModel.SongPositionProperty.AddOwner(typeof(TrackEditorViewModel));
+            MainViewModel.SongPositionProperty.AddOwner(typeof(TrackEditorViewModel),
+                new PropertyMetadata(VSMAbsTick.Zero, (d, e) =>
+                {
+                    if (d is not TrackEditorViewModel vm) { return; }
+                    vm.UpdateViewEvent?.Invoke(vm, UpdateViewTypeFlag.SongPositionChanged, null, (VSMAbsTick)e.NewValue);
+                    if (vm.MainVM?.IsRecording == true)
+                    {
+                        vm.UpdateViewEvent?.Invoke(vm, UpdateViewTypeFlag.RecordingPositionChanged, null, (VSMAbsTick)e.NewValue);
+                    }
+                }));
 
         public static readonly DependencyProperty EditorModeProperty =
             MainViewModel.EditorModeProperty.AddOwner(typeof(TrackEditorViewModel));
