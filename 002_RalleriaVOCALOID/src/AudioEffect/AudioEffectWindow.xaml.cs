@@ -41,6 +41,7 @@ namespace Ralleria.VOCALOID.AudioEffect
             // releases the current effect.
             e.Cancel = true;
             this._vm.AudioEffectSelector = null;
+            this.Hide();
         }
     }
 }
