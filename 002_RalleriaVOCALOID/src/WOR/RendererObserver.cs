@@ -1,7 +1,6 @@
 using System;
 using Ralleria.VOCALOID.VSM;
 using System.Runtime.InteropServices;
-using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.WOR
 {
