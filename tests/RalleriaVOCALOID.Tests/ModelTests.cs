@@ -96,6 +96,68 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void SequenceFileKindsAreTakenFromTheExtension()
+        {
+            Assert.True(Sequence.HasV5Extension(@"C:\songs\a.VPR"));
+            Assert.True(Sequence.HasV34Extension("a.vsqx"));
+            Assert.True(Sequence.HasPpsfExtension("a.ppsf"));
+            Assert.True(Sequence.HasSequenceExtension("dir.v1/b.vpr"));
+            Assert.False(Sequence.HasSequenceExtension("a.vpr.bak"));
+            Assert.False(Sequence.HasSequenceExtension("a.mid"));
+        }
+
+        [Fact]
+        public void LoopTicksConvertBetweenResolutions()
+        {
+            var host = new VEPPQTickRange(100, 48);
+            VSMTickRange loop = host.ToVSMLoopRange();
+            // 15360 / 480 = 32 host ticks per tick, rounded half to even: 100 -> 3, 48 -> 2.
+            Assert.Equal(3, loop.Begin);
+            Assert.Equal(2, loop.End);
+            var back = new VSMTickRange(3, 5).ToVEPPQTickRange();
+            Assert.Equal(96, back.Begin);
+            Assert.Equal(160, back.End);
+        }
+
+        [Fact]
+        public void AbsTickInterpolationClampsAndSnapsNeighbours()
+        {
+            var a = new VSMAbsTick(100);
+            var b = new VSMAbsTick(200);
+            Assert.Equal(125, VSMAbsTickExtension.InterpolateLinear(a, b, 0.25f).Value);
+            Assert.Equal(200, VSMAbsTickExtension.InterpolateLinear(a, b, 7f).Value);
+            Assert.Equal(101, VSMAbsTickExtension.InterpolateLinear(a, new VSMAbsTick(101), 0.1f).Value);
+            Assert.Equal(100, VSMAbsTickExtension.InterpolateLinear(a, new VSMAbsTick(101), 0f).Value);
+        }
+
+        [Fact]
+        public void SortedListBoundsFindInsertionPointsOrMinusOne()
+        {
+            var list = new System.Collections.Generic.List<int> { 30, 50, 70 };
+            Assert.Equal(1, list.LowerBound(50));
+            Assert.Equal(1, list.LowerBound(40));
+            Assert.Equal(-1, list.LowerBound(80));
+            Assert.Equal(2, list.UpperBound(51));
+            Assert.Equal(-1, list.UpperBound(70));
+            Assert.Equal(1, list.ReversedLowerBound(60));
+            Assert.Equal(-1, list.ReversedLowerBound(20));
+            Assert.Equal(0, list.ReversedUpperBound(50));
+            Assert.Equal(-1, new System.Collections.Generic.List<int>().LowerBound(1));
+            Assert.Equal(5, 9.SafeClamp(0, 5));
+        }
+
+        [Fact]
+        public void UpdateNotificationsNameTheWrapperType()
+        {
+            Assert.Equal(typeof(WIVSMNote), WIVSMUpdateObserver.ToWrapperType(WIVSMUpdateObserver.VSMObjectType.Note));
+            Assert.Equal(typeof(object), WIVSMUpdateObserver.ToWrapperType(WIVSMUpdateObserver.VSMObjectType.Unknown));
+            var args = new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateEffectBypass, typeof(WIVSMVoiceColorEffect), null);
+            Assert.True(args.IsMidiEffectType);
+            Assert.Empty(args.Objects);
+            Assert.False(new UpdateObserverNotifyEventArgs(VSMNotifyType.DidInsert, typeof(WIVSMAudioEffect), null).IsMidiEffectType);
+        }
+
+        [Fact]
         public void TickRangeNormalizesAndShiftsToAbsolute()
         {
             var range = new VSMTickRange(960, 480);
