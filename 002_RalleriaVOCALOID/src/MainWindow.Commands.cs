@@ -18,6 +18,8 @@ namespace Ralleria.VOCALOID
                 (CommandLibrary.FileSaveAsCommand, MainViewModel.FileSaveAsCommand),
                 (CommandLibrary.FileRevertCommand, MainViewModel.FileRevertCommand),
                 (CommandLibrary.ImportTempoAndTimeSigCommand, MainViewModel.ImportTempoAndTimeSigCommand),
+                (CommandLibrary.ImportMidiCommand, MainViewModel.ImportMidiCommand),
+                (CommandLibrary.ImportAudioCommand, MainViewModel.ImportAudioCommand),
                 (CommandLibrary.FileExportMidiCommand, MainViewModel.FileExportMidiCommand),
                 (CommandLibrary.EditUndoCommand, MainViewModel.EditUndoCommand),
                 (CommandLibrary.EditRedoCommand, MainViewModel.EditRedoCommand),

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows;
 using Microsoft.Win32;
 using Ralleria.VOCALOID.Properties;
 using Ralleria.VOCALOID.VSM;
@@ -17,6 +19,10 @@ namespace Ralleria.VOCALOID
         public static DelegateCommand EditRedoCommand { get; private set; } = new EditRedoCommand();
 
         public static DelegateCommand FileExportMidiCommand { get; private set; } = new FileExportMidiCommand();
+
+        public static DelegateCommand ImportMidiCommand { get; private set; } = new ImportMidiCommand();
+
+        public static DelegateCommand ImportAudioCommand { get; private set; } = new ImportAudioCommand();
 
         /// <summary>
         /// 最後に確定した編集を取り消す。取り消せる編集が無ければ false。
@@ -83,6 +89,83 @@ namespace Ralleria.VOCALOID
             document.AssignLastDirectoryPath(dialog.FileName);
             return true;
         }
+        /// <summary>
+        /// SMF を選んで、ソングポジションに読み込む(取り込みの設定はドロップのときと同じダイアログで尋ねる)。
+        /// アクティブトラックが MIDI トラックならそのトラックに、そうでなければ新しいトラックに読み込む。
+        /// </summary>
+        public void ImportMidi()
+        {
+            if (Sequence is null)
+            {
+                return;
+            }
+            var openDialog = new OpenFileDialog { Filter = Resources.FileDlg_SMF_Filter };
+            if (openDialog.ShowDialog(MainWindow) != true)
+            {
+                return;
+            }
+            var track = ActiveTrack as WIVSMMidiTrack;
+            var settingsDialog = new ImportSMFSettingsDlg
+            {
+                Owner = MainWindow,
+                ShouldImportTempoAndTimeSig = UserSettings.Instance.ShouldImportTempoAndTimeSig,
+                SelectedEncoding = UserSettings.Instance.EncodingOfSmfImport,
+                DefaultTrackType = track is null ? UserSettings.Instance.MidiImportTrackType
+                    : track.Type == VSMTrackType.MidiAi ? MidiImportTrackType.AI : MidiImportTrackType.VOCALOID,
+                IsTrackTypeLocked = track is not null,
+            };
+            if (settingsDialog.ShowDialog() == false)
+            {
+                return;
+            }
+            ImportMidiFile(openDialog.FileName, new MidiImportParam
+            {
+                TrackType = settingsDialog.SelectedTrackType,
+                Track = track,
+                AbsTick = SongPosition,
+                NeedsImportTempoAndTimeSig = settingsDialog.ShouldImportTempoAndTimeSig,
+                CodePage = settingsDialog.SelectedEncoding,
+            });
+            UserSettings.Instance.RegisterShouldImportTempoAndTimeSig(settingsDialog.ShouldImportTempoAndTimeSig);
+            UserSettings.Instance.RegisterEncodingOfSmfImport(settingsDialog.SelectedEncoding);
+            UserSettings.Instance.RegisterMidiImportTrackType(settingsDialog.SelectedTrackType);
+        }
+
+        /// <summary>
+        /// 波形ファイルを選んで、ソングポジションに読み込む。アクティブトラックがオーディオトラックならそこに。
+        /// 複数選んだときは、1 つのトラックに並べるかファイルごとのトラックにするかを尋ねる。
+        /// </summary>
+        public void ImportAudio()
+        {
+            if (Sequence is null || TrackEditorVM is not { } trackEditor)
+            {
+                return;
+            }
+            var openDialog = new OpenFileDialog { Filter = Resources.FileDlg_Wave_Filter, Multiselect = true };
+            if (openDialog.ShowDialog(MainWindow) != true)
+            {
+                return;
+            }
+            var paths = openDialog.FileNames.OrderBy(path => Path.GetFileNameWithoutExtension(path)).ToList();
+            if (paths.Count == 0)
+            {
+                return;
+            }
+            bool importOnOneTrack = (paths.Count == 1) || MessageBoxDeliverer.CustomQuestion(Resources.MsgBox_HowToImportAudio, Resources.MsgBox_ImportAudioPerTrack, Resources.MsgBox_ImportAudioOnOne, MessageBoxImage.Information) == MessageBoxResult.No;
+            var param = new AudioImportParam
+            {
+                Track = ActiveTrack as WIVSMAudioTrack,
+                AbsTick = SongPosition,
+            };
+            if (importOnOneTrack)
+            {
+                trackEditor.ImportWaveFilesOnOneTrack(paths, param);
+            }
+            else
+            {
+                trackEditor.ImportWaveFilesOnDifferentTrack(paths, param);
+            }
+        }
     }
 
     /// <summary>
@@ -115,6 +198,28 @@ namespace Ralleria.VOCALOID
         public FileExportMidiCommand()
         {
             Set(parameter => VSMSequence != null, parameter => MainVM?.ExportMidi());
+        }
+    }
+
+    /// <summary>
+    /// 「ファイル」 → 「MIDI の読み込み」
+    /// </summary>
+    public class ImportMidiCommand : DelegateCommand
+    {
+        public ImportMidiCommand()
+        {
+            Set(parameter => VSMSequence != null, parameter => MainVM?.ImportMidi());
+        }
+    }
+
+    /// <summary>
+    /// 「ファイル」 → 「オーディオの読み込み」
+    /// </summary>
+    public class ImportAudioCommand : DelegateCommand
+    {
+        public ImportAudioCommand()
+        {
+            Set(parameter => VSMSequence != null, parameter => MainVM?.ImportAudio());
         }
     }
 }
