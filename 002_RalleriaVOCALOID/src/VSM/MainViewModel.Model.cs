@@ -24,6 +24,12 @@ namespace Ralleria.VOCALOID
 
         public static DelegateCommand ImportAudioCommand { get; private set; } = new ImportAudioCommand();
 
+        public static DelegateCommand ImportVprCommand { get; private set; } = new ImportProjectCommand(() => Resources.FileDlg_VPR_Filter);
+
+        public static DelegateCommand ImportVsqxCommand { get; private set; } = new ImportProjectCommand(() => Resources.FileDlg_VSQX_Filter);
+
+        public static DelegateCommand ImportPpsfCommand { get; private set; } = new ImportProjectCommand(() => Resources.FileDlg_PPSF_Filter);
+
         /// <summary>
         /// 最後に確定した編集を取り消す。取り消せる編集が無ければ false。
         /// </summary>
@@ -89,6 +95,78 @@ namespace Ralleria.VOCALOID
             document.AssignLastDirectoryPath(dialog.FileName);
             return true;
         }
+        /// <summary>
+        /// 別のプロジェクト(vpr、vsqx、ppsf)を選んで、そのトラックをこのシーケンスの末尾に複製する。
+        /// 設定ダイアログで選べば、テンポと拍子もそのプロジェクトのものに置き換える。
+        /// エディションのトラック数の制限を超える分は取り込まない(そこで止めて知らせる)。
+        /// </summary>
+        public void ImportProject(string filter)
+        {
+            if (Sequence is not { } sequence || VSMSequence is not { } vsmSequence)
+            {
+                return;
+            }
+            var openDialog = new OpenFileDialog { Filter = filter };
+            if (openDialog.ShowDialog(MainWindow) != true)
+            {
+                return;
+            }
+            var settingsDialog = new ImportSettingsDlg
+            {
+                Owner = MainWindow,
+                ShouldImportTempoAndTimeSig = UserSettings.Instance.ShouldImportTempoAndTimeSig,
+            };
+            if (settingsDialog.ShowDialog() == false)
+            {
+                return;
+            }
+            var (result, _) = sequence.LoadProjectSequenceFile(openDialog.FileName, out var imported);
+            if (result != Sequence.LoadResult.Success || imported == null)
+            {
+                MessageBoxDeliverer.GeneralError(Resources.MsgBox_Open_Sequence_Error);
+                return;
+            }
+            bool importTempo = settingsDialog.ShouldImportTempoAndTimeSig;
+            try
+            {
+                using (var transaction = new Transaction(vsmSequence))
+                {
+                    foreach (var track in imported.Tracks)
+                    {
+                        bool canAdd = track.Type == VSMTrackType.Audio ? vsmSequence.CanAddAudioTrack : vsmSequence.CanAddMidiTrack;
+                        if (!canAdd)
+                        {
+                            MessageBoxDeliverer.GeneralError(Resources.MsgBox_Open_Sequence_LiteLimitedTrackDeletion);
+                            break;
+                        }
+                        var newTrack = vsmSequence.DuplicateTrack(vsmSequence.NumTrack, track, out string errorMessage);
+                        if (newTrack == null
+                            || App.EffectEngine?.AddEffectBlockIfNoExist(newTrack) is null
+                            || newTrack.Parts.Any(part => App.EffectEngine?.AddEffectBlockIfNoExist(part) is null))
+                        {
+                            transaction.Result = false;
+                            MessageBoxDeliverer.GeneralError(string.IsNullOrEmpty(errorMessage) ? Resources.MsgBox_Add_Track_Error : errorMessage);
+                            return;
+                        }
+                    }
+                    if (importTempo)
+                    {
+                        ReplaceTempoAndTimeSig(vsmSequence, imported);
+                    }
+                }
+            }
+            finally
+            {
+                imported.Close();
+            }
+            UserSettings.Instance.RegisterShouldImportTempoAndTimeSig(importTempo);
+            if (importTempo)
+            {
+                App.EffectEngine?.RecreateTempoInfo(sequence);
+                UpdateViewModel(UpdateViewModelKind.ImportedTempoTimeSig, null);
+            }
+        }
+
         /// <summary>
         /// SMF を選んで、ソングポジションに読み込む(取り込みの設定はドロップのときと同じダイアログで尋ねる)。
         /// アクティブトラックが MIDI トラックならそのトラックに、そうでなければ新しいトラックに読み込む。
@@ -220,6 +298,17 @@ namespace Ralleria.VOCALOID
         public ImportAudioCommand()
         {
             Set(parameter => VSMSequence != null, parameter => MainVM?.ImportAudio());
+        }
+    }
+
+    /// <summary>
+    /// 「ファイル」 → 「プロジェクト(vpr、vsqx、ppsf)の読み込み」。ファイルの種類ごとに 1 つ。
+    /// </summary>
+    public class ImportProjectCommand : DelegateCommand
+    {
+        public ImportProjectCommand(Func<string> filter)
+        {
+            Set(parameter => VSMSequence != null, parameter => MainVM?.ImportProject(filter()));
         }
     }
 }
