@@ -251,6 +251,18 @@ namespace Ralleria.VOCALOID.TrackEditor
             // 更新イベントをActiveにする
             vm.UpdateViewEvent += new UpdateViewCallback(this.UpdateView);
 
+            // 操作のビヘイビアを付ける (ビュー・モデルが分かってから)
+            var behaviors = Microsoft.Xaml.Behaviors.Interaction.GetBehaviors(this);
+            behaviors.Add(new HeaderViewIdleBehavior());
+            behaviors.Add(new HeaderViewIsDoubleClickSpaceBehavior());
+            behaviors.Add(new HeaderViewIsDoubleClickBottomEdgeBehavior());
+            behaviors.Add(new HeaderViewSpaceDragWaitBehavior());
+            behaviors.Add(new HeaderViewRectangleSelectBehavior());
+            behaviors.Add(new HeaderViewTrackDragWaitBehavior());
+            behaviors.Add(new HeaderViewTracksDragBehavior());
+            behaviors.Add(new HeaderViewTrackLaneHeightChangeBehavior());
+            behaviors.Add(new HeaderViewVolumeLaneHeightChangeBehavior());
+            behaviors.Add(new HeaderViewPanpotLaneHeightChangeBehavior());
             // 読み込みイベントを更新イベントの登録後にする
             // Remove EventHandler for Bug#1168
             this.Loaded -= new RoutedEventHandler(OnHeaderViewLoaded);

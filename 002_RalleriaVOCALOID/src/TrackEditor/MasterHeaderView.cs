@@ -35,6 +35,11 @@ namespace Ralleria.VOCALOID.TrackEditor
             // The view model is known only once DataContext is set at load. The handler unhooks
             // itself so that a reload does not subscribe twice.
             vm.UpdateViewEvent += UpdateView;
+            // 操作のビヘイビアを付ける (ビュー・モデルが分かってから)
+            var behaviors = Microsoft.Xaml.Behaviors.Interaction.GetBehaviors(this);
+            behaviors.Add(new MasterHeaderViewIdleBehavior());
+            behaviors.Add(new MasterHeaderViewIsDoubleClickBottomEdgeBehavior());
+            behaviors.Add(new MasterHeaderViewTrackHeightChangeBehavior());
             xEffectButton.PushToggleButtonMouseDownDelegate += OnPushToggleButtonMouseDown;
             Loaded -= OnLoaded;
         }

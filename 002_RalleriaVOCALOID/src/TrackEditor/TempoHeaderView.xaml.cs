@@ -44,6 +44,11 @@ namespace Ralleria.VOCALOID.TrackEditor
             }
 
             vm.UpdateViewEvent += UpdateView;
+            // 操作のビヘイビアを付ける (ビュー・モデルが分かってから)
+            var behaviors = Microsoft.Xaml.Behaviors.Interaction.GetBehaviors(this);
+            behaviors.Add(new TempoHeaderViewIdleBehavior());
+            behaviors.Add(new TempoHeaderViewIsDoubleClickBottomEdgeBehavior());
+            behaviors.Add(new TempoHeaderViewTrackHeightChangeBehavior());
             // Unhooked after the first successful subscription so a later Loaded does not
             // subscribe UpdateView twice; if the DataContext is not ready yet, it retries on the
             // next Loaded.

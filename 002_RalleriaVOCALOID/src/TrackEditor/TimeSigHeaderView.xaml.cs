@@ -25,6 +25,9 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             if (DataContext is not TrackEditorViewModel vm) return;
             vm.UpdateViewEvent += UpdateView;
+            // 操作のビヘイビアを付ける (ビュー・モデルが分かってから)
+            var behaviors = Microsoft.Xaml.Behaviors.Interaction.GetBehaviors(this);
+            behaviors.Add(new TimeSigHeaderViewIdleBehavior());
             Loaded -= OnLoaded;
         }
 

@@ -18,6 +18,11 @@ public partial class TrackEditorDivision : UserControl
     {
         this.InitializeComponent();
         this.InitializeCommandBindings();
+
+        // The zoom sliders redraw the views at the new zoom once their value changes (also when a
+        // zoom command changes the view model's value they are bound to).
+        Microsoft.Xaml.Behaviors.Interaction.GetTriggers(xHorizontalZoomSlider).Add(new Microsoft.Xaml.Behaviors.EventTrigger("ValueChanged") { Actions = { new TrackEditorHorizontalSliderTriggerAction() } });
+        Microsoft.Xaml.Behaviors.Interaction.GetTriggers(xVerticalZoomSlider).Add(new Microsoft.Xaml.Behaviors.EventTrigger("ValueChanged") { Actions = { new TrackEditorVerticalSliderTriggerAction() } });
     }
 
     #region EventListeners
