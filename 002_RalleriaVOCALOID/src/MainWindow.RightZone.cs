@@ -19,6 +19,7 @@ namespace Ralleria.VOCALOID
             xRightZone = new RightZone();
             xRightZoneHost.Content = xRightZone;
             ConnectSingerAndStyleDivisions();
+            (xRightZone.xMediaBrowser.DataContext as MediaViewModel)?.ConnectUpdateViewModel(_vm);
         }
 
         /// <summary>
