@@ -19,6 +19,7 @@ namespace Ralleria.VOCALOID
             if (xWaveEditorDiv.DataContext is WaveEditorViewModel waveEditorVM)
             {
                 waveEditorVM.ConnectUpdateViewModel(_vm);
+                waveEditorVM.UpdateAudioEffect = (kind, addition) => AudioEffectWindow?.xAudioEffectView._vm.UpdateAudioEffect(kind, addition);
             }
         }
     }

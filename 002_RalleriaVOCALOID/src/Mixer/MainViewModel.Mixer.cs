@@ -41,6 +41,7 @@ namespace Ralleria.VOCALOID
             (mainWindow.xMixerDiv?.DataContext as Mixer.MixerViewModel)?.DoUpdateView(this, Mixer.UpdateViewTypeFlag.AudioEffectSelectorChanged, null, selector);
             (mainWindow.xTrackEditorDiv?.DataContext as TrackEditor.TrackEditorViewModel)?.DoUpdateView(this, TrackEditor.UpdateViewTypeFlag.AudioEffectSelectorChanged, null, selector);
             MusicalEditorVM?.DoUpdateView(this, MusicalEditor.UpdateViewTypeFlag.AudioEffectSelectorChanged, null, selector);
+            WaveEditorVM?.DoUpdateView(this, WaveEditor.UpdateViewTypeFlag.AudioEffectSelectorChanged, null, selector);
         }
 
         /// <summary>

@@ -38,6 +38,15 @@ namespace Ralleria.VOCALOID.WaveEditor
             }
         }
 
+        private void OnIsVisibleChanged(Object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // The inspector has been opened: it and its view catch up with the selected part.
+            if (e.NewValue is true)
+            {
+                this.WaveEditorVM?.DoUpdateView(this, UpdateViewTypeFlag.RefreshAudioPartInspector);
+            }
+        }
+
         private void UpdateViews()
         {
             if (this.VSMSequence is not WIVSMSequence vsmSequence)
@@ -58,6 +67,8 @@ namespace Ralleria.VOCALOID.WaveEditor
             switch (typeFlags)
             {
                 case UpdateViewTypeFlag.RefreshAudioPartInspector:
+                case UpdateViewTypeFlag.ActivePartChanged:
+                case UpdateViewTypeFlag.PartSelectionChanged:
                     this.UpdateViews();
                     break;
                 case UpdateViewTypeFlag.ModelChanged:
