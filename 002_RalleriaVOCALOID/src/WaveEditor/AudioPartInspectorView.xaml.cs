@@ -88,6 +88,8 @@ namespace Ralleria.VOCALOID.WaveEditor
             }
 
             UpdateAiVoiceBanks();
+            // The list was filled after the combo bound to it.
+            xAudioPartVoiceChangeCombobox.Items.Refresh();
 
             Loaded -= OnLoaded;
         }

@@ -140,6 +140,9 @@ public partial class WaveEditorDivision : UserControl
                     return false;
                 })();
                 //Enabled or disabled
+                // The voice bank list is rebuilt in place when a sequence comes in, so the combo
+                // reads it again before an index is chosen from it.
+                xVoiceChangeCombobox.Items.Refresh();
                 xVoiceChangeCombobox.IsEnabled = existActivePart;
                 xPitchShiftControl.IsEnabled = existActivePart;
                 xReverseButton.IsEnabled = existActivePart;
