@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Ralleria.VOCALOID.Media;
 using Xunit;
 
@@ -23,6 +24,31 @@ namespace RalleriaVOCALOID.Tests
         public void EmptySelectionOrMissingFilterMatchesEveryClip()
         {
             Assert.True(new MediaTagSet(TagType.kVendor).Match(null));
+        }
+
+        [Fact]
+        public void EveryTagKindIsFilteredByExactlyOneComboOrListBox()
+        {
+            // The browser builds its search from the singer and vendor combos and the language,
+            // type and genre lists; each kind must come from one control only.
+            foreach (var tagType in MediaTag.AllTagTypes)
+            {
+                Assert.NotEqual(MediaTag.ComboBoxTagTypes.Contains(tagType), MediaTag.ListBoxTagTypes.Contains(tagType));
+            }
+            Assert.All(MediaTagSet.CreateMediaTagSets(), set => Assert.Empty(set.Items));
+            Assert.Equal(MediaTag.AllTagTypes, MediaTagSet.CreateMediaTagSets().Select(set => set.TagType));
+        }
+
+        [Theory]
+        [InlineData("120", true)]
+        [InlineData("120.5", true)]
+        [InlineData("99.99", true)]
+        [InlineData("1200", false)]
+        [InlineData("120.505", false)]
+        [InlineData("-120", false)]
+        public void ClipTempoTextTakesThreeDigitsAndTwoDecimals(string text, bool accepted)
+        {
+            Assert.Equal(accepted, new Regex(Ralleria.VOCALOID.Design.Sequence.tempoTextRegexPattern).IsMatch(text));
         }
     }
 }
