@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Data;
 
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSM;
@@ -57,13 +55,6 @@ public partial class WaveEditorDivision : UserControl
         if (xWaveView?.xGridLine is not null)
         {
             xWaveView.xGridLine.ZSV = xWaveViewer;
-        }
-        // The pitch shift and reverse of the toolbar edit the selected audio parts through the
-        // audio part inspector, which renders them.
-        if (WaveEditorViewModel.MainWindow?.xRightZone?.xAudioPartInspector?.xAudioPartInspectorView is AudioPartInspectorView inspectorView)
-        {
-            xPitchShiftControl.SetBinding(PitchShiftControl.ValueProperty, new Binding(nameof(AudioPartInspectorView.AudioPartPitchShift)) { Source = inspectorView, Mode = BindingMode.TwoWay });
-            xReverseButton.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(AudioPartInspectorView.AudioPartReverse)) { Source = inspectorView, Mode = BindingMode.TwoWay });
         }
     }
 
