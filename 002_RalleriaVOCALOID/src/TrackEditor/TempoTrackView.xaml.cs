@@ -249,6 +249,9 @@ namespace Ralleria.VOCALOID.TrackEditor
             viewModel.UpdateViewEvent += UpdateView;
             // Initialization runs once. Unsubscribing keeps a later Loaded from adding the
             // textbox, the position line and the UpdateViewEvent handler a second time.
+            // Attaches the behaviors of the edit mode already set, as the property callback only
+            // runs when the mode changes.
+            EditModePropertyChanged(new DependencyPropertyChangedEventArgs(EditModeProperty, EditMode, EditMode));
             this.Loaded -= OnLoaded;
         }
 

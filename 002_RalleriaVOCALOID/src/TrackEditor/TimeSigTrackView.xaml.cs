@@ -238,6 +238,9 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // Unsubscribes after the first load so that reloading the view does not subscribe
             // UpdateViewEvent again or add a second song position path and text box.
+            // Attaches the behaviors of the edit mode already set, as the property callback only
+            // runs when the mode changes.
+            EditModePropertyChanged(new DependencyPropertyChangedEventArgs(EditModeProperty, EditMode, EditMode));
             this.Loaded -= OnLoaded;
         }
 

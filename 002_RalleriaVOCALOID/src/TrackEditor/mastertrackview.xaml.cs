@@ -374,6 +374,9 @@ namespace Ralleria.VOCALOID.TrackEditor
             vm.UpdateViewEvent += UpdateView;
             // Unsubscribes so that a later Loaded, for example after the element is re-attached to
             // the tree, does not set things up again.
+            // Attaches the behaviors of the edit mode already set, as the property callback only
+            // runs when the mode changes.
+            EditModePropertyChanged(new DependencyPropertyChangedEventArgs(EditModeProperty, EditMode, EditMode));
             Loaded -= OnLoaded;
         }
 
