@@ -724,9 +724,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
 
             if (isInitialize) {
-                // SelectedIndex is the enum value, so this relies on the combo box items being in
-                // enum order; the track-type lists differ from that order.
-                xControlParameterComboBox.SelectedIndex = (int)ControlParameterType;
+                // The item itself is selected, since the track-type lists are not in enum order.
+                xControlParameterComboBox.SelectedItem = ControlParameterType;
             }
         }
         #endregion
