@@ -21,10 +21,10 @@ namespace Ralleria.VOCALOID
         public const int MaxKeyCount = MaxKeyNumber - MinKeyNumber + 1;
 
         /// <summary>機能制限版で持てる VOCALOID トラック数</summary>
-        public const uint MaxNumMidiTrack = 8;
+        public static uint MaxNumMidiTrack => Design.Sequence.maxNumMidiTrackLite;
 
         /// <summary>機能制限版で持てるオーディオトラック数</summary>
-        public const uint MaxNumAudioTrack = 8;
+        public static uint MaxNumAudioTrack => Design.Sequence.maxNumAudioTrackLite;
 
         /// <summary>表示する小節数</summary>
         public static readonly int MeasureCount = Design.UI.General.MeasureCount;
