@@ -36,6 +36,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // The lane's drawable height excludes the top and bottom margins, so Minimum maps to
             // the bottom line and Maximum to the top line.
             double pixelHeightRange = viewHeight - (ControlParamterBase.minLineBottomOffset + ControlParamterBase.maxLineTopOffset);
+            double minHeightPosition = ControlParamterBase.maxLineTopOffset + pixelHeightRange;
 
             // X is measured in ticks, not pixels, so the point's pixel width is converted to ticks
             // and centred on RelPosTick.
@@ -43,7 +44,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // Y is still in pixels, so the rectangle mixes tick X with pixel Y. For example, with
             // Value 64 in a 0 to 128 range and a 200 pixel range, the top edge sits 100 pixels
             // above the bottom line.
-            tmpRect.Y = ControlParameterRules.YOf(Value, pixelHeightRange, ControlParamterBase.maxLineTopOffset, Minimum, Maximum);
+            tmpRect.Y = minHeightPosition - (Value - Minimum) * (pixelHeightRange / (Maximum - Minimum));
             tmpRect.Width = w.Value;
             tmpRect.Height = BreakPointBase.height;
 
@@ -69,9 +70,10 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             VSMAbsTick w = vm.CalcViewPositionToTick(BreakPointBase.width, QuantizeStrategy.None);
             double pixelHeightRange = viewHeight - (ControlParamterBase.minLineBottomOffset + ControlParamterBase.maxLineTopOffset);
+            double minHeightPosition = ControlParamterBase.maxLineTopOffset + pixelHeightRange;
 
             tmpRect.X = RelPosTick.Value - w.Value / 2;
-            tmpRect.Y = ControlParameterRules.YOf(Value, pixelHeightRange, ControlParamterBase.maxLineTopOffset, Minimum, Maximum);
+            tmpRect.Y = minHeightPosition - ((Value - Minimum) * (pixelHeightRange / (Maximum - Minimum)));
             tmpRect.Width = w.Value;
             tmpRect.Height = BreakPointBase.height;
             // Only the pointer's X is converted to ticks. Its Y stays in pixels to match the

@@ -38,6 +38,33 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {QuantizeChange.ToggleTriplet , CommandLibrary.QuantizeTripletCommand.Name},
                 {QuantizeChange.Off , CommandLibrary.QuantizeOffCommand.Name},
         };
+        /// <summary>
+        /// Order matters: Next and Previous walk this list by index, so it must run from coarsest
+        /// to finest and end with Off.
+        /// </summary>
+        private static readonly List<QuantizeTypeEnum> quantizeList = [
+            QuantizeTypeEnum.One,
+            QuantizeTypeEnum.Half,
+            QuantizeTypeEnum.Quarter,
+            QuantizeTypeEnum.Eighth,
+            QuantizeTypeEnum.Sixteenth,
+            QuantizeTypeEnum.ThirtySecond,
+            QuantizeTypeEnum.SixtyFourth,
+            QuantizeTypeEnum.Off,
+        ];
+        /// <summary>
+        /// Kept in the same coarse-to-fine order as quantizeList so that stepping through triplets
+        /// matches stepping through straight values.
+        /// </summary>
+        private static readonly List<QuantizeTypeEnum> tripletList = [
+            QuantizeTypeEnum.Half_Triplet,
+            QuantizeTypeEnum.Quarter_Triplet,
+            QuantizeTypeEnum.Eighth_Triplet,
+            QuantizeTypeEnum.Sixteenth_Triplet,
+            QuantizeTypeEnum.ThirtySecond_Triplet,
+            QuantizeTypeEnum.SixtyFourth_Triplet,
+        ];
+
         public ChangeQuantizeCommand(QuantizeChange quantizeChange)
         {
             Set(ExecuteBody);
@@ -56,8 +83,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 var current = vm.IsTemporaryQuantize ? vm.PrevQuantizeType : vm.Quantize;
                 var next = quantizeChange switch
                 {
-                    QuantizeChange.Next => QuantizeSteps.Next(current),
-                    QuantizeChange.Previous => QuantizeSteps.Previous(current),
+                    QuantizeChange.Next => GetNextQuantize(current),
+                    QuantizeChange.Previous => GetPreviousQuantize(current),
                     QuantizeChange.One => QuantizeTypeEnum.One,
                     QuantizeChange.Half => QuantizeTypeEnum.Half,
                     QuantizeChange.Quarter => QuantizeTypeEnum.Quarter,
@@ -65,7 +92,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     QuantizeChange.Sixteenth => QuantizeTypeEnum.Sixteenth,
                     QuantizeChange.ThirtySecond => QuantizeTypeEnum.ThirtySecond,
                     QuantizeChange.SixtyFourth => QuantizeTypeEnum.SixtyFourth,
-                    QuantizeChange.ToggleTriplet => QuantizeSteps.ToggleTriplet(current),
+                    QuantizeChange.ToggleTriplet => ToggleTriplet(current),
                     QuantizeChange.Off => QuantizeTypeEnum.Off,
                     _ => current,
                 };
@@ -83,6 +110,76 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // throws KeyNotFoundException after the quantize has already been changed.
                 AnalyticsController.Instance.SendExecuteCommand(commandNameDict[quantizeChange]);
             }
+        }
+        //----------------
+        // トリプレットか
+        //----------------
+        private static bool IsTriplet(QuantizeTypeEnum type)
+        {
+            return tripletList.Contains(type);
+        }
+        private static QuantizeTypeEnum GetNextQuantize(QuantizeTypeEnum current)
+        {
+            var index = quantizeList.IndexOf(current);
+            if (index != -1)
+            {
+                // Clamped at the end of the list, so Next from Off stays Off.
+                return quantizeList[Math.Min(index + 1, quantizeList.Count - 1)];
+            }
+            var tripletIndex = tripletList.IndexOf(current);
+            if (tripletIndex != -1)
+            {
+                var nextTripletIndex = tripletIndex + 1;
+                // Stepping past the finest triplet goes to Off rather than wrapping or crossing
+                // into the straight list.
+                return nextTripletIndex == tripletList.Count ? QuantizeTypeEnum.Off : tripletList[nextTripletIndex];
+            }
+            // Values found in neither list are returned unchanged.
+            return current;
+        }
+        private static QuantizeTypeEnum GetPreviousQuantize(QuantizeTypeEnum current)
+        {
+            var index = quantizeList.IndexOf(current);
+            if (index != -1)
+            {
+                // Clamped at index 0, so Previous from One stays One.
+                return quantizeList[Math.Max(index - 1, 0)];
+            }
+            var tripletIndex = tripletList.IndexOf(current);
+            if (tripletIndex != -1)
+            {
+                // Stepping back from the coarsest triplet leaves the triplet list and lands on
+                // One.
+                return tripletIndex == 0 ? QuantizeTypeEnum.One : tripletList[tripletIndex - 1];
+            }
+            return current;
+        }
+        private static QuantizeTypeEnum ToggleTriplet(QuantizeTypeEnum current)
+        {
+            // Off has no triplet form, so toggling leaves it unchanged.
+            if (current is QuantizeTypeEnum.Off)
+            {
+                return QuantizeTypeEnum.Off;
+            }
+
+            if (IsTriplet(current))
+            {
+                // A triplet matches the straight value whose denominator is two thirds of its own
+                // (denom 3 matches 2). If none matches, the value is unchanged.
+                var index = quantizeList.FindIndex(quantize => current.GetDenom() * 2 == quantize.GetDenom() * 3);
+                return index != -1 ? quantizeList[index] : current;
+            }
+            else
+            {
+                if (quantizeList.Contains(current))
+                {
+                    // The reverse mapping: a straight value with denominator 2 matches the triplet
+                    // with denominator 3. One has no triplet partner here, so it stays One.
+                    var index = tripletList.FindIndex(triplet => (current.GetDenom() * 3) == (triplet.GetDenom() * 2));
+                    return index != -1 ? tripletList[index] : current;
+                }
+            }
+            return current;
         }
     }
 }

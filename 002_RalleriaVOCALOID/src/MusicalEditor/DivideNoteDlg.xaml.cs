@@ -13,10 +13,18 @@ namespace Ralleria.VOCALOID.MusicalEditor
     {
         #region field
         /// <summary>
-        /// Notes to be divided; CheckDivide tests every one of them against DivideNoteRules.MinPieceLength.
+        /// Notes to be divided; CheckDivide tests every one of them against MinLength.
         /// </summary>
         private readonly List<WIVSMNote> Notes;
 
+        private const int DivideNoteDef = 2;
+        private const int ValueMin = 2;
+        private const int ValueMax = 50;
+        /// <summary>
+        /// Minimum length in ticks each divided part must keep; with 2 parts a 60-tick note passes,
+        /// a 59-tick one fails.
+        /// </summary>
+        private const int MinLength = 30;
         #endregion
 
         #region event
@@ -69,7 +77,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             Notes = notes;
 
-            SetDivideNoteText(DivideNoteRules.DefaultCount);
+            SetDivideNoteText(DivideNoteDef);
 
             xTextBoxDivideNote.Focus();
             xTextBoxDivideNote.SelectAll();
@@ -85,11 +93,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
         /// </summary>
         public void SetDivideNoteText(int value)
         {
-            int newValue = DivideNoteRules.ClampCount(value);
+            int newValue = Math.Max(ValueMin, Math.Min(ValueMax, value));
             string newString = newValue.ToString(CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(newString))
             {
-                newString = DivideNoteRules.DefaultCount.ToString(CultureInfo.InvariantCulture);
+                newString = DivideNoteDef.ToString(CultureInfo.InvariantCulture);
             }
             DivideNoteString = newString;
         }
@@ -117,7 +125,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // Unparsable text is reset to the default of 2 rather than stepped.
             if (!int.TryParse(DivideNoteString, out int value))
             {
-                string oldstring = DivideNoteRules.DefaultCount.ToString(CultureInfo.InvariantCulture);
+                string oldstring = DivideNoteDef.ToString(CultureInfo.InvariantCulture);
                 DivideNoteString = oldstring;
                 return;
             }
@@ -154,9 +162,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 return;
             }
             //enable部分
-            OkButtonEnabled = DivideNoteRules.IsCountInRange(oldvalue);
+            OkButtonEnabled = oldvalue >= ValueMin && oldvalue <= ValueMax;
             // In range, OK stays enabled only if every note can be split into parts of at least
-            // DivideNoteRules.MinPieceLength.
+            // MinLength.
             if (OkButtonEnabled)
             {
                 if (CheckDivide())
@@ -231,7 +239,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
                 // Integer division truncates: a 100-tick note into 3 parts gives 33, which passes;
                 // into 4 gives 25, which fails.
-                if (!DivideNoteRules.CanDivide((i.AbsEndTick - i.AbsPosTick).Value, target))
+                if ((i.AbsEndTick - i.AbsPosTick) / target < MinLength)
                 {
                     return false;
                 }

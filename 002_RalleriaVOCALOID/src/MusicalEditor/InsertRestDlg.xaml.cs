@@ -9,6 +9,20 @@ namespace Ralleria.VOCALOID.MusicalEditor
 {
     public partial class InsertRestDlg : ModalDialogBase
     {
+        #region field
+        /// <summary>
+        /// Default and step are both 480 ticks; each +/- press moves by one step.
+        /// </summary>
+        private const int InsertRestDef = 480;
+        private const int InsertRestStep = 480;
+        private const int valueMin = 1;
+        /// <summary>
+        /// Range 1..19200 ticks; the five-digit regex also caps typed text at 99999, which then
+        /// disables OK.
+        /// </summary>
+        private const int valueMax = 19200;
+        #endregion
+
         #region event
 
         public static readonly DependencyProperty SongPositionTextProperty =
@@ -19,6 +33,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
             DependencyProperty.Register("OkButtonEnabled", typeof(bool), typeof(InsertRestDlg));
 
         #endregion //event
+
+        #region Regex
+        /// <summary>
+        /// Also matches the empty string, so the box can be cleared while editing.
+        /// </summary>
+        private readonly Regex InsertRestRegexNum = new("^[0-9]{0,5}$");
+        #endregion //Regex
 
         #region property
 
@@ -49,7 +70,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                 if (!int.TryParse(this.InsertRestString, out int value))
                 {
-                    return InsertRestRules.DefaultLength;
+                    return InsertRestDef;
                 }
                 return value;
             }
@@ -68,7 +89,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             InitializeComponent();
 
-            SetInsertRestText(InsertRestRules.DefaultLength);
+            SetInsertRestText(InsertRestDef);
 
             // フォーカスをTextBoxへ移動し全選択
             xTextBoxInsertRest.Focus();
@@ -81,11 +102,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
         public void SetInsertRestText(int value)
         {
-            int newValue = InsertRestRules.ClampLength(value);
+            int newValue = Math.Clamp(value, valueMin, valueMax);
             string newString = newValue.ToString(CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(newString))
             {
-                newString = InsertRestRules.DefaultLength.ToString(CultureInfo.InvariantCulture);
+                newString = InsertRestDef.ToString(CultureInfo.InvariantCulture);
             }
             InsertRestString = newString;
             // Kept in step with the bound string so a later rejected edit reverts to this value.
@@ -115,16 +136,16 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // Unparsable text is replaced with the default instead of being stepped.
             if (!int.TryParse(this.InsertRestString, out int value))
             {
-                SetInsertRestText(InsertRestRules.DefaultLength);
+                SetInsertRestText(InsertRestDef);
                 return;
             }
             if (sender.Equals(xInsertRestPlusButton))
             {
-                value += InsertRestRules.Step;
+                value += InsertRestStep;
             }
             else if (sender.Equals(xInsertRestMinusButton))
             {
-                value -= InsertRestRules.Step;
+                value -= InsertRestStep;
             }
             else
             {
@@ -142,7 +163,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             // The comparison to LastChangedText stops reverting from re-triggering itself once the
             // text is restored.
-            if (!InsertRestRules.IsAcceptableText(xTextBoxInsertRest.Text) && xTextBoxInsertRest.Text != LastChangedText)
+            if (!this.InsertRestRegexNum.IsMatch(xTextBoxInsertRest.Text) && xTextBoxInsertRest.Text != LastChangedText)
             {
                 xTextBoxInsertRest.Text = LastChangedText;
             }
@@ -151,7 +172,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 LastChangedText = xTextBoxInsertRest.Text;
 
                 // Accepted empty text disables OK.
-                OkButtonEnabled = InsertRestRules.CanApply(xTextBoxInsertRest.Text);
+                if (!int.TryParse(xTextBoxInsertRest.Text, out int value))
+                {
+                    OkButtonEnabled = false;
+                    return;
+                }
+                OkButtonEnabled = value >= valueMin && value <= valueMax;
             }
         }
 
@@ -164,7 +190,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             // Tests the text as it would be after the input replaces the selection, so a sixth
             // digit or a non-digit is rejected.
-            e.Handled = !InsertRestRules.IsAcceptableText(xTextBoxInsertRest.Text.Remove(xTextBoxInsertRest.SelectionStart, xTextBoxInsertRest.SelectionLength).Insert(xTextBoxInsertRest.SelectionStart, e.Text));
+            e.Handled = !this.InsertRestRegexNum.IsMatch(xTextBoxInsertRest.Text.Remove(xTextBoxInsertRest.SelectionStart, xTextBoxInsertRest.SelectionLength).Insert(xTextBoxInsertRest.SelectionStart, e.Text));
         }
 
         #endregion //eventHander

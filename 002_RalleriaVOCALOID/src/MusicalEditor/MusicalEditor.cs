@@ -166,12 +166,18 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             foreach (var targetNote in targetNotes)
             {
+                // Calculate the division length of the cloned note
+
+                VSMRelTick dividedDuration = targetNote.DurationTick / divisionNumber;
+
                 // divisionNumber of 1 or less runs no cuts. Example: a 480-tick note at 0 divided
                 // by 3 gives 160-tick pieces, cut at 320 first and then at 160, always on the
-                // original left piece, so the original note remains the leftmost piece.
-                foreach (long cut in DivideNoteRules.CutPositions(targetNote.RelPosTick.Value, targetNote.DurationTick.Value, divisionNumber))
+                // original left piece.
+                for (int d = 1; d <= divisionNumber - 1; d++)
                 {
-                    var newNote = miPart.DivideNote(targetNote, new VSMRelTick(cut));
+                    // Divide from the rear so that the original note remains the leftmost piece.
+                    VSMRelTick dividedPosTick = targetNote.RelPosTick + dividedDuration * (divisionNumber - d);
+                    var newNote = miPart.DivideNote(targetNote, dividedPosTick);
                     if (null == newNote)
                     {
                         _transaction.Result = false;

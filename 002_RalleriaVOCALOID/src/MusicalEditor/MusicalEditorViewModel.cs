@@ -1226,7 +1226,29 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             return toType;
         }
-        public static bool IsWhiteKey (int keyNo) => KeyboardRules.IsWhiteKey (keyNo);
+        public static bool IsWhiteKey (int keyNo)
+        {
+            bool isWhiteKey = false;
+            // Numbers outside 0..127 are never white keys.
+            if (0 <= keyNo && keyNo < 128)
+            {
+                switch (keyNo % 12)
+                {
+                    case 0:
+                    case 2:
+                    case 4:
+                    case 5:
+                    case 7:
+                    case 9:
+                    case 11:
+                        isWhiteKey = true;
+                        break;
+                    default:
+                        break;
+                }
+            }
+            return isWhiteKey;
+        }
         public void GetLyrics (WIVSMMidiPart part, out string lyric, out string phoneme, out int langID)
         {
             VSMLanguageID langIDValue = GetLanguageID (part);
@@ -1285,7 +1307,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // The view x is split into whole beats and a remainder, and each beat is worth
             // resolution ticks. For example, with BeatWidth 40 and a resolution of 480, x=100
             // gives 2 beats plus 20 px, which is 960+240 = 1200 ticks, before quantizing.
-            VSMAbsTick absTick = (VSMAbsTick) ViewScaleRules.TickAt (x, this.BeatWidth, Design.Sequence.resolution);
+            int measure = (int) (x / this.BeatWidth);
+            int offset = (int) ((x - (measure * this.BeatWidth)) * Design.Sequence.resolution / this.BeatWidth);
+            VSMAbsTick absTick = (VSMAbsTick) (long) (measure * Design.Sequence.resolution + offset);
             // Without a sequence, the unquantized tick is returned.
             return this.VSMSequence?.GetQuantizedTick (absTick, strategy, quantize) ?? absTick;
         }
@@ -1310,7 +1334,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // This is the inverse of CalcViewPositionToTick when no quantization is applied. It is
             // linear in WidthPerTick.
-            return ViewScaleRules.XOf (absTick.Value, this.WholeNoteWidth, Design.Sequence.resolution);
+            return absTick.Value * this.WidthPerTick;
         }
         public double CalcNoteTopPosition (WIVSMNote? note)
         {
@@ -1324,7 +1348,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Higher note numbers are drawn nearer the top. MinKeyNumber maps to the bottom row,
             // at (MaxKeyCount-1)*OneKeyHeight.
-            return ViewScaleRules.RowTop (noteNumber, this.OneKeyHeight);
+            return (MainViewModel.MaxKeyCount - 1 - (noteNumber - MainViewModel.MinKeyNumber)) * this.OneKeyHeight;
         }
         public VSMRelTick GetMinCreatingNoteDuration (VSMAbsTick mouseDownPosition, QuantizeTypeEnum quantize)
         {
@@ -3106,7 +3130,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             transaction.Result = false;
             foreach (WIVSMNote? note in noteList)
             {
-                int noteNumber = TransposeRules.TransposedNoteNumber (note.NoteNumber, offsetNoteNumber);
+                int noteNumber = Math.Clamp (note.NoteNumber + offsetNoteNumber,
+                                             MainViewModel.MinKeyNumber,
+                                             MainViewModel.MaxKeyNumber);
                 // Notes already at the clamped value are not written, so an edge note produces no
                 // change.
                 if (note.NoteNumber != noteNumber)
@@ -3396,7 +3422,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
         public int GetNoteNumber (double height, double y)
         {
-            return KeyboardRules.NoteNumberAt (height, y, this.OneKeyHeight);
+            return Math.Clamp((int) ((height - y) / this.OneKeyHeight), 0, MainViewModel.MaxKeyCount - 1);
         }
         public bool IsInsideViewport (WIVSMNote? note)
         {

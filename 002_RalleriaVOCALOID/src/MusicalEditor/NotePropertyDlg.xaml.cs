@@ -173,20 +173,32 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 var node = item.TreeViewItem;
                 if (node is null) return (false, false, false);
 
-                var anyEnabled = false;
-                var anyExpanded = false;
+                var isChecked = false;
+                var isEnabled = false;
+                var isExpanded = false;
                 int checkedCount = 0;
                 foreach (var child in children)
                 {
                     var (childChecked, childEnabled, hasChildDifferenceValue) = this.UpdatePropertyCheckbox(child);
-                    if (childChecked) checkedCount += 1;
-                    if (childEnabled) anyEnabled = true;
-                    if (hasChildDifferenceValue) anyExpanded = true;
+                    if (childChecked)
+                    {
+                        // A group checkbox shows checked when at least one child is checked, not
+                        // only when all are.
+                        isChecked = childChecked;
+                        checkedCount += 1;
+                    }
+                    // A group stays enabled if any child can be pasted; it is disabled only when
+                    // every child is disabled.
+                    if (childEnabled) isEnabled = childEnabled;
+                    if (hasChildDifferenceValue) isExpanded = hasChildDifferenceValue;
                 }
-                var (isChecked, isEnabled, isExpanded) = NotePropertyRules.GroupState(children.Count, checkedCount, anyEnabled, anyExpanded);
                 checkbox.IsChecked = isChecked;
                 checkbox.IsEnabled = isEnabled;
-                if (isExpanded)
+
+                // A group is expanded when a descendant group was expanded or when only some of
+                // its children are checked, so a partial selection is visible without opening the
+                // node.
+                if (isExpanded || (checkedCount != children.Count && checkedCount != 0))
                 {
                     node.IsExpanded = true;
                 }
@@ -202,9 +214,18 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 var clipboard = App.Shared?.Document?.Sequence?.Clipboard;
                 if (clipboard is null) return (false, false, false);
 
-                var (leafChecked, leafEnabled) = NotePropertyRules.LeafState(item.Property, clipboard.CanCopyNotePropertyTo(targetNotes, item.Property), userSetting);
-                checkbox.IsChecked = leafChecked;
-                checkbox.IsEnabled = leafEnabled;
+                if (clipboard.CanCopyNotePropertyTo(targetNotes, item.Property))
+                {
+                    // The remembered setting is applied only to options the clipboard can copy
+                    // onto the target notes.
+                    checkbox.IsChecked = (userSetting & item.Property) != 0;
+                    checkbox.IsEnabled = true;
+                }
+                else
+                {
+                    checkbox.IsChecked = false;
+                    checkbox.IsEnabled = false;
+                }
 
                 return (checkbox.IsChecked ?? false, checkbox.IsEnabled, false);
             }
@@ -246,7 +267,17 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 if (checkbox is not null)
                 {
                     var userSetting = (NoteProperty)UserSettings.Instance.PasteNoteProperty;
-                    value = NotePropertyRules.RememberedValue(item.Property, checkbox.IsEnabled, checkbox.IsChecked ?? false, userSetting);
+                    if (checkbox.IsEnabled)
+                    {
+                        value = item.Value();
+                    }
+                    else
+                    {
+                        // A disabled leaf keeps whatever bit was already stored in user settings,
+                        // so pasting a clipboard that cannot carry this property does not erase
+                        // the user's earlier choice for it.
+                        value = (userSetting & item.Property) != 0 ? (int)item.Property : 0;
+                    }
                 }
             }
             return value;

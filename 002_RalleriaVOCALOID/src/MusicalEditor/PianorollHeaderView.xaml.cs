@@ -132,8 +132,10 @@ namespace Ralleria.VOCALOID.MusicalEditor
 				double h;
 				if (MusicalEditorViewModel.IsWhiteKey(indexKey))
 				{
-					// Seven white keys share the twelve semitone rows of an octave.
-					h = KeyboardRules.WhiteKeyHeight(indexKey + MainViewModel.MinKeyNumber, vm.OneKeyHeight);
+					// Seven white keys share the twelve semitone rows of an octave: the three keys
+					// from C to E take 5/3 rows each and the four from F to B take 1.75, so 3*5/3
+					// + 4*1.75 = 12.
+					h = (indexKey + MainViewModel.MinKeyNumber) % 12 < 5 ? vm.OneKeyHeight * (5.0 / 3.0) : vm.OneKeyHeight * 1.75;
 				}
 				else
 				{
@@ -153,10 +155,10 @@ namespace Ralleria.VOCALOID.MusicalEditor
 					Background = Brushes.Transparent
 				};
 				// Only C keys get a label, with octave = note / 12 - 2, so note 60 reads "C3".
-				if (KeyboardRules.OctaveLabel(indexKey + MainViewModel.MinKeyNumber) is { } label)
+				if ((indexKey + MainViewModel.MinKeyNumber) % 12 == 0)
 				{
 					whiteKey.NoteNumberFormattedText = new FormattedText(
-						label,
+						"C" + ((indexKey + MainViewModel.MinKeyNumber) / 12 - 2),
 						System.Globalization.CultureInfo.CurrentCulture,
 						FlowDirection.LeftToRight,
 						new Typeface(FontFamily, FontStyle, FontWeight, FontStretch),

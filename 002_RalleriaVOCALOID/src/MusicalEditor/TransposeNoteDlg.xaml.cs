@@ -15,6 +15,25 @@ namespace Ralleria.VOCALOID.MusicalEditor
     {
         // Definition variables -------------------------------
 
+        private const int TransposeStepDef = 2;
+
+        private const int TransposeStep = 1;
+
+        private const int TransposeOctaveStep = 12;
+
+        /// <summary>
+        /// The allowed range is two octaves down to two octaves up, in semitones.
+        /// </summary>
+        private const int valueMin = -24;
+
+        private const int valueMax = 24;
+
+        /// <summary>
+        /// The pattern accepts an empty string, a lone sign, or up to two digits with an optional
+        /// sign. Range limits are checked separately, so "99" passes here but disables OK.
+        /// </summary>
+        private readonly Regex TransposeNoteRegexNum = new Regex("^[0-9]{0,2}$|^-[0-9]{0,2}$|^\\+[0-9]{0,2}$");
+
         /// <summary>
         /// This holds the last text that passed the pattern, and is restored when an edit produces
         /// invalid text.
@@ -79,11 +98,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
         public void SetTransposeNoteText(int value)
         {
             // Clamping means that 20 plus an octave shows 24, not 32.
-            value = TransposeRules.ClampAmount(value);
+            value = Math.Clamp(value, valueMin, valueMax);
             string text = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(text))
             {
-                text = TransposeRules.DefaultAmount.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                text = TransposeStepDef.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             TransposeNoteString = text;
             // This is kept in sync so OnTextChanged does not revert text set from code.
@@ -113,19 +132,19 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             if (sender.Equals(xTransposeNotePlusButton))
             {
-                transposeValue += TransposeRules.Step;
+                transposeValue += TransposeStep;
             }
             else if (sender.Equals(xTransposeNoteMinusButton))
             {
-                transposeValue -= TransposeRules.Step;
+                transposeValue -= TransposeStep;
             }
             else if (sender.Equals(xTransposeNotePlusOctaveButton))
             {
-                transposeValue += TransposeRules.OctaveStep;
+                transposeValue += TransposeOctaveStep;
             }
             else if (sender.Equals(xTransposeNoteMinusOctaveButton))
             {
-                transposeValue -= TransposeRules.OctaveStep;
+                transposeValue -= TransposeOctaveStep;
             }
             else
             {
@@ -143,7 +162,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             // The inequality check stops the loop. Restoring Text raises TextChanged again, and
             // that second pass matches LastChangedText.
-            if (!TransposeRules.IsAcceptableText(xTextBoxTransposeNote.Text)
+            if (!TransposeNoteRegexNum.IsMatch(xTextBoxTransposeNote.Text)
                 && xTextBoxTransposeNote.Text != LastChangedText)
             {
                 xTextBoxTransposeNote.Text = LastChangedText;
@@ -152,8 +171,14 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             LastChangedText = xTextBoxTransposeNote.Text;
 
+            if (!int.TryParse(xTextBoxTransposeNote.Text, out int value))
+            {
+                OkButtonEnabled = false;
+                return;
+            }
+
             // Zero also disables OK, since transposing by zero semitones would change nothing.
-            OkButtonEnabled = TransposeRules.CanApply(xTextBoxTransposeNote.Text);
+            OkButtonEnabled = value >= valueMin && value <= valueMax && value != 0;
         }
 
         private void OnPreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -166,7 +191,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // The typed text is rejected when the resulting string, with the selection replaced,
             // fails the pattern.
             e.Handled =
-                !TransposeRules.IsAcceptableText(
+                !TransposeNoteRegexNum.IsMatch(
                     xTextBoxTransposeNote.Text.Remove(
                         xTextBoxTransposeNote.SelectionStart,
                         xTextBoxTransposeNote.SelectionLength).Insert(

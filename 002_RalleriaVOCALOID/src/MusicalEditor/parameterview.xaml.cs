@@ -1363,10 +1363,28 @@ namespace Ralleria.VOCALOID.MusicalEditor
          int min = MusicalEditorViewModel.GetMinControllerValue(ControlParameterType);
          int max = MusicalEditorViewModel.GetMaxControllerValue(ControlParameterType);
          int defaultVal = MusicalEditorViewModel.GetDefaultControllerValue(ControlParameterType);
-         // Maps a view y to a value: the top of the drawing area gives max and its bottom min.
-         // For pitch bend, a result within one scale step of zero snaps to the default value.
-         return ControlParameterRules.ValueAt(y, vm.DrawHeight, Design.UI.ControlParamter.maxLineTopOffset,
-            min, max, defaultVal, ControlParameterType == ControlParameterTypeEnum.PitchBend);
+         double viewHeight = vm.DrawHeight;
+         // Maps a view y to a value. A y of 0, after the top offset is removed, gives max, and a y
+         // of DrawHeight gives min. Example: min 0, max 127 and DrawHeight 254 give a scale of
+         // 0.5, so y = offset + 54 gives (254 - 54) * 0.5 = 100.
+         double scale = (double)(max - min) / viewHeight;
+         y -= Design.UI.ControlParamter.maxLineTopOffset;
+
+         int value = (int)Math.Round(((double)viewHeight - y) * scale + min, MidpointRounding.AwayFromZero);
+         value = Math.Max(min, Math.Min(max, value));
+
+         if (ControlParameterType == ControlParameterTypeEnum.PitchBend)
+         {
+            // For pitch bend, any result within one scale step of zero snaps to the default value.
+            // This makes the centre line easy to hit when the range is large compared with the
+            // pixel height.
+            if (-scale < value && value < scale)
+            {
+               value = defaultVal;
+            }
+         }
+
+         return value;
       }
 
       public void UpdateMouseCursorGuide(Point pt, Point ptStart, ControlParameter nomineeControlParameter)
