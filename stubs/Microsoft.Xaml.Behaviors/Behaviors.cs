@@ -13,12 +13,13 @@ namespace Microsoft.Xaml.Behaviors
         void Detach();
     }
 
-    public abstract class Behavior : DependencyObject, IAttachedObject
+    /// <summary>Attaches to one element of the type it was made for, and tells its subclass.</summary>
+    public abstract class AttachableObject : DependencyObject, IAttachedObject
     {
         private readonly Type associatedType;
         private DependencyObject associatedObject;
 
-        protected Behavior(Type associatedType)
+        protected AttachableObject(Type associatedType)
         {
             this.associatedType = associatedType;
         }
@@ -31,9 +32,9 @@ namespace Microsoft.Xaml.Behaviors
         {
             if (dependencyObject == associatedObject) return;
             if (associatedObject != null)
-                throw new InvalidOperationException("The behavior is attached to another element already.");
+                throw new InvalidOperationException("It is attached to another element already.");
             if (dependencyObject != null && !associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException($"The behavior can only be attached to {associatedType.Name}.");
+                throw new InvalidOperationException($"It can only be attached to {associatedType.Name}.");
             associatedObject = dependencyObject;
             OnAttached();
         }
@@ -48,6 +49,11 @@ namespace Microsoft.Xaml.Behaviors
         protected virtual void OnAttached() { }
 
         protected virtual void OnDetaching() { }
+    }
+
+    public abstract class Behavior : AttachableObject
+    {
+        protected Behavior(Type associatedType) : base(associatedType) { }
     }
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
@@ -93,45 +99,13 @@ namespace Microsoft.Xaml.Behaviors
         }
     }
 
-    public abstract class TriggerAction : DependencyObject, IAttachedObject
+    public abstract class TriggerAction : AttachableObject
     {
-        private readonly Type associatedType;
-        private DependencyObject associatedObject;
-
-        protected TriggerAction(Type associatedType)
-        {
-            this.associatedType = associatedType;
-        }
-
-        DependencyObject IAttachedObject.AssociatedObject => associatedObject;
-
-        protected DependencyObject AssociatedObjectCore => associatedObject;
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == associatedObject) return;
-            if (associatedObject != null)
-                throw new InvalidOperationException("The action is attached to another element already.");
-            if (dependencyObject != null && !associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException($"The action can only be attached to {associatedType.Name}.");
-            associatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (associatedObject == null) return;
-            OnDetaching();
-            associatedObject = null;
-        }
+        protected TriggerAction(Type associatedType) : base(associatedType) { }
 
         internal void CallInvoke(object parameter) => Invoke(parameter);
 
         protected abstract void Invoke(object parameter);
-
-        protected virtual void OnAttached() { }
-
-        protected virtual void OnDetaching() { }
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
