@@ -3541,7 +3541,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             double splitterHeight = (double) new ResourceDictionary
             {
-                Source = new Uri("/Templates/CustomStyle.xaml", UriKind.RelativeOrAbsolute)
+                Source = new Uri("/002_RalleriaVOCALOID/src/Styles.xaml", UriKind.RelativeOrAbsolute)
             }["xHorizontalGridSplitterHeight"];
             gridSplitter.Visibility = Visibility.Visible;
             gridSplitter.Height = splitterHeight;
