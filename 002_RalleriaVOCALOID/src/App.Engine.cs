@@ -376,6 +376,7 @@ namespace Ralleria.VOCALOID
                 Terminate();
                 Unlock();
             }
+            UserSettings.Instance.Save();
             base.OnExit(e);
         }
     }
