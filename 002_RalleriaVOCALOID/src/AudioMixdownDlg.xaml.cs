@@ -135,14 +135,6 @@ namespace Ralleria.VOCALOID {
             // Detach first so the initialisation runs only once even if Loaded is raised again.
             Loaded -= OnAudioMixdownDlgLoaded;
 
-            // DataContextを確定していく
-            xAllTrackSelectionCheckBox.DataContext = this;
-            xSampleRateComboBox.DataContext = this;
-            xBitDepthComboBox.DataContext = this;
-            xChannelComboBox.DataContext = this;
-            xIsBypassCheckBox.DataContext = this;
-            xOpenExplorerCheckBox.DataContext = this;
-
             // ユーザー設定の取得
             var config = UserSettings.Instance;
             AudioMixdownType = config.AudioMixdownType;
@@ -162,6 +154,14 @@ namespace Ralleria.VOCALOID {
             // Channelの依存関係プロパティに設定することで、UIも反映し
             // ビューモデルの同名プロパティの変更にも反応するようにする。
             Channel = IsMasterTrackChecked ? ChannelType.Stereo : ChannelForMultiTrack;
+
+            // DataContextを確定していく (設定を読んだ後なので、コントロールは読んだ値を映す)
+            xAllTrackSelectionCheckBox.DataContext = this;
+            xSampleRateComboBox.DataContext = this;
+            xBitDepthComboBox.DataContext = this;
+            xChannelComboBox.DataContext = this;
+            xIsBypassCheckBox.DataContext = this;
+            xOpenExplorerCheckBox.DataContext = this;
 
             // 選択されていないトラックを反映
             var unselectedTrackIndices = config.AudioMixdownUnselectedTrackIndices;
