@@ -65,7 +65,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // A zero-size rectangle at the press point, inflated by SizeAsobi, gives a
                 // tolerance area around it.
                 RectAsobiOnView = new Rect(PtDownOnView.X, PtDownOnView.Y, 0, 0);
-                RectAsobiOnView.Inflate(SizeAsobi);
+                RectAsobiOnView = Rect.Inflate(RectAsobiOnView, SizeAsobi);
 
                 // Breakpoints are hit-tested in canvas-grid coordinates, which differ from the
                 // view coordinates stored above.

@@ -64,7 +64,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // A zero-size rectangle at the press point, inflated by SizeAsobi, sets the margin
                 // the pointer must leave before a drag starts.
                 RectAsobiOnView = new Rect(PtDownOnView.X, PtDownOnView.Y, 0, 0);
-                RectAsobiOnView.Inflate(SizeAsobi);
+                RectAsobiOnView = Rect.Inflate(RectAsobiOnView, SizeAsobi);
 
                 // Hit-testing of tempo points uses coordinates on the canvas grid, not on the
                 // view.

@@ -53,7 +53,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 RectAsobiOnView = new Rect(PtDownOnView.X, PtDownOnView.Y, 0, 0);
                 // Grows the zero-size rectangle 2 px each way, e.g. a press at (100, 10) gives a 4
                 // by 4 area from (98, 8); moves inside it are not yet a drag.
-                RectAsobiOnView.Inflate(SizeAsobi);
+                RectAsobiOnView = Rect.Inflate(RectAsobiOnView, SizeAsobi);
                 // ビュー上の始点をキャンバスグリッド上の始点に変換し、
                 // それで探したキャンバスグリッド上のタイムシグネチャを保持する(ドラッグで使う為)
                 PtDownOnViewCanvasGrid = e.GetPosition(AssociatedObject.xCanvasGrid);

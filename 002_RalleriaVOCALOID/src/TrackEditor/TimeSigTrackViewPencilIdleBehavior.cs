@@ -48,7 +48,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 IsPressedCtrlKey = (Keyboard.Modifiers & ModifierKeys.Control) != 0;
                 PtDownOnView = e.GetPosition(AssociatedObject);
                 RectAsobiOnView = new Rect(PtDownOnView.X, PtDownOnView.Y, 0, 0);
-                RectAsobiOnView.Inflate(SizeAsobi);
+                RectAsobiOnView = Rect.Inflate(RectAsobiOnView, SizeAsobi);
                 // ビュー上の始点をキャンバスグリッド上の始点に変換し、
                 // それで探したキャンバスグリッド上のタイムシグネチャを保持する(ドラッグで使う為)
                 PtDownOnViewCanvasGrid = e.GetPosition(AssociatedObject.xCanvasGrid);

@@ -95,7 +95,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             // a drag must leave.
             RectAsobiTrackView =
                 new Rect(PtDownTrackView.X, PtDownTrackView.Y, 0d, 0d);
-            RectAsobiTrackView.Inflate(SizeAsobi);
+            RectAsobiTrackView = Rect.Inflate(RectAsobiTrackView, SizeAsobi);
             PtDownTrackViewGuideCanvas = e.GetPosition(this.AssociatedObject.xGuideCanvas);
             // While temporary quantize is off, the minimum new part length is still measured with
             // the quantize that was in effect before it was turned off.

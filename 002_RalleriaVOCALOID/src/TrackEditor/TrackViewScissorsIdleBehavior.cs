@@ -181,7 +181,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             PtDownTrackView = e.GetPosition(this.AssociatedObject);
             RectAsobiTrackView =
                 new Rect(PtDownTrackView.X, PtDownTrackView.Y, 0d, 0d);
-            RectAsobiTrackView.Inflate(SizeAsobi);
+            RectAsobiTrackView = Rect.Inflate(RectAsobiTrackView, SizeAsobi);
             PtDownTrackViewGuideCanvas = e.GetPosition(this.AssociatedObject.xGuideCanvas);
 
             // キャンバス座標をトラックコントロール座標へ変換
