@@ -646,6 +646,14 @@ namespace Ralleria.VOCALOID
             typeof(CommandLibrary));
 
         /// <summary>
+        /// インストール状況を確認するコマンドを得ます。
+        /// </summary>
+        public static readonly RoutedUICommand CheckInstallStatusCommand = new RoutedUICommand(
+            Properties.Resources.MainMenu_Help_CheckInstallStatus_Header,
+            nameof(CheckInstallStatusCommand),
+            typeof(CommandLibrary));
+
+        /// <summary>
         /// 再生／停止コマンドを得ます。
         /// </summary>
         public static readonly RoutedUICommand ToggleAudioPlayCommand = new RoutedUICommand(

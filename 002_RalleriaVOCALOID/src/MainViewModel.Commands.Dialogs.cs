@@ -10,6 +10,7 @@ namespace Ralleria.VOCALOID
         public static DelegateCommand PreferencesCommand { get; private set; } = new PreferencesCommand();
         public static DelegateCommand ShowAboutCommand { get; private set; } = new ShowAboutCommand();
         public static DelegateCommand ShowVoiceBanksVersionCommand { get; private set; } = new ShowVoiceBanksVersionCommand();
+        public static DelegateCommand ShowCheckInstallStatusCommand { get; private set; } = new ShowCheckInstallStatusCommand();
         public static DelegateCommand OpenNewsCommand { get; private set; } = new OpenNewsCommand();
         public static DelegateCommand PartAudioMixdownCommand { get; private set; } = new PartAudioMixdownCommand();
         public static DelegateCommand RewindByBarCommand { get; private set; } = new MoveSongPositionByBarCommand(false, MoveSongPositionByBarCommand.Amount.Single);

@@ -18,6 +18,7 @@ namespace Ralleria.VOCALOID
                 (CommandLibrary.CheckUpdateCommand, MainViewModel.CheckUpdateCommand),
                 (CommandLibrary.DownloadContentsCommand, MainViewModel.DownloadContentsCommand),
                 (CommandLibrary.ShowVoiceBanksVersionCommand, MainViewModel.ShowVoiceBanksVersionCommand),
+                (CommandLibrary.CheckInstallStatusCommand, MainViewModel.ShowCheckInstallStatusCommand),
                 (CommandLibrary.OpenNewsCommand, MainViewModel.OpenNewsCommand),
                 (CommandLibrary.PartAudioMixdownCommand, MainViewModel.PartAudioMixdownCommand),
                 (CommandLibrary.CustomizeShortcutsCommand, MainViewModel.CustomizeShortcutsCommand),
