@@ -46,13 +46,6 @@ namespace Ralleria.VOCALOID {
         private void OnAudioMixdownPartDlgLoaded(object sender, RoutedEventArgs e) {
             Loaded -= OnAudioMixdownPartDlgLoaded;
 
-            // DataContextを固定していく
-            xSampleRateComboBox.DataContext = MixdownOption;
-            xBitDepthComboBox.DataContext = MixdownOption;
-            xChannelComboBox.DataContext = MixdownOption;
-            xIsBypassCheckBox.DataContext = MixdownOption;
-            xOpenExplorerCheckBox.DataContext = MixdownOption;
-
             // ユーザー設定の取得
             var config = UserSettings.Instance;
             MixdownOption.SampleRate = config.AudioMixdownPartSampleRate;
@@ -62,6 +55,13 @@ namespace Ralleria.VOCALOID {
             MixdownOption.OpenExplorer = config.AudioMixdownPartOpenExplorer;
             // The part travels with the option, so the result identifies what to export.
             MixdownOption.Part = Part;
+
+            // DataContextを固定していく
+            xSampleRateComboBox.DataContext = MixdownOption;
+            xBitDepthComboBox.DataContext = MixdownOption;
+            xChannelComboBox.DataContext = MixdownOption;
+            xIsBypassCheckBox.DataContext = MixdownOption;
+            xOpenExplorerCheckBox.DataContext = MixdownOption;
         }
 
         private void SaveUserSettings() {
