@@ -130,7 +130,7 @@ namespace Ralleria.VOCALOID
 
         /// <summary>
         /// エンジン以外のモジュール (シーケンス、データベース、メディア、スタイル、Lua、エフェクト、
-        /// 接続キー、ショートカット) を用意します。失敗したらエラーを表示してその理由を返します。
+        /// 接続キー) を用意します。失敗したらエラーを表示してその理由を返します。
         /// </summary>
         public static ModuleResult InitializeModule(SplashWindow splash)
         {
@@ -220,11 +220,18 @@ namespace Ralleria.VOCALOID
                 DSEManager = dseManager;
             }
 
+            return ModuleResult.Success;
+        }
+
+        /// <summary>
+        /// ショートカットキープリセットを読み込みます。プリセットは結び付けられたコマンドの名前で読むので、
+        /// メインウィンドウがコマンドを結び付けた後に呼びます。
+        /// </summary>
+        internal static void LoadShortcutManagers()
+        {
             SystemShortcutManagers ??= LoadSystemShortcutManagers();
             CurrentShortcutManager ??= ShortcutManager.Load(UserSettings.Instance.ShortcutKeysPresetID)
                 ?? ShortcutManager.Load(FilePath.DefaultShortcutKeysPresetName);
-
-            return ModuleResult.Success;
         }
 
         /// <summary>

@@ -60,6 +60,7 @@ namespace Ralleria.VOCALOID
             CreateMixerDivision();
             CreateRightZone();
             BindCommands();
+            App.LoadShortcutManagers();
             HookShortcutKeys();
 
             // 区画のビューモデルが共有する依存関係プロパティ (再生位置、ループ、自動スクロール ...) を結び付ける
