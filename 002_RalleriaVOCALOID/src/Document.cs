@@ -120,6 +120,10 @@ namespace Ralleria.VOCALOID
             AssignLastDirectoryPath(path);
             // 読み込みで置き換えた歌声があれば、その一覧を知らせる
             Sequence.ReplaceVoiceHelper.ShowReplaceVoices(System.Windows.Application.Current?.MainWindow, System.Windows.Application.Current?.MainWindow?.DataContext);
+            // 見つからないオーディオファイルがあれば、その一覧を知らせる
+            var audioPartHelper = new AudioPartHelper();
+            audioPartHelper.Check(Sequence.VSMSequence);
+            audioPartHelper.ShowMessage(System.Windows.Application.Current?.MainWindow, System.Windows.Application.Current?.MainWindow?.DataContext);
             return result;
         }
 
