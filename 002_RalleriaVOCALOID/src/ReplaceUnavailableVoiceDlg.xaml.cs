@@ -28,6 +28,13 @@ public partial class ReplaceUnavailableVoiceDlg : DialogBase
         // The caller's list is bound as is; later changes to it do not refresh the ListView, since
         // List raises no change notifications.
         ReplaceVoiceInfoList = voiceInfo;
+
+        // The texts of the notice: its title, the two message lines and the list headers.
+        Title = Properties.Resources.ReplaceUnavailableVoiceDlg_Title;
+        xMessageTextBlock1.Text = Properties.Resources.ReplaceUnavailableVoiceDlg_Msg1;
+        xMessageTextBlock2.Text = Properties.Resources.ReplaceUnavailableVoiceDlg_Msg2;
+        xVoiceNameListHeaderLeftTextBlock.Text = Properties.Resources.ReplaceUnavailableVoiceDlg_ListTitle_OriginalVoice;
+        xVoiceNameListHeaderRightTextBlock.Text = Properties.Resources.ReplaceUnavailableVoiceDlg_ListTitle_NewVoice;
     }
 
     private void OnClickOKButton(object sender, RoutedEventArgs e) => DialogResult = true;

@@ -32,6 +32,13 @@ namespace Ralleria.VOCALOID
 
             // The ListView binds to this property by ElementName, so setting it fills the list.
             ReplaceVoiceInfoList = voiceInfo;
+
+            // The texts of the notice: its title, the two message lines and the list headers.
+            Title = Properties.Resources.VoiceChangedDlg_Title;
+            xMessageTextBlock1.Text = Properties.Resources.VoiceChangedDlg_Msg1;
+            xMessageTextBlock2.Text = Properties.Resources.VoiceChangedDlg_Msg2;
+            xVoiceNameListHeaderLeftTextBlock.Text = Properties.Resources.VoiceChangedDlg_ListTitle_OriginalVoice;
+            xVoiceNameListHeaderRightTextBlock.Text = Properties.Resources.VoiceChangedDlg_ListTitle_NewVoice;
         }
 
         private void OnClickOKButton(object sender, RoutedEventArgs e)
