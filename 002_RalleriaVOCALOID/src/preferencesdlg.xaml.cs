@@ -855,7 +855,12 @@ public partial class PreferencesDlg : DialogBase
 		mainwin = Application.Current?.MainWindow as MainWindow;
 		vm = mainwin?.DataContext as MainViewModel;
 		InitializeGeneralTab();
-		InitializeAudioTab();
+		// The Audio tab item is removed from the tab control. Its controls still exist, so the
+		// audio properties read in OnClosed keep their values.
+		if (xTabControl != null && xAudioTab != null && xAdvancedTab != null)
+		{
+			xTabControl.Items?.Remove(xAudioTab);
+		}
 		InitializeAdvancedTab();
 		base.MouseLeftButtonDown += OnMouseLeftButtonDown;
 		base.MouseLeftButtonUp += OnMouseLeftButtonUp;
