@@ -851,6 +851,8 @@ namespace Ralleria.VOCALOID.WaveEditor
             {
                 vm.HorizontalZoomMinimum = horizontalMaxZoomIndex;
                 scrollViewer.SetHorizontalSliderMinimum(horizontalMaxZoomIndex);
+                // The division's zoom slider is the one shown; its Minimum binding is not told of the change.
+                WaveEditorViewModel.WaveEditorDivision?.xHorizontalZoomSlider.SetCurrentValue(System.Windows.Controls.Primitives.RangeBase.MinimumProperty, horizontalMaxZoomIndex);
             }
         }
 
