@@ -212,11 +212,12 @@ namespace Ralleria.VOCALOID.AudioEffect
 
 				case UpdateAudioEffectKind.UpdateObserver:
 					{
-						// Subscribes without unsubscribing, so each call adds one more handler to
-						// the observer.
+						// The mixer, wave and style view models each hand this on, so the handler
+						// is taken off first: one handler per observer.
 						WIVSMUpdateObserver? observer = App.Shared?.Document?.Sequence?.UpdateObserver;
 						if (null != observer)
 						{
+							observer.Notified -= OnUpdateObserverNotified;
 							observer.Notified += OnUpdateObserverNotified;
 						}
 					}
