@@ -524,6 +524,8 @@ namespace Ralleria.VOCALOID.WaveEditor
                     UpdateActivePartChanged();
                     break;
 
+                // The main view model reports part selection as a selection-state change with parts in it.
+                case UpdateViewModelKind.SelectionStateChanged when Sequence?.SelectionState?.HasPart == true:
                 case UpdateViewModelKind.PartSelectionChanged:
                     UpdateSelection();
                     break;
