@@ -166,7 +166,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 
             xGridLine.Width = Width;
             xGridLine.Height = Height;
-            drawHeight = xPanel.Height;
+            drawHeight = xPanel.ActualHeight;
 
             DrawSongPosition();
             DrawPartAndWave(vm);
