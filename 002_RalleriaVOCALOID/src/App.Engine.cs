@@ -166,8 +166,11 @@ namespace Ralleria.VOCALOID
                 {
                     return Fail(splash, VOCALOID.Properties.Resources.MsgBox_MediaManagerInitialization_Error, ModuleResult.MediaError);
                 }
+                // 起動時にシステムのメディアも読むかは環境設定に従う (読まなければユーザーのメディアだけ)
+                _ = Media.MediaViewModel.ReadLoadAllClipFilesOnLaunching() ? MediaManager.ReadAllClipFiles() : MediaManager.ReadUserClipFiles();
             }
 
+            var isStyleManagerCreated = StyleManager == null;
             StyleManager ??= StyleManagerIF.CreateStyleManager(appID,
                 ResourceType.StylePreset.SystemPrimaryPath(), ResourceType.StylePreset.UserPrimaryPath(),
                 ResourceType.StylePreset.SystemExtraPaths(), ResourceType.StylePreset.UserExtraPaths(), out _);
