@@ -178,6 +178,11 @@ namespace Ralleria.VOCALOID
             {
                 return Fail(splash, VOCALOID.Properties.Resources.MsgBox_StyleManagerInitialization_Error, ModuleResult.StyleError);
             }
+            if (isStyleManagerCreated)
+            {
+                StyleManager.ReadSystemStyles();
+                StyleManager.ReadUserStyles();
+            }
 
             if (LuaManager == null)
             {
