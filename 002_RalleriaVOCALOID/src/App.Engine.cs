@@ -97,6 +97,11 @@ namespace Ralleria.VOCALOID
             try
             {
                 engineWindow = window ?? new HiddenWindow();
+                // WPF makes the first window the app's MainWindow; the plug-in start (SetActive) relies on it staying null
+                if (Current?.MainWindow == engineWindow)
+                {
+                    Current.MainWindow = null;
+                }
                 var hwnd = new WindowInteropHelper(engineWindow).EnsureHandle();
                 VEAudioEngine.Initialize(hwnd);
                 var audioPlayer = new AudioPlayer(connectMode);
