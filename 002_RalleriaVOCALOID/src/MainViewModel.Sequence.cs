@@ -44,6 +44,9 @@ namespace Ralleria.VOCALOID
         public static readonly DependencyProperty SequenceNameProperty =
             DependencyProperty.Register(nameof(SequenceName), typeof(string), typeof(MainViewModel), new PropertyMetadata(string.Empty));
 
+        public static readonly DependencyProperty QuantizeProperty =
+            DependencyProperty.Register(nameof(Quantize), typeof(QuantizeTypeEnum), typeof(MainViewModel), new PropertyMetadata((QuantizeTypeEnum)UserSettings.Instance.TrackQuantize));
+
         public static readonly DependencyProperty BeatTimeProperty =
             DependencyProperty.Register(nameof(BeatTime), typeof(VSMBeatTime), typeof(MainViewModel));
 
@@ -170,7 +173,11 @@ namespace Ralleria.VOCALOID
         /// <summary>
         /// トラックエディタのクオンタイズ
         /// </summary>
-        public QuantizeTypeEnum Quantize { get; set; } = (QuantizeTypeEnum)UserSettings.Instance.TrackQuantize;
+        public QuantizeTypeEnum Quantize
+        {
+            get => (QuantizeTypeEnum)GetValue(QuantizeProperty);
+            set => SetValue(QuantizeProperty, value);
+        }
 
         /// <summary>
         /// 一時的にクオンタイズを外している間、元のクオンタイズ
