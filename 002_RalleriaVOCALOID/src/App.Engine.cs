@@ -269,12 +269,13 @@ namespace Ralleria.VOCALOID
         }
 
         /// <summary>
-        /// プラグインの終了で、エンジンとモジュールを閉じます。
+        /// プラグインの終了で、エンジンとモジュールを閉じ、設定を保存します。
         /// </summary>
         public void TerminateVST()
         {
             EndServices();
             Terminate();
+            UserSettings.Instance.Save();
         }
 
         /// <summary>
