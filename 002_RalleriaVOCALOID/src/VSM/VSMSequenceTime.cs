@@ -19,11 +19,11 @@ namespace Ralleria.VOCALOID.VSM
         public int Clock { get; set; }
 
         /// <summary>
-        /// 表示用の "小節:拍:クロック"。どれも 1 始まりで、クロックは 120 Tick 単位。
+        /// 表示用の "小節:拍:クロック"。どれも 1 始まりで、小節には設定の小節オフセットを足し (ルーラーと同じ)、クロックは 120 Tick 単位。
         /// </summary>
         public string ToDisplayString()
         {
-            return $"{this.Bar + 1}:{this.Beat + 1}:{this.Clock / 120 + 1}";
+            return $"{this.Bar + UserSettings.Instance.MeasureOffset + 1}:{this.Beat + 1}:{this.Clock / 120 + 1}";
         }
     }
 }
