@@ -135,9 +135,9 @@ namespace Ralleria.VOCALOID
         public bool IsLowerZoneHidden => xLowerZone.Visibility != Visibility.Visible;
 
         /// <summary>
-        /// 音楽エディタか波形エディタが出ているか
+        /// エディタ (音楽エディタ、波形エディタ、編集するパートの無い空のエディタ) が出ているか
         /// </summary>
-        public bool IsEditorShown => !IsLowerZoneHidden && LowerZoneKind is LowerZoneKindEnum.Musical or LowerZoneKindEnum.Wave;
+        public bool IsEditorShown => !IsLowerZoneHidden && LowerZoneKind != LowerZoneKindEnum.Mixer;
 
         public bool IsMixerBrowserShown => !IsLowerZoneHidden && LowerZoneKind == LowerZoneKindEnum.Mixer;
 
