@@ -15,6 +15,7 @@ namespace Ralleria.VOCALOID
         public static DelegateCommand AppExitCommand { get; private set; } = new AppExitCommand();
         public static DelegateCommand ToggleAudioPlayCommand { get; private set; } = new ToggleAudioPlayCommand();
         public static DelegateCommand ToggleAutoScrollCommand { get; private set; } = new ToggleAutoScrollCommand();
+        public static DelegateCommand BeginEditSongPositionCommand { get; private set; } = new BeginEditSongPositionCommand();
         public static DelegateCommand SetStartMarkerCommand { get; private set; } = new MoveStartMarkerCommand();
         public static DelegateCommand SetEndMarkerCommand { get; private set; } = new MoveEndMarkerCommand();
         public static DelegateCommand ToggleLowerZoneCommand { get; private set; } = new ToggleLowerZoneCommand();

@@ -29,6 +29,7 @@ namespace Ralleria.VOCALOID
                 (CommandLibrary.AppExitCommand, MainViewModel.AppExitCommand),
                 (CommandLibrary.ToggleAudioPlayCommand, MainViewModel.ToggleAudioPlayCommand),
                 (CommandLibrary.ToggleAutoScrollCommand, MainViewModel.ToggleAutoScrollCommand),
+                (CommandLibrary.BeginEditSongPositionCommand, MainViewModel.BeginEditSongPositionCommand),
                 (CommandLibrary.SetStartMarkerCommand, MainViewModel.SetStartMarkerCommand),
                 (CommandLibrary.SetEndMarkerCommand, MainViewModel.SetEndMarkerCommand),
                 (CommandLibrary.ToggleLowerZoneCommand, MainViewModel.ToggleLowerZoneCommand),
