@@ -346,9 +346,6 @@ namespace Ralleria.VOCALOID
                 return;
             }
 
-            // made before InitializeModule, as in the plug-in start: the shortcut presets it loads find only commands already bound
-            MainWindow = new MainWindow();
-
             var splashWindow = new SplashWindow();
             splashWindow.Show();
             var result = InitializeModule(splashWindow);
@@ -371,6 +368,7 @@ namespace Ralleria.VOCALOID
             Document = new Document();
             Document.AssignPath(path);
 
+            MainWindow = new MainWindow();
             MainWindow.Show();
 
             StartServices(MainWindow);
