@@ -97,6 +97,11 @@ namespace Ralleria.VOCALOID
             try
             {
                 engineWindow = window ?? new HiddenWindow();
+                // WPF makes the first window the app's MainWindow; the plug-in start (SetActive) relies on it staying null
+                if (Current?.MainWindow == engineWindow)
+                {
+                    Current.MainWindow = null;
+                }
                 var hwnd = new WindowInteropHelper(engineWindow).EnsureHandle();
                 VEAudioEngine.Initialize(hwnd);
                 var audioPlayer = new AudioPlayer(connectMode);
@@ -279,12 +284,13 @@ namespace Ralleria.VOCALOID
         }
 
         /// <summary>
-        /// プラグインの終了で、エンジンとモジュールを閉じます。
+        /// プラグインの終了で、エンジンとモジュールを閉じ、設定を保存します。
         /// </summary>
         public void TerminateVST()
         {
             EndServices();
             Terminate();
+            UserSettings.Instance.Save();
         }
 
         /// <summary>
