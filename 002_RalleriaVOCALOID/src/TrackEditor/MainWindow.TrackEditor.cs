@@ -19,6 +19,12 @@ namespace Ralleria.VOCALOID
             xTrackEditorDiv = new TrackEditorDivision();
             xTrackEditorDiv._vm.ConnectUpdateViewModel(_vm);
             xTrackEditorHost.Content = xTrackEditorDiv;
+            // Escape in the track view or a header closes the toolbar's pencil tool list.
+            xTrackEditorDiv.xTrackView.HideToolGroupList += HideToolGroupList;
+            xTrackEditorDiv.xHeaderView.HideToolGroupList += HideToolGroupList;
+            xTrackEditorDiv.xTimeSigHeaderView.HideToolGroupList += HideToolGroupList;
+            xTrackEditorDiv.xTempoHeaderView.HideToolGroupList += HideToolGroupList;
+            xTrackEditorDiv.xMasterHeaderView.HideToolGroupList += HideToolGroupList;
 
             // The division binds its editing commands on its own views. The track editor commands
             // that act wherever the focus is (menu and shortcut keys) are bound on the window.
