@@ -283,6 +283,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 case VSMNotifyType.DidInsert:
                                 case VSMNotifyType.DidRemove:
                                 case VSMNotifyType.DidUpdatePos:
+                                case VSMNotifyType.DidUpdateValue:
                                     this.DrawBreakPointCanvas(vm);
                                     break;
                             }
