@@ -2299,6 +2299,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             HorizontalZoomMinimum = horizontalZoom;
             trackViewer.SetHorizontalSliderMinimum(horizontalZoom);
+            MainWindow?.xTrackEditorDiv?.xHorizontalZoomSlider.SetCurrentValue(System.Windows.Controls.Primitives.RangeBase.MinimumProperty, horizontalZoom);
         }
 
         /// <summary>
