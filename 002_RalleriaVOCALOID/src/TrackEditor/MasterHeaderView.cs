@@ -63,11 +63,9 @@ namespace Ralleria.VOCALOID.TrackEditor
                 return;
             }
 
-            // The effect window is shown only when the main window already holds an instance.
-            if (mainWindow.AudioEffectWindow != null)
-            {
-                vm.ShowAudioEffectWindow(sequence);
-            }
+            // The effect window is made on first use (ShowAudioEffectWindow), so the first click
+            // opens it too.
+            vm.ShowAudioEffectWindow(sequence);
         }
         public bool CheckHeaderBottomEdge(Point pt)
         {
