@@ -130,7 +130,8 @@ namespace Ralleria.VOCALOID.TrackEditor
                 nameof(SliderHorizontalZoom),
                 typeof(double),
                 typeof(ZoomScrollViewer),
-                new PropertyMetadata(0.0));
+                new PropertyMetadata(0.0, (d, e)
+                    => (d as ZoomScrollViewer)?.HorizontalZoomSliderValueChanged(d, new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue))));
         /// <summary>
         /// Identifie a dependency property as the backing store for <see cref="SliderVerticalZoom"/>.
         /// </summary>
@@ -139,7 +140,8 @@ namespace Ralleria.VOCALOID.TrackEditor
                 nameof(SliderVerticalZoom),
                 typeof(double),
                 typeof(ZoomScrollViewer),
-                new PropertyMetadata(0.0));
+                new PropertyMetadata(0.0, (d, e)
+                    => (d as ZoomScrollViewer)?.VerticalZoomSliderValueChanged(d, new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue))));
         /// <summary>
         /// Identifies a dependency property as the backing store for <see cref="HorizontalDragScroll"/>.
         /// </summary>
