@@ -271,6 +271,12 @@ namespace Ralleria.VOCALOID
             {
                 return;
             }
+            // 録音中の停止は録音を終える (テイクをパートにしてから止める)
+            if (IsRecording)
+            {
+                PostprocessingRealtimeRecording();
+                return;
+            }
             if (audioPlayer.ConnectMode == VEConnectMode.StandAlone)
             {
                 audioPlayer.Stop();

@@ -59,9 +59,9 @@ namespace Ralleria.VOCALOID
             var recorder = Recorder;
             VSMAbsTick now = VSMAbsTick.Max(SongPosition, VSMAbsTick.Zero);
 
-            StopPlay(null);
             Recorder = null;
             IsRecording = false;
+            StopPlay(null);
 
             if (recorder is not null && VSMSequence is { } vsmSequence)
             {
