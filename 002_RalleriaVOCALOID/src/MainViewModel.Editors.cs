@@ -30,6 +30,33 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public bool MusicalEditorTabHasFocus(DependencyObject element)
             => element != null && MusicalEditorDiv is { } division && (division == element || division.IsAncestorOf(element));
+
+        /// <summary>
+        /// 起動時に読む表示の設定 (各エディタのズームとクオンタイズ、音楽エディタのツールグループ) を登録します。
+        /// 書き込みは終了時の保存で行います。
+        /// </summary>
+        public void RegisterViewSettings()
+        {
+            var settings = UserSettings.Instance;
+            settings.RegisterTrackQuantize((int)Quantize);
+            if (TrackEditorVM is { } trackEditorVM)
+            {
+                settings.RegisterTrackHorizontalZoom(trackEditorVM.SliderHorizontalZoom);
+                settings.RegisterTrackVerticalZoom(trackEditorVM.SliderVerticalZoom);
+            }
+            if (MusicalEditorVM is { } musicalEditorVM)
+            {
+                settings.RegisterMusicalHorizontalZoom(musicalEditorVM.SliderHorizontalZoom);
+                settings.RegisterMusicalVerticalZoom(musicalEditorVM.SliderVerticalZoom);
+                settings.RegisterMusicalQuantize((int)musicalEditorVM.Quantize);
+                settings.RegisterMusicalPaintToolGroupForeground(musicalEditorVM.EditorMode.PaintToolGroupMode);
+                settings.RegisterMusicalPitchToolGroupForeground(musicalEditorVM.EditorMode.PitchToolGroupMode);
+            }
+            if (WaveEditorVM is { } waveEditorVM)
+            {
+                settings.RegisterWaveHorizontalZoom(waveEditorVM.SliderHorizontalZoom);
+            }
+        }
     }
 
     public partial class DelegateCommand

@@ -352,6 +352,7 @@ namespace Ralleria.VOCALOID
         private void OnClosed(object sender, EventArgs e)
         {
             levelMeterTimer.Stop();
+            _vm.RegisterViewSettings();
             _vm.Close();
             App.ContentRenderDone = false;
             if (App.AudioPlayer is { ConnectMode: VEConnectMode.StandAlone })
