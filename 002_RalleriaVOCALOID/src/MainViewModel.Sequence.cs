@@ -542,7 +542,15 @@ namespace Ralleria.VOCALOID
             }
             sequence.ActiveTrackDidChangeHandler = (seq, track, oldTrack) => UpdateViewModel(UpdateViewModelKind.ActiveTrackChanged, track);
             sequence.ActivePartDidChangeHandler = (seq, part, oldPart) => UpdateViewModel(UpdateViewModelKind.ActivePartChanged, part);
-            sequence.SelectionStateDidChangeHandler = seq => UpdateViewModel(UpdateViewModelKind.SelectionStateChanged, null);
+            sequence.SelectionStateDidChangeHandler = seq =>
+            {
+                UpdateViewModel(UpdateViewModelKind.SelectionStateChanged, null);
+                // 部品の選択が変わったときは、部品の選択の変化としても知らせる
+                if (seq.SelectionState?.HasPart == true)
+                {
+                    UpdateViewModel(UpdateViewModelKind.PartSelectionChanged, null);
+                }
+            };
 
             EditorMode.Initialize();
             IsTemporaryQuantizeOff = false;

@@ -524,8 +524,6 @@ namespace Ralleria.VOCALOID.WaveEditor
                     UpdateActivePartChanged();
                     break;
 
-                // The main view model reports part selection as a selection-state change with parts in it.
-                case UpdateViewModelKind.SelectionStateChanged when Sequence?.SelectionState?.HasPart == true:
                 case UpdateViewModelKind.PartSelectionChanged:
                     UpdateSelection();
                     break;
