@@ -65,6 +65,8 @@ namespace Ralleria.VOCALOID
                 IsRepeatEnabled = audioPlayer.CanEditLoop;
                 audioPlayer.SongPositionProceed += tick => SongPosition = tick;
                 audioPlayer.PlaybackStatusChanged += OnPlaybackStatusChanged;
+                // 使っていたオーディオデバイスが外れたら知らせる
+                audioPlayer.AudioDeviceChanged += () => MessageBoxDeliverer.GeneralWarning(Properties.Resources.MsgBox_AudioDevice_DeviceChanged);
                 audioPlayer.LoopDidChange += (enabled, range) =>
                 {
                     SetLoopRange(range, LoopUpdateTypeEnum.Local);
