@@ -126,6 +126,9 @@ public partial class PianorollView : ViewBase, IComponentConnector
 		// example after the view is re-parented, does not subscribe to the renderer events a
 		// second time.
 		base.Loaded -= OnLoaded;
+		// Attaches the behaviors of the edit mode already set, as the property callback only runs
+		// when the mode changes.
+		EditModePropertyChanged(new DependencyPropertyChangedEventArgs(EditModeProperty, (EditModeME)(-1), EditMode));
 		MusicalEditorViewModel musicalEditorViewModel = MusicalEditorVM;
 		// Renderer and view events are wired only if the view model exists at load time. If it is
 		// assigned later, these handlers are never attached.

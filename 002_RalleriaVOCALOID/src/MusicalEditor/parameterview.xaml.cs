@@ -177,6 +177,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
          // Unsubscribes so the brushes, the text box and the song-position line are created only
          // once, even if Loaded fires again.
+         // Attaches the behaviors of the edit mode already set, as the property callback only runs
+         // when the mode changes.
+         EditModePropertyChanged();
          Loaded -= OnLoaded;
       }
 
