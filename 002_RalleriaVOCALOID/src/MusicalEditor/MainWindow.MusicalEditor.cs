@@ -1,3 +1,4 @@
+using System.Windows.Data;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
 
@@ -20,6 +21,12 @@ namespace Ralleria.VOCALOID
             xMusicalEditorDiv = new MusicalEditorDivision();
             xMusicalEditorDiv._vm.ConnectUpdateViewModel(_vm);
             xMusicalEditorHost.Content = xMusicalEditorDiv;
+            // The editor's song position, auto-scroll mode and repeat state follow the main view
+            // model's, which the player and the transport set.
+            foreach (var property in new[] { MainViewModel.SongPositionProperty, MainViewModel.AutoScrollModeProperty, MainViewModel.IsRepeatPlaybackProperty })
+            {
+                BindingOperations.SetBinding(xMusicalEditorDiv._vm, property, new Binding(property.Name) { Source = _vm, Mode = BindingMode.OneWay });
+            }
 
             // Half and double tempo of the part being edited are offered in the piano roll's
             // context menu; they act on the selected parts like the track editor's commands, so
