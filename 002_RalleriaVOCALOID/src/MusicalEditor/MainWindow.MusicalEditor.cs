@@ -1,4 +1,5 @@
 using System.Windows.Data;
+using System.Windows.Threading;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
 
@@ -21,6 +22,15 @@ namespace Ralleria.VOCALOID
             xMusicalEditorDiv = new MusicalEditorDivision();
             xMusicalEditorDiv._vm.ConnectUpdateViewModel(_vm);
             xMusicalEditorHost.Content = xMusicalEditorDiv;
+            // Nothing else tells its views that the division is shown; the keyboard and ruler size
+            // their drawing from their laid-out size, so each showing redraws them after layout.
+            xMusicalEditorDiv.IsVisibleChanged += (sender, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    Dispatcher.BeginInvoke(DispatcherPriority.Loaded, () => xMusicalEditorDiv._vm.DoUpdateView(xMusicalEditorDiv, MusicalEditor.UpdateViewTypeFlag.ShowMusicalEditor));
+                }
+            };
             // The editor's song position, auto-scroll mode and repeat state follow the main view
             // model's, which the player and the transport set.
             foreach (var property in new[] { MainViewModel.SongPositionProperty, MainViewModel.AutoScrollModeProperty, MainViewModel.IsRepeatPlaybackProperty })
