@@ -92,6 +92,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
 			// VerticalGridSplitter
 			this.xSplitter.VerticalGridSplitterMouseUpDelegate += this.OnVerticalGridSplitterMouseUp;
+
+			// Escape or a context menu in the piano roll or the parameter view closes the tool group lists
+			PianorollViewHideToolGroupListEvent hideToolGroupLists = () => { this.xPencilToolGroupList.Visibility = Visibility.Collapsed; this.xPitchToolGroupList.Visibility = Visibility.Collapsed; };
+			this.xPianorollView.HideToolGroupList += hideToolGroupLists;
+			this.xParameterView.HideToolGroupList += () => hideToolGroupLists();
 		}
 
 		// PushRadioButton.xaml.cs 内イベントハンドラにより、PushRadioButton をマウスダウンした時に
