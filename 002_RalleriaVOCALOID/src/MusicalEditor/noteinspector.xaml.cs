@@ -92,6 +92,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             var vm = MusicalEditorVM;
             if (vm is not null)
             {
+                // While the main window is being built it is not yet the application's main window,
+                // so the view model is handed to the effect view here, before that view loads.
+                xAttackReleaseEffectView.DataContext = vm;
                 // Each Loaded event subscribes again, and nothing here unsubscribes, so a control
                 // that is unloaded and reloaded receives every update more than once.
                 vm.UpdateViewEvent += UpdateView;
