@@ -46,8 +46,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         public AttackReleaseEffectControl()
         {
             InitializeComponent();
-            // The view model is read once here, so the panels keep whatever was found at
-            // construction, null included.
+            // Read again on Loaded, since the main window may not be the application's yet.
             this.PitPanel.DataContext = this.MusicalEditorVM;
             this.DynPanel.DataContext = this.MusicalEditorVM;
             this.TonPanel.DataContext = this.MusicalEditorVM;
@@ -58,6 +57,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             this.Loaded -= OnLoaded;
+            // Read again on load: at construction the main window was not yet the application's
+            // main window, so the panels got null and could not apply an effect.
+            this.PitPanel.DataContext = this.DynPanel.DataContext = this.TonPanel.DataContext = this.OrnPanel.DataContext = this.MusicalEditorVM;
             // Range and default are set on Loaded, once, because the handler unhooks itself.
             this.xParameterSlider.ControlDefaultValue = Note.attackReleaseEffectSliderDefaultValue;
             this.xParameterSlider.Minimum = Note.attackReleaseEffectSliderMinValue;
