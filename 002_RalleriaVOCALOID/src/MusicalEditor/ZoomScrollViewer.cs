@@ -1,3 +1,4 @@
+using Microsoft.Xaml.Behaviors;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -232,6 +233,16 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 verticalZoomSlider.PreviewMouseUp += OnZoomSliderPreviewMouseUp;
                 verticalZoomSlider.PreviewMouseWheel += ZoomSliderPreviewMouseWheel;
                 verticalZoomSlider.ZoomSliderPreviewMouseDownDelegate += ZoomSliderPreviewMouseDown;
+            }
+
+            // A zoom slider's change redraws the views at the new zoom.
+            if (horizontalZoomSlider is not null)
+            {
+                Interaction.GetTriggers(horizontalZoomSlider).Add(new Microsoft.Xaml.Behaviors.EventTrigger("ValueChanged") { Actions = { new MusicalEditorHorizontalSliderTriggerAction() } });
+            }
+            if (verticalZoomSlider is not null)
+            {
+                Interaction.GetTriggers(verticalZoomSlider).Add(new Microsoft.Xaml.Behaviors.EventTrigger("ValueChanged") { Actions = { new MusicalEditorVerticalSliderTriggerAction() } });
             }
 
             // The view model is read only when the template is applied, so a later DataContext
