@@ -1,4 +1,3 @@
-using System.Windows.Data;
 using System.Windows.Threading;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
@@ -31,12 +30,6 @@ namespace Ralleria.VOCALOID
                     Dispatcher.BeginInvoke(DispatcherPriority.Loaded, () => xMusicalEditorDiv._vm.DoUpdateView(xMusicalEditorDiv, MusicalEditor.UpdateViewTypeFlag.ShowMusicalEditor));
                 }
             };
-            // The editor's song position, auto-scroll mode and repeat state follow the main view
-            // model's, which the player and the transport set.
-            foreach (var property in new[] { MainViewModel.SongPositionProperty, MainViewModel.AutoScrollModeProperty, MainViewModel.IsRepeatPlaybackProperty })
-            {
-                BindingOperations.SetBinding(xMusicalEditorDiv._vm, property, new Binding(property.Name) { Source = _vm, Mode = BindingMode.OneWay });
-            }
 
             // Half and double tempo of the part being edited are offered in the piano roll's
             // context menu; they act on the selected parts like the track editor's commands, so
