@@ -1146,6 +1146,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 case UpdateViewModelKind.PartSelectionChanged:
                     this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.PartSelectionChanged);
                     break;
+                case UpdateViewModelKind.SelectionStateChanged:
+                    // Posted, so the main window has first switched to the inspector that fits the
+                    // new selection; the note inspector then shows the newly selected notes.
+                    Application.Current?.Dispatcher.BeginInvoke (() => this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshNoteInspector));
+                    break;
                 case UpdateViewModelKind.TimeSigsChanged:
                     this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.TimeSigSectionInfosChanged);
                     break;
