@@ -543,6 +543,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 					if (toolButtonRect.Contains(relativeMousePosition)) return;
 				}
 				MainWindow?.HideToolGroupList();
+				this.xPencilToolGroupList.Visibility = Visibility.Collapsed;
 			}
 
 			if (xPitchToolGroupList.Visibility == Visibility.Visible)   // ここではピッチツールグループリストの Visibility を監視しています。
