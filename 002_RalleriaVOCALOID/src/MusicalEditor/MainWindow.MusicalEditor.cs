@@ -1,3 +1,4 @@
+using System.Windows.Threading;
 using Ralleria.VOCALOID.MusicalEditor;
 using Ralleria.VOCALOID.TrackEditor;
 
@@ -20,6 +21,15 @@ namespace Ralleria.VOCALOID
             xMusicalEditorDiv = new MusicalEditorDivision();
             xMusicalEditorDiv._vm.ConnectUpdateViewModel(_vm);
             xMusicalEditorHost.Content = xMusicalEditorDiv;
+            // Nothing else tells its views that the division is shown; the keyboard and ruler size
+            // their drawing from their laid-out size, so each showing redraws them after layout.
+            xMusicalEditorDiv.IsVisibleChanged += (sender, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    Dispatcher.BeginInvoke(DispatcherPriority.Loaded, () => xMusicalEditorDiv._vm.DoUpdateView(xMusicalEditorDiv, MusicalEditor.UpdateViewTypeFlag.ShowMusicalEditor));
+                }
+            };
 
             // Half and double tempo of the part being edited are offered in the piano roll's
             // context menu; they act on the selected parts like the track editor's commands, so
