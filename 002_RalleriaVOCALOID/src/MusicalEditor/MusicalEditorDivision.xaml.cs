@@ -1548,12 +1548,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
 		}
 
 		/// <summary>
-		/// Replaces the style only when the setting is DoNotAsk. A style that was still the default
-		/// is replaced silently; otherwise the user is asked and the answer is sent to analytics.
+		/// Replaces the style only when the setting is Confirm ("check"); "keep" never replaces. A
+		/// style that was still the default is replaced silently; otherwise the user is asked and the
+		/// answer is sent to analytics.
 		/// </summary>
 		private bool ShouldReplacingDefaultStyle(bool isDefaultStyleBeforeChange)
 		{
-			if (UserSettings.Instance.StylePresetChangeMode != StylePresetChangeMode.None)
+			if (UserSettings.Instance.StylePresetChangeMode != StylePresetChangeMode.Confirm)
 			{
 				return false;
 			}
