@@ -20,6 +20,8 @@ namespace RalleriaVOCALOID.Tests
         }
     }
 
+    // Both read the one UserSettings instance, which is made on first use by whichever test comes first.
+    [Collection("UserSettings")]
     public class DialogsTests
     {
         [Fact]

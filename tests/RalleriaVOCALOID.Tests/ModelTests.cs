@@ -5,6 +5,8 @@ using Xunit;
 
 namespace RalleriaVOCALOID.Tests
 {
+    // Both read the one UserSettings instance, which is made on first use by whichever test comes first.
+    [Collection("UserSettings")]
     public class ModelTests
     {
         [Fact]
