@@ -1368,6 +1368,7 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public void RegisterRecentDocuments(ObservableCollection<string> recentDocuments)
         {
+            userSettingsUnique.RegisterRecentDocuments(recentDocuments);
         }
 
         /// <summary>

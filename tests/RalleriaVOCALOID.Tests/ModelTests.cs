@@ -279,6 +279,17 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void RecentDocumentsAreStoredForTheNextStart()
+        {
+            using var dir = new TemporaryDirectory();
+            string song = System.IO.Path.Combine(dir.Path, "song.vpr");
+            System.IO.File.WriteAllText(song, "x");
+            UserSettings.Instance.RegisterRecentDocuments(new System.Collections.ObjectModel.ObservableCollection<string> { song, System.IO.Path.Combine(dir.Path, "gone.vpr") });
+            // Only files that exist are kept.
+            Assert.Equal(new[] { song }, UserSettings.Instance.RecentDocuments);
+        }
+
+        [Fact]
         public void TemporaryFilesAreUniqueAndCleanedUp()
         {
             string a = FileManager.TemporaryWaveFilePath;
