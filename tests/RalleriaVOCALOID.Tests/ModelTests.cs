@@ -109,6 +109,18 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void OpenAndImportDialogsOfferOnlyFilesTheSequenceOpens()
+        {
+            foreach (var filter in new[] { Ralleria.VOCALOID.Properties.Resources.FileDlg_Openable_Filter, Ralleria.VOCALOID.Properties.Resources.FileDlg_VSQX_Filter })
+            {
+                foreach (var pattern in filter.Split('|')[1].Split(';'))
+                {
+                    Assert.True(Sequence.HasSequenceExtension("a" + pattern.TrimStart('*')), pattern);
+                }
+            }
+        }
+
+        [Fact]
         public void LoopTicksConvertBetweenResolutions()
         {
             var host = new VEPPQTickRange(100, 48);
