@@ -77,7 +77,7 @@ namespace Ralleria.VOCALOID
                 Title = Resources.ExportSMFDlg_Title,
                 Filter = $"{description} - {Resources.FileDlg_Encoding}: {Resources.FileDlg_Encoding_Utf8}|{pattern}"
                     + $"|{description} - {Resources.FileDlg_Encoding}: {Resources.FileDlg_Encoding_ShiftJis}|{pattern}",
-                FilterIndex = 1,
+                FilterIndex = UserSettings.Instance.EncodingOfSmfExport == VSMEncoding.ShiftJIS ? 2 : 1,
                 FileName = document.Name,
                 DefaultExt = ".mid",
                 InitialDirectory = Directory.Exists(initialDirectory) ? initialDirectory : Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
@@ -93,6 +93,7 @@ namespace Ralleria.VOCALOID
                 return false;
             }
             document.AssignLastDirectoryPath(dialog.FileName);
+            UserSettings.Instance.RegisterEncodingOfSmfExport(encoding);
             return true;
         }
         /// <summary>
