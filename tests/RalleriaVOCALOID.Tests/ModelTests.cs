@@ -109,6 +109,18 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void OpenAndImportDialogsOfferOnlyFilesTheSequenceOpens()
+        {
+            foreach (var filter in new[] { Ralleria.VOCALOID.Properties.Resources.FileDlg_Openable_Filter, Ralleria.VOCALOID.Properties.Resources.FileDlg_VSQX_Filter })
+            {
+                foreach (var pattern in filter.Split('|')[1].Split(';'))
+                {
+                    Assert.True(Sequence.HasSequenceExtension("a" + pattern.TrimStart('*')), pattern);
+                }
+            }
+        }
+
+        [Fact]
         public void LoopTicksConvertBetweenResolutions()
         {
             var host = new VEPPQTickRange(100, 48);
@@ -276,6 +288,17 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(2, thumbs.Count);
             Assert.Equal(-8, thumbs[0].Value.Min);
             Assert.Equal(100, thumbs[1].Value.Max);
+        }
+
+        [Fact]
+        public void RecentDocumentsAreStoredForTheNextStart()
+        {
+            using var dir = new TemporaryDirectory();
+            string song = System.IO.Path.Combine(dir.Path, "song.vpr");
+            System.IO.File.WriteAllText(song, "x");
+            UserSettings.Instance.RegisterRecentDocuments(new System.Collections.ObjectModel.ObservableCollection<string> { song, System.IO.Path.Combine(dir.Path, "gone.vpr") });
+            // Only files that exist are kept.
+            Assert.Equal(new[] { song }, UserSettings.Instance.RecentDocuments);
         }
 
         [Fact]
