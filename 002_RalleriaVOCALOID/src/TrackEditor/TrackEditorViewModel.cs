@@ -2004,7 +2004,7 @@ namespace Ralleria.VOCALOID.TrackEditor
         private List<WIVSMTrack> CreatePasteTargetTracks()
         {
             var sequenceTracks = VSMSequence?.Tracks;
-            if (sequenceTracks is null || VSMSequence.SelectedTracks?[0] is not { } firstSelectedTrack) { return new List<WIVSMTrack>(); }
+            if (sequenceTracks is null || VSMSequence.SelectedTracks?.FirstOrDefault() is not { } firstSelectedTrack) { return new List<WIVSMTrack>(); }
 
             List<WIVSMTrack> targetTracks = [];
             for (int i = 0; i < sequenceTracks.Count; i++)
