@@ -149,8 +149,8 @@ namespace Ralleria.VOCALOID.TrackEditor
         }
 
         /// <summary>
-        /// BreakPointの再描画: keeps the breakpoints and only moves them to the current zoom and
-        /// height.
+        /// BreakPointの再描画: keeps the breakpoints, moves them to the current zoom and height and
+        /// takes their selection from the model (the lanes redraw this way on selection changes).
         /// </summary>
         protected void RedrawBreakPointCanvas(TrackEditorViewModel vm)
         {
@@ -170,6 +170,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     continue;
                 }
                 bp.ViewHeight = DrawHeight;
+                bp.IsSelected = bp.BreakPoint?.IsSelected ?? bp.IsSelected;
                 Canvas.SetLeft(bp, bp.RelPosTick.Value * vm.WidthPerTick);
                 Canvas.SetTop(bp, 0.0);
             }
