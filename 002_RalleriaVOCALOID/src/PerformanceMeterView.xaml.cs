@@ -30,6 +30,7 @@ namespace Ralleria.VOCALOID
             // Two units are subtracted from the grid width. An unset or NaN grid Width gives NaN
             // here, which Max does not filter out.
             xValue.Width = System.Math.Max(0, (xGrid.Width-2) * peakLevel);
+            xOver.Visibility = value.IsLevelOver ? Visibility.Visible : Visibility.Hidden;
         }
 
         private void OnResetPerformanceLevelOver(object sender, MouseButtonEventArgs e)
