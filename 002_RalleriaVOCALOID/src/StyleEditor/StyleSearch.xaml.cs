@@ -437,6 +437,9 @@ namespace Ralleria.VOCALOID.StyleEditor
             if (targetStyle != null && popupStyle != targetStyle)
             {
                 xStyleInfoPopup.style = targetStyle;
+                // Closed first, so that a popup already open for another style opens again and
+                // Opened reads the new style (setting IsOpen to true again raises nothing).
+                xStyleInfoPopup.IsOpen = false;
                 xStyleInfoPopup.IsOpen = true;
             }
             else
