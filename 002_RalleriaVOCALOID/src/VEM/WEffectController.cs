@@ -146,11 +146,11 @@ namespace Ralleria.VOCALOID.VEM
         }
 
         /// <summary>
-        /// 読み込めるエフェクトまたは仮想エフェクトの GUID かどうか
+        /// 読み込めるエフェクトの GUID かどうか(仮想エフェクトは含まない: エフェクト画面に並ばない)
         /// </summary>
         public static bool IsCorrectGuid(string guid)
         {
-            return GetType(guid) != Type.Invalid;
+            return GetType(guid) < Type.Invalid;
         }
 
         /// <summary>
