@@ -336,7 +336,7 @@ namespace Ralleria.VOCALOID.AudioEffect
 									{
 										// AUDIOエフェクトブロック内のエフェクトの位置を変更
 										int effectIndex = effectBlock.IndexOf(id);
-										ulong position = effectManager.IndexOfAudioEffect(vsmEffect);
+										ulong position = IndexOfAudioEffect(vsmEffect);
 										if (!effectBlock.MoveEffect((ulong)effectIndex, position) ||
 											!effectManager.Equals(UITargetEffectManager))
 										{
