@@ -205,7 +205,7 @@ public partial class AudioEffectView : UserControl
             throw new System.ApplicationException("エフェクトのGUIDがnull");
         }
 
-        ulong newIndex = _vm.UITargetEffectManager.IndexOfAudioEffect(effect);
+        ulong newIndex = _vm.IndexOfAudioEffect(effect);
 
         ulong count = (ulong)xAudioEffectStackPanel.Children.Count;
         // Clamped to the child count because Children.Insert throws for an index past the end, for
