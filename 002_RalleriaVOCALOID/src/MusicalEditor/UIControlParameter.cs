@@ -10,7 +10,7 @@ using Ralleria.VOCALOID.Design.UI;
 namespace Ralleria.VOCALOID.MusicalEditor
 {
     /// <summary>
-    /// Draws one part's lane for a control parameter: value bars for Gender and Mouth, otherwise a
+    /// Draws one part's lane for a control parameter: value bars for Velocity and Mouth, otherwise a
     /// stepped curve of breakpoints held from the part start.
     /// </summary>
     public class UIControlParameter : UIControlParameterBase
@@ -86,8 +86,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
             double yOffset                  = ControlParamter.maxLineTopOffset + height;
 
 
-            // Gender and Mouth are drawn as bars standing on the baseline, one bar per control.
-            if ( (type == ControlParameterTypeEnum.Character) || (type == ControlParameterTypeEnum.Mouth)) {
+            // Velocity and Mouth are drawn as bars standing on the baseline, one bar per control.
+            if ( (type == ControlParameterTypeEnum.Velocity) || (type == ControlParameterTypeEnum.Mouth)) {
                 if ( this.Ctrls.Count != 0 ) {
                     for ( int i = 0; i < this.Ctrls.Count; i++ ) {
                         Bar bar    = this.Ctrls[i] as Bar;

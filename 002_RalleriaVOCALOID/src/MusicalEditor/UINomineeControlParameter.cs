@@ -61,9 +61,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
             double height                   = viewHeight - ( ControlParamter.minLineBottomOffset + ControlParamter.maxLineTopOffset );
             double yOffset                  = ControlParamter.maxLineTopOffset + height;
 
-            // For Gender and Mouth the preview depends on the tool, and this branch always
+            // For Velocity and Mouth the preview depends on the tool, and this branch always
             // returns.
-            if ((type == ControlParameterTypeEnum.Character) || (type == ControlParameterTypeEnum.Mouth)) {
+            if ((type == ControlParameterTypeEnum.Velocity) || (type == ControlParameterTypeEnum.Mouth)) {
                 switch (nomineeType)
                 {
                     case NomineeEditToolType.Pencil:
