@@ -25,6 +25,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Checked means expanded, so it is the negation of the stored folded setting.
             xToggleControlParameterAreaButton.IsChecked = !UserSettings.Instance.ControlParameterAreaFolded;
+            // Setting IsChecked does not run the button's command, so an area left open is opened
+            // here, once the parameter view has loaded too.
+            if (xToggleControlParameterAreaButton.IsChecked == true && DataContext is MusicalEditorViewModel viewModel)
+            {
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, () => viewModel.OpenParameterView());
+            }
 
             // Runs once so later Loaded events do not reset the toggle to the stored setting.
             Loaded -= OnLoaded;
