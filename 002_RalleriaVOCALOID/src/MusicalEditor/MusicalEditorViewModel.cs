@@ -1133,6 +1133,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     break;
                 case UpdateViewModelKind.ActiveTrackChanged:
                     this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.ActiveTrackChanged);
+                    // The toolbar shows the tools of the new track's kind (AI or standard MIDI).
+                    this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.EditToolButtonChanged, null, this.ActiveTrack?.Type);
                     break;
                 case UpdateViewModelKind.ActivePartChanged:
                     this.UpdatePartViews();
