@@ -1150,8 +1150,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     break;
                 case UpdateViewModelKind.SelectionStateChanged:
                     // Posted, so the main window has first switched to the inspector that fits the
-                    // new selection; the note inspector then shows the newly selected notes.
-                    Application.Current?.Dispatcher.BeginInvoke (() => this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshNoteInspector));
+                    // new selection; the note and part inspectors then show the newly selected
+                    // notes and part.
+                    Application.Current?.Dispatcher.BeginInvoke (() =>
+                    {
+                        this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshNoteInspector);
+                        this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshMidiPartInspector);
+                    });
                     break;
                 case UpdateViewModelKind.TimeSigsChanged:
                     this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.TimeSigSectionInfosChanged);
