@@ -25,11 +25,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Checked means expanded, so it is the negation of the stored folded setting.
             xToggleControlParameterAreaButton.IsChecked = !UserSettings.Instance.ControlParameterAreaFolded;
-            // Setting IsChecked does not run the button's command, so an area left open is opened
-            // here, once the parameter view has loaded too.
-            if (xToggleControlParameterAreaButton.IsChecked == true && DataContext is MusicalEditorViewModel viewModel)
+            // Setting IsChecked does not run the button's command, so the area is opened or closed
+            // here as the setting says, once the parameter view has loaded too.
+            if (DataContext is MusicalEditorViewModel viewModel)
             {
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, () => viewModel.OpenParameterView());
+                bool open = xToggleControlParameterAreaButton.IsChecked == true;
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, () => { if (open) viewModel.OpenParameterView(); else viewModel.CloseParameterView(); });
             }
 
             // Runs once so later Loaded events do not reset the toggle to the stored setting.
