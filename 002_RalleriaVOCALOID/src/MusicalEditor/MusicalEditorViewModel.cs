@@ -1133,6 +1133,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     break;
                 case UpdateViewModelKind.ActiveTrackChanged:
                     this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.ActiveTrackChanged);
+                    // The toolbar shows the tools of the new track's kind (AI or standard MIDI).
+                    this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.EditToolButtonChanged, null, this.ActiveTrack?.Type);
                     break;
                 case UpdateViewModelKind.ActivePartChanged:
                     this.UpdatePartViews();
@@ -1148,8 +1150,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     break;
                 case UpdateViewModelKind.SelectionStateChanged:
                     // Posted, so the main window has first switched to the inspector that fits the
-                    // new selection; the note inspector then shows the newly selected notes.
-                    Application.Current?.Dispatcher.BeginInvoke (() => this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshNoteInspector));
+                    // new selection; the note and part inspectors then show the newly selected
+                    // notes and part.
+                    Application.Current?.Dispatcher.BeginInvoke (() =>
+                    {
+                        this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshNoteInspector);
+                        this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.RefreshMidiPartInspector);
+                    });
                     break;
                 case UpdateViewModelKind.TimeSigsChanged:
                     this.UpdateViewEvent?.Invoke (this, UpdateViewTypeFlag.TimeSigSectionInfosChanged);

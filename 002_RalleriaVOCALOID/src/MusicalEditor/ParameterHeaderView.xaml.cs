@@ -25,6 +25,13 @@ namespace Ralleria.VOCALOID.MusicalEditor
         {
             // Checked means expanded, so it is the negation of the stored folded setting.
             xToggleControlParameterAreaButton.IsChecked = !UserSettings.Instance.ControlParameterAreaFolded;
+            // Setting IsChecked does not run the button's command, so the area is opened or closed
+            // here as the setting says, once the parameter view has loaded too.
+            if (DataContext is MusicalEditorViewModel viewModel)
+            {
+                bool open = xToggleControlParameterAreaButton.IsChecked == true;
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, () => { if (open) viewModel.OpenParameterView(); else viewModel.CloseParameterView(); });
+            }
 
             // Runs once so later Loaded events do not reset the toggle to the stored setting.
             Loaded -= OnLoaded;
