@@ -16,6 +16,15 @@ namespace Ralleria.VOCALOID
         {
             xWaveEditorDiv = new WaveEditorDivision();
             xWaveEditorHost.Content = xWaveEditorDiv;
+            // The wave view, ruler and ruler header redraw for the division being shown (their
+            // drawing takes its laid-out height); nothing else tells them, so each showing does.
+            xWaveEditorDiv.IsVisibleChanged += (sender, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, () => xWaveEditorDiv._vm.DoUpdateView(xWaveEditorDiv, WaveEditor.UpdateViewTypeFlag.ShowWaveEditor));
+                }
+            };
             if (xWaveEditorDiv.DataContext is WaveEditorViewModel waveEditorVM)
             {
                 waveEditorVM.ConnectUpdateViewModel(_vm);
