@@ -41,6 +41,9 @@ public partial class WaveEditorDivision : UserControl
         //Bind shortcut key with command
         InitializeCommandBindings();
 
+        // The viewer's zoom handler keeps the zoom centre in place; its template has no zoom
+        // slider of its own, so the toolbar slider drives it.
+        xHorizontalZoomSlider.ValueChanged += xWaveViewer.HorizontalZoomSliderValueChanged;
         Interaction.GetTriggers(xHorizontalZoomSlider).Add(new Microsoft.Xaml.Behaviors.EventTrigger("ValueChanged") { Actions = { new WaveEditorHorizontalSliderTriggerAction() } });
     }
 

@@ -246,7 +246,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 			}
 		}
 
-		private void HorizontalZoomSliderValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+		internal void HorizontalZoomSliderValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
 			if (VM == null) return;
 			// A zero old value gets no rescale, so the offset is left as is. The zoom center and
