@@ -142,8 +142,6 @@ namespace Ralleria.VOCALOID
             var appID = Identifier.Application.AppID;
             var appVersion = Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? string.Empty;
 
-            VSGMain.Initialize();
-
             SequenceManager ??= WVSMModuleIF.CreateManager(appID, appVersion);
             if (SequenceManager == null)
             {
@@ -232,6 +230,9 @@ namespace Ralleria.VOCALOID
                 }
                 DSEManager = dseManager;
             }
+
+            // サービスの接続先 (services.json) は DSEManager が読めた後に設定する (読めないときは上でエラーを表示して終わる)
+            VSGMain.Initialize();
 
             return ModuleResult.Success;
         }
