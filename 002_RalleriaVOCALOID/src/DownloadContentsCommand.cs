@@ -28,6 +28,10 @@ namespace Ralleria.VOCALOID
             mainVM.ClearTemporarySettings();
 
             new VSGContentsManager().ExecuteContentsDownload(mainWindow);
+
+            // 読み直した歌唱スキルをスタイルの区画の一覧にも渡す
+            StyleVM?.ReloadStyleAndSingingSkill();
+            mainVM.UpdateViewModel?.Invoke(UpdateViewModelKind.StyleAndSingingSkillChanged, null);
         }
     }
 }
