@@ -168,6 +168,10 @@ namespace Ralleria.VOCALOID
       var collectFlag = Convert.ToByte("0", CultureInfo.InvariantCulture);
       byte[] data = { collectFlag };
       await clientStream.WriteAsync(data).ConfigureAwait(true);
+      // The mapping is kept open until the server has read it and closed its end of the pipe
+      // (the read then ends with no data); disposed at once, it could be gone before the server
+      // opened it.
+      await clientStream.ReadAsync(data).ConfigureAwait(true);
     }
   }
 }
