@@ -377,6 +377,11 @@ namespace Ralleria.VOCALOID
             if (string.IsNullOrEmpty(path) && VSGMain.ReadShowHomeOnLaunching())
             {
                 var homeWindow = new HomeWindow();
+                // WPF は最初に作られたウィンドウを MainWindow にする。ホーム画面はそれではない (二重起動で渡されたファイルはホーム画面が受け取る)
+                if (MainWindow == homeWindow)
+                {
+                    MainWindow = null;
+                }
                 homeWindow.ShowDialog();
                 path = homeWindow.DocumentPath;
             }
