@@ -202,6 +202,16 @@ namespace Ralleria.VOCALOID
                 vm.UpdateViewEvent -= this.UpdateView;
                 vm.UpdateViewEvent += this.UpdateView;
             }
+            // The playback and record buttons follow the playback state, also when keys, menus,
+            // the host or the engine's auto stop change it.
+            if (App.AudioPlayer is { } audioPlayer)
+            {
+                audioPlayer.PlaybackStatusChanged += () =>
+                {
+                    PlaybackOrRecordPushRadioButton.SetIsChecked(this.xPlaybackButton, audioPlayer.IsPlaying && MainVM?.IsRecording != true);
+                    PlaybackOrRecordPushRadioButton.SetIsChecked(this.xRecordButton, audioPlayer.IsPlaying && MainVM?.IsRecording == true);
+                };
+            }
             this.Loaded -= this.OnLoaded;
         }
 
