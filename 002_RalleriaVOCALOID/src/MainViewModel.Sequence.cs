@@ -50,6 +50,12 @@ namespace Ralleria.VOCALOID
         public static readonly DependencyProperty BeatTimeProperty =
             DependencyProperty.Register(nameof(BeatTime), typeof(VSMBeatTime), typeof(MainViewModel));
 
+        public static readonly DependencyProperty TempoProperty =
+            DependencyProperty.Register(nameof(Tempo), typeof(int), typeof(MainViewModel), new PropertyMetadata(0));
+
+        public static readonly DependencyProperty TimeSigProperty =
+            DependencyProperty.Register(nameof(TimeSig), typeof(VSMTimeSigEvent), typeof(MainViewModel));
+
         #endregion
 
         public MainViewModel()
@@ -131,6 +137,24 @@ namespace Ralleria.VOCALOID
         {
             get => (VSMBeatTime)GetValue(BeatTimeProperty);
             private set => SetValue(BeatTimeProperty, value);
+        }
+
+        /// <summary>
+        /// 再生位置のテンポ (ツールバーの表示)
+        /// </summary>
+        public int Tempo
+        {
+            get => (int)GetValue(TempoProperty);
+            private set => SetValue(TempoProperty, value);
+        }
+
+        /// <summary>
+        /// 再生位置の拍子 (ツールバーの表示)
+        /// </summary>
+        public VSMTimeSigEvent TimeSig
+        {
+            get => (VSMTimeSigEvent)GetValue(TimeSigProperty);
+            private set => SetValue(TimeSigProperty, value);
         }
 
         public bool IsRepeatPlayback
@@ -215,6 +239,8 @@ namespace Ralleria.VOCALOID
             if (VSMSequence is { } vsmSequence)
             {
                 BeatTime = vsmSequence.GetBeatTimeFromTick(tick);
+                Tempo = GetTempoBeforeEqualPosition(tick)?.Value ?? 0;
+                TimeSig = GetTimeSigBeforePosBar(BeatTime.Bar)?.Value ?? default;
             }
         }
 
@@ -564,6 +590,12 @@ namespace Ralleria.VOCALOID
                 audioPlayer.SetCurrentPosition(vsmSequence, VSMAbsTick.Zero);
             }
             PlayStartedPosition = VSMAbsTick.Zero;
+            // ツールバーの位置・テンポ・拍子の表示を、このシーケンスとその編集に合わせる
+            OnSongPositionChanged(SongPosition);
+            if (sequence.UpdateObserver is { } observer)
+            {
+                observer.Notified += e => OnSongPositionChanged(SongPosition);
+            }
 
             UpdateViewModel(UpdateViewModelKind.UpdateObserverChanged, null);
             UpdateViewModel(UpdateViewModelKind.RendererObserverChanged, null);
