@@ -267,9 +267,19 @@ namespace Ralleria.VOCALOID
         #endregion
 
         /// <summary>
-        /// ゾーンの表示が変わったとき、コマンドの状態 (チェック) を問い直させます。
+        /// ゾーンの表示が変わったとき、コマンドの状態 (チェック) を問い直させ、ツールバーの表示切り替えボタンを合わせます。
         /// </summary>
-        private void OnZonesChanged() => System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+        private void OnZonesChanged()
+        {
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+            if (xToolbar is { } toolbar)
+            {
+                toolbar.xShowEditButton.IsChecked = IsEditorShown;
+                toolbar.xShowMixerButton.IsChecked = IsMixerBrowserShown;
+                toolbar.xShowMediaButton.IsChecked = IsMediaBrowserShown;
+                toolbar.xShowInspectorButton.IsChecked = IsInspectorShown;
+            }
+        }
 
         /// <summary>
         /// ツールバーから開くペンツールの一覧を閉じます。
