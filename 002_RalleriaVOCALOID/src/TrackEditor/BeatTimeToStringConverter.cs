@@ -9,6 +9,8 @@ namespace Ralleria.VOCALOID.TrackEditor
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
 			var beat = (VSMBeatTime)value;
+			// The bar shown adds the measure offset, as the ruler and the song position edit box do.
+			beat.Bar += UserSettings.Instance.MeasureOffset;
 
 			// Bar, beat and clock are zero-based and shown one-based; negative bars get four
 			// columns so the minus sign fits.
