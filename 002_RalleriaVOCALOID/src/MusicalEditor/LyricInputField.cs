@@ -92,9 +92,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
             };
 
-            var panel = new StackPanel();
+            // The view sizes the field to the text box alone, so the list hangs below it on a
+            // canvas, which a StackPanel would have clipped away.
+            var panel = new Canvas();
             panel.Children.Add(this.xTextBox);
             panel.Children.Add(this.xListBox);
+            this.xTextBox.SizeChanged += (sender, e) => Canvas.SetTop(this.xListBox, e.NewSize.Height);
             this.Content = panel;
 
             this.xTextBox.MaxLength = Design.Sequence.maxLyricTextLength;
