@@ -26,9 +26,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 musicalEditorVm.ActiveTrack is WIVSMMidiTrack activeTrack)
             {
                 var mode = musicalEditorVm.EditorMode.PitchToolGroupMode;
-                // AI tracks do not offer the plain Pitch tool, so that group's mode is swapped to
+                // Standard tracks do not offer the plain Pitch tool, so that group's mode is swapped to
                 // PitchPencil there.
-                if (activeTrack.Type == VSMTrackType.MidiAi)
+                if (activeTrack.Type == VSMTrackType.Midi)
                 {
                     if (mode is EditModeME.Pitch)
                     {

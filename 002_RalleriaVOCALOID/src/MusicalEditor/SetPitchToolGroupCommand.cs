@@ -55,9 +55,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     default : break;
                 }
 
-                // On AI tracks Pitch is skipped, so there the cycle is only PitchPencil and
+                // On standard tracks Pitch is skipped, so there the cycle is only PitchPencil and
                 // PitchEraser.
-                if (activeTrack.Type == VSM.VSMTrackType.MidiAi)
+                if (activeTrack.Type == VSM.VSMTrackType.Midi)
                 {
                     if (mode is EditModeME.Pitch)
                     {
