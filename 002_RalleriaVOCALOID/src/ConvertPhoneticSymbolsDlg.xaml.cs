@@ -6,7 +6,7 @@ namespace Ralleria.VOCALOID
     public partial class ConvertPhoneticSymbolsDlg : ModalDialogBase
     {
         /// <summary>
-        /// The combo box lists these IDs as raw integers.
+        /// The combo box shows each ID by its language name.
         /// </summary>
         public static readonly DependencyProperty LangIDsProperty =
             DependencyProperty.Register(nameof(LangIDs), typeof(List<int>), typeof(ConvertPhoneticSymbolsDlg));
