@@ -229,7 +229,11 @@ namespace Ralleria.VOCALOID.StyleEditor
             if (selectedStyle != null && selectedStyle.Item2 != null)
             {
                 // 保存先が上書き保存か新規作成か判定
-                if (MessageBoxDeliverer.GeneralOKQuestion(this, Properties.Resources.StyleSaveAsDlg_UserStyleOverwriteInfo) == MessageBoxResult.OK)
+                // The question deactivates this dialog, which must not close it (as with the tag dialog).
+                this.isShowingNewTagDialog = true;
+                MessageBoxResult overwriteAnswer = MessageBoxDeliverer.GeneralOKQuestion(this, Properties.Resources.StyleSaveAsDlg_UserStyleOverwriteInfo);
+                this.isShowingNewTagDialog = false;
+                if (overwriteAnswer == MessageBoxResult.OK)
                 {
                     System.Diagnostics.Debug.Print($"上書きしました; index {xTargetStylePresetListBox.SelectedIndex} id: {selectedStyle.Item2.Id}");
                     // 上書き保存の場合はスタイルプリセットのidと上書きフラグを設定する
