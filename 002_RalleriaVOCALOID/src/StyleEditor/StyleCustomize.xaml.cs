@@ -50,6 +50,7 @@ namespace Ralleria.VOCALOID.StyleEditor
                 case UpdateViewTypeFlag.SelectionChanged:
                 case UpdateViewTypeFlag.CurrentTickChanged:
                 case UpdateViewTypeFlag.RefreshMidiPartInspector:
+                case UpdateViewTypeFlag.StyleAndSingingSkillChanged:
                     {
                         UpdateViews();
                     } break;
