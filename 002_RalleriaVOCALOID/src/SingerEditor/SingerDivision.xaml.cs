@@ -57,6 +57,8 @@ namespace Ralleria.VOCALOID.SingerEditor
         /// </summary>
         private void OnVoiceListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // A selection made by the code (following the part) is no click and is not recorded.
+            if (isVoiceBankSelectionProgramaticallyChanging) return;
             singerClickEventController.AppendSelectEvent(xVoiceBankListBox.SelectedIndex);
             SetVoiceBankToPart(SelectedVoiceBank);
         }
