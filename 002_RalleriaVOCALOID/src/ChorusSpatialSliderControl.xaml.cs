@@ -153,8 +153,8 @@ namespace Ralleria.VOCALOID
         // TextBox外へフォーカスが移った際にテキストボックスとスライダーの値を同期させます。
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            // The TextBox binding is OneWay, so typed text reaches Value only through this
-            // handler.
+            // The TextBox binding never writes back (Explicit), so typed text reaches Value only
+            // through this handler.
             string str = this.xTextBox.Text;
             if (string.IsNullOrWhiteSpace(str))
             {
