@@ -21,6 +21,11 @@ namespace Ralleria.VOCALOID
                 return;
             }
             AudioEffectWindow window = mainWindow.CreateAudioEffectWindow();
+            // 表示中の対象をもう一度押したときも、押下で外れたエフェクトボタンを戻すため伝え直す
+            if (window._vm.EqualsCurrentSelector(selector))
+            {
+                AudioEffectSelectorDidChange(selector);
+            }
             window._vm.AudioEffectSelector = selector;
             if (!window.IsVisible)
             {
