@@ -142,7 +142,7 @@ namespace Ralleria.VOCALOID
                 return;
             }
 
-            Value = newValue;
+            base.OnValueChanged(oldValue, newValue);
         }
 
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
