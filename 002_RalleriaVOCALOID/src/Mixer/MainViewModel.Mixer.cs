@@ -99,6 +99,13 @@ namespace Ralleria.VOCALOID
             {
                 using var trans = new Transaction(sequence);
             }
+            else
+            {
+                // ドラッグ中の値は、もう一方(ミキサー/トラックヘッダー)にも EditedTrackControl で見せる
+                object point = track is null ? sequence.GetMasterVolume(0) : track.GetVolume(0);
+                UpdateViewModel(UpdateViewModelKind.EditedTrackControl, new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateValue,
+                    track is null ? typeof(WIVSMMasterVolume) : typeof(WIVSMTrackVolume), new System.Collections.Generic.List<object> { point }));
+            }
         }
 
         /// <summary>
@@ -123,6 +130,11 @@ namespace Ralleria.VOCALOID
             if (saveHistory)
             {
                 using var trans = new Transaction(sequence);
+            }
+            else
+            {
+                UpdateViewModel(UpdateViewModelKind.EditedTrackControl, new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateValue,
+                    typeof(WIVSMPanpot), new System.Collections.Generic.List<object> { track.GetPanpot(0) }));
             }
         }
     }
