@@ -26,6 +26,9 @@ public partial class MixerView : UserControl
             vm.TrackMuteSoloDidChangeEvent += OnTrackMuteSoloChanged;
             vm.TrackRecordingDidChangeEvent += OnTrackRecordingChanged;
             vm.UpdateViewEvent += UpdateView;
+            // The mixer zone is first shown (and loaded) after the sequence was opened, so the
+            // strips are built here for the sequence already open.
+            UpdateView(this, UpdateViewTypeFlag.SequenceChanged);
         }
 
         Loaded -= OnMixerViewLoaded;
