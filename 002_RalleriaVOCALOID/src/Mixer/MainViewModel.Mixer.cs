@@ -21,6 +21,11 @@ namespace Ralleria.VOCALOID
                 return;
             }
             AudioEffectWindow window = mainWindow.CreateAudioEffectWindow();
+            // 表示中の対象をもう一度押したときも、押下で外れたエフェクトボタンを戻すため伝え直す
+            if (window._vm.EqualsCurrentSelector(selector))
+            {
+                AudioEffectSelectorDidChange(selector);
+            }
             window._vm.AudioEffectSelector = selector;
             if (!window.IsVisible)
             {
@@ -94,6 +99,13 @@ namespace Ralleria.VOCALOID
             {
                 using var trans = new Transaction(sequence);
             }
+            else
+            {
+                // ドラッグ中の値は、もう一方(ミキサー/トラックヘッダー)にも EditedTrackControl で見せる
+                object point = track is null ? sequence.GetMasterVolume(0) : track.GetVolume(0);
+                UpdateViewModel(UpdateViewModelKind.EditedTrackControl, new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateValue,
+                    track is null ? typeof(WIVSMMasterVolume) : typeof(WIVSMTrackVolume), new System.Collections.Generic.List<object> { point }));
+            }
         }
 
         /// <summary>
@@ -118,6 +130,11 @@ namespace Ralleria.VOCALOID
             if (saveHistory)
             {
                 using var trans = new Transaction(sequence);
+            }
+            else
+            {
+                UpdateViewModel(UpdateViewModelKind.EditedTrackControl, new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateValue,
+                    typeof(WIVSMPanpot), new System.Collections.Generic.List<object> { track.GetPanpot(0) }));
             }
         }
     }
