@@ -142,7 +142,7 @@ namespace Ralleria.VOCALOID
                 return;
             }
 
-            base.OnValueChanged(oldValue, newValue);
+            Value = newValue;
         }
 
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
