@@ -290,9 +290,11 @@ public partial class AudioHeaderControl : HeaderControlBase
                         var trackVolume = observer.Objects?[0] as WIVSMTrackVolume;
                         switch (notifyType)
                         {
+                            case VSMNotifyType.DidInsert:
                             case VSMNotifyType.DidRemove:
-                                // After a removal the volume control's enabled state is
-                                // recomputed, since the track may no longer have editable volume.
+                                // After an insertion or removal the volume control's enabled state
+                                // is recomputed, since the track's volume may have become editable
+                                // or not.
                                 if (Track != null && Track.Equals(trackVolume?.Parent) && trackEditorVM.AutomationUI is { } automation1)
                                 {
                                     xTrackVolumeControl.IsEnabled = Track.IsEditableVolume;
@@ -318,6 +320,7 @@ public partial class AudioHeaderControl : HeaderControlBase
                         var panpot = observer.Objects?[0] as WIVSMPanpot;
                         switch (notifyType)
                         {
+                            case VSMNotifyType.DidInsert:
                             case VSMNotifyType.DidRemove:
                                 if (Track != null && Track.Equals(panpot?.Parent) && trackEditorVM.AutomationUI is { } automation1)
                                 {
