@@ -69,10 +69,11 @@ public static class WIVSMMidiPartExtension
     }
 
     /// <summary>
-    /// 表示するパート名。
+    /// 表示するパート名。名前の無い MIDI パートは歌声名 (AI トラックは AI 歌声名)。
     /// </summary>
     public static string DisplayPartName(this WIVSMPart part)
-        => part?.Name ?? string.Empty;
+        => !string.IsNullOrEmpty(part?.Name) || part is not WIVSMMidiPart midiPart ? part?.Name ?? string.Empty
+            : midiPart.Parent?.Type == VSMTrackType.MidiAi ? midiPart.AiVoiceName : midiPart.VoiceName;
 
     /// <summary>
     /// Dse 歌声の母語。歌声が無ければ -1。
