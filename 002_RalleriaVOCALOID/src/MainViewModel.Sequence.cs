@@ -347,7 +347,7 @@ namespace Ralleria.VOCALOID
         /// <summary>
         /// ループ範囲を設定します。SendToHost ならプラグインのホストにも知らせます。
         /// </summary>
-        public void SetLoopRange(VSMTickRange range, LoopUpdateTypeEnum updateType = LoopUpdateTypeEnum.Local)
+        public void SetLoopRange(VSMTickRange range, LoopUpdateTypeEnum updateType = LoopUpdateTypeEnum.SendToHost)
         {
             if (VSMSequence is not { } vsmSequence)
             {
