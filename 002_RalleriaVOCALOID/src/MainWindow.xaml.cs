@@ -246,6 +246,11 @@ namespace Ralleria.VOCALOID
                 _ => RightZoneTypeEnum.Empty,
             };
             ShowRightZone(type);
+            // ノートインスペクタは出ている間しか描かないので、出したときに選ばれたノートに合わせる
+            if (type == RightZoneTypeEnum.NoteInspector)
+            {
+                _vm.MusicalEditorVM?.DoUpdateView(this, MusicalEditor.UpdateViewTypeFlag.RefreshNoteInspector);
+            }
         }
 
         public void HideRightZone()
