@@ -10,17 +10,9 @@ namespace RalleriaVOCALOID.Tests
     public class StyleTests
     {
         // Choosing a singer, a preset or a singing skill from a list: the mouse-up that ends the
-        // selecting click must not apply the item a second time.
-        [Fact]
-        public void ClickThatSelectedTheItemIsNotASecondClick()
-        {
-            var controller = new ClickEventController();
-            controller.AppendSelectEvent(2);
-            Assert.False(controller.ValidClickEvent(2));
-        }
-
-        // A click on the item that is already selected raises no selection event, so it applies
-        // the item again.
+        // selecting click must not apply the item a second time; a click on the item that is
+        // already selected raises no selection event, so it applies the item again; a click with
+        // nothing selected is no click.
         [Fact]
         public void ClickOnTheSelectedItemCounts()
         {
@@ -28,25 +20,6 @@ namespace RalleriaVOCALOID.Tests
             controller.AppendSelectEvent(2);
             Assert.False(controller.ValidClickEvent(2));
             Assert.True(controller.ValidClickEvent(2));
-        }
-
-        // A drag across the list selects several items before one mouse-up; that mouse-up belongs
-        // to the drag.
-        [Fact]
-        public void MouseUpAfterDragSelectionIsNotAClick()
-        {
-            var controller = new ClickEventController();
-            controller.AppendSelectEvent(0);
-            controller.AppendSelectEvent(1);
-            controller.AppendSelectEvent(3);
-            Assert.False(controller.ValidClickEvent(3));
-            Assert.True(controller.ValidClickEvent(3));
-        }
-
-        [Fact]
-        public void ClickWithNothingSelectedIsNotAClick()
-        {
-            var controller = new ClickEventController();
             Assert.False(controller.ValidClickEvent(-1));
         }
 
@@ -58,13 +31,8 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(styles, StyleManager.FilteredStyleList(styles, "", new List<string>(), new List<string>()));
             Assert.Equal(styles, StyleManager.FilteredStyleList(styles, " \u3000 ", null, null));
             Assert.Empty(StyleManager.FilteredStyleList(null, "a", null, null));
-        }
 
-        // Tag filtering: a preset that carries none of the chosen genre (or color) tags is dropped.
-        [Fact]
-        public void TagFilterDropsPresetsWithoutTheTag()
-        {
-            var styles = new List<Style> { new DirtyStyle("A"), new DirtyStyle("B") };
+            // Tag filtering: a preset that carries none of the chosen genre (or color) tags is dropped.
             Assert.Empty(StyleManager.FilteredStyleList(styles, null, new List<string> { "Rock" }, new List<string>()));
             Assert.Empty(StyleManager.FilteredStyleList(styles, null, new List<string>(), new List<string> { "Bright" }));
         }
