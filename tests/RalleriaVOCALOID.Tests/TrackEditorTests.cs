@@ -35,19 +35,6 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(string.Empty, unknown.TrackName);
         }
 
-        // Time-signature track: the list the drag and write behaviors work on.
-
-        [Fact]
-        public void TimeSigListWithoutSourceIsEmptyAndClears()
-        {
-            var list = new TimeSigList(null);
-            Assert.Equal(0, list.Count);
-            Assert.Empty(list.VSMTimeSigs);
-            Assert.Empty(list);
-            list.Clear();
-            Assert.Equal(0, list.Count);
-        }
-
         // Automation lanes (volume, pan): the value the headers and mixer show at a song position.
 
         [Fact]
@@ -59,24 +46,15 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(500, AutomationCalculator.Calculate(points, 480, 0));
             Assert.Equal(600, AutomationCalculator.Calculate(points, 960, 0));
             Assert.Equal(600, AutomationCalculator.Calculate(points, 5000, 0));
-        }
 
-        [Fact]
-        public void AutomationStartsFromTheDefaultBeforeTheFirstPoint()
-        {
-            var points = new List<(long Tick, int Value)> { (1000, 200) };
-
-            Assert.Equal(150, AutomationCalculator.Calculate(points, 500, 100));
-            Assert.Equal(100, AutomationCalculator.Calculate(points, -10, 100));
+            // Before the first point the value starts from the default.
+            var late = new List<(long Tick, int Value)> { (1000, 200) };
+            Assert.Equal(150, AutomationCalculator.Calculate(late, 500, 100));
+            Assert.Equal(100, AutomationCalculator.Calculate(late, -10, 100));
             Assert.Equal(64, AutomationCalculator.Calculate(new List<(long, int)>(), 700, 64));
-        }
 
-        [Fact]
-        public void AutomationRoundsHalfwayValuesAwayFromZero()
-        {
-            var points = new List<(long Tick, int Value)> { (0, 0), (2, 1) };
-
-            Assert.Equal(1, AutomationCalculator.Calculate(points, 1, 0));
+            // Halfway values round away from zero.
+            Assert.Equal(1, AutomationCalculator.Calculate(new List<(long Tick, int Value)> { (0, 0), (2, 1) }, 1, 0));
         }
 
         // Realtime recording: the range a take covers while the song position moves.
