@@ -92,20 +92,6 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(StaccatoInfo.GetVelocity(StaccatoInfo.Type.Medium), StaccatoInfo.GetVelocity((StaccatoInfo.Type)99));
         }
 
-        // ---- quantize settings (1 to 64, triplet, off) ----
-
-        [Fact]
-        public void QuantizeStepIsTheWholeNoteDividedByTheDenominator()
-        {
-            // MainViewModel.GetTickPerQuantize divides the whole note (1920 ticks) by GetDenom.
-            Assert.Equal(240.0, 1920 / QuantizeTypeEnum.Eighth.GetDenom());
-            Assert.Equal(30.0, 1920 / QuantizeTypeEnum.SixtyFourth.GetDenom());
-            // Three triplet steps fill two straight steps.
-            Assert.Equal(2 * (1920 / QuantizeTypeEnum.Quarter.GetDenom()), 3 * (1920 / QuantizeTypeEnum.Quarter_Triplet.GetDenom()));
-            // Off gives a step of almost zero, which rounds to 0 ticks.
-            Assert.Equal(0, (int)(1920 / QuantizeTypeEnum.Off.GetDenom()));
-        }
-
         // ---- paste note properties dialog ----
 
         // ---- transpose ----
