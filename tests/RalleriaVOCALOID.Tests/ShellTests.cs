@@ -13,11 +13,7 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(12.0, QuantizeTypeEnum.Eighth_Triplet.GetDenom());
             Assert.Equal("OFF", QuantizeTypeEnum.Off.GetItemName());
             Assert.Equal(double.MaxValue, EnumExtension.GetDenom(QuantizeTypeEnum.Off));
-        }
-
-        [Fact]
-        public void EnumWithoutAttributesFallsBackToNameAndWholeDenominator()
-        {
+            // An enum without the attributes falls back to its name and a whole denominator.
             Assert.Equal("MediaBrowser", RightZoneTypeEnum.MediaBrowser.GetItemName());
             Assert.Equal(1.0, RightZoneTypeEnum.MediaBrowser.GetDenom());
         }
@@ -42,11 +38,7 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(".vpr.bak", Document.GetSpecificExtension("projects/song.vpr.bak"));
             Assert.Equal(".VPR.BAK", Document.GetSpecificExtension("projects/SONG.VPR.BAK"));
             Assert.Equal("song", Document.GetFileNameWithoutExtension("projects/song.vpr.bak"));
-        }
-
-        [Fact]
-        public void OtherFilesLoseOnlyTheirLastExtension()
-        {
+            // Other files lose only their last extension.
             Assert.Equal(".vpr", Document.GetSpecificExtension("projects/song.v2.vpr"));
             Assert.Equal("song.v2", Document.GetFileNameWithoutExtension("projects/song.v2.vpr"));
             Assert.Equal(".bak", Document.GetSpecificExtension("projects/song.bak"));
