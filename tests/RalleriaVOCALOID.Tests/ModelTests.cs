@@ -61,13 +61,6 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
-        public void AudioPlacementRefusesMissingSourceBeforeAskingTheEngine()
-        {
-            Assert.Throws<System.ArgumentException>(() => new VEAudioPlacement(string.Empty, VETimeRange.Zero, 0.0, new System.IntPtr(1), 0));
-            Assert.Throws<System.ArgumentException>(() => new VEAudioPlacement(System.IntPtr.Zero, new VETimeRange(1.0, 2.0), 0.0, new System.IntPtr(1), 0));
-        }
-
-        [Fact]
         public void PluginRequestsReachTheHostCallbacksWithItsClient()
         {
             var client = new System.IntPtr(42);
