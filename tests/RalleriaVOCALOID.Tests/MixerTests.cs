@@ -17,12 +17,8 @@ namespace RalleriaVOCALOID.Tests
             {
                 Assert.Equal(db, Common.CalcDB(1.0 - Common.CalcVolume(db)), 6);
             }
-        }
 
-        // Below -40 dB on the linear scale the fader reads as silence, and out-of-range input is clamped.
-        [Fact]
-        public void FaderEndsAreClamped()
-        {
+            // Below -40 dB on the linear scale the fader reads as silence, and out-of-range input is clamped.
             Assert.Equal(Common.VolumeMinDB, Common.CalcDB(1.0));
             Assert.Equal(Common.VolumeMaxDB, Common.CalcDB(-1.0));
             Assert.Equal(0.0, Common.CalcVolume(-200.0));
