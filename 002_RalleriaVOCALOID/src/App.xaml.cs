@@ -89,7 +89,7 @@ namespace Ralleria.VOCALOID
         public static bool ContentRenderDone { get; set; }
 
         /// <summary>
-        /// メインウィンドウの DPI 倍率 (96 DPI で 1)
+        /// スクリーン座標 (デバイスピクセル) の差を DIP に直す倍率 (1 / メインウィンドウの DPI 倍率、96 DPI で 1)
         /// </summary>
         public static Point DpiScaleFactor { get; set; } = new Point(1.0, 1.0);
 

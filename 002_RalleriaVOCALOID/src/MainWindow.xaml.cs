@@ -314,14 +314,14 @@ namespace Ralleria.VOCALOID
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             var dpi = VisualTreeHelper.GetDpi(this);
-            App.DpiScaleFactor = new Point(dpi.DpiScaleX, dpi.DpiScaleY);
+            App.DpiScaleFactor = new Point(1.0 / dpi.DpiScaleX, 1.0 / dpi.DpiScaleY);
             _vm.UpdateViewModel(UpdateViewModelKind.InitializeViewModel, null);
         }
 
         protected override void OnDpiChanged(DpiScale oldDpi, DpiScale newDpi)
         {
             base.OnDpiChanged(oldDpi, newDpi);
-            App.DpiScaleFactor = new Point(newDpi.DpiScaleX, newDpi.DpiScaleY);
+            App.DpiScaleFactor = new Point(1.0 / newDpi.DpiScaleX, 1.0 / newDpi.DpiScaleY);
         }
 
         /// <summary>
