@@ -20,11 +20,11 @@ namespace Ralleria.VOCALOID
         /// <summary>ピアノロールの鍵盤数</summary>
         public const int MaxKeyCount = MaxKeyNumber - MinKeyNumber + 1;
 
-        /// <summary>機能制限版で持てる VOCALOID トラック数</summary>
-        public static uint MaxNumMidiTrack => Design.Sequence.maxNumMidiTrackLite;
+        /// <summary>持てる VOCALOID トラック数 (エンジンが答えるエディションによる。機能制限版は制限版の数)</summary>
+        public static uint MaxNumMidiTrack => App.Yvs == VSM.YVS.E9413638C757 ? Design.Sequence.maxNumMidiTrackLite : Design.Sequence.maxNumMidiTrackStd;
 
-        /// <summary>機能制限版で持てるオーディオトラック数</summary>
-        public static uint MaxNumAudioTrack => Design.Sequence.maxNumAudioTrackLite;
+        /// <summary>持てるオーディオトラック数 (エンジンが答えるエディションによる。機能制限版は制限版の数)</summary>
+        public static uint MaxNumAudioTrack => App.Yvs == VSM.YVS.E9413638C757 ? Design.Sequence.maxNumAudioTrackLite : Design.Sequence.maxNumAudioTrackStd;
 
         /// <summary>表示する小節数</summary>
         public static readonly int MeasureCount = Design.UI.General.MeasureCount;
