@@ -109,7 +109,7 @@ namespace Ralleria.VOCALOID.WaveEditor
             // quantize step is raised to one step, so a drag to or before the part start still
             // leaves a minimal part.
             VSMAbsTick mouseTick = viewModel.CalcViewPositionToTick(mousePoint.X, QuantizeStrategy.Nearest);
-            VSMRelTick dur = mouseTick - modifyPart.AbsPosTick;
+            VSMRelTick dur = mouseTick - modifyPart.AbsBeginTick;
             if (dur < WaveEditorViewModel.TickPerQuantize)
             {
                 dur = WaveEditorViewModel.TickPerQuantize;
