@@ -526,7 +526,7 @@ public class RulerViewPartResizeLeftWaitBehavior : RulerViewBehaviorBase
         // ドラッグ開始位置がラバーバンド上の場合はドラッグ開始する。
         if (TargetPart?.AudioPart is not null)
         {
-            AssociatedObject.BeginPartResizeRectangle(aTrack, TargetPart.AudioPart.AbsPosTick, TargetPart.AudioPart.DurationTick);
+            AssociatedObject.BeginPartResizeRectangle(aTrack, TargetPart.AudioPart.AbsBeginTick, TargetPart.AudioPart.DurationTick);
             AssociatedObject.Cursor = Cursors.SizeWE;
             Mode = BehaviorMode.PartResizeLeft;
         }
