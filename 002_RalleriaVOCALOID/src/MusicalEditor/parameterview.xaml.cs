@@ -1898,7 +1898,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                // tool never stay attached.
                behaviors.Clear();
                behaviors.Add(new ParameterViewArrowIdleBehavior());
-               behaviors.Add(new ParameterViewIsDoubleClickBehavior());
+               behaviors.Add(new TrackEditor.ParameterViewIsDoubleClickBehavior());
                behaviors.Add(new ParameterViewParameterRectangleSelectBehavior());
                behaviors.Add(new ParameterViewParameterMoveWaitBehavior());
                behaviors.Add(new ParameterViewParameterMoveBehavior());
