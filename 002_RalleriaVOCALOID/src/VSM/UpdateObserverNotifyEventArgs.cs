@@ -7,7 +7,7 @@ namespace Ralleria.VOCALOID.VSM
     /// アップデートオブザーヴァから届いた変更通知。ObjectsType は Objects に入っているオブジェクトの型
     /// (WIVSMNote, WIVSMMidiPart, ...)。
     /// </summary>
-    public partial class UpdateObserverNotifyEventArgs : EventArgs
+    public class UpdateObserverNotifyEventArgs : EventArgs
     {
         public UpdateObserverNotifyEventArgs(VSMNotifyType notifyType, Type objectsType, List<object> objects)
         {
@@ -21,5 +21,10 @@ namespace Ralleria.VOCALOID.VSM
         public Type ObjectsType { get; }
 
         public List<object> Objects { get; }
+
+        /// <summary>
+        /// 通知されたのが MIDI エフェクト(歌唱スキル、声質、ロボットボイス、ブレス、テイク)か。
+        /// </summary>
+        public bool IsMidiEffectType => ObjectsType != null && typeof(WIVSMMidiEffect).IsAssignableFrom(ObjectsType);
     }
 }

@@ -196,12 +196,4 @@ namespace Ralleria.VOCALOID.VSM
             Notified?.Invoke(new UpdateObserverNotifyEventArgs(notifyType, ToWrapperType(objectType), list));
         }
     }
-
-    public partial class UpdateObserverNotifyEventArgs
-    {
-        /// <summary>
-        /// 通知されたのが MIDI エフェクト(歌唱スキル、声質、ロボットボイス、ブレス、テイク)か。
-        /// </summary>
-        public bool IsMidiEffectType => ObjectsType != null && typeof(WIVSMMidiEffect).IsAssignableFrom(ObjectsType);
-    }
 }
