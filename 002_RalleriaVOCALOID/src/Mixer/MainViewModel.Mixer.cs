@@ -104,7 +104,7 @@ namespace Ralleria.VOCALOID
                 // ドラッグ中の値は、もう一方(ミキサー/トラックヘッダー)にも EditedTrackControl で見せる
                 object point = track is null ? sequence.GetMasterVolume(0) : track.GetVolume(0);
                 UpdateViewModel(UpdateViewModelKind.EditedTrackControl, new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateValue,
-                    track is null ? typeof(WIVSMMasterVolume) : typeof(WIVSMTrackVolume), new System.Collections.Generic.List<object> { point }));
+                    track is null ? typeof(WIVSMMasterVolume) : typeof(WIVSMTrackVolume), new List<object> { point }));
             }
         }
 
@@ -134,7 +134,7 @@ namespace Ralleria.VOCALOID
             else
             {
                 UpdateViewModel(UpdateViewModelKind.EditedTrackControl, new UpdateObserverNotifyEventArgs(VSMNotifyType.DidUpdateValue,
-                    typeof(WIVSMPanpot), new System.Collections.Generic.List<object> { track.GetPanpot(0) }));
+                    typeof(WIVSMPanpot), new List<object> { track.GetPanpot(0) }));
             }
         }
     }
