@@ -165,7 +165,7 @@ namespace Ralleria.VOCALOID.VEM
         }
 
         /// <summary>
-        /// エフェクトのパラメーターの名前(番号順)。エフェクトが読み込まれていなければ null。
+        /// エフェクトの編集可能なパラメーターの名前(GetEditableParameterIndexs の順)。エフェクトが読み込まれていなければ null。
         /// </summary>
         public string[]? GetEditableParameterNames(string guid)
         {
@@ -174,10 +174,11 @@ namespace Ralleria.VOCALOID.VEM
             {
                 return null;
             }
-            var names = new string[Math.Max(0, controller.NumParameters)];
+            var indexes = WEffectControllerExtension.GetEditableParameterIndexs(guid);
+            var names = new string[indexes.Count];
             for (int i = 0; i < names.Length; i++)
             {
-                names[i] = controller.ParameterName((ulong)i);
+                names[i] = controller.ParameterName((ulong)indexes[i]);
             }
             return names;
         }
