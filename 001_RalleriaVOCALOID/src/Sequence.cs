@@ -90,6 +90,11 @@ namespace Ralleria.VOCALOID
                 {
                     throw new ApplicationException("Failed to update tempo.");
                 }
+                // マスターのエフェクトブロック
+                if (effectEngine.AddEffectBlockIfNoExist(VSMSequence) == null)
+                {
+                    throw new ApplicationException("Failed to add master effect block.");
+                }
             }
 
             // update observer
@@ -124,6 +129,15 @@ namespace Ralleria.VOCALOID
 
         private void OnUpdateObserverNotified(UpdateObserverNotifyEventArgs e)
         {
+            // 挿入されたオーディオパートのエフェクトブロック
+            if (e.NotifyType == VSMNotifyType.DidInsert)
+            {
+                foreach (var audioPart in e.Objects.OfType<WIVSMAudioPart>())
+                {
+                    App.EffectEngine?.AddEffectBlockIfNoExist(audioPart);
+                }
+            }
+
             // Save backup file (非同期でバックアップを実行する)
             _ = this.ExecAutoSaveAsync();
         }
@@ -331,7 +345,7 @@ namespace Ralleria.VOCALOID
             IsResetVoiceForVoiceChanger = false;
             foreach (var audioPart in vsmSequence.AudioParts)
             {
-                if (!ComplementAudioPart(audioPart))
+                if (!ComplementAudioPart(audioPart) || (App.EffectEngine?.AddEffectBlockIfNoExist(audioPart)) is null)
                 {
                     return false;
                 }
