@@ -26,6 +26,7 @@ namespace Ralleria.VOCALOID
                     {
                         storedStates.Add((effect, effect.IsBypassed));
                         effect.SetBypass(true);
+                        App.EffectEngine?.EffectBlockOf(effectManager.Parent)?.SetBypass(effect.Id, true);
                     }
                 }
             }
@@ -36,6 +37,7 @@ namespace Ralleria.VOCALOID
             foreach (var (effect, isBypassed) in storedStates)
             {
                 effect.SetBypass(isBypassed);
+                App.EffectEngine?.EffectBlockOf(effect.Parent?.Parent)?.SetBypass(effect.Id, isBypassed);
             }
             storedStates.Clear();
         }
