@@ -87,6 +87,13 @@ public static partial class WIVSMEffectManagerExtension
     /// </summary>
     internal static bool CopyParameters(VSStyle.Effect styleEffect, WIVSMEffect vsmEffect)
     {
+        // AUDIO エフェクトの整数値は、SynchronizeAudioEffect と同じくブロックで正規化値にして持つ
+        string id = vsmEffect.Id;
+        WEffectBlock? block = vsmEffect is WIVSMAudioEffect && !WEffectController.IsVirtualEffect(id) ? App.EffectEngine?.AddEffectBlockIfNoExist(vsmEffect.Parent?.Parent) : null;
+        if (block != null && block.EffectController(id) == null && block.AddLoadEffect(id) == null)
+        {
+            return false;
+        }
         for (ulong i = 0; i < styleEffect.NumParameter; i++)
         {
             var parameter = styleEffect.Parameter(i);
@@ -105,6 +112,7 @@ public static partial class WIVSMEffectManagerExtension
             bool exists = vsmEffect.GetValueByName(parameter.Name) != null;
             bool result = parameter.Type switch
             {
+                VSStyle.VSStyleEffectParameterType.Int when block != null => exists ? vsmEffect.ReplaceValueFloat(parameter.Name, block.ToNormalized(id, parameter.Name, parameter.ValueInt)) : vsmEffect.AddValueFloat(parameter.Name, block.ToNormalized(id, parameter.Name, parameter.ValueInt)) != null,
                 VSStyle.VSStyleEffectParameterType.Int => exists ? vsmEffect.ReplaceValueInt(parameter.Name, parameter.ValueInt) : vsmEffect.AddValueInt(parameter.Name, parameter.ValueInt) != null,
                 VSStyle.VSStyleEffectParameterType.Float => exists ? vsmEffect.ReplaceValueFloat(parameter.Name, parameter.ValueFloat) : vsmEffect.AddValueFloat(parameter.Name, parameter.ValueFloat) != null,
                 VSStyle.VSStyleEffectParameterType.String => exists ? vsmEffect.ReplaceValueString(parameter.Name, parameter.ValueString) : vsmEffect.AddValueString(parameter.Name, parameter.ValueString) != null,
