@@ -219,7 +219,9 @@ namespace Ralleria.VOCALOID.StyleEditor
             // スタイルプリセット保存先名が空の状態でOKボタンがクリックされた場合はメッセージを表示して、スルー
             if (string.IsNullOrEmpty(this.PresetName))
             {
+                this.isShowingNewTagDialog = true;
                 MessageBoxDeliverer.GeneralInformation(this, Properties.Resources.MsgBox_Name_Null);
+                this.isShowingNewTagDialog = false;
                 return;
             }
 
