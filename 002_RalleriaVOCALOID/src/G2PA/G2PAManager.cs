@@ -134,7 +134,7 @@ namespace Ralleria.VOCALOID.G2PA
         }
 
         /// <summary>
-        /// 入力された発音記号を、記号を半角空白ひとつで区切った形にそろえてノートに入れ、ロックします。
+        /// 入力された発音記号を、記号を半角空白ひとつで区切った形にそろえてノートに入れます。ロックは呼び出し側が IsProtected で行います。
         /// </summary>
         public static bool SetPhonemes(WIVSMNote note, string phonemes)
         {

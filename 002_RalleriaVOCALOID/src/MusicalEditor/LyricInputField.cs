@@ -229,7 +229,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
 
         /// <summary>
-        /// 発音記号をノートに入れる。空の入力では歌詞から作り直し、変化のない入力ではノートを変えない。
+        /// 発音記号をノートに入れてロックする。空の入力ではロックを外して歌詞から作り直し、変化のない入力ではノートを変えない。
         /// </summary>
         private void SetPhonemes()
         {
@@ -245,7 +245,23 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             using (var trans = new Transaction(sequence))
             {
-                trans.Result = string.IsNullOrEmpty(text) ? note.ResetPhonemes(note.Next) : note.SetPhonemes(text);
+                // Editing unlocks the note first, so that the set or the rebuild below takes effect.
+                note.IsProtected = false;
+                if (string.IsNullOrEmpty(text))
+                {
+                    trans.Result = note.SetLyricsAndResetPhonemes(note.Lyric);
+                }
+                else
+                {
+                    trans.Result = note.SetPhonemes(text);
+                    if (trans.Result)
+                    {
+                        // Typed phonemes lock the note so they are not rebuilt, and the following
+                        // note's phonemes are reset to fit the new ones.
+                        note.IsProtected = true;
+                        trans.Result = note.ResetPhonemes(note.Next);
+                    }
+                }
             }
         }
 
