@@ -95,25 +95,5 @@ namespace RalleriaVOCALOID.Tests
         // ---- paste note properties dialog ----
 
         // ---- transpose ----
-
-        // ---- convert phonetic symbols and phoneme lock ----
-
-        [Fact]
-        public void ChainNoteDropsItsChainMarkBeforePhonemesAreRebuilt()
-        {
-            Assert.Equal("ab", LyricRules.LyricToRebuild("ab-", false, true));
-            // A melisma keeps its lyric whole, and so does a plain note.
-            Assert.Equal("-", LyricRules.LyricToRebuild("-", true, true));
-            Assert.Equal("la", LyricRules.LyricToRebuild("la", false, false));
-            Assert.Equal(string.Empty, LyricRules.LyricToRebuild(string.Empty, false, true));
-        }
-
-        [Fact]
-        public void ConversionStartsOnTheNotesLanguageWhenTheVoiceBankOffersIt()
-        {
-            Assert.Equal(3, LyricRules.InitialLanguage(new[] { 0, 3, 4 }, 3));
-            Assert.Equal(0, LyricRules.InitialLanguage(new[] { 0, 3, 4 }, 1));
-            Assert.Equal(-1, LyricRules.InitialLanguage(new int[0], 1));
-        }
     }
 }

@@ -35,7 +35,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             {
                 Owner = owner,
                 LangIDs = langIDs,
-                SelectedLangID = LyricRules.InitialLanguage(langIDs, notes[0].LangID),
+                SelectedLangID = langIDs.Contains(notes[0].LangID) ? notes[0].LangID : langIDs[0],
             };
             if (dialog.ShowDialog() ?? false)
             {

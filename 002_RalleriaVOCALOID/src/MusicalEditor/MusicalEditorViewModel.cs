@@ -3361,9 +3361,14 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         note.IsProtected = state;
                         if (!note.IsProtected)
                         {
+                            string lyric = note.Lyric;
                             // For a chain note that is not a melisma, the last character of the
-                            // lyric is dropped before phonemes are rebuilt from it.
-                            string lyric = LyricRules.LyricToRebuild (note.Lyric, note.IsMelismaNote, note.IsChainNote);
+                            // lyric is dropped before phonemes are rebuilt from it. For example, a
+                            // four-character lyric becomes its first three characters.
+                            if (!note.IsMelismaNote && note.IsChainNote)
+                            {
+                                lyric = note.Lyric[0..(note.Lyric.Length - 1)];
+                            }
                             transaction.Result = note.SetLyricsAndResetPhonemes (lyric, note.LangID);
                             if (!transaction.Result)
                             {
@@ -3424,7 +3429,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     continue;
                 }
-                string lyric = LyricRules.LyricToRebuild (note.Lyric, note.IsMelismaNote, note.IsChainNote);
+                string lyric = note.Lyric;
+                if (!note.IsMelismaNote && note.IsChainNote)
+                {
+                    lyric = note.Lyric[0..(note.Lyric.Length - 1)];
+                }
                 transaction.Result = note.SetLyricsAndResetPhonemes (lyric, langID);
                 if (!transaction.Result)
                 {
