@@ -32,13 +32,14 @@ namespace Ralleria.VOCALOID
             => element != null && MusicalEditorDiv is { } division && (division == element || division.IsAncestorOf(element));
 
         /// <summary>
-        /// 起動時に読む表示の設定 (各エディタのズームとクオンタイズ、音楽エディタのツールグループ) を登録します。
+        /// 起動時に読む表示の設定 (各エディタのズームとクオンタイズ、ツールグループ) を登録します。
         /// 書き込みは終了時の保存で行います。
         /// </summary>
         public void RegisterViewSettings()
         {
             var settings = UserSettings.Instance;
             settings.RegisterTrackQuantize((int)Quantize);
+            settings.RegisterTrackPaintToolGroupForeground(EditorMode.PaintToolGroupMode);
             if (TrackEditorVM is { } trackEditorVM)
             {
                 settings.RegisterTrackHorizontalZoom(trackEditorVM.SliderHorizontalZoom);

@@ -61,6 +61,7 @@ namespace Ralleria.VOCALOID
         public MainViewModel()
         {
             EditorMode = new EditorMode();
+            EditorMode.RestorePaintToolGroupMode(UserSettings.Instance.TrackPaintToolGroupForeground);
             UpdateViewModel = (kind, addition) => UpdateViewModelEvent?.Invoke(kind, addition);
             foreach (var path in UserSettings.Instance.RecentDocuments)
             {

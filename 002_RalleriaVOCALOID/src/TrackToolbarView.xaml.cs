@@ -201,6 +201,11 @@ namespace Ralleria.VOCALOID
             {
                 vm.UpdateViewEvent -= this.UpdateView;
                 vm.UpdateViewEvent += this.UpdateView;
+                // The paint tool group shows the tool restored from the settings.
+                if (vm.EditorMode.PaintToolGroupMode == EditMode.Line)
+                {
+                    ShowLineToolButton();
+                }
             }
             // The playback and record buttons follow the playback state, also when keys, menus,
             // the host or the engine's auto stop change it.

@@ -969,12 +969,12 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public void RegisterTrackPaintToolGroupForeground(EditMode mode)
         {
-            // Only Pencil and Arrow can be stored for the track tool group. Any other mode
-            // returns without changing the stored value.
+            // Only Pencil and Line (the track tool group's two tools) can be stored. Any other
+            // mode returns without changing the stored value.
             switch (mode)
             {
                 case EditMode.Pencil:
-                case EditMode.Arrow:
+                case EditMode.Line:
                     break;
                 default:
                     return;
@@ -987,12 +987,12 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public void RegisterMusicalPaintToolGroupForeground(EditModeME mode)
         {
-            // The grid paint tool group accepts only Pencil and Arrow. Other modes leave the
+            // The grid paint tool group accepts only Pencil and Line. Other modes leave the
             // setting unchanged.
             switch (mode)
             {
                 case EditModeME.Pencil:
-                case EditModeME.Arrow:
+                case EditModeME.Line:
                     break;
                 default:
                     return;
