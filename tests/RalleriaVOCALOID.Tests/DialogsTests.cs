@@ -112,6 +112,15 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
+        public void PaintToolGroupsKeepTheirLineToolForTheNextStart()
+        {
+            var settings = UserSettings.Instance;
+            settings.RegisterMusicalPaintToolGroupForeground(EditModeME.Line);
+            settings.RegisterTrackPaintToolGroupForeground(EditMode.Line);
+            Assert.Equal((EditModeME.Line, EditMode.Line), (settings.MusicalPaintToolGroupForeground, settings.TrackPaintToolGroupForeground));
+        }
+
+        [Fact]
         public void SettingsSurviveSaveAndLoad()
         {
             var settings = UserSettings.Instance;
