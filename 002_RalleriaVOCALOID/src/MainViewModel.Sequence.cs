@@ -36,7 +36,8 @@ namespace Ralleria.VOCALOID
             DependencyProperty.Register(nameof(AutoScrollMode), typeof(AutoScrollMode), typeof(MainViewModel), new PropertyMetadata(AutoScrollMode.On));
 
         public static readonly DependencyProperty StartModeProperty =
-            DependencyProperty.Register(nameof(StartMode), typeof(StartModeEnum), typeof(MainViewModel), new PropertyMetadata(StartModeEnum.SongPosition));
+            DependencyProperty.Register(nameof(StartMode), typeof(StartModeEnum), typeof(MainViewModel),
+                new PropertyMetadata((StartModeEnum)UserSettings.Instance.StartMode, (d, e) => UserSettings.Instance.RegisterStartMode((int)e.NewValue)));
 
         public static readonly DependencyProperty EditorModeProperty =
             DependencyProperty.Register(nameof(EditorMode), typeof(EditorMode), typeof(MainViewModel));
