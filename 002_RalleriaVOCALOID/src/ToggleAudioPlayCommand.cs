@@ -32,10 +32,10 @@ namespace Ralleria.VOCALOID
                 MainVM is MainViewModel mainVM ))
                 return;
 
-            // The command parameter is passed through to both start and stop. Stop also receives
-            // true.
+            // The command parameter is passed through to both start and stop. Stop returns to the
+            // start position as the preferences say (the ARA setting outside the standalone start).
             if( audioPlayer.IsPlaying )
-                mainVM.StopPlay( parameter, true );
+                mainVM.StopPlay( parameter, audioPlayer.ConnectMode == VAE.VEConnectMode.StandAlone ? UserSettings.Instance.ReturnToStart : UserSettings.Instance.ReturnToStartARA );
             else
                 mainVM.StartPlay( parameter );
         }
