@@ -282,6 +282,12 @@ namespace Ralleria.VOCALOID
             PlayStartedPosition = SongPosition;
             if (audioPlayer.ConnectMode == VEConnectMode.StandAlone)
             {
+                // プリロール: 開始位置を含む小節の長さだけ前から再生する (先頭より前には戻らない)
+                if (UserSettings.Instance.PrerollPlayEnabled)
+                {
+                    var bar = vsmSequence.GetBeatTimeFromTick(SongPosition).Bar;
+                    SetCurrentPosition(SongPosition - (vsmSequence.GetTickFromBar(bar + 1) - vsmSequence.GetTickFromBar(bar)));
+                }
                 audioPlayer.Play();
             }
             else
