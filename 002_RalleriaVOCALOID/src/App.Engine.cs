@@ -148,6 +148,7 @@ namespace Ralleria.VOCALOID
                 return Fail(splash, VOCALOID.Properties.Resources.MsgBox_VSMInitialization_Error, ModuleResult.SequenceManagerError);
             }
             Yvs = SequenceManager.Yvs;
+            MainViewModel.CacheCapacity = CacheCapacity.GetBytes(CacheCapacity.OptionFromUserSettings);
 
             if (DatabaseManager == null)
             {

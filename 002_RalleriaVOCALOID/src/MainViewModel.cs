@@ -39,9 +39,18 @@ namespace Ralleria.VOCALOID
         private const int MaxPathLength = 259;
 
         /// <summary>
-        /// 再生時に使うキャッシュの容量 [byte]
+        /// 再生時に使うキャッシュの容量 [byte]。設定するとシーケンスマネージャに渡します。
         /// </summary>
-        public static ulong CacheCapacity { get; set; }
+        public static ulong CacheCapacity
+        {
+            get => cacheCapacity;
+            set
+            {
+                cacheCapacity = value;
+                App.SequenceManager?.SetCacheCapacity(value);
+            }
+        }
+        private static ulong cacheCapacity;
 
         /// <summary>
         /// クオンタイズ 1 つ分の長さ [Tick]。ticksPerMeasure は全音符の長さです。

@@ -80,6 +80,10 @@ namespace Ralleria.VOCALOID.VSM
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
         private static extern void VIS_VSM_WIVSMSequenceManager_shrinkCache(IntPtr cppobjptr);
+
+        [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        private static extern void VIS_VSM_WIVSMSequenceManager_setCacheCapacity(IntPtr cppobjptr, ulong capacity);
         #endregion
 
         private IntPtr cppObjPtr;
@@ -198,6 +202,14 @@ namespace Ralleria.VOCALOID.VSM
         public void ShrinkCache()
         {
             VIS_VSM_WIVSMSequenceManager_shrinkCache(this.cppObjPtr);
+        }
+
+        /// <summary>
+        /// レンダリングキャッシュの容量 [byte] を設定する (0 はキャッシュしない)。
+        /// </summary>
+        public void SetCacheCapacity(ulong capacity)
+        {
+            VIS_VSM_WIVSMSequenceManager_setCacheCapacity(this.cppObjPtr, capacity);
         }
 
         public void Dispose()
