@@ -350,7 +350,7 @@ namespace Ralleria.VOCALOID
                 }
                 else
                 {
-                    MessageBoxDeliverer.GeneralError(VOCALOID.Properties.Resources.MsgBox_DoubleStart_Error);
+                    MessageBoxDeliverer.GeneralError(null, VOCALOID.Properties.Resources.MsgBox_DoubleStart_Error);
                     Shutdown();
                 }
                 return;
@@ -358,7 +358,7 @@ namespace Ralleria.VOCALOID
 
             if (InitEngine(VEConnectMode.StandAlone, null) != 0)
             {
-                MessageBoxDeliverer.GeneralError(VOCALOID.Properties.Resources.MsgBox_AudioEngineInitialization_Error);
+                MessageBoxDeliverer.GeneralError(null, VOCALOID.Properties.Resources.MsgBox_AudioEngineInitialization_Error);
                 Shutdown();
                 return;
             }
