@@ -609,7 +609,8 @@ namespace Ralleria.VOCALOID
             UpdateViewModel(UpdateViewModelKind.SequenceChanged, null);
             UpdateViewModel(UpdateViewModelKind.SetupAfterSequenceChange, null);
 
-            if (document.DocumentUri is { } uri)
+            // プラグインのドキュメントは一時的なバックアップなので、最近使ったプロジェクトに加えない
+            if (document.DocumentUri is { } uri && App.PluginController == null)
             {
                 AddRecentDocument(uri.LocalPath);
             }
