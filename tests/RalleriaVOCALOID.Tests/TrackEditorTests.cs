@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ralleria.VOCALOID;
+using Ralleria.VOCALOID.MIDIInput;
 using Ralleria.VOCALOID.TrackEditor;
 using Ralleria.VOCALOID.VSM;
 using Xunit;
@@ -76,6 +77,20 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(1920, take.AbsEndTick.Value);
             Assert.Equal(1440, take.DurationTick.Value);
             Assert.Null(RecContext.Make(null));
+        }
+
+        // Realtime recording from the system's MIDI input: a short message as a note.
+
+        [Fact]
+        public void MidiShortMessageGivesNoteOnOrOff()
+        {
+            Assert.True(MIDIInputDevice.TryGetNote(0x643C91, out int noteNumber, out bool isOn));
+            Assert.Equal((60, true), (noteNumber, isOn));
+            Assert.True(MIDIInputDevice.TryGetNote(0x003C90, out _, out isOn));
+            Assert.False(isOn);
+            Assert.True(MIDIInputDevice.TryGetNote(0x403C80, out _, out isOn));
+            Assert.False(isOn);
+            Assert.False(MIDIInputDevice.TryGetNote(0x7F07B0, out _, out _));
         }
     }
 }

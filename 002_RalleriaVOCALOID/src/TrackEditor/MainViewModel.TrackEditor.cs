@@ -1,4 +1,6 @@
+using Ralleria.VOCALOID.MIDIInput;
 using Ralleria.VOCALOID.TrackEditor;
+using Ralleria.VOCALOID.VAE;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID
@@ -42,6 +44,22 @@ namespace Ralleria.VOCALOID
             }
             Recorder = recorder;
             IsRecording = true;
+            // 録音中は、ホストの MIDI イベント (プラグイン) と、単体起動ではシステムの MIDI 入力のノートをテイクに加える
+            if (App.AudioPlayer is { } audioPlayer)
+            {
+                audioPlayer.ReceiveEventInfo = info => ReceiveRecNote(info.Pitch, info.NoteOnOff != 0 && info.Velocity > 0);
+                if (audioPlayer.ConnectMode == VEConnectMode.StandAlone)
+                {
+                    try
+                    {
+                        MIDIInputDevice.Open(ReceiveRecNote);
+                    }
+                    catch (Exception e)
+                    {
+                        MessageBoxDeliverer.GeneralError(e.Message);
+                    }
+                }
+            }
 
             if (!isPlaying)
             {
@@ -61,6 +79,12 @@ namespace Ralleria.VOCALOID
 
             Recorder = null;
             IsRecording = false;
+            if (App.AudioPlayer is { } audioPlayer)
+            {
+                audioPlayer.ReceiveEventInfo = null;
+            }
+            MIDIInputDevice.Close();
+            recorder?.ReleaseHeldNotes(now);
             StopPlay(null);
 
             if (recorder is not null && VSMSequence is { } vsmSequence)
@@ -97,6 +121,13 @@ namespace Ralleria.VOCALOID
             }
             TrackEditorVM?.DoUpdateView(this, TrackEditor.UpdateViewTypeFlag.RecordingEnd);
         }
+
+        /// <summary>
+        /// 録音中に届いたノートオン・オフを、UI スレッドで今の再生位置のノートとして録音に渡す
+        /// (ホストやドライバのスレッドから呼ばれる)
+        /// </summary>
+        private void ReceiveRecNote(int noteNumber, bool isOn)
+            => Dispatcher.InvokeAsync(() => Recorder?.ReceiveNote(noteNumber, isOn, VSMAbsTick.Max(SongPosition, VSMAbsTick.Zero)));
 
         /// <summary>
         /// テイクを、その範囲のMIDIパートとしてトラックに書き込む (歌詞はパートの既定の歌詞)

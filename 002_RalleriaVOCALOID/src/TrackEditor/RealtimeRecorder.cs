@@ -114,6 +114,11 @@ namespace Ralleria.VOCALOID
         public Dictionary<WIVSMMidiTrack, RecTrack> TrackPairs { get; } = new Dictionary<WIVSMMidiTrack, RecTrack>();
 
         /// <summary>
+        /// The notes held down: note number, and the tick of its note-on.
+        /// </summary>
+        private readonly Dictionary<int, VSMAbsTick> heldNotes = new Dictionary<int, VSMAbsTick>();
+
+        /// <summary>
         /// Starts a take on the track and registers it; a track already recording keeps its entry.
         /// </summary>
         public RecTrack BeginTrackRecording(WIVSMMidiTrack track, RecContext context)
@@ -129,6 +134,42 @@ namespace Ralleria.VOCALOID
             var recTrack = new RecTrack(track, new RecPart(context));
             TrackPairs.Add(track, recTrack);
             return recTrack;
+        }
+
+        /// <summary>
+        /// A note-on holds the note from the tick; its note-off adds it, up to the tick, to each open
+        /// take, whose begin moves back to the note's. A note of no length is dropped.
+        /// </summary>
+        public void ReceiveNote(int noteNumber, bool isOn, VSMAbsTick absTick)
+        {
+            if (isOn)
+            {
+                heldNotes[noteNumber] = absTick;
+                return;
+            }
+            if (!heldNotes.Remove(noteNumber, out var begin) || absTick <= begin)
+            {
+                return;
+            }
+            foreach (var recTrack in TrackPairs.Values)
+            {
+                if (recTrack.RecPart is { } take)
+                {
+                    take.ExpandPartBegin(begin);
+                    take.RecNotes.Add(new RecNote { AbsBeginTick = begin, DurationTick = absTick - begin, NoteNumber = noteNumber });
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends the notes still held at the tick (when the recording stops).
+        /// </summary>
+        public void ReleaseHeldNotes(VSMAbsTick absTick)
+        {
+            foreach (var noteNumber in new List<int>(heldNotes.Keys))
+            {
+                ReceiveNote(noteNumber, false, absTick);
+            }
         }
     }
 }
