@@ -148,6 +148,7 @@ namespace Ralleria.VOCALOID
                 return Fail(splash, VOCALOID.Properties.Resources.MsgBox_VSMInitialization_Error, ModuleResult.SequenceManagerError);
             }
             Yvs = SequenceManager.Yvs;
+            MainViewModel.CacheCapacity = CacheCapacity.GetBytes(CacheCapacity.OptionFromUserSettings);
 
             if (DatabaseManager == null)
             {
@@ -349,7 +350,7 @@ namespace Ralleria.VOCALOID
                 }
                 else
                 {
-                    MessageBoxDeliverer.GeneralError(VOCALOID.Properties.Resources.MsgBox_DoubleStart_Error);
+                    MessageBoxDeliverer.GeneralError(null, VOCALOID.Properties.Resources.MsgBox_DoubleStart_Error);
                     Shutdown();
                 }
                 return;
@@ -357,7 +358,7 @@ namespace Ralleria.VOCALOID
 
             if (InitEngine(VEConnectMode.StandAlone, null) != 0)
             {
-                MessageBoxDeliverer.GeneralError(VOCALOID.Properties.Resources.MsgBox_AudioEngineInitialization_Error);
+                MessageBoxDeliverer.GeneralError(null, VOCALOID.Properties.Resources.MsgBox_AudioEngineInitialization_Error);
                 Shutdown();
                 return;
             }

@@ -36,7 +36,8 @@ namespace Ralleria.VOCALOID
             DependencyProperty.Register(nameof(AutoScrollMode), typeof(AutoScrollMode), typeof(MainViewModel), new PropertyMetadata(AutoScrollMode.On));
 
         public static readonly DependencyProperty StartModeProperty =
-            DependencyProperty.Register(nameof(StartMode), typeof(StartModeEnum), typeof(MainViewModel), new PropertyMetadata(StartModeEnum.SongPosition));
+            DependencyProperty.Register(nameof(StartMode), typeof(StartModeEnum), typeof(MainViewModel),
+                new PropertyMetadata((StartModeEnum)UserSettings.Instance.StartMode, (d, e) => UserSettings.Instance.RegisterStartMode((int)e.NewValue)));
 
         public static readonly DependencyProperty EditorModeProperty =
             DependencyProperty.Register(nameof(EditorMode), typeof(EditorMode), typeof(MainViewModel));
@@ -282,6 +283,12 @@ namespace Ralleria.VOCALOID
             PlayStartedPosition = SongPosition;
             if (audioPlayer.ConnectMode == VEConnectMode.StandAlone)
             {
+                // プリロール: 開始位置を含む小節の長さだけ前から再生する (先頭より前には戻らない)
+                if (UserSettings.Instance.PrerollPlayEnabled)
+                {
+                    var bar = vsmSequence.GetBeatTimeFromTick(SongPosition).Bar;
+                    SetCurrentPosition(SongPosition - (vsmSequence.GetTickFromBar(bar + 1) - vsmSequence.GetTickFromBar(bar)));
+                }
                 audioPlayer.Play();
             }
             else
@@ -603,7 +610,8 @@ namespace Ralleria.VOCALOID
             UpdateViewModel(UpdateViewModelKind.SequenceChanged, null);
             UpdateViewModel(UpdateViewModelKind.SetupAfterSequenceChange, null);
 
-            if (document.DocumentUri is { } uri)
+            // プラグインのドキュメントは一時的なバックアップなので、最近使ったプロジェクトに加えない
+            if (document.DocumentUri is { } uri && App.PluginController == null)
             {
                 AddRecentDocument(uri.LocalPath);
             }
