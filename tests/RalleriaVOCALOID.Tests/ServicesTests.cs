@@ -355,7 +355,6 @@ namespace RalleriaVOCALOID.Tests
         public void CredentialsComeOnlyFromTheSettings()
         {
             var defaults = ServiceSettings.Parse("{}");
-            Assert.Equal("https://activate.content-service.example/activation", defaults.ActivationServiceUrl);
             var empty = new DSEManager();
             Assert.Equal(DSEResult.Successful, empty.Initialize(defaults));
             Assert.Null(empty.GetCredential(DSECredentialType.Activation));

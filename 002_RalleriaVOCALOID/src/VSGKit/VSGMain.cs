@@ -19,10 +19,10 @@ namespace Ralleria.VOCALOID.VSGKit
 
             VCSServerAPI server = VCSServerAPI.Shared();
             VCSActivationAPI activateAPI = VCSActivationAPI.Shared();
-            // The addresses are settings (the example hosts by default), so a run can point them
-            // at another machine.
+            // The content service address is a setting (the example host by default), so a run
+            // can point it at another machine; the activation address stays fixed.
             server.BaseURL = WebConfig.ServiceSettings.Shared.ContentServiceUrl;
-            activateAPI.BaseURL = WebConfig.ServiceSettings.Shared.ActivationServiceUrl;
+            activateAPI.BaseURL = "https://activate.content-service.example/activation";
 
             // Must run before any request, because the server timeout comes from the user setting
             // while the activation timeout stays fixed at 5 seconds.

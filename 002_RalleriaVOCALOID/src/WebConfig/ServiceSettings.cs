@@ -6,11 +6,11 @@ using Newtonsoft.Json;
 namespace Ralleria.VOCALOID.WebConfig
 {
     /// <summary>
-    /// Addresses of the content service, the activation service and the analytics endpoint, and
-    /// the service credentials, read from "services.json" in the user settings folder. Every
-    /// address has the example host as its default, so a run points at another machine by
-    /// writing the file; credentials have no default, so without the file no authenticated
-    /// request is sent.
+    /// Addresses of the content service and the analytics endpoint, and the service
+    /// credentials, read from "services.json" in the user settings folder (the activation
+    /// address is fixed in VSGMain; no setting moves it). Each address has the built-in one as
+    /// its default, so a run points at another machine by writing the file; credentials have no
+    /// default, so without the file no authenticated request is sent.
     /// </summary>
     public class ServiceSettings
     {
@@ -18,9 +18,6 @@ namespace Ralleria.VOCALOID.WebConfig
 
         [JsonProperty("contentServiceUrl")]
         public string ContentServiceUrl { get; set; } = "https://api.content-service.example/api/v2";
-
-        [JsonProperty("activationServiceUrl")]
-        public string ActivationServiceUrl { get; set; } = "https://activate.content-service.example/activation";
 
         [JsonProperty("analyticsEndpointUrl")]
         public string AnalyticsEndpointUrl { get; set; } = GoogleAnalytics.EndPointUrl.AbsoluteUri;
