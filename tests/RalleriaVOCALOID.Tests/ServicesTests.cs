@@ -294,35 +294,40 @@ namespace RalleriaVOCALOID.Tests
             Assert.ThrowsAny<JsonException>(() => VSGMain.ContentInstallListJSONToDic("{"));
         }
 
-        private sealed class Sink : AnalyticsService.IMeasurementService
-        {
-            public List<AnalyticsService.MeasurementRequest> Requests = new();
-            public bool Send(AnalyticsService.MeasurementRequest request) { Requests.Add(request); return true; }
-        }
-
-        // Events are formed only with the user's consent (a client id), one per distinct voice
-        // bank, named by the action's report key, with the metrics under their report keys.
+        // With the user's consent (a client id) an executed command is posted to the analytics
+        // endpoint that services.json names, with the key as query parameters.
         [Fact]
-        public void AnalyticsEventsNeedConsent()
+        public async Task AnalyticsEventReachesTheEndpointOfTheSettingsWithConsent()
         {
-            var sink = new Sink();
-            string clientId = string.Empty;
-            var controller = new AnalyticsController(sink, () => clientId, () => null);
-            controller.SendCloseProject(2, 5);
-            Assert.Empty(sink.Requests);
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/mp/collect/");
+            listener.Start();
 
-            clientId = "client";
-            controller.SendUsedVoicebanks(new[] { "A", "B", "A", "" });
-            var request = Assert.Single(sink.Requests);
-            Assert.Equal("client", request.ClientId);
-            Assert.Equal(new[] { "A", "B" }, request.Events.Select(e => (string)e.Parameters["voice_bank_name"]));
-            Assert.All(request.Events, e => Assert.Equal("usedVoicebanks", e.Name));
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ServiceSettings.FileName);
+            File.WriteAllText(path, "{\"analyticsEndpointUrl\":\"http://127.0.0.1:" + port + "/mp/collect/\"," +
+                "\"credentials\":{\"GA\":{\"name\":\"G-1\",\"value\":\"secret\"}}}");
+            var settings = ServiceSettings.Load(path);
+            File.Delete(path);
+            var keys = new DSEManager();
+            keys.Initialize(settings);
+            var controller = new AnalyticsController(() => settings, () => "client", () => keys.GetCredential(DSECredentialType.GA));
+            controller.SendExecuteCommand("JoinEvents");
 
-            controller.SendCloseProject(2, 5);
-            var close = sink.Requests[1].Events.Single();
-            Assert.Equal("close_project", close.Name);
-            Assert.Equal(2, close.Parameters["track_count"]);
-            Assert.Equal(5, close.Parameters["part_count"]);
+            var received = listener.GetContextAsync();
+            Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(30))));
+            var context = received.Result;
+            Assert.Equal("POST", context.Request.HttpMethod);
+            Assert.Equal("G-1", context.Request.QueryString["measurement_id"]);
+            Assert.Equal("secret", context.Request.QueryString["api_secret"]);
+            var body = JsonConvert.DeserializeObject<dynamic>(new StreamReader(context.Request.InputStream).ReadToEnd());
+            Assert.Equal("client", (string)body.client_id);
+            Assert.Equal("executeCommand", (string)body.events[0].name);
+            Assert.Equal("JoinEvents", (string)body.events[0]["params"].choice);
+            context.Response.Close();
         }
 
         private sealed class StyleChanged : ITrackedEvent

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using AnalyticsService;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Ralleria.VOCALOID.DSE;
 using Ralleria.VOCALOID.VMM;
 
@@ -13,7 +16,7 @@ namespace Ralleria.VOCALOID.Analytics
 
     /// <summary>
     /// Forms the usage events of the program (actions with their dimensions and metrics) and
-    /// hands them to the analytics service. Nothing is formed or sent unless the user allowed data
+    /// posts them to the analytics endpoint. Nothing is formed or sent unless the user allowed data
     /// use, which gives the client id; revoking the consent clears the id.
     /// </summary>
     public class AnalyticsController
@@ -31,7 +34,7 @@ namespace Ralleria.VOCALOID.Analytics
                 if (instance == null)
                 {
                     instance = new AnalyticsController(
-                        MeasurementService.Shared,
+                        () => WebConfig.ServiceSettings.Shared,
                         () => UserSettings.Instance.AnalyticsClientId,
                         () => App.DSEManager?.GetCredential(
 #if DEBUG
@@ -45,13 +48,15 @@ namespace Ralleria.VOCALOID.Analytics
             }
         }
 
-        private readonly IMeasurementService service;
+        private static readonly HttpClient client = new HttpClient { Timeout = WebConfig.GoogleAnalytics.DefaultTimeout };
+
+        private readonly Func<WebConfig.ServiceSettings> settings;
         private readonly Func<string> clientId;
         private readonly Func<Credential> credential;
 
-        public AnalyticsController(IMeasurementService service, Func<string> clientId, Func<Credential> credential)
+        public AnalyticsController(Func<WebConfig.ServiceSettings> settings, Func<string> clientId, Func<Credential> credential)
         {
-            this.service = service;
+            this.settings = settings;
             this.clientId = clientId;
             this.credential = credential;
         }
@@ -246,11 +251,11 @@ namespace Ralleria.VOCALOID.Analytics
         /// <summary>
         /// The event takes the report key of the action as its name, and the report keys of its
         /// dimensions and metrics as parameter names (the place of a style change, which has no
-        /// dimension, goes as "location").
+        /// dimension, goes as "location"), with the program's host name as "hostname".
         /// </summary>
-        private static MeasurementEvent Event(AnalyticsAction action, IEnumerable<IAnalyticsCustomDimension> dimensions, IEnumerable<IAnalyticsCustomMetric> metrics, IDictionary<string, object> extra = null)
+        private static object Event(AnalyticsAction action, IEnumerable<IAnalyticsCustomDimension> dimensions, IEnumerable<IAnalyticsCustomMetric> metrics, IDictionary<string, object> extra = null)
         {
-            var parameters = new Dictionary<string, object>(extra ?? new Dictionary<string, object>());
+            var parameters = new Dictionary<string, object>(extra ?? new Dictionary<string, object>()) { ["hostname"] = WebConfig.GoogleAnalytics.HostName };
             foreach (var dimension in dimensions ?? Enumerable.Empty<IAnalyticsCustomDimension>())
             {
                 parameters[dimension.Name] = dimension.Value;
@@ -259,40 +264,44 @@ namespace Ralleria.VOCALOID.Analytics
             {
                 parameters[metric.Name] = metric.Value;
             }
-            return new MeasurementEvent(action.GetItemName(), parameters);
+            return new { name = action.GetItemName(), @params = parameters };
         }
 
         /// <summary>
-        /// Without the user's consent (no client id) nothing is sent. Events go in batches of at
-        /// most the service's maximum.
+        /// Without the user's consent (no client id) or the analytics key nothing is sent. Events go
+        /// in batches of at most the service's maximum, each posted to the endpoint of the service
+        /// settings with the key's measurement id and secret as query parameters. The posts run
+        /// off the caller's thread and a failed one is dropped.
         /// </summary>
-        private void Send(params MeasurementEvent[] events)
+        private void Send(params object[] events)
         {
             string id = clientId?.Invoke();
-            if (string.IsNullOrEmpty(id) || events == null || events.Length == 0)
+            var key = credential?.Invoke();
+            if (string.IsNullOrEmpty(id) || key == null || events == null || events.Length == 0)
             {
                 return;
             }
-            var key = credential?.Invoke();
             Uri endpoint;
             try
             {
-                endpoint = new Uri(WebConfig.ServiceSettings.Shared.AnalyticsEndpointUrl);
+                endpoint = new Uri(settings().AnalyticsEndpointUrl + "?measurement_id=" + Uri.EscapeDataString(key.Name ?? string.Empty) + "&api_secret=" + Uri.EscapeDataString(key.Value ?? string.Empty));
             }
             catch (Exception)
             {
-                endpoint = WebConfig.GoogleAnalytics.EndPointUrl;
+                return;
             }
             for (int start = 0; start < events.Length; start += WebConfig.GoogleAnalytics.MaxEvents)
             {
-                service?.Send(new MeasurementRequest
+                var body = JsonConvert.SerializeObject(new { client_id = id, events = events.Skip(start).Take(WebConfig.GoogleAnalytics.MaxEvents).ToArray() });
+                Task.Run(async () =>
                 {
-                    Endpoint = endpoint,
-                    MeasurementId = key?.Name ?? string.Empty,
-                    ApiSecret = key?.Value ?? string.Empty,
-                    ClientId = id,
-                    Timeout = WebConfig.GoogleAnalytics.DefaultTimeout,
-                    Events = events.Skip(start).Take(WebConfig.GoogleAnalytics.MaxEvents).ToArray(),
+                    try
+                    {
+                        using var response = await client.PostAsync(endpoint, new StringContent(body, Encoding.UTF8, "application/json"));
+                    }
+                    catch (Exception)
+                    {
+                    }
                 });
             }
         }
