@@ -5,6 +5,16 @@ namespace Ralleria.VOCALOID.Analytics
 {
     //implement ITrackedEvent to emit event with some detail
 
+    public enum SessionEventKind
+    {
+        ChangeStylePreset,
+    }
+
+    public abstract class SessionEvent
+    {
+        public abstract SessionEventKind Kind { get; }
+    }
+
     public class ScopedEventTracker
     {
         private bool sessionIsActive;
