@@ -268,7 +268,7 @@ namespace Ralleria.VOCALOID.Analytics
         }
 
         /// <summary>
-        /// Without the user's consent (no client id) or the analytics key nothing is sent. Events go
+        /// Without the user's consent (no client id) nothing is sent. Events go
         /// in batches of at most the service's maximum, each posted to the endpoint of the service
         /// settings with the key's measurement id and secret as query parameters. The posts run
         /// off the caller's thread and a failed one is dropped.
@@ -276,15 +276,15 @@ namespace Ralleria.VOCALOID.Analytics
         private void Send(params object[] events)
         {
             string id = clientId?.Invoke();
-            var key = credential?.Invoke();
-            if (string.IsNullOrEmpty(id) || key == null || events == null || events.Length == 0)
+            if (string.IsNullOrEmpty(id) || events == null || events.Length == 0)
             {
                 return;
             }
+            var key = credential?.Invoke();
             Uri endpoint;
             try
             {
-                endpoint = new Uri(settings().AnalyticsEndpointUrl + "?measurement_id=" + Uri.EscapeDataString(key.Name ?? string.Empty) + "&api_secret=" + Uri.EscapeDataString(key.Value ?? string.Empty));
+                endpoint = new Uri(settings().AnalyticsEndpointUrl + "?measurement_id=" + Uri.EscapeDataString(key?.Name ?? string.Empty) + "&api_secret=" + Uri.EscapeDataString(key?.Value ?? string.Empty));
             }
             catch (Exception)
             {
