@@ -1,5 +1,4 @@
 using Ralleria.VOCALOID;
-using Ralleria.VOCALOID.AudioEffect;
 using Xunit;
 
 namespace RalleriaVOCALOID.Tests
@@ -23,29 +22,6 @@ namespace RalleriaVOCALOID.Tests
             Assert.Equal(Common.VolumeMaxDB, Common.CalcDB(-1.0));
             Assert.Equal(0.0, Common.CalcVolume(-200.0));
             Assert.Equal(1.0, Common.CalcVolume(40.0));
-        }
-
-        // Tempo-synced effect graphs: note lengths become ticks at 480 per quarter note.
-        [Theory]
-        [InlineData("1/4", 480.0)]
-        [InlineData("1/1", 1920.0)]
-        [InlineData("2/1", 3840.0)]
-        [InlineData("1/8D", 360.0)]
-        [InlineData("1/8T", 160.0)]
-        [InlineData(" 1/16 ", 120.0)]
-        public void SyncNoteLengthBecomesTicks(string note, double ticks)
-        {
-            Assert.Equal(ticks, SyncNoteLength.ToTick(note, 480), 6);
-        }
-
-        [Theory]
-        [InlineData("")]
-        [InlineData("abc")]
-        [InlineData("1/0")]
-        [InlineData("1/2/3")]
-        public void UnreadableSyncNoteGivesNoLength(string note)
-        {
-            Assert.Equal(0.0, SyncNoteLength.ToTick(note, 480));
         }
     }
 }

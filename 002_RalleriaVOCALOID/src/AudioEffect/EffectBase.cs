@@ -397,7 +397,30 @@ namespace Ralleria.VOCALOID.AudioEffect
             {
                 return 0.0;
             }
-            return SyncNoteLength.ToTick(text, Design.Sequence.resolution);
+            // 音価表記("1/4", "1/8D", "1/16T", "2/1" など)。D は付点(1.5倍)、T は3連(2/3倍)。読めなければ0
+            string s = text.Trim().ToUpperInvariant();
+            double factor = 1.0;
+            if (s.EndsWith("D", StringComparison.Ordinal) || s.EndsWith(".", StringComparison.Ordinal))
+            {
+                factor = 1.5;
+                s = s.Substring(0, s.Length - 1).TrimEnd();
+            }
+            else if (s.EndsWith("T", StringComparison.Ordinal))
+            {
+                factor = 2.0 / 3.0;
+                s = s.Substring(0, s.Length - 1).TrimEnd();
+            }
+            string[] fraction = s.Split('/');
+            double denom = 1.0;
+            if (fraction.Length > 2 ||
+                !double.TryParse(fraction[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double numer) ||
+                (fraction.Length == 2 &&
+                 (!double.TryParse(fraction[1], NumberStyles.Float, CultureInfo.InvariantCulture, out denom) || denom == 0.0)))
+            {
+                return 0.0;
+            }
+            // 全音符 = 4 * resolution
+            return 4.0 * Design.Sequence.resolution * numer / denom * factor;
         }
 
         /// <summary>
