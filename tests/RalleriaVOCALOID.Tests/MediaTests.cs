@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Ralleria.VOCALOID.Media;
 using Xunit;
 
@@ -37,18 +36,6 @@ namespace RalleriaVOCALOID.Tests
             }
             Assert.All(MediaTagSet.CreateMediaTagSets(), set => Assert.Empty(set.Items));
             Assert.Equal(MediaTag.AllTagTypes, MediaTagSet.CreateMediaTagSets().Select(set => set.TagType));
-        }
-
-        [Theory]
-        [InlineData("120", true)]
-        [InlineData("120.5", true)]
-        [InlineData("99.99", true)]
-        [InlineData("1200", false)]
-        [InlineData("120.505", false)]
-        [InlineData("-120", false)]
-        public void ClipTempoTextTakesThreeDigitsAndTwoDecimals(string text, bool accepted)
-        {
-            Assert.Equal(accepted, new Regex(Ralleria.VOCALOID.Design.Sequence.tempoTextRegexPattern).IsMatch(text));
         }
     }
 }

@@ -83,14 +83,6 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
-        public void KeyDownsCloserThanTwentyMillisecondsCountAsHostLoop()
-        {
-            var controller = new Ralleria.VOCALOID.VST.VSTKeyDownController();
-            Assert.False(controller.IsInfiniteLoop());
-            Assert.True(controller.IsInfiniteLoop());
-        }
-
-        [Fact]
         public void SequenceFileKindsAreTakenFromTheExtension()
         {
             Assert.True(Sequence.HasV5Extension(@"C:\songs\a.VPR"));

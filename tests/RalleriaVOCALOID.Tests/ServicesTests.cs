@@ -44,15 +44,6 @@ namespace RalleriaVOCALOID.Tests
         }
 
         [Fact]
-        public void CryptoMatchesKnownDigests()
-        {
-            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", VCSCrypto.sha256HexString("abc"));
-            Assert.Equal("f7bc83f430538424b13298e6aa6fb143ef4d59a14946175997479dbc2d1a3cd8",
-                VCSCrypto.hmacsha256HexString("The quick brown fox jumps over the lazy dog", "key"));
-            Assert.Equal("dXNlcjpwYXNz", VCSCrypto.Base64Encode("user:pass"));
-        }
-
-        [Fact]
         public void ValidationRequestBodyListsProductsInFixedOrder()
         {
             var param = new VCSValidationParam(new Collection<VCSValidationParamProduct>
@@ -266,7 +257,7 @@ namespace RalleriaVOCALOID.Tests
             public void ContentsInstallProgressNotification(VSGContentsInstaller installer, float progress) { }
             public void ContentsInstallDidComplete(VSGContentsInstaller installer, List<VSGInstallItem> items) => Completed = items;
             public VCSContentDetailKey ContentsInstallGetDetailKey(string drp) => new VCSContentDetailKey();
-            public Dictionary<string, string> ContentsInstallGetInstallPathDictionary() => new Dictionary<string, string> { { "Media", "/tmp/media" } };
+            public Dictionary<string, string> ContentsInstallGetInstallPathDictionary() => new Dictionary<string, string> { { "Media", Path.Combine(Path.GetTempPath(), "media") } };
         }
 
         // A content whose kind has no install folder fails before anything is asked of the

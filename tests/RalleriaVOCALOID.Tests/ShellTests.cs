@@ -16,11 +16,7 @@ namespace RalleriaVOCALOID.Tests
             // An enum without the attributes falls back to its name and a whole denominator.
             Assert.Equal("MediaBrowser", RightZoneTypeEnum.MediaBrowser.GetItemName());
             Assert.Equal(1.0, RightZoneTypeEnum.MediaBrowser.GetDenom());
-        }
 
-        [Fact]
-        public void EveryPlainQuantizeHasTheTripletThatFillsTwoOfItsStepsWithThree()
-        {
             // The quantize commands find a triplet by "plain denominator * 3 == triplet * 2".
             var values = System.Enum.GetValues<QuantizeTypeEnum>();
             var plain = values.Where(q => q >= QuantizeTypeEnum.Half && q <= QuantizeTypeEnum.SixtyFourth);
