@@ -310,7 +310,7 @@ namespace RalleriaVOCALOID.Tests
 
             var received = listener.GetContextAsync();
             Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(30))));
-            var context = received.Result;
+            var context = await received;
             Assert.Equal("POST", context.Request.HttpMethod);
             Assert.Equal("G-1", context.Request.QueryString["measurement_id"]);
             Assert.Equal("secret", context.Request.QueryString["api_secret"]);
