@@ -129,12 +129,17 @@ namespace Ralleria.VOCALOID
 
         private void OnUpdateObserverNotified(UpdateObserverNotifyEventArgs e)
         {
-            // 挿入されたオーディオパートのエフェクトブロック
+            // 挿入されたトラック(とそのパート)とパートのエフェクトブロック
             if (e.NotifyType == VSMNotifyType.DidInsert)
             {
-                foreach (var audioPart in e.Objects.OfType<WIVSMAudioPart>())
+                foreach (var track in e.Objects.OfType<WIVSMTrack>())
                 {
-                    App.EffectEngine?.AddEffectBlockIfNoExist(audioPart);
+                    App.EffectEngine?.AddEffectBlockIfNoExist(track);
+                    track.Parts.ForEach(part => App.EffectEngine?.AddEffectBlockIfNoExist(part));
+                }
+                foreach (var part in e.Objects.OfType<WIVSMPart>())
+                {
+                    App.EffectEngine?.AddEffectBlockIfNoExist(part);
                 }
             }
 
@@ -335,7 +340,7 @@ namespace Ralleria.VOCALOID
             ReplaceVoiceHelper.Clear();
             foreach (var midiPart in vsmSequence.MidiParts)
             {
-                if (!ComplementMidiPart(midiPart, ReplaceVoiceHelper))
+                if (!ComplementMidiPart(midiPart, ReplaceVoiceHelper) || (App.EffectEngine?.AddEffectBlockIfNoExist(midiPart)) is null)
                 {
                     return false;
                 }
