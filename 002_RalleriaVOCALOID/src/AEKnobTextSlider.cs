@@ -381,9 +381,8 @@ namespace Ralleria.VOCALOID
             }
             else
             {
-                // With Resolution 0.05 this becomes Round(0.2) = 0, so the wheel does not move the
-                // value.
-                change = Math.Round((scrollItem * 0.01) / this.Resolution) * this.Resolution;
+                // With Resolution 0.05 Round(0.2) = 0, so at least one Resolution step is used.
+                change = Math.Max(1.0, Math.Round((scrollItem * 0.01) / this.Resolution)) * this.Resolution;
             }
 
             double direction = e.Delta > 0 ? change : -change;
