@@ -24,6 +24,9 @@ public class AudioDeviceManager
 
     private List<VEAudioDevice> audioDeviceList = [];
 
+    // Engine device number of each entry in audioDeviceList, at the same position.
+    private List<ushort> audioDeviceNumbers = [];
+
     private VEDeviceConfig audioDeviceConfig;
 
     public VEDeviceConfig AudioDeviceConfig
@@ -169,6 +172,7 @@ public class AudioDeviceManager
     public void ReloadAudioDeviceList()
     {
         List<VEAudioDevice> list = [];
+        List<ushort> numbers = [];
         // Devices that fail to enumerate are skipped, so list positions need not equal engine
         // device numbers.
         uint audioDeviceCount = VEAudioEngine.GetAudioDeviceCount();
@@ -180,9 +184,11 @@ public class AudioDeviceManager
             if (VEAudioEngine.GetAudioDevice((ushort)num, index, out value))
             {
                 list.Add(value);
+                numbers.Add((ushort)num);
             }
         }
         audioDeviceList = list;
+        audioDeviceNumbers = numbers;
         // Reloads detailed info for the selected device only when it is still present in the new
         // list.
         if (audioDeviceList.Count > 0 && !IsNoDevice())
@@ -462,14 +468,14 @@ public class AudioDeviceManager
 
     /// <summary>
     /// Channel type 1 asks the engine for full channel info; enumeration passes 0. The list entry
-    /// is replaced only on success, and an index outside the list throws.
+    /// is replaced only on success. Index -1 (no device) fails, and an index past the list throws.
     /// </summary>
     public bool ReloadAudioDeviceInfo(int index)
     {
         var value = new VEAudioDevice();
         value.Init();
         const ushort channelsType = 1;
-        bool num = VEAudioEngine.GetAudioDevice((ushort)index, channelsType, out value);
+        bool num = index >= 0 && VEAudioEngine.GetAudioDevice(audioDeviceNumbers[index], channelsType, out value);
         if (num)
         {
             audioDeviceList[index] = value;
