@@ -105,11 +105,6 @@ namespace Ralleria.VOCALOID.AudioEffect
 			{
 				return;
 			}
-			// ViewModel
-			if (null == _vm)
-			{
-				return;
-			}
 
 			Point ptMoveAudioEffectStackPanel = e.GetPosition(AssociatedObject);
 
@@ -118,7 +113,7 @@ namespace Ralleria.VOCALOID.AudioEffect
 
 			// Dropping on itself or outside the panel changes nothing, but cleanup below still
 			// runs.
-			if ((null != control) && (false == control.Equals(_s_EffectControl)))
+			if ((null != _vm) && (null != control) && (false == control.Equals(_s_EffectControl)))
 			{
 				WIVSMEffectManager? effectManager = _vm.UITargetEffectManager;
 				if (null != effectManager)
