@@ -281,9 +281,10 @@ public partial class AudioEffectView : UserControl
         if(effectBase != null)
         {
             xAudioEffectStackPanel.Children.Remove(effectBase);
-            // Reinserted at the manager's index without clamping, so an index past the child count
-            // throws.
-            xAudioEffectStackPanel.Children.Insert((int)_vm.IndexOfAudioEffect(effect), effectBase);
+            // Reinserted at the manager's index, clamped to the child count because skipped
+            // effects can make the manager index exceed it.
+            int newIndex = System.Math.Min((int)_vm.IndexOfAudioEffect(effect), xAudioEffectStackPanel.Children.Count);
+            xAudioEffectStackPanel.Children.Insert(newIndex, effectBase);
         }
     }
 
