@@ -756,17 +756,17 @@ namespace Ralleria.VOCALOID.AudioEffect
 
             if (xDelayOffsetSlider.ValueTextboxConverter is EffectParameterValueConverter delayOffsetConverter)
             {
-                delayOffsetConverter.StopConvert = isNotSelectedChorus2;
+                delayOffsetConverter.StopConvert = !isNotSelectedChorus2;
             }
             if (xFeedbackSlider.ValueTextboxConverter is EffectParameterValueConverter feedbackConverter)
             {
-                feedbackConverter.StopConvert = isNotSelectedChorus2;
+                feedbackConverter.StopConvert = !isNotSelectedChorus2;
             }
             // Both texts are rewritten on every change of the type flag, unlike the TypeChange
             // case, which touches only a ForceText that is already non-null.
-            xDelayOffsetSlider.ForceText = isNotSelectedChorus2 ? string.Empty
+            xDelayOffsetSlider.ForceText = !isNotSelectedChorus2 ? string.Empty
                                                                  : GetParameterString((int)ParamIndex.DelayOffset);
-            xFeedbackSlider.ForceText = isNotSelectedChorus2 ? string.Empty
+            xFeedbackSlider.ForceText = !isNotSelectedChorus2 ? string.Empty
                                                                  : GetParameterString((int)ParamIndex.FeedbackLevel);
         }
 
