@@ -83,8 +83,8 @@ namespace Ralleria.VOCALOID.AudioEffect
 
             // Height of the dry/wet level line, measured down from the top: RevGphDryWet is read
             // as a percent, 0 to 100, across the height inside the two 14-pixel margins. With
-            // ActualHeight 100, a value of 50 gives (100 - 28) * 0.5 + 14 = 50.
-            var wety = (ActualHeight - revGraphMargin * 2) * RevGphDryWet / 100.0 + revGraphMargin;
+            // ActualHeight 100, a value of 50 gives 100 - 14 - (100 - 28) * 0.5 = 50.
+            var wety = ActualHeight - revGraphMargin - (ActualHeight - revGraphMargin * 2) * RevGphDryWet / 100.0;
 
             // draw graph lines
             {
