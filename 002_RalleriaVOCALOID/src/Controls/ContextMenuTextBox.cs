@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.Design.UI;
@@ -156,7 +157,14 @@ public class ContextMenuTextBox : TextBox
         if (menuItemPaste != null)
         {
             // クリップボードにテキストがない場合は 非活性
-            menuItemPaste.IsEnabled = (Clipboard.GetText().Length > 0);
+            try
+            {
+                menuItemPaste.IsEnabled = (Clipboard.GetText().Length > 0);
+            }
+            catch (COMException)
+            {
+                menuItemPaste.IsEnabled = false;
+            }
         }
 
         if (menuItemSelectAll != null)
