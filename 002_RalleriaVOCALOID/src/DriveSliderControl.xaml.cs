@@ -64,8 +64,8 @@ namespace Ralleria.VOCALOID
             }
 
             // The local named Value shadows the property; this.Value is the property. Parsing uses
-            // the current culture.
-            bool isParsed = double.TryParse(str, out double Value);
+            // the invariant culture, matching the displayed text.
+            bool isParsed = double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double Value);
             if (!isParsed)
             {
                 this.xTextBox.Text = this.Value.ToString(CultureInfo.InvariantCulture);
