@@ -24,12 +24,12 @@ namespace Ralleria.VOCALOID
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Returns a boxed int 0, not a double, on empty or unparsable text. Parsing uses the
-            // current culture.
+            // invariant culture.
             string str = (string)value;
             if (string.IsNullOrWhiteSpace(str))
                 return 0;
 
-            bool isParsed = double.TryParse(str, out double d);
+            bool isParsed = double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double d);
             if (!isParsed)
                 return 0;
 
