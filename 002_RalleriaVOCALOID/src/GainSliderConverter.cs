@@ -41,8 +41,8 @@ namespace Ralleria.VOCALOID
                 text = text.Replace(strDB, string.Empty, StringComparison.InvariantCulture);
             }
 
-            // This parse uses the current culture, unlike Convert, which uses invariant culture.
-            if (double.TryParse(text, out double doubleValue))
+            // This parse uses invariant culture, matching Convert.
+            if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double doubleValue))
             {
                 return doubleValue;
             }
