@@ -115,8 +115,9 @@ public class InspectorPartNameTextBox : EnableIMETextBox
 				Unfocus();
 				break;
 			case Key.Escape:
-				// Unfocusing then runs the lost-focus commit with this restored text, which
-				// matches the part's name and so changes nothing.
+				// Unfocusing then runs the lost-focus commit, which changes nothing because the
+				// captured parts are cleared here.
+				this.targetParts = [];
 				this.Text = this.VSMSequence?.FirstSelectedPart?.Name ?? string.Empty;
 				Unfocus();
 				break;
