@@ -6,7 +6,7 @@ namespace Ralleria.VOCALOID
     public class LineCanvasHolizontal : LineCanvas
     {
         public static readonly DependencyProperty LineCanvasLabelWidthProperty
-            = DependencyProperty.Register("LineCanvasLabelWidth", typeof(double), typeof(LineCanvasHolizontal), new PropertyMetadata(0.0));
+            = DependencyProperty.Register("LineCanvasLabelWidth", typeof(double), typeof(LineCanvasHolizontal), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double LineCanvasLabelWidth
         {
