@@ -359,7 +359,16 @@ namespace Ralleria.VOCALOID
                 return null;
             }
 
-            JsonParseSingingSkill? parseSingingSkill = JsonConvert.DeserializeObject<JsonParseSingingSkill>(jsonParam);
+            JsonParseSingingSkill? parseSingingSkill;
+            try
+            {
+                parseSingingSkill = JsonConvert.DeserializeObject<JsonParseSingingSkill>(jsonParam);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+
             if (parseSingingSkill == null)
             {
                 return null;
