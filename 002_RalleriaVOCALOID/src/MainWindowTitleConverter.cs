@@ -22,13 +22,13 @@ namespace Ralleria.VOCALOID
         /// <returns>変換後の値</returns>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            // Aggregate carries only the accumulated value forward and drops each later element,
-            // so the title is the first binding value as a string, with null turned into an empty
-            // string. Aggregate throws on an empty array, and a single value is returned unchanged
-            // without formatting.
-            return values.Aggregate((first, second) =>
+            // Each binding value is formatted as a string, with null turned into an empty string,
+            // and the values are joined in order with " - " between them. Aggregate throws on an
+            // empty array.
+            return values.Select(value => string.Format(CultureInfo.InvariantCulture, "{0}", value ?? string.Empty))
+                .Aggregate((first, second) =>
             {
-                return string.Format(CultureInfo.InvariantCulture, "{0}", first ?? string.Empty);
+                return string.Format(CultureInfo.InvariantCulture, "{0} - {1}", first, second);
             });
         }
 
