@@ -84,10 +84,10 @@ namespace Ralleria.VOCALOID.Media
                         dragSource.IsDraggingItem = true;
                     }
 
-                    // The drag carries the selected item's Type as its data format, while the
-                    // payload is the item pressed; nothing starts unless the selection holds a
+                    // The drag carries the pressed item's Type as its data format, and the
+                    // payload is the item pressed; nothing starts unless the pressed item is a
                     // MediaInfo with a clip and a type.
-                    if (dragSender.SelectedItem is MediaInfo mInfo)
+                    if (dragData is MediaInfo mInfo)
                     {
                         if (mInfo.Clip == null || string.IsNullOrEmpty(mInfo.Type))
                         {
