@@ -115,8 +115,10 @@ namespace Ralleria.VOCALOID.Media
             double doubleClickTime = 200;
             // Fires once on a thread-pool thread, so the check is passed to the dispatcher before
             // the list is read or the event raised.
-            Timer getClicked = new Timer((object state) =>
+            Timer getClicked = null;
+            getClicked = new Timer((object state) =>
             {
+                getClicked.Dispose();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (Math.Abs(doubleClickFireDate.Subtract(beginDate).TotalMilliseconds) > doubleClickTime && clickEventController.ValidClickEvent(xMediaListView.SelectedIndex))
