@@ -154,18 +154,18 @@ namespace Ralleria.VOCALOID.Media
         static MediaListHeader()
         {
             // Registers properties.
-            NameSortOrdinalIconProperty = DependencyProperty.Register("NameOrdinalIcon", typeof(Object), typeof(MediaSortButton));
-            NameSortReverseIconProperty = DependencyProperty.Register("NameSortReverseIcon", typeof(Object), typeof(MediaSortButton));
-            NameUnselectedIconProperty = DependencyProperty.Register("NameUnselectedIcon", typeof(Object), typeof(MediaSortButton));
-            KeySortOrdinalIconProperty = DependencyProperty.Register("KeyOrdinalIcon", typeof(Object), typeof(MediaSortButton));
-            KeySortReverseIconProperty = DependencyProperty.Register("KeySortReverseIcon", typeof(Object), typeof(MediaSortButton));
-            KeyUnselectedIconProperty = DependencyProperty.Register("KeyUnselectedIcon", typeof(Object), typeof(MediaSortButton));
-            TempoSortOrdinalIconProperty = DependencyProperty.Register("TempoOrdinalIcon", typeof(Object), typeof(MediaSortButton));
-            TempoSortReverseIconProperty = DependencyProperty.Register("TempoSortReverseIcon", typeof(Object), typeof(MediaSortButton));
-            TempoUnselectedIconProperty = DependencyProperty.Register("TempoUnselectedIcon", typeof(Object), typeof(MediaSortButton));
-            TypeSortOrdinalIconProperty = DependencyProperty.Register("TypeOrdinalIcon", typeof(Object), typeof(MediaSortButton));
-            TypeSortReverseIconProperty = DependencyProperty.Register("TypeSortReverseIcon", typeof(Object), typeof(MediaSortButton));
-            TypeUnselectedIconProperty = DependencyProperty.Register("TypeUnselectedIcon", typeof(Object), typeof(MediaSortButton));
+            NameSortOrdinalIconProperty = DependencyProperty.Register("NameSortOrdinalIcon", typeof(Object), typeof(MediaListHeader));
+            NameSortReverseIconProperty = DependencyProperty.Register("NameSortReverseIcon", typeof(Object), typeof(MediaListHeader));
+            NameUnselectedIconProperty = DependencyProperty.Register("NameUnselectedIcon", typeof(Object), typeof(MediaListHeader));
+            KeySortOrdinalIconProperty = DependencyProperty.Register("KeySortOrdinalIcon", typeof(Object), typeof(MediaListHeader));
+            KeySortReverseIconProperty = DependencyProperty.Register("KeySortReverseIcon", typeof(Object), typeof(MediaListHeader));
+            KeyUnselectedIconProperty = DependencyProperty.Register("KeyUnselectedIcon", typeof(Object), typeof(MediaListHeader));
+            TempoSortOrdinalIconProperty = DependencyProperty.Register("TempoSortOrdinalIcon", typeof(Object), typeof(MediaListHeader));
+            TempoSortReverseIconProperty = DependencyProperty.Register("TempoSortReverseIcon", typeof(Object), typeof(MediaListHeader));
+            TempoUnselectedIconProperty = DependencyProperty.Register("TempoUnselectedIcon", typeof(Object), typeof(MediaListHeader));
+            TypeSortOrdinalIconProperty = DependencyProperty.Register("TypeSortOrdinalIcon", typeof(Object), typeof(MediaListHeader));
+            TypeSortReverseIconProperty = DependencyProperty.Register("TypeSortReverseIcon", typeof(Object), typeof(MediaListHeader));
+            TypeUnselectedIconProperty = DependencyProperty.Register("TypeUnselectedIcon", typeof(Object), typeof(MediaListHeader));
 
             // Link this control to the style of MediaListHeader-type controls defined in the XAML file.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(MediaListHeader), new FrameworkPropertyMetadata(typeof(MediaListHeader)));
