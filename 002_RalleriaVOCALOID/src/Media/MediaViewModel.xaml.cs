@@ -374,9 +374,8 @@ namespace Ralleria.VOCALOID.Media
                 {
                     return CreationResult.Error;
                 }
-                // File.Move throws if a preview already exists at the destination. That case
-                // returns Error even though the clip itself has already been saved.
-                File.Move(effectsPath, dest);
+                // A preview that already exists at the destination is replaced.
+                File.Move(effectsPath, dest, true);
             }
             catch (Exception)
             {
@@ -484,7 +483,7 @@ namespace Ralleria.VOCALOID.Media
                 {
                     return CreationResult.Error;
                 }
-                File.Move(effectsPath, dest);
+                File.Move(effectsPath, dest, true);
             }
             catch (Exception)
             {
