@@ -446,8 +446,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 {
                     part.UpdateScoreEdit(true, 0, 0);
                     // The session is ended only when something changed; when nothing changed it is
-                    // neither ended nor cancelled here.
+                    // cancelled instead.
                     part.EndScoreEdit();
+                }
+                else
+                {
+                    part.CancelScoreEdit();
                 }
 
                 mvm.ClearEditingScoreList();
