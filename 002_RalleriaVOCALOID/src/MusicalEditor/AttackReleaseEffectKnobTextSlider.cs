@@ -135,7 +135,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
                 else
                 {
-                    if (ValueTextbox != null && double.TryParse(ValueTextbox.Text, out double value) == true)
+                    if (ValueTextbox != null && double.TryParse(ValueTextbox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) == true)
                     {
                         if (value < base.Minimum)
                         {
@@ -181,7 +181,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // after the focus move.
             if (e.Key == Key.Tab || e.Key == Key.Enter)
             {
-                if (ValueTextbox != null && double.TryParse(ValueTextbox.Text, out double value) == true)
+                if (ValueTextbox != null && double.TryParse(ValueTextbox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) == true)
                 {
                     if (value < base.Minimum)
                     {
