@@ -216,10 +216,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
                                 (dvqm = note.GetDvqm(isAttack: true)) is not null)
                             {
                                 // The pad works in tenths, 0 to 20, matching the division by 10 on
-                                // release. If neither DVQM exists, it starts at 0.
+                                // release. If the matching DVQM does not exist, it starts at 0.
                                 value = dvqm.TopFactor * 10;
                             }
-                            else if ((dvqm = note.GetDvqm(isAttack: false)) is not null)
+                            else if (SearchResults.HitObjectType == PianorollView.HitObjectTypeEnum.ReleaseDvqmTopFactor &&
+                                (dvqm = note.GetDvqm(isAttack: false)) is not null)
                             {
                                 value = dvqm.TopFactor * 10;
                             }
