@@ -3024,9 +3024,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         {
                             lastNode = selectedNextNote;
                         }
-                        if (selectedNote.IsProtected)
+                        if (selectedNextNote.IsProtected)
                         {
-                            selectedNote.IsProtected = false;
+                            selectedNextNote.IsProtected = false;
                         }
                         selectedNextNote.Lyric = selectedNote.Lyric;
                         selectedNextNote.SetPhonemes (selectedNote.Phonemes, true, selectedNote.LangID);
@@ -3287,7 +3287,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     if (note.IsProtected)
                     {
                         // A protected note seen after unprotected ones makes the state mixed. The
-                        // loop then stops scanning this part.
+                        // scan then stops.
                         if (!states.HasValue)
                         {
                             states = true;
@@ -3300,7 +3300,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         {
                             // 選択ノートで保護状態が混在している
                             states = null;
-                            break;
+                            return states;
                         }
                     }
                     else
@@ -3313,7 +3313,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         {
                             // 選択ノートで保護状態が混在している
                             states = null;
-                            break;
+                            return states;
                         }
                         else
                         {
