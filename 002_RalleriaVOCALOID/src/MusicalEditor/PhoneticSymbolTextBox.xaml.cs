@@ -46,6 +46,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         private WIVSMNote? targetNote;
         private bool hasFocus = false;
         private string nextText = string.Empty;
+        private bool hasNextText = false;
 
 
         public void SetText(string? text)
@@ -53,6 +54,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             if (this.hasFocus == true)
             {
                 this.nextText = text ?? string.Empty;
+                this.hasNextText = true;
             }
             else
             {
@@ -98,10 +100,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             this.targetNote = null;
 
-            if (string.IsNullOrEmpty(this.nextText) == false)
+            if (this.hasNextText)
             {
                 this.Text = this.nextText;
                 this.nextText = string.Empty;
+                this.hasNextText = false;
             }
         }
 
