@@ -262,12 +262,12 @@ public partial class PianorollView : ViewBase
                             break;
                         }
 
-                        // The loop always ends after its first part (see the break below), so at
-                        // most one branch runs per notification even when several parts were
-                        // inserted.
-                        foreach (var _ in observer.Objects.OfType<WIVSMMidiPart>())
+                        // Each branch runs at most once per notification, and both run when the
+                        // inserted parts include the active part and other parts.
+                        foreach (var _ in observer.Objects.OfType<WIVSMMidiPart>()
+                                     .Select(p => viewModel.ActivePart.Equals(p)).Distinct())
                         {
-                            if (viewModel.ActivePart.Equals(_))
+                            if (_)
                             {
                                 DrawNoteInsideActiveTrack(viewModel);
                                 DrawAmplitudeCurveCanvas(viewModel);
@@ -279,7 +279,7 @@ public partial class PianorollView : ViewBase
                                 DrawNoteOutsideActiveTrack(viewModel);
                             }
 
-                            break;
+                            continue;
                         }
 
                         viewModel.UpdateViewport();
