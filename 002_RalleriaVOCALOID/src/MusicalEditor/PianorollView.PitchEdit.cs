@@ -436,8 +436,12 @@ public class PitchEditBehavior : PianorollViewBehaviorBase
                 }
 
                 // EndScoreEdit is called only when something changed. When nothing did, the begun
-                // edit is not closed here.
+                // edit is cancelled.
                 part.EndScoreEdit();
+            }
+            else
+            {
+                part.CancelScoreEdit();
             }
             vm.ClearEditingScoreList();
         }
