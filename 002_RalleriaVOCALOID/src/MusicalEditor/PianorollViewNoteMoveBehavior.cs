@@ -246,7 +246,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                             }
                             else {
                                 if (!loopBefore) {
-                                    afterPreceding = createdNote;
+                                    afterPreceding = createdNote.Prev;
                                     if (afterPreceding == null) {
                                         loopBefore = true;
                                     }
