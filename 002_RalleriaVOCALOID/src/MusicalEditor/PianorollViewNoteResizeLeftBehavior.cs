@@ -200,7 +200,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 }
                 // With a single part only the affected span is reset; if several parts were
                 // touched, each part is reset as a whole.
-                if (parts.Count == 1)
+                if (t.Result && parts.Count == 1)
                 {
                     // If no earlier neighbor was found, the reset starts at the part's first note.
                     if (f_prev is null && 0 < parts[0].Notes.Count)
@@ -218,7 +218,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         t.Result = f_prev.ResetPhonemes(l_next);
                     }
                 }
-                else
+                else if (t.Result)
                 {
                     for (int i = 0; i < parts.Count; i++)
                     {
