@@ -113,8 +113,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                         }
                         else
                         {
-                            // When clicking at or after the anchor, only notes in the range are
-                            // added; earlier selections outside it stay selected.
+                            // When clicking at or after the anchor, notes in the range are
+                            // selected and notes outside it are deselected.
                             for (ulong i = 0; i < part.NumNotes; i++)
                             {
                                 VSM.WIVSMNote note_i = part.GetNote(i);
@@ -123,6 +123,10 @@ namespace Ralleria.VOCALOID.MusicalEditor
                                     if (note_f.AbsPosTick.Value <= note_i.AbsPosTick.Value && note_i.AbsPosTick.Value <= note.AbsPosTick.Value)
                                     {
                                         seq.SelectNote(note_i, true);
+                                    }
+                                    else
+                                    {
+                                        seq.SelectNote(note_i, false);
                                     }
                                 }
                             }
