@@ -109,6 +109,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 			using (var transaction = new Transaction(sequence)) {
 				transaction.Result = part.BeginDirectPitchEdit();
 				if (!transaction.Result) {
+					if (bIsEditableScore) { part.CancelScoreEdit(); }
 					error();
 					return;
 				}
@@ -126,12 +127,14 @@ namespace Ralleria.VOCALOID.MusicalEditor {
 					// Ticks are passed relative to the part start.
 					transaction.Result = part.UpdateDirectPitchEdit(tick - part.AbsBeginTick, newPit);
 					if (!transaction.Result) {
+						if (bIsEditableScore) { part.CancelScoreEdit(); }
 						error();
 						return;
 					}
 				}
 				transaction.Result = part.EndDirectPitchEdit();
 				if (!transaction.Result) {
+					if (bIsEditableScore) { part.CancelScoreEdit(); }
 					error();
 					return;
 				}
