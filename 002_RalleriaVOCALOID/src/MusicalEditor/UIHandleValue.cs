@@ -239,6 +239,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         case SpeechBubbleType.Left:
           // Left-aligned text starts 15 px in, the 10 px bubble margin plus a 5 px text inset;
           // Right mirrors this from the right edge.
+          NameFormattedText.TextAlignment = TextAlignment.Left;
           tmpPoint.X = (float)(10 + 5);
           break;
         case SpeechBubbleType.Right:
