@@ -480,8 +480,12 @@ namespace Ralleria.VOCALOID.MusicalEditor
           }
 
           // EndScoreEdit runs only when something was written; otherwise the edit opened above is
-          // left without End or Cancel.
+          // cancelled.
           part.EndScoreEdit();
+        }
+        else
+        {
+          part.CancelScoreEdit();
         }
 
         vm.ClearEditingScoreList();
