@@ -134,9 +134,9 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                             Canvas.SetLeft(backgroundNote, left);
                             Canvas.SetTop(backgroundNote, top);
                             Canvas.SetRight(backgroundNote, left + width);
-                            // The fill is always the unselected brush, because notes outside the
-                            // active track are never drawn as selected.
-                            backgroundNote.Background = backgroundNote.Note!.GetUnselectedFillBrush();
+                            // The fill is always the background brush, as at insert, because notes
+                            // outside the active track are never drawn as selected.
+                            backgroundNote.Background = backgroundNote.Note!.GetBackgroundFillBrush();
 
                             backgroundNote.InvalidateVisual();
                         }
@@ -455,7 +455,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
                     string[] phonemes = note.Phonemes.Split(new string[] { " ", string.Empty }, StringSplitOptions.RemoveEmptyEntries);
                     var vsPositions = note.GetPhonemePositions();
                     if (vsPositions.Count == 0) {
-                        return;
+                        continue;
                     }
                     // Each phoneme needs a begin and an end position, so the count is bounded by
                     // positions minus one. For example, 3 phonemes with 4 positions draw 3 spans,
