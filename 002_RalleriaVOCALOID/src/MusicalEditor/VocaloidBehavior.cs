@@ -220,14 +220,16 @@ public class RulerViewStartEndMarkerMoveBehavior : RulerViewBehaviorBase
 		{
 			// During the drag the range is only updated locally. The host gets the final range
 			// once, from the button-up handler.
+			var oldBegin = vSMSequence.LoopRange.Begin;
+			var oldEnd = vSMSequence.LoopRange.End;
 			mainVM.SetLoopRange(vSMTickRange, LoopUpdateTypeEnum.Local);
-			// The new range is compared with the sequence's range after the update, and the edge
+			// The new range is compared with the sequence's range before the update, and the edge
 			// that differs decides which marker later moves act on.
-			if (vSMTickRange.Begin != vSMSequence.LoopRange.Begin)
+			if (vSMTickRange.Begin != oldBegin)
 			{
 				IsStartMarker = true;
 			}
-			else if (vSMTickRange.End != vSMSequence.LoopRange.End)
+			else if (vSMTickRange.End != oldEnd)
 			{
 				IsStartMarker = false;
 			}
@@ -317,14 +319,16 @@ public class RulerViewStartEndMarkerMoveWaitBehavior : RulerViewBehaviorBase
 		VSMTickRange vSMTickRange = vSMSequence.CalcLoopRange(IsStartMarker, value.Value, true);
 		// Unlike the drag handler, the first movement sends the range to the host right away, and
 		// allowReverse is true, as it is for a plain marker click.
+		var oldBegin = vSMSequence.LoopRange.Begin;
+		var oldEnd = vSMSequence.LoopRange.End;
 		mainVM.SetLoopRange(vSMTickRange, LoopUpdateTypeEnum.SendToHost);
 		// IsStartMarker is passed to CalcLoopRange, so setting it from whichever edge changed
 		// fixes which marker the following moves act on.
-		if (vSMTickRange.Begin != vSMSequence.LoopRange.Begin)
+		if (vSMTickRange.Begin != oldBegin)
 		{
 			IsStartMarker = true;
 		}
-		else if (vSMTickRange.End != vSMSequence.LoopRange.End)
+		else if (vSMTickRange.End != oldEnd)
 		{
 			IsStartMarker = false;
 		}
