@@ -2702,7 +2702,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
                   VSMAbsTick partMaxTick = part.AbsEndTick;
                   if (vm.ActivePart != null)
                   {
-                     if (controller.AbsPosTick < partMinTick || partMaxTick < controller.AbsPosTick)
+                     if (!(controller.AbsPosTick < partMinTick || partMaxTick < controller.AbsPosTick))
                      {
                         BreakPoint hitControlParameter = new BreakPoint
                         {
