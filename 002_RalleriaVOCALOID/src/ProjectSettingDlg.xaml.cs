@@ -27,7 +27,7 @@ public partial class ProjectSettingDlg : ModalDialogBase
     {
         get
         {
-            if (!float.TryParse(MainTuningString, out var parseValue))
+            if (!float.TryParse(MainTuningString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var parseValue))
             {
                 return defaultMainTuning;
             }
