@@ -1,5 +1,7 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using System.Windows.Media;
 
 namespace Ralleria.VOCALOID
@@ -38,19 +40,23 @@ namespace Ralleria.VOCALOID
 
             // テンプレート内のパーツを取得し、保存する
             gridRadialThumb = GetTemplateChild(nameRadialThumb) as Grid;
+
+            // レイアウト後に現在の値で角度を反映する
+            Dispatcher.BeginInvoke(
+                new Action(() => ValuePropertyChanged(new DependencyPropertyChangedEventArgs(ValueProperty, Value, Value))),
+                DispatcherPriority.Loaded);
         }
 
         private void ValuePropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            // Value changes before the template is applied are not drawn; the next change updates
-            // the angle.
+            // Value changes before the template is applied are not drawn here; the angle is applied
+            // once the template is loaded.
             if (gridRadialThumb == null)
             {
                 return;
             }
-            // Divides by the range without subtracting Minimum, so the proportion is exact only
-            // when Minimum is 0.
-            var v = (double)e.NewValue / (Maximum - Minimum);
+            // Proportion of the value within the range from Minimum to Maximum.
+            var v = ((double)e.NewValue - Minimum) / (Maximum - Minimum);
             // A 300° sweep starting at 210°: 0 gives 210°, half gives 360°, full gives 510°
             // (150°).
             var angle = v * 300.0 + 210.0;
