@@ -173,7 +173,7 @@ namespace Ralleria.VOCALOID
             switch (lhs.Type)
             {
                 // A Track on the left yields true whatever rhs is, so MaxPriorityObject always
-                // replaces a Track candidate with the next element.
+                // replaces its candidate with a Track element.
                 case SelectionObjectType.Track:
                     return true;// lhs(Track) > rhs(Any type)
 
@@ -378,12 +378,12 @@ namespace Ralleria.VOCALOID
             }
 
             // Starts at 1 because element 0 is already the candidate. The candidate is replaced
-            // whenever ComparePriority(candidate, next) is true. For example, with [Note a, Note
-            // b] the result is b, and with [Track t, Part p] the result is p.
+            // whenever ComparePriority(next, candidate) is true. For example, with [Note a, Note
+            // b] the result is b, and with [Track t, Part p] the result is t.
             for (int i = 1; i < elements.Count; ++i)
             {
                 var target = elements[i];
-                if (SelectionObject.ComparePriority(highest, target))
+                if (SelectionObject.ComparePriority(target, highest))
                 {
                     highest = target;
                 }
