@@ -17,7 +17,7 @@ namespace Ralleria.VOCALOID
         /// コマンドクラスに登録されていないコマンドをリストで取得する
         /// </summary>
         private List<RoutedUICommand> UnregisteredCommandList => CommandLibrary.Instance.BoundCommandList
-                .Where(x => GetShortcutKeys(x).Count == 0)
+                .Where(x => !CommandDictionary.ContainsKey(x))
                 .ToList();
 
         /// <summary>
