@@ -55,7 +55,7 @@ namespace Ralleria.VOCALOID.StyleEditor
 		{
 			if (sender != InnerTextBox) return;
 			// Escape or unparsable text keep the current Value and only rewrite the text box.
-			if (!e.ByEscapeKey && double.TryParse(InnerTextBox.Text, out double d))
+			if (!e.ByEscapeKey && double.TryParse(InnerTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
 			{
 				// 数値に変換出来た場合は範囲内に収める
 				double settingValue;
