@@ -349,6 +349,8 @@ public partial class AudioHeaderControl : HeaderControlBase
         if (Track == null) return;
         xTrackName.Text = Track.Name;
 
+        AudioHeight = TrackEditorViewModel.NormalizeTrackHeight(Track.HeightTrackLane * SliderVerticalZoom);
+
         xVolumeLaneFold.IsChecked = Track.IsFoldedVolumeLane;
         VolumeHeight = Track.IsFoldedVolumeLane ? 0 : TrackEditorViewModel.NormalizeTrackHeight(Track.HeightVolumeLane * SliderVerticalZoom);
         xPanpotLaneFold.IsChecked = Track.IsFoldedPanpotLane;
