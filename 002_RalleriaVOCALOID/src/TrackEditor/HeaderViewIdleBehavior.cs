@@ -194,10 +194,11 @@ namespace Ralleria.VOCALOID.TrackEditor
                             {
                                 sequence.SelectTrack(track, true);
                                 selected = true;
-                                if ((lastIndex <= index) ? (index <= i) : (i <= index))
-                                {
-                                    break;
-                                }
+                            }
+
+                            if ((lastIndex <= index) ? (index <= i) : (i <= index))
+                            {
+                                break;
                             }
                         }
 
@@ -356,7 +357,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     else
                     {
                         // With nothing selected, Up starts from the last track.
-                        if (VSMSequence.Tracks.Last() is WIVSMTrack newTrack)
+                        if (VSMSequence.Tracks.LastOrDefault() is WIVSMTrack newTrack)
                         {
                             selectedTrackTemp.Add(newTrack);
                         }
@@ -398,7 +399,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     else
                     {
                         // With nothing selected, Down starts from the first track.
-                        if (VSMSequence.Tracks.First() is WIVSMTrack newTrack)
+                        if (VSMSequence.Tracks.FirstOrDefault() is WIVSMTrack newTrack)
                         {
                             selectedTrackTemp.Add(newTrack);
                         }
