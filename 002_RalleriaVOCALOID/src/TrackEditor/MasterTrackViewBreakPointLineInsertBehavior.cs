@@ -125,6 +125,8 @@ namespace Ralleria.VOCALOID.TrackEditor
 						if(endXpls1tick < ticks.Last()) { // 最後のブレークポイントがまだendX+1より後なのでその値で固定する。
 							value = mvs.Last().Value;
 						}
+					} else if(rlb == -1) {
+						/* 手前にブレークポイントがないので何もしない */
 					} else if(endXpls1tick < ticks[rlb + 1]) { // 終端から見つかったブレークポイント以降がまだendX+1より後なのでその間を補間する。
 						double x1x2 = vm.CalcTickToViewPosition((VSMAbsTick)ticks[rlb]);	// 直前MVのX位置
 						double x3x4 = vm.CalcTickToViewPosition((VSMAbsTick)ticks[rlb + 1]);	// 直後MVのX位置
