@@ -104,10 +104,9 @@ namespace Ralleria.VOCALOID.TrackEditor
             {
                 return;
             }
-            Point pt = e.GetPosition(AssociatedObject);
+            Point pt = e.GetPosition(AssociatedObject.xCanvasGrid);
 
-            // This tests view coordinates, while the left-button handlers test canvas-grid
-            // coordinates.
+            // This tests canvas-grid coordinates, as the left-button handlers do.
             MasterVolumeBreakPoint point = AssociatedObject.FindBreakPoint(pt);
             //選択されていない点のRightButtonDown時に、点を非選択に
             if (point?.MasterVolume != null && !point.MasterVolume.IsSelected)
