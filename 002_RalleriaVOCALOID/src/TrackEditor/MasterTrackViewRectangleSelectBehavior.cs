@@ -37,9 +37,8 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // 矩形範囲選択
             Point ptViewCanvasNow = e.GetPosition(AssociatedObject.xCanvasGrid);
-            // The rectangle is drawn against PtDownOnView, but the release hit test uses
-            // PtDownOnViewCanvasGrid.
-            AssociatedObject.UpdateRectangleSelection(ptViewCanvasNow, PtDownOnView);
+            // The rectangle is drawn against PtDownOnViewCanvasGrid, as is the release hit test.
+            AssociatedObject.UpdateRectangleSelection(ptViewCanvasNow, PtDownOnViewCanvasGrid);
 
             ptViewCanvasNow = e.GetPosition(AssociatedObject);
             VM.HorizontalDragScroll = ptViewCanvasNow.X;
