@@ -585,7 +585,12 @@ namespace Ralleria.VOCALOID.TrackEditor
 		{
 			// This is a full rebuild from the model. Note visuals live on the MIDI canvas, so
 			// clearing it removes them along with the parts. Renderer event subscriptions made by
-			// InsertUIPart are not removed here.
+			// InsertUIPart are removed before the parts are cleared.
+			foreach (UIMidiPart uiOldPart in xMidiCanvas.Children.OfType<UIMidiPart>())
+			{
+				vm.RendererProgressed -= new EventHandler<RendererObserverProgressEventArgs>(uiOldPart.OnRendererProgressed);
+				vm.RendererCompleted -= new EventHandler<RendererObserverCompleteEventArgs>(uiOldPart.OnRendererCompleted);
+			}
 			xMidiCanvas.Children.Clear();
 			xPartNameCanvas.Children.Clear();
 			if (Track != null)
