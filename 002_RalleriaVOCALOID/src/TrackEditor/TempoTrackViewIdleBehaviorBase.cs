@@ -109,7 +109,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             if (seq == null)
                 return;
 
-            Point pt = e.GetPosition(AssociatedObject);
+            Point pt = e.GetPosition(AssociatedObject.xCanvasGrid);
             TempoBreakPoint tempoBreakPoint = AssociatedObject.FindTempoBreakPoint(pt);
 
             // The notifier wraps the selection change so listeners hear about it as a single
