@@ -38,7 +38,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             Point ptDownOn = e.GetPosition(AssociatedObject.xCanvasGrid);
             // The rectangle runs from the stored down point to the current grid point.
-            AssociatedObject.UpdateRectangleSelection(ptDownOn, PtDownOnView);
+            AssociatedObject.UpdateRectangleSelection(ptDownOn, PtDownOnViewCanvasGrid);
 
             ptDownOn = e.GetPosition(AssociatedObject);     // ここから先キャンバスグリッドを使わないので再利用
             // Feeds the pointer X to the view model so the view scrolls when the drag nears an
