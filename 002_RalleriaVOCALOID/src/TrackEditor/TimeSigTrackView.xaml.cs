@@ -292,6 +292,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     // SequenceChanged or unfold redraws it.
                     if (TrackHeight > 0)
                     {
+                        DrawTimeSigCanvas(vm);
                         DrawSongPosition();
                     }
                     break;
