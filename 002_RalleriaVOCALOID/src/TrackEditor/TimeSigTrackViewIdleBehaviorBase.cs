@@ -53,8 +53,8 @@ namespace Ralleria.VOCALOID.TrackEditor
             if (Mode != BehaviorMode.Idle) return;
             var seq = _vm?.Sequence;
             if (_vm == null || seq == null) return;
-            var pt = e.GetPosition(AssociatedObject);
-            // The point is taken relative to the view, not the canvas grid as in the left-click
+            var pt = e.GetPosition(AssociatedObject.xCanvasGrid);
+            // The point is taken relative to the canvas grid, as in the left-click
             // handlers.
             var uiTimeSig = AssociatedObject.FindUITimeSig(pt);
             if (uiTimeSig == null) return;
