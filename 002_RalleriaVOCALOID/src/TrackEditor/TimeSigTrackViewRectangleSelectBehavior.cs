@@ -29,9 +29,8 @@ namespace Ralleria.VOCALOID.TrackEditor
             if (Mode != BehaviorMode.RectangleSelect) return;
             if (_vm == null) return;
             var pt = e.GetPosition(AssociatedObject.xCanvasGrid); // 終点
-            // The end point is on the canvas grid, but the start passed is the press point
-            // relative to the view.
-            AssociatedObject.UpdateRectangleSelection(pt, PtDownOnView);
+            // The end point and the start passed are both on the canvas grid.
+            AssociatedObject.UpdateRectangleSelection(pt, PtDownOnViewCanvasGrid);
             pt = e.GetPosition(AssociatedObject);
             // The pointer's X on the view drives horizontal scrolling while dragging past the
             // edge.
