@@ -300,10 +300,13 @@ namespace Ralleria.VOCALOID.TrackEditor
             if (Mode != BehaviorMode.MidiPartInsert)
                 return;
 
-            // Cancelling with a right click resets only the rectangle and the mode. The following
+            // Cancelling with a right click ends the rectangle, resets the mode and the cursor, and
+            // releases the capture. The following
             // left button release is ignored because the mode is no longer MidiPartInsert.
             AssociatedObject.EndInsertPartRectangle();
             Mode = BehaviorMode.Idle;
+            AssociatedObject.Cursor = null;
+            AssociatedObject.ReleaseMouseCapture();
         }
 
         /// <summary>
