@@ -807,11 +807,11 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 InsertNomineeWaveforms(audioTrackControl, nominee);
                             }
                         }
-                        // Adds the row height once for each part of the track, not once per track,
-                        // so later tracks are placed lower the more parts come before them.
-                        nomineeYPos += control.ActualHeight;
                     }
                 }
+                var rowControl = FindTrackControl(track);
+                if (rowControl != null)
+                    nomineeYPos += rowControl.ActualHeight;
                 // Lane points move only together with a selected part on the same track.
                 if (onNominated)
                 {
