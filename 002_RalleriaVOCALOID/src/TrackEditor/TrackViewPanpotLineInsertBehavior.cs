@@ -172,9 +172,9 @@ namespace Ralleria.VOCALOID.TrackEditor
 
                         if (pendingValue != null)
                         {
-                            // Stored values pass through getVSMValue again before insertion, the
-                            // same mapping used for view Y.
-                            var p = track.InsertPanpot((VSMRelTick)prevTick.Value, getVSMValue((int)pendingValue));
+                            // Stored values are inserted as they are, without the mapping used
+                            // for view Y.
+                            var p = track.InsertPanpot((VSMRelTick)prevTick.Value, (int)pendingValue);
                             if (p == null)
                             {
                                 error(Ralleria.VOCALOID.Properties.Resources.MsgBox_Add_Panpot_Error);
@@ -195,7 +195,9 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 pendingValue = panpots.Last().Value;
                             }
                         }
-                        else if (nextTick < panpotTicks[rightIndex + 1])
+                        // When rightIndex is -1, no point lies at or before the line end, so no
+                        // anchor is added, as on the left side when leftIndex is 0.
+                        else if (rightIndex != -1 && nextTick < panpotTicks[rightIndex + 1])
                         {
                             double x1 = vm.CalcTickToViewPosition((VSMAbsTick)panpotTicks[rightIndex + 0]);
                             double x2 = vm.CalcTickToViewPosition((VSMAbsTick)panpotTicks[rightIndex + 1]);
@@ -208,7 +210,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
                         if (pendingValue != null)
                         {
-                            var p = track.InsertPanpot((VSMRelTick)nextTick.Value, getVSMValue((int)pendingValue));
+                            var p = track.InsertPanpot((VSMRelTick)nextTick.Value, (int)pendingValue);
                             if (p == null)
                             {
                                 error(Ralleria.VOCALOID.Properties.Resources.MsgBox_Add_Panpot_Error);
