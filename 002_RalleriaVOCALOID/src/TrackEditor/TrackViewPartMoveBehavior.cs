@@ -1123,6 +1123,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 // The positions destinated by Nominee Volume Lanes are deleted.
                                 trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, false);
                             }
+                            else
+                            {
+                                trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, true);
+                            }
                         }
                         else
                         {
@@ -1232,6 +1236,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                             {
                                 // Nominee Volume Lane のさす位置に存在するVolumeを消す. 
                                 trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, false);
+                            }
+                            else
+                            {
+                                trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, true);
                             }
                         }
                         else
