@@ -46,10 +46,10 @@ namespace Ralleria.VOCALOID.TrackEditor
             }
 
             // 選択矩形の更新
-            Point ptCur = args.GetPosition(AssociatedObject.xGuideCanvas);
-            // Drawn in xGuideCanvas coordinates, while the hit test on release uses
-            // AssociatedObject coordinates; both must stay in step with PtDownTrackView.
-            AssociatedObject.UpdateRectangleSelection(ptCur, PtDownTrackView);
+            Point ptCur = args.GetPosition(AssociatedObject.xCanvasGrid);
+            // Drawn in xCanvasGrid coordinates, which hold the frame, from the same down point
+            // as the hit test on release, which uses AssociatedObject coordinates.
+            AssociatedObject.UpdateRectangleSelection(ptCur, AssociatedObject.TranslatePoint(PtDownTrackView, AssociatedObject.xCanvasGrid));
 
             // 自動スクロールの為の値を差し出しておく
             Point ptMove = args.GetPosition(AssociatedObject);
