@@ -170,8 +170,9 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 breakPointHalfWidth, breakPointHalfHeight);
                     }
                 }
-                else if (targetRect.Right < vl(ctrl) && prev is not null)
+                else if (targetRect.Right < vl(ctrl))
                 {
+                    if (prev is null) break;
                     double yprev = ((prev.Value - Minimum) * (effectiveViewHeight / (Maximum - Minimum))) + (UIBreakPoint.height / 2);
 
                     tmpPt.X = vl(ctrl);
@@ -198,7 +199,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     tmpPt.X = vl(Bps[0]);
                     tmpPt.Y = effectiveViewHeight - yfirst + UIBreakPoint.height;
                     tmpPtPrev.X = targetRect.Left;
-                    tmpPtPrev.Y = defaultYByValue;
+                    tmpPtPrev.Y = effectiveViewHeight - defaultYByValue + UIBreakPoint.height;
                     drawingContext.DrawLine(PenControl, tmpPtPrev, tmpPt);
                 }
                 else if (prev is not null)
