@@ -157,9 +157,9 @@ namespace Ralleria.VOCALOID.TrackEditor
                     }
                     else if (viewRect.Right < tmpPt.X)
                     {
-                        // A segment going off to the right is drawn only after some segment was
-                        // visible, and it always ends the loop.
-                        if (!isFirst)
+                        // A segment going off to the right is drawn unless it starts right of the
+                        // view too, and it always ends the loop.
+                        if (!isFirst && viewRect.Right < tmpPtPrev.X)
                         {
                             break;
                         }
