@@ -114,7 +114,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     {
                         // When the curve starts off to the right of the viewport, no line is
                         // drawn; otherwise one closing line leaves the view.
-                        if (!begin) break;
+                        if (!begin && targetRect.Right < tmpPtPrev.X) break;
                         drawingContext.DrawLine(PenControl, tmpPtPrev, tmpPt);
                         break;
                     }
