@@ -34,7 +34,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
                 // The X value is the part start plus the note's relative tick, times WidthPerTick.
                 tmpRect.X = (AbsPosTick.Value + note.RelPosTick.Value) * WidthPerTick;
-                tmpRect.Y = Y + (ViewHeight - (noteNumber - MainViewModel.MinKeyNumber) * heightPerNote);
+                tmpRect.Y = Y + (ViewHeight - (noteNumber - MainViewModel.MinKeyNumber + 1) * heightPerNote);
                 tmpRect.Width = note.DurationTick.Value * WidthPerTick;
                 tmpRect.Height = heightPerNote;
 
