@@ -51,9 +51,9 @@ namespace Ralleria.VOCALOID.TrackEditor
                     continue;
 
                 tmpRect.X = VM.CalcTickToViewPosition(recNote.AbsBeginTick);
-                // Higher note numbers sit higher: the row offset from the lowest key is subtracted
-                // from the bottom edge.
-                tmpRect.Y = UIMidiPartHeight - (recNote.NoteNumber - MainViewModel.MinKeyNumber) * heightPerNote;
+                // Higher note numbers sit higher: the row offset from the lowest key plus the
+                // note's own row is subtracted from the bottom edge to give the top edge.
+                tmpRect.Y = UIMidiPartHeight - (recNote.NoteNumber - MainViewModel.MinKeyNumber + 1) * heightPerNote;
                 tmpRect.Width = VM.CalcTickToViewPosition((VSMAbsTick)recNote.DurationTick.Value);
                 tmpRect.Height = heightPerNote;
 
