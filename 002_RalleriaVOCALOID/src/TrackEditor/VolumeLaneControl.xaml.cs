@@ -124,7 +124,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             // offset, e.g. offset 1000 and width 500 give positions 500 to 2000, so points just
             // off screen still join the preview.
             VSMAbsTick endTick   = vm.CalcViewPositionToTick(scroll.HorizontalOffset + scroll.ViewportWidth * 2, QuantizeStrategy.Down);
-            double height = Track.HeightVolumeLane; // targetNomineeBp初期化用
+            double height = DrawHeight; // targetNomineeBp初期化用
 
             var trackBp  = targetBp.BreakPoint;
             if (trackBp is null)
