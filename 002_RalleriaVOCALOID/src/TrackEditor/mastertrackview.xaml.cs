@@ -275,8 +275,9 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // Both the X position and the width are converted from view units to ticks, because
             // IsHitInside compares against tick positions.
+            double rightTick = vm.CalcViewPositionToTick(rc.Right, QuantizeStrategy.None).Value;
             rc.X = vm.CalcViewPositionToTick(rc.X, QuantizeStrategy.None).Value;
-            rc.Width = vm.CalcViewPositionToTick(rc.Width, QuantizeStrategy.None).Value;
+            rc.Width = rightTick - rc.X;
 
             var bps = xMasterVolume?.Bps;
             if (bps == null)
