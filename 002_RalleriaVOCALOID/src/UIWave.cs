@@ -104,9 +104,9 @@ namespace Ralleria.VOCALOID
         {
             if (viewPositionRect.Height != height)
             {
-                // This sets Height to Top plus height rather than to height. The comparison above
-                // is against the stored Height, so the two differ whenever Top is not zero.
-                viewPositionRect.Height = viewPositionRect.Top + height;
+                // This sets Height to height. The comparison above is against the stored Height,
+                // so the two match on the next call with the same height.
+                viewPositionRect.Height = height;
                 InvalidateVisual();
             }
         }
@@ -240,9 +240,9 @@ namespace Ralleria.VOCALOID
                     lastIncrement = increment;
                     quarterBegin = quarterEnd;
                 }
-                geometry.Freeze();
-                drawingContext.DrawGeometry(MainBrush, mainPen, geometry);
             }
+            geometry.Freeze();
+            drawingContext.DrawGeometry(MainBrush, mainPen, geometry);
         }
 
         private static void DrawLine(StreamGeometryContext ctx, double x0, double y0, double x1, double y1)
