@@ -293,7 +293,7 @@ namespace Ralleria.VOCALOID
         private static string DefaultDefaultAiVoiceCompID => "BLKEA452HDSKXLD7";
 
         /// <summary>更新日時のデフォルト値</summary>
-        private static long DefaultTime => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        private static long DefaultTime { get; } = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         /// <summary>クオンタイズのデフォルト値</summary>
         private static int DefaultTrackQuantize => 2;
