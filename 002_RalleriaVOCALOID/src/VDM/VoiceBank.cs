@@ -124,11 +124,11 @@ namespace Ralleria.VOCALOID.VDM
         #endregion
 
         /// <summary>
-        /// This import has no U1 return marshalling, unlike the other bool imports, so its result
-        /// uses the default bool marshalling.
+        /// Like the other bool imports, this import marshals its result as a one-byte bool.
         /// </summary>
         [DllImport("vdm", CallingConvention = CallingConvention.Cdecl, EntryPoint = "VDM_VoiceBank_setDefault")]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs(UnmanagedType.U1)]
         extern static private bool VDM_VoiceBank_setDefault(IntPtr voiceBankHandle, VDMVoiceBankType type = VDMVoiceBankType.Dse);
 
         #endregion
