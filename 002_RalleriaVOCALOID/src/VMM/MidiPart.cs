@@ -123,7 +123,7 @@ public class MidiPart : MidiPartBase
 	/// Only the native pointer of the argument is passed, converted through its explicit IntPtr
 	/// operator.
 	/// </summary>
-	public bool HasNote(MidiEffect note)
+	public bool HasNote(Note note)
 	{
 		return VIS_VMM_MidiPart_hasNote(
 			CppObjPtr,
