@@ -167,11 +167,11 @@ namespace Ralleria.VOCALOID.VMM
       IntPtr cppobjptr);
 
     /// <summary>
-    /// The bool return has no U1 marshalling attribute, so it uses the default 4-byte Win32 BOOL,
-    /// unlike the other bool imports in this file.
+    /// The bool return is marshalled as a one-byte value, like the other bool imports in this file.
     /// </summary>
     [DllImport("vmm", CallingConvention = CallingConvention.Cdecl)]
     [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+    [return: MarshalAs(UnmanagedType.U1)]
     static extern bool VIS_VMM_NoteBase_directPitchData(
       IntPtr cppobjptr,
       UIntPtr index,
