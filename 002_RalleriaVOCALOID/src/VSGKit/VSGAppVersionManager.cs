@@ -52,6 +52,7 @@ namespace Ralleria.VOCALOID.VSGKit
         {
             this.checkType = checkType;
             this.lang = lang;
+            this.cancelByUser = false;
             switch (this.checkType)
             {
                 case CheckType.Launch:
