@@ -293,8 +293,9 @@ namespace Ralleria.VOCALOID.VSM
             }
 
             // The level names are handed over as a native pointer through the explicit IntPtr
-            // conversion of VSMDvqmLevelNamesData. Only the early-exit paths above dispose it.
+            // conversion of VSMDvqmLevelNamesData and released once the native call returns.
             var result = VIS_VSM_WIVSMDvqm_setNameIDByLevelNames(CppObjPtr, compID, (IntPtr)pLevelNamesData);
+            pLevelNamesData.Dispose();
 
             SetProtect(isProtect);
 
@@ -366,6 +367,10 @@ namespace Ralleria.VOCALOID.VSM
             if (0 <= dbID && 0 <= nameID)
             {
                 SetProtect(true);
+            }
+            else
+            {
+                SetProtect(false);
             }
 
             return true;
