@@ -88,6 +88,7 @@ namespace Ralleria.VOCALOID.VSM
         private static extern void VIS_VSM_WIVSMTrack_setGlobalMute(IntPtr cppobjptr, VSMGlobalMuteState globalMuteState);
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs(UnmanagedType.U1)]
         private static extern bool VIS_VSM_WIVSMTrack_isFolded(IntPtr cppobjptr);
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
