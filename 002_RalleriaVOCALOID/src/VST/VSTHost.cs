@@ -233,10 +233,9 @@ public class VSTHost
     }
 
     /// <summary>
-    /// EnumWindows calls back with the stdcall convention; this only matches cdecl on x64, where
-    /// there is a single calling convention.
+    /// EnumWindows calls back with the stdcall convention, so the delegate declares the same one.
     /// </summary>
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
     private delegate int EnumWindowsDelegate(IntPtr hWnd, System.IntPtr lParam);
 
     [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
