@@ -44,6 +44,14 @@ namespace Ralleria.VOCALOID
                                           new PropertyMetadata(new List<ShortcutKey>()));
 
         /// <summary>
+        /// 各葉に専用のショートカットキーリストを割り当てます。
+        /// </summary>
+        public ShortcutKeyTreeLeaf()
+        {
+            this.ShortcutKeys = new List<ShortcutKey>();
+        }
+
+        /// <summary>
         /// ツリービューの要素が表示されているかどうかを表す依存プロパティ
         /// </summary>
         public static readonly DependencyProperty IsVisibleProperty
@@ -66,8 +74,8 @@ namespace Ralleria.VOCALOID
         /// </summary>
         public List<ShortcutKey> ShortcutKeys
         {
-            // The default list in the metadata is one instance shared by every leaf that has not
-            // been given its own list, so Clear or Add on that default affects all such leaves.
+            // The default list in the metadata is one instance shared by every leaf, so the
+            // constructor gives each leaf its own list.
             get => (List<ShortcutKey>)GetValue(ShortcutKeysProperty);
             set => SetValue(ShortcutKeysProperty, value);
         }
@@ -128,8 +136,7 @@ namespace Ralleria.VOCALOID
         public void ClearShortcutKeyData()
         {
             // Clears the list in place instead of assigning a new one, so no property change is
-            // raised for ShortcutKeys, and on a leaf still using the shared default this also
-            // empties the list seen by the other leaves.
+            // raised for ShortcutKeys.
             this.ShortcutKeys.Clear();
             this.DisplayShortcutKeyText = string.Empty;
         }
