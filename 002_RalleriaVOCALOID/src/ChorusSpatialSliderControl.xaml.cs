@@ -162,10 +162,9 @@ namespace Ralleria.VOCALOID
                 return;
             }
 
-            // Parses with the current culture, while text is written back with the invariant
-            // culture, so a comma decimal separator may round-trip differently. The local named
+            // Parses with the invariant culture, matching the text written back. The local named
             // Value shadows the property; this.Value is the property.
-            bool isParsed = double.TryParse(str, out double Value);
+            bool isParsed = double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out double Value);
             if (!isParsed)
             {
                 this.xTextBox.Text = this.Value.ToString(CultureInfo.InvariantCulture);
