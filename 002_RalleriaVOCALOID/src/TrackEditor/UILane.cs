@@ -224,8 +224,12 @@ namespace Ralleria.VOCALOID.TrackEditor
                         }
                     }
                 }
-                else if (viewRect.Right < ToViewX(bp) && previous != null)
+                else if (viewRect.Right < ToViewX(bp))
                 {
+                    if (previous == null)
+                    {
+                        break;
+                    }
                     var yPrevValue = GetYHandler.Invoke(previous.Value, yMax, Minimum, Maximum) + offsetY;
 
                     // ブレークポイント-境界線
@@ -260,8 +264,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
                     // ブレークポイント(起点)のPoint
                     tmpPtPrev.X = viewRect.Left;
-                    // This Y is not flipped against yMax like the other points.
-                    tmpPtPrev.Y = yValueDefault;
+                    tmpPtPrev.Y = yMax - yValueDefault + Design.UI.BreakPoint.height;
 
                     // 境界線
                     drawingContext.DrawLine(PenControl, tmpPtPrev, tmpPt);
