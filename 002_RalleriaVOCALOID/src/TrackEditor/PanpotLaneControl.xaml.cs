@@ -95,7 +95,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             VSMAbsTick startTickClipped = vm.CalcViewPositionToTick(track.HorizontalOffset - track.ViewportWidth, QuantizeStrategy.Down);
             VSMAbsTick endTickClipped = vm.CalcViewPositionToTick(track.HorizontalOffset + track.ViewportWidth * 2, QuantizeStrategy.Down);
 
-            double height = this.Track.HeightPanpotLane;
+            double height = this.DrawHeight;
 
             LaneBreakPoint bp = targetBp;
             if (bp?.BreakPoint == null)
