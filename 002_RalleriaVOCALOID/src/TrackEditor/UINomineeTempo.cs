@@ -136,7 +136,7 @@ public class UINomineeTempo : Control
                     }
                     else if (viewRect.Right < tmpPt.X)
                     {
-                        if (existCtrlInViewRect == false)
+                        if (existCtrlInViewRect == false && viewRect.Right < tmpPtPrev.X)
                         {
                             break;
                         }
@@ -240,7 +240,7 @@ public class UINomineeTempo : Control
                     }
                     else if (viewRect.Right < tmpPt.X)
                     {
-                        if (existCtrlInViewRect == false)
+                        if (existCtrlInViewRect == false && viewRect.Right < tmpPtPrev.X)
                         {
                             break;
                         }
