@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 
@@ -25,6 +26,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // Set, WriteText, SetTextで、渡す歌詞文字列によっては、Clipboardの操作に失敗して原因不明のArgumentExceptionが発生する。
                 // TextBoxは表示できているので、ArgumentExceptionを発生したら、Copy処理はスキップとする。
                 return;
+            }
+            catch (COMException)
+            {
+                // Another process holding the clipboard open makes the copy fail; the lyrics are
+                // still shown in the text box.
             }
         }
 
