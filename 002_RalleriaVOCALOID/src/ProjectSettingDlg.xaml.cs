@@ -96,7 +96,7 @@ public partial class ProjectSettingDlg : ModalDialogBase
             MainTuningString = xMainTuningTextBox.Text;
         }
 
-        if (!float.TryParse(MainTuningString, out var parseValue))
+        if (!float.TryParse(MainTuningString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var parseValue))
         {
             parseValue = defaultMainTuning;
         }
