@@ -41,6 +41,7 @@ namespace Ralleria.VOCALOID.VSM {
             "vsm",
             CallingConvention = CallingConvention.Cdecl )]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs( UnmanagedType.U1 )]
         private static extern bool VIS_VSM_WIVSMNote_setLangID(
             IntPtr cppobjptr,
             int langID );
@@ -320,6 +321,7 @@ namespace Ralleria.VOCALOID.VSM {
             "vsm",
             CallingConvention = CallingConvention.Cdecl )]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs( UnmanagedType.U1 )]
         private static extern bool VIS_VSM_WIVSMNote_setDirectPitch(
             IntPtr cppobjptr,
             int tick,
@@ -329,6 +331,7 @@ namespace Ralleria.VOCALOID.VSM {
             "vsm",
             CallingConvention = CallingConvention.Cdecl )]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs( UnmanagedType.U1 )]
         private static extern bool VIS_VSM_WIVSMNote_clearDirectPitches(
             IntPtr cppobjptr,
             int beginTick,
@@ -338,6 +341,7 @@ namespace Ralleria.VOCALOID.VSM {
             "vsm",
             CallingConvention = CallingConvention.Cdecl )]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs( UnmanagedType.U1 )]
         private static extern bool VIS_VSM_WIVSMNote_clearOutsideDirectPitches(
             IntPtr cppobjptr );
 
@@ -345,6 +349,7 @@ namespace Ralleria.VOCALOID.VSM {
             "vsm",
             CallingConvention = CallingConvention.Cdecl )]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs( UnmanagedType.U1 )]
         private static extern bool VIS_VSM_WIVSMNote_shiftDirectPitches(
             IntPtr cppobjptr,
             int additionalTick);
@@ -360,6 +365,7 @@ namespace Ralleria.VOCALOID.VSM {
             "vsm",
             CallingConvention = CallingConvention.Cdecl )]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs( UnmanagedType.U1 )]
         private static extern bool VIS_VSM_WIVSMNote_directPitchData(
             IntPtr cppobjptr,
             nuint index,
