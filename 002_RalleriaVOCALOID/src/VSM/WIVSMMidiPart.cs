@@ -557,17 +557,15 @@ namespace Ralleria.VOCALOID.VSM
             double fadeOutDuration,
             IntPtr partialRendererCallback);
 
-        /// <summary>
-        /// These four imports have no U1 attribute on their return, so the default four-byte BOOL
-        /// marshalling applies.
-        /// </summary>
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs(UnmanagedType.U1)]
         private static extern bool VIS_VSM_WIVSMMidiPart_beginDirectPitchEdit(
             IntPtr cppobjptr);
 
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs(UnmanagedType.U1)]
         private static extern bool VIS_VSM_WIVSMMidiPart_updateDirectPitchEdit(
             IntPtr cppobjptr,
             int tick,
@@ -575,11 +573,13 @@ namespace Ralleria.VOCALOID.VSM
 
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs(UnmanagedType.U1)]
         private static extern bool VIS_VSM_WIVSMMidiPart_endDirectPitchEdit(
             IntPtr cppobjptr);
 
         [DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
+        [return: MarshalAs(UnmanagedType.U1)]
         private static extern bool VIS_VSM_WIVSMMidiPart_clearDirectPitches(
             IntPtr cppobjptr,
             int beginTick,
