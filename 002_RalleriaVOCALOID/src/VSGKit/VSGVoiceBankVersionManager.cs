@@ -51,6 +51,7 @@ namespace Ralleria.VOCALOID.VSGKit
 		public bool ExecuteVoiceBankVersionCheck(CheckType checkType, Window owner)
 		{
 			this.checkType = checkType;
+			this.cancelByUser = false;
 
 			switch (checkType)
 			{
