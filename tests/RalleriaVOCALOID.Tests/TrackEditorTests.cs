@@ -92,5 +92,16 @@ namespace RalleriaVOCALOID.Tests
             Assert.False(isOn);
             Assert.False(MIDIInputDevice.TryGetNote(0x7F07B0, out _, out _));
         }
+
+        // Selecting a track and then a part in one operation: the track is the primary selection.
+
+        [Fact]
+        public void TrackOutranksPartAsPrimarySelection()
+        {
+            var state = new SelectionState();
+            state.Select((WIVSMTrack)null, true);
+            state.Select((WIVSMPart)null, true);
+            Assert.Equal(SelectionObjectType.Track, state.PrimarySelectionObject.Type);
+        }
     }
 }
