@@ -32,6 +32,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         private WIVSMNote? targetNote;
         private bool hasFocus = false;
         private string nextText = string.Empty;
+        private bool hasNextText = false;
 
 
         /// <summary>
@@ -43,6 +44,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             if (this.hasFocus == true)
             {
                 this.nextText = text ?? string.Empty;
+                this.hasNextText = true;
             }
             else
             {
@@ -105,11 +107,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
 
             this.targetNote = null;
 
-            // A held-back empty text is never applied.
-            if (string.IsNullOrEmpty(this.nextText) == false)
+            if (this.hasNextText)
             {
                 this.Text = this.nextText;
                 this.nextText = string.Empty;
+                this.hasNextText = false;
             }
         }
 
