@@ -130,10 +130,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                                 {
                                     bars[i].IsSelected = true;
                                 }
-
-                                if (bar.Note.AbsPosTick < dn.AbsPosTick)
+                                else
                                 {
-                                    break;
+                                    bars[i].IsSelected = false;
                                 }
                             }
                         }
@@ -192,8 +191,8 @@ namespace Ralleria.VOCALOID.MusicalEditor
                     }
                     else
                     {
-                        // As with bars, this branch only adds to the selection. The early break
-                        // assumes controllers are indexed in ascending tick order.
+                        // As with bars, items outside the range are deselected, as when clicking
+                        // before the anchor.
                         ulong num = bp.GetNumController(ct);
                         for (ulong i = 0; i < num; i++)
                         {
@@ -204,10 +203,9 @@ namespace Ralleria.VOCALOID.MusicalEditor
                                 {
                                     ppt.Selected = true;
                                 }
-
-                                if (bpp.RelPosTick < ppt.RelPosTick)
+                                else
                                 {
-                                    break;
+                                    ppt.Selected = false;
                                 }
                             }
                         }
