@@ -58,11 +58,10 @@ namespace Ralleria.VOCALOID.WaveEditor
             VSMTickRange newLoopRange = vsmSequence.CalcLoopRange(IsStartMarker, mouseTick.Value, false);
             if (vsmSequence.LoopRange.Begin != newLoopRange.Begin || vsmSequence.LoopRange.End != newLoopRange.End)
             {
-                param2.SetLoopRange(newLoopRange, LoopUpdateTypeEnum.Local);
                 // If CalcLoopRange moved the other edge, for example when the dragged marker
                 // crosses the fixed one, IsStartMarker follows the edge that changed. This
-                // comparison runs after SetLoopRange, so it assumes the sequence range is not yet
-                // the new one at this point.
+                // comparison runs before SetLoopRange, while the sequence range is still the old
+                // one.
                 if(newLoopRange.Begin != vsmSequence.LoopRange.Begin)
                 {
                     IsStartMarker = true;
@@ -71,6 +70,7 @@ namespace Ralleria.VOCALOID.WaveEditor
                 {
                     IsStartMarker = false;
                 }
+                param2.SetLoopRange(newLoopRange, LoopUpdateTypeEnum.Local);
             }
 
             param1.HorizontalDragScroll = mousePoint.X;
