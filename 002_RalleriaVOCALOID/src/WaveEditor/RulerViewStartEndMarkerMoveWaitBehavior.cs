@@ -55,7 +55,6 @@ namespace Ralleria.VOCALOID.WaveEditor
             // The first move after the press both applies the range, sent to the host, and starts
             // the drag. From then on RulerViewStartEndMarkerMoveBehavior handles events.
             VSMTickRange newLoopRange = vsmSequence.CalcLoopRange(IsStartMarker, mouseTick.Value, true);
-            param2.SetLoopRange(newLoopRange, LoopUpdateTypeEnum.SendToHost);
             // As in the move behavior, the marker flag follows whichever edge CalcLoopRange
             // actually changed.
             if (newLoopRange.Begin != vsmSequence.LoopRange.Begin)
@@ -66,6 +65,7 @@ namespace Ralleria.VOCALOID.WaveEditor
             {
                 IsStartMarker = false;
             }
+            param2.SetLoopRange(newLoopRange, LoopUpdateTypeEnum.SendToHost);
 
             this.AssociatedObject.Cursor = Cursors.Hand;
             Mode = BehaviorMode.StartEndMarkerMove;
