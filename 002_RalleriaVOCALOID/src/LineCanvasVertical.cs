@@ -6,7 +6,7 @@ namespace Ralleria.VOCALOID
     public class LineCanvasVertical : LineCanvas
     {
         public static readonly DependencyProperty LineCanvasLabelHeightProperty
-            = DependencyProperty.Register("LineCanvasLabelHeight", typeof(double), typeof(LineCanvasVertical), new PropertyMetadata(0.0));
+            = DependencyProperty.Register("LineCanvasLabelHeight", typeof(double), typeof(LineCanvasVertical), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double LineCanvasLabelHeight
         {
