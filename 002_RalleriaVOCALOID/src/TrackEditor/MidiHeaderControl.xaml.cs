@@ -550,6 +550,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             if (Track == null) return;
 
             xTrackName.Text = Track.Name;
+            MidiHeight = TrackEditorViewModel.NormalizeTrackHeight(Track.HeightTrackLane * SliderVerticalZoom);
             xVolumeLaneFold.IsChecked = Track.IsFoldedVolumeLane;
             VolumeHeight = Track.IsFoldedVolumeLane ? 0 : TrackEditorViewModel.NormalizeTrackHeight(Track.HeightVolumeLane * SliderVerticalZoom);
             xPanpotLaneFold.IsChecked = Track.IsFoldedPanpotLane;
