@@ -168,7 +168,7 @@ public class TrackViewTrackVolumeLineInsertBehavior : TrackViewBehaviorBase
                 }
                 else
                 {
-                    if (rightEdgeCoreTick < allRelPosTicks[ind2 + 1])
+                    if (ind2 != -1 && rightEdgeCoreTick < allRelPosTicks[ind2 + 1])
                     {
                         // ind2番目のランドマーク < rightEdgeCoreViewPos < ind2+1番目のランドマーク
                         // （必ずind2 ≦ Count－2）
