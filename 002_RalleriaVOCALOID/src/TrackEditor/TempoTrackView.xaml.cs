@@ -160,8 +160,9 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // The box is converted to ticks for X and width only. Y and height stay in pixels for
             // IsHitInside.
+            double rightTick = vm.CalcViewPositionToTick(rc.Right, QuantizeStrategy.None).Value;
             rc.X = vm.CalcViewPositionToTick(rc.X, QuantizeStrategy.None).Value;
-            rc.Width = vm.CalcViewPositionToTick(rc.Width, QuantizeStrategy.None).Value;
+            rc.Width = rightTick - rc.X;
 
             List<BreakPoint>? localBps = xTempo.Bps;
             if (localBps == null) { return ret; }
