@@ -238,8 +238,9 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // The rectangle's X and width are converted to ticks, so the test below compares point
             // tick positions directly.
+            double rightTick = (double)vm.CalcViewPositionToTick(rc.Right, QuantizeStrategy.None).Value;
             rc.X = (double)vm.CalcViewPositionToTick(rc.X, QuantizeStrategy.None).Value;
-            rc.Width = (double)vm.CalcViewPositionToTick(rc.Width, QuantizeStrategy.None).Value;
+            rc.Width = rightTick - rc.X;
 
             double nominalHeight = 0;
             var bpRect = new Rect();
