@@ -1354,6 +1354,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 // The positions destinated by Nominee Volume Lanes are deleted.
                                 trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, false);
                             }
+                            else
+                            {
+                                trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, true);
+                            }
                         }
                         else
                         {
@@ -1461,6 +1465,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                             {
                                 // The positions destinated by Nominee Volume Lanes are deleted.
                                 trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, false);
+                            }
+                            else
+                            {
+                                trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, true);
                             }
                         }
                         else
