@@ -51,7 +51,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             double heightPerNote = UIMidiPartHeight / MainViewModel.MaxKeyCount;
 
             tmpRect.X = AbsPosTick.Value * WidthPerTick;
-            tmpRect.Y = UIMidiPartHeight - (Number - MainViewModel.MinKeyNumber) * heightPerNote;
+            tmpRect.Y = UIMidiPartHeight - (Number - MainViewModel.MinKeyNumber + 1) * heightPerNote;
             tmpRect.Width = DurationTick.Value * WidthPerTick;
             tmpRect.Height = heightPerNote;
 
