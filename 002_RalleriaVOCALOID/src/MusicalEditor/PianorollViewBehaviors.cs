@@ -620,13 +620,14 @@ namespace Ralleria.VOCALOID.MusicalEditor
         [SuppressMessage("Style", "IDE0060:未使用のパラメーターを削除", Justification = "<保留中>")]
         private void OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // A right-click during the drag cancels the insert without creating a note. Capture is
-            // not released here, so the LostMouseCapture handler may not run; the mode is already
-            // Idle by then.
+            // A right-click during the drag cancels the insert without creating a note, resets the
+            // cursor and releases the capture; the LostMouseCapture handler then sees Idle.
             if (Mode == BehaviorMode.NoteInsert)
             {
                 AssociatedObject.EndInsertNote();
                 Mode = BehaviorMode.Idle;
+                AssociatedObject.Cursor = null;
+                AssociatedObject.ReleaseMouseCapture();
             }
         }
 
