@@ -27,11 +27,11 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 gc.BeginFigure(LeftPoint, false, false);
                 gc.LineTo(CenterPoint, true, false);
                 gc.LineTo(RightPoint, true, false);
-                // Frozen before drawing so the geometry can no longer change once handed to the
-                // context.
-                geometry.Freeze();
-                drawingContext.DrawGeometry(Background, NormalPen, geometry);
             }
+            // Frozen after the context is closed and before drawing, so the geometry can no
+            // longer change once handed to the context.
+            geometry.Freeze();
+            drawingContext.DrawGeometry(Background, NormalPen, geometry);
         }
     }
 }
