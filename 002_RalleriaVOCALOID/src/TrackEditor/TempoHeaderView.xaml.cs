@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -158,7 +159,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 xTempoTextBox.Target = tempo;
                 // The stored value is a hundredth of the shown tempo, e.g. 12050 is shown as
                 // "120.5".
-                xTempoTextBox.Text = $"{tempo.Value / 100.0f:0.##}";
+                xTempoTextBox.Text = (tempo.Value / 100.0f).ToString("0.##", CultureInfo.InvariantCulture);
                 xTempoTextBox.Visibility = Visibility.Visible;
                 // Focus is deferred through the dispatcher so the box that was just made visible
                 // can take it.
@@ -228,7 +229,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 return;
             }
 
-            if(double.TryParse(regexTextBox.Text, out double newVal)) {
+            if(double.TryParse(regexTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double newVal)) {
                 // The input is scaled to hundredths, rounded and clamped to the tempo range, e.g.
                 // "120.555" becomes 12056.
                 int newValue = (int)Math.Min(WIVSMTempo.MaxValue, Math.Max(WIVSMTempo.MinValue, Math.Round(newVal * 100.0)));
