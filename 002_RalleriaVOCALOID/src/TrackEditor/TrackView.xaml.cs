@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -351,7 +352,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     if (!(lp.BreakPoint is WIVSMBreakPoint vbp))
                         return;
 
-                    if (double.TryParse(volumeTextBox.Text, out double newVal)) {
+                    if (double.TryParse(volumeTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double newVal)) {
                         // Text is shown in tenths, so the value is scaled by ten and clamped. For
                         // example, "-3.25" gives -32.5, which rounds to -32 under banker's
                         // rounding before the clamp to [Minimum, Maximum].
@@ -437,7 +438,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     hideWhenLostFocus = false;
                 volumeTextBox.Target = bp;
                 // Stored values are tenths; for example, 125 shows as "12.5" and 120 as "12".
-                volumeTextBox.Text = $"{bp.Value / 10.0f:0.#}";
+                volumeTextBox.Text = (bp.Value / 10.0f).ToString("0.#", CultureInfo.InvariantCulture);
                 volumeTextBox.Width = Design.UI.ParameterTextBox.width;
                 volumeTextBox.Height = Design.UI.ParameterTextBox.height;
                 var tmpMouse = mousePoint;
