@@ -298,7 +298,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     {
                         return;
                     }
-                    if (double.TryParse(tempoTextBox.Text, out double value))
+                    if (double.TryParse(tempoTextBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value))
                     {
                         // The typed number is in tempo units and is stored in hundredths, clamped
                         // to the point's range. Example: "120.5" becomes 12050. Nothing is written
@@ -347,7 +347,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 }
                 tempoTextBox.Target = bp;
                 // Value is in hundredths. Example: 12050 shows as "120.5", and 12000 as "120".
-                tempoTextBox.Text = $"{(double)(bp.Value / 100.0f):0.##}";
+                tempoTextBox.Text = ((double)(bp.Value / 100.0f)).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
                 tempoTextBox.Width = ParameterTextBox.width;
                 tempoTextBox.Height = ParameterTextBox.height;
 
