@@ -1,6 +1,7 @@
 namespace Ralleria.VOCALOID
 {
     using System;
+    using System.Globalization;
     using System.Collections.ObjectModel;
     using System.Windows;
     using System.Windows.Controls;
@@ -378,7 +379,7 @@ namespace Ralleria.VOCALOID
                         this.xTempoEditBox.Target = tempo;
                         // The tempo is stored as a whole number scaled by 100, so a stored 12000
                         // is shown as "120" and 12050 as "120.5".
-                        this.xTempoEditBox.Text = $"{tempo.Value / 100f:0.##}";
+                        this.xTempoEditBox.Text = (tempo.Value / 100f).ToString("0.##", CultureInfo.InvariantCulture);
                         Edit(this.xTempoEditBox);
                     }
                     break;
@@ -505,7 +506,7 @@ namespace Ralleria.VOCALOID
                     return;
                 }
                 double tempo;
-                if (double.TryParse(text, out tempo))
+                if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out tempo))
                 {
                     // The typed value is scaled by 100, rounded, then clamped to the tempo range:
                     // "120.456" becomes 12046.
