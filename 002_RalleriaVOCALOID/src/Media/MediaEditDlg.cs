@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -586,7 +587,7 @@ namespace Ralleria.VOCALOID.Media
 
 			if (!textBox.IsCancelled)
 			{
-				if (double.TryParse(textBox.Text, out var result))
+				if (double.TryParse(textBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
 				{
 					// Text is scaled by 100 and rounded before clamping, so the stored tempo is in
 					// hundredths: typing 120.5 gives 12050, which is then clamped into the
