@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -48,7 +49,7 @@ namespace Ralleria.VOCALOID.TrackEditor
             double value = 0;
             // Escape or text that does not parse restores the text from the slider; otherwise the
             // typed value is converted with Common.CalcVolume before it is stored.
-            var result = !e.ByEscapeKey && double.TryParse(xTextBox.Text, out value);
+            var result = !e.ByEscapeKey && double.TryParse(xTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
             if(result)
             { 
                 value = Common.CalcVolume(value);
@@ -62,7 +63,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 // 現状のスライダーの値に戻す。
                 var vol = Math.Round(Common.CalcDB(1 - Value), 1, MidpointRounding.AwayFromZero);
                 // Negative zero becomes 0, so the text reads "0.0" and not "-0.0".
-                xTextBox.Text = $"{((vol==-0.0) ? 0:vol):F1}";
+                xTextBox.Text = ((vol==-0.0) ? 0:vol).ToString("F1", CultureInfo.InvariantCulture);
             }
         }
 
