@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.VEM;
@@ -506,7 +507,7 @@ namespace Ralleria.VOCALOID.AudioEffect
                         double ratio;
                         // If the host string does not parse as a number, the ratio is drawn as
                         // infinity.
-                        if (Double.TryParse(paramString, out ratio))
+                        if (Double.TryParse(paramString, NumberStyles.Float, CultureInfo.InvariantCulture, out ratio))
                         {
                             xCompGraph.CompGphRatio = ratio;
                         }
