@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
@@ -62,7 +63,7 @@ public partial class MixerVolumeControl : BaseSliderTextBoxControl
             return;
         }
 
-        if (!e.ByEscapeKey && double.TryParse(xTextBox.Text, out var outd))
+        if (!e.ByEscapeKey && double.TryParse(xTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var outd))
         {
             // The typed text is read as dB and converted to a slider value through CalcVolume.
             outd = Common.CalcVolume(outd);
@@ -78,7 +79,7 @@ public partial class MixerVolumeControl : BaseSliderTextBoxControl
             var dB = Common.CalcDB(1 - Value);
             dB = Math.Round(dB, 1, MidpointRounding.AwayFromZero);
             // A rounded negative zero is shown as 0 rather than -0.0.
-            xTextBox.Text = (dB == -0 ? 0 : dB).ToString("F1");
+            xTextBox.Text = (dB == -0 ? 0 : dB).ToString("F1", CultureInfo.InvariantCulture);
         }
     }
 
