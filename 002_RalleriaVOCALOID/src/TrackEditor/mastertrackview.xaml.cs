@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -442,7 +443,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     {
                         return;
                     }
-                    if (double.TryParse(volumeTextBox.Text, out double value))
+                    if (double.TryParse(volumeTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                     {
                         // The text shows the value divided by ten, so input is multiplied by ten,
                         // rounded, and clamped to the breakpoint's range. Example: "12.34" becomes
@@ -503,7 +504,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 volumeTextBox.Target = bp;
                 // Shown with one optional decimal, the reverse of the times-ten conversion applied
                 // when focus is lost. Example: 123 is shown as "12.3".
-                volumeTextBox.Text = $@"{bp.Value / 10.0:0.#}";
+                volumeTextBox.Text = (bp.Value / 10.0).ToString("0.#", CultureInfo.InvariantCulture);
                 volumeTextBox.Width = ParameterTextBox.width;
                 volumeTextBox.Height = ParameterTextBox.height;
 
