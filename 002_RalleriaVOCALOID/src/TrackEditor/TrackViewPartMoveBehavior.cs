@@ -1123,6 +1123,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 // The positions destinated by Nominee Volume Lanes are deleted.
                                 trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, false);
                             }
+                            else
+                            {
+                                trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, true);
+                            }
                         }
                         else
                         {
@@ -1232,6 +1236,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                             {
                                 // Nominee Volume Lane のさす位置に存在するVolumeを消す. 
                                 trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, false);
+                            }
+                            else
+                            {
+                                trans.Result = DeleteDestinationVolumes(trk, nomineeVolumes, true);
                             }
                         }
                         else
@@ -1346,6 +1354,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                                 // The positions destinated by Nominee Volume Lanes are deleted.
                                 trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, false);
                             }
+                            else
+                            {
+                                trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, true);
+                            }
                         }
                         else
                         {
@@ -1453,6 +1465,10 @@ namespace Ralleria.VOCALOID.TrackEditor
                             {
                                 // The positions destinated by Nominee Volume Lanes are deleted.
                                 trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, false);
+                            }
+                            else
+                            {
+                                trans.Result = DeleteDestinationPanpots(trk, nomineePanpots, true);
                             }
                         }
                         else
