@@ -1878,7 +1878,7 @@ namespace Ralleria.VOCALOID
                 var match = regex.Match(presetName);
                 if (match.Success &&
                     int.TryParse(match.Groups[Shortcut.PresetNameRegexNumberGroupName].Value, out int prevNumber) &&
-                    prevNumber < Shortcut.MaxSequencialNumber)
+                    prevNumber < Shortcut.MaxSequentialNumber)
                 {
                     var baseName = match.Groups[Shortcut.PresetNameRegexBaseNameGroupName].Value;
                     presetName = $"{baseName}({prevNumber + 1})";

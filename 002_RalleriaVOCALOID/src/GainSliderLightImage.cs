@@ -71,7 +71,7 @@ namespace Ralleria.VOCALOID
             // Fraction of the usable height that Value covers; with Minimum -48, Maximum 6 and
             // Value -21 it is 27/54, so half the height. If Minimum equals Maximum the division
             // gives a non-finite length.
-            var gainHeigh = rect.Height * ((Value - Minimum) / (Maximum - Minimum));
+            var gainHeight = rect.Height * ((Value - Minimum) / (Maximum - Minimum));
 
             var pen = new Pen { Thickness = 2, Brush = Background };
             // The flat start keeps the bottom end square against the track, while the round end
@@ -85,7 +85,7 @@ namespace Ralleria.VOCALOID
                 // Y grows downward in WPF, so the line starts at the bottom of the track and is
                 // drawn upward by subtracting the gain height.
                 context.BeginFigure(new Point(ActualWidth / 2, start), false, false);
-                context.LineTo(new Point(ActualWidth / 2, start - gainHeigh), true, false);
+                context.LineTo(new Point(ActualWidth / 2, start - gainHeight), true, false);
             }
             geometry.Freeze();
 

@@ -76,7 +76,7 @@ namespace Ralleria.VOCALOID
         public async Task<List<NewsDetailViewModel>> SetPage(int pageIndex)
         {
             CurrentPage = pageIndex;
-            var result = await newsService.GetArticlces(pageIndex).ConfigureAwait(true);
+            var result = await newsService.GetArticles(pageIndex).ConfigureAwait(true);
             return result.Articles.Select(article => new NewsDetailViewModel(article)).ToList();
         }
 
@@ -90,7 +90,7 @@ namespace Ralleria.VOCALOID
             {
                 return null;
             }
-            var result = await newsService.GetArticlces(pageIndex).ConfigureAwait(true);
+            var result = await newsService.GetArticles(pageIndex).ConfigureAwait(true);
             if (result.TotalEntries == 0)
             {
                 return null;

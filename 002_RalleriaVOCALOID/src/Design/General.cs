@@ -371,7 +371,7 @@ namespace Ralleria.VOCALOID.Design {
         /// <summary>
         /// プリセットの番号の最大値の上限
         /// </summary>
-        public static readonly int MaxSequencialNumber = 99;
+        public static readonly int MaxSequentialNumber = 99;
 
         /// <summary>
         /// プリセット名の番号抜きの基本名部分の正規表現上のグループ名

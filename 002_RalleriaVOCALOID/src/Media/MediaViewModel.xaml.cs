@@ -1683,20 +1683,20 @@ namespace Ralleria.VOCALOID.Media
             {
                 return false;
             }
-            MutableSingingSkill? mutableSingignSkill = mutableNote.SingingSkill;
-            if (mutableSingignSkill == null)
+            MutableSingingSkill? mutableSingingSkill = mutableNote.SingingSkill;
+            if (mutableSingingSkill == null)
             {
                 return false;
             }
-            if (!mutableSingignSkill.SetDuration(vsmNote.HmmWeightDuration))
+            if (!mutableSingingSkill.SetDuration(vsmNote.HmmWeightDuration))
             {
                 return false;
             }
-            if (!mutableSingignSkill.SetPreWeight(vsmNote.PreHmmWeight))
+            if (!mutableSingingSkill.SetPreWeight(vsmNote.PreHmmWeight))
             {
                 return false;
             }
-            if (!mutableSingignSkill.SetPostWeight(vsmNote.PostHmmWeight))
+            if (!mutableSingingSkill.SetPostWeight(vsmNote.PostHmmWeight))
             {
                 return false;
             }

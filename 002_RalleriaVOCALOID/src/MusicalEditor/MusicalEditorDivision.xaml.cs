@@ -198,7 +198,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 			this.UpdatePlaybackGuideSoundToggleButton();
 		}
 
-	#region AddDisopose
+	#region AddDispose
 		/// <summary>
 		/// Returns null and subscribes nothing when there is no SynchronizationContext, since
 		/// ObserveOn needs one to bring long-press notifications back to the UI thread.
@@ -230,7 +230,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 					toolGroupList.Visibility = Visibility.Visible;
 				});
 		}
-	#endregion AddDisopose
+	#endregion AddDispose
 
 	#region AltKey
 
@@ -1054,7 +1054,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 			}
 		}
 
-		#region Update Controler
+		#region Update Controller
 		/// <summary>
 		/// The same bindings are added to the ruler, piano roll, parameter view and, if present,
 		/// the main window's splitter, so commands work whichever of them has focus. Nothing runs
@@ -1204,7 +1204,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
 				#endregion ステップ2追加項目
 			}
 		}
-		#endregion Update Controler
+		#endregion Update Controller
 
 		#region Quick Menu Controller
 

@@ -53,14 +53,14 @@ namespace Ralleria.VOCALOID.MusicalEditor
             }
             // A redraw is needed only when the slider value differs from the zoom currently drawn;
             // an unchanged value sends no update.
-            var needHorizontalReqdraw = vm.ViewDrawHorizontalZoom != vm.SliderHorizontalZoom;
-            var needVerticalReqdraw = vm.ViewDrawVerticalZoom != vm.SliderVerticalZoom;
+            var needHorizontalRedraw = vm.ViewDrawHorizontalZoom != vm.SliderHorizontalZoom;
+            var needVerticalRedraw = vm.ViewDrawVerticalZoom != vm.SliderVerticalZoom;
             var horizontalZoomed = (ZoomSliderActionType.HorizontalZoomed &
                 ActionType) != ZoomSliderActionType.None &&
-                needHorizontalReqdraw;
+                needHorizontalRedraw;
             var verticalZoomed = (ZoomSliderActionType.VerticalZoomed &
                 ActionType) != ZoomSliderActionType.None &&
-                needVerticalReqdraw;
+                needVerticalRedraw;
             switch (horizontalZoomed)
             {
                 // When both axes changed together a single Scrolled update is sent instead of two

@@ -549,7 +549,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
         }
         public double OneKeyHeight { private set; get; }
 
-        public double BlackKeyHeigt
+        public double BlackKeyHeight
         {
             get
             {
@@ -2129,17 +2129,17 @@ namespace Ralleria.VOCALOID.MusicalEditor
                 // 0,1,2,4,5 form chunks [0,1,2] and [4,5]; 0 and 4 get the default, and 1, 2 and 5
                 // are removed.
                 List<List<WIVSMMidiController>> selectedControllerChunks = this.GetSelectedContinuousControllers (type);
-                foreach (var conrtrolerChunk in selectedControllerChunks)
+                foreach (var controllerChunk in selectedControllerChunks)
                 {
-                    for (var i = 0; i < conrtrolerChunk.Count; i++)
+                    for (var i = 0; i < controllerChunk.Count; i++)
                     {
                         if (i == 0)
                         {
-                            conrtrolerChunk[i].Value = WIVSMMidiController.GetDefaultValue (type);
+                            controllerChunk[i].Value = WIVSMMidiController.GetDefaultValue (type);
                         }
                         else
                         {
-                            transaction.Result = this.ActivePart.RemoveController (conrtrolerChunk[i]);
+                            transaction.Result = this.ActivePart.RemoveController (controllerChunk[i]);
                             if (!transaction.Result)
                             {
                                 return;

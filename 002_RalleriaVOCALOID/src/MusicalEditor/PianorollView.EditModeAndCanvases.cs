@@ -349,7 +349,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
             xOutsideActivePartLeftDarkLayer.Width = activePartStart < 0 ? 0 : activePartStart;
             xOutsideActivePartLeftDarkLayer.Height = drawHeight;
 
-            var activePartEend = vm.ActivePart.AbsEndTick.Value * vm.WidthPerTick;
+            var activePartEnd = vm.ActivePart.AbsEndTick.Value * vm.WidthPerTick;
             if (xOutsideActivePartRightDarkLayer.Visibility != Visibility.Visible) {
                 xOutsideActivePartRightDarkLayer.Visibility = Visibility.Visible;
             }
@@ -361,7 +361,7 @@ namespace Ralleria.VOCALOID.MusicalEditor {
             tmpMargin.Right = 0;
             tmpMargin.Bottom = 0;
             xOutsideActivePartRightDarkLayer.Margin = tmpMargin;
-            xOutsideActivePartRightDarkLayer.Width = vm.SongWidth < activePartEend ? 0 : vm.SongWidth - activePartEend;
+            xOutsideActivePartRightDarkLayer.Width = vm.SongWidth < activePartEnd ? 0 : vm.SongWidth - activePartEnd;
             xOutsideActivePartRightDarkLayer.Height = drawHeight;
         }
 

@@ -358,7 +358,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
     }
     #endregion
 
-    #region PianoRollViewNoteDiviveBehavior
+    #region PianorollViewNoteDivideBehavior
     public class PianorollViewNoteDivideBehavior : PianorollViewBehaviorBase
     {
         #region Override

@@ -85,7 +85,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                             type = (App.DatabaseManager?.NumAiVoiceBanks ?? 0) > 0 ? VSMTrackType.MidiAi : VSMTrackType.Midi;
                         }
 
-                        (WIVSMTrack? newTrack, AddTrackReuslt t) = _vm.AddTrack(type, isAddLast: true);
+                        (WIVSMTrack? newTrack, AddTrackResult t) = _vm.AddTrack(type, isAddLast: true);
                         if (newTrack is WIVSMMidiTrack newMidiTrack)
                         {
                             // Result marks the transaction as succeeded; on failure it is set
@@ -106,7 +106,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                             transac.Result = false;
                             // Hitting a track-count limit shows a warning; any other failure shows
                             // an error.
-                            if (t != AddTrackReuslt.LiteLimit && vsmSequence.LastError != VSMResult.MaxNumTrack)
+                            if (t != AddTrackResult.LiteLimit && vsmSequence.LastError != VSMResult.MaxNumTrack)
                             {
                                 MessageBoxDeliverer.GeneralError(Properties.Resources.MsgBox_Add_MidiTrack_Error);
                             }

@@ -204,7 +204,7 @@ namespace Ralleria.VOCALOID
                                 var (newTrack, result) = trackEditorVM.AddTrack(trackType, true);
                                 if (newTrack is null)
                                 {
-                                    if (result == AddTrackReuslt.LiteLimit)
+                                    if (result == AddTrackResult.LiteLimit)
                                     {
                                         MessageBoxDeliverer.GeneralWarning(Properties.Resources.MsgBox_TrackCouldNotBeAdded);
                                     }

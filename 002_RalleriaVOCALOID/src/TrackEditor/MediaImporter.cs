@@ -93,11 +93,11 @@ namespace Ralleria.VOCALOID.TrackEditor
                 else
                 {
                     var (newTrack, result) = vm.AddTrack(type, true);
-                    if (newTrack is not WIVSMMidiTrack { } midiTrack || result != AddTrackReuslt.NoError)
+                    if (newTrack is not WIVSMMidiTrack { } midiTrack || result != AddTrackResult.NoError)
                     {
                         // A track limit gets a warning, since the user can act on it. Any other
                         // failure is reported as an error.
-                        if (result != AddTrackReuslt.LiteLimit)
+                        if (result != AddTrackResult.LiteLimit)
                             MessageBoxDeliverer.GeneralError(Properties.Resources.MsgBox_Add_MidiTrack_Error);
                         else
                             MessageBoxDeliverer.GeneralWarning(Properties.Resources.MsgBox_TrackCouldNotBeAdded);
@@ -242,7 +242,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                     // The wave file is read before the track is added, so an unreadable file never
                     // leaves an empty new track.
                     var (newTrack, result_) = vm.AddTrack(PPT.Audio, true);
-                    if (result_ != AddTrackReuslt.NoError)
+                    if (result_ != AddTrackResult.NoError)
                     {
                         MessageBoxDeliverer.GeneralWarning(Properties.Resources.MsgBox_TrackCouldNotBeAdded);
                         transaction.Result = false;

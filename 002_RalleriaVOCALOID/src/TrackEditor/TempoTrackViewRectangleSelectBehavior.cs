@@ -7,7 +7,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 {
     public class TempoTrackViewRectangleSelectBehavior : TempoTrackViewBehaviorBase
     {
-        #region　Attach / Detatch
+        #region　Attach / Detach
         protected override void OnAttached()
         {
             base.OnAttached();

@@ -10,7 +10,7 @@ namespace Ralleria.VOCALOID.TrackEditor
     /// </summary>
     public class TempoTrackViewTempoInsertBehavior : TempoTrackViewBehaviorBase
     {
-        #region　Attach / Detatch
+        #region　Attach / Detach
         protected override void OnAttached()
         {
             base.OnAttached();

@@ -8,7 +8,7 @@ namespace Ralleria.VOCALOID.TrackEditor
   /// <summary>
   /// トラック追加の結果
   /// </summary>
-  public enum AddTrackReuslt
+  public enum AddTrackResult
   {
     /// <summary>
     /// NoError is 0, so any nonzero value means the track was not added.

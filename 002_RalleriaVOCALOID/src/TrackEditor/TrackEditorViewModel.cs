@@ -1071,19 +1071,19 @@ namespace Ralleria.VOCALOID.TrackEditor
             return null;
         }
 
-        public (WIVSMTrack vsmTrack, AddTrackReuslt result) AddTrack(VSMTrackType trackType, bool isAddLast)
+        public (WIVSMTrack vsmTrack, AddTrackResult result) AddTrack(VSMTrackType trackType, bool isAddLast)
         {
-            if (VSMSequence is null || !VSMSequence.GetTrackInsertIndex(isAddLast, out ulong trackIndex)) { return (null, AddTrackReuslt.InitializeError); }
+            if (VSMSequence is null || !VSMSequence.GetTrackInsertIndex(isAddLast, out ulong trackIndex)) { return (null, AddTrackResult.InitializeError); }
             return AddTrackByIndex(trackType, trackIndex);
         }
 
-        private (WIVSMTrack, AddTrackReuslt) AddTrackByIndex(VSMTrackType trackType, ulong trackIndex)
+        private (WIVSMTrack, AddTrackResult) AddTrackByIndex(VSMTrackType trackType, ulong trackIndex)
         {
-            if (VSMSequence is not { } sequence) { return (null, AddTrackReuslt.InitializeError); }
+            if (VSMSequence is not { } sequence) { return (null, AddTrackResult.InitializeError); }
             // A track type without a default name or colour is refused before anything is
             // inserted.
-            if (GetDefaultTrackName(trackType) is not { } defaultTrackName || string.IsNullOrEmpty(defaultTrackName)) { return (null, AddTrackReuslt.InitializeError); }
-            if (GetDefaultTrackColor(trackType) is not { } color) { return (null, AddTrackReuslt.InitializeError); }
+            if (GetDefaultTrackName(trackType) is not { } defaultTrackName || string.IsNullOrEmpty(defaultTrackName)) { return (null, AddTrackResult.InitializeError); }
+            if (GetDefaultTrackColor(trackType) is not { } color) { return (null, AddTrackResult.InitializeError); }
 
             // The per-type caps on MIDI and audio tracks apply only under this edition value.
             // Otherwise only the sequence's own MaxNumTrack applies, through InsertTrackEx.
@@ -1093,23 +1093,23 @@ namespace Ralleria.VOCALOID.TrackEditor
                 {
                     if (MainViewModel.MaxNumMidiTrack <= sequence.NumMidiTrack)
                     {
-                        return (null, AddTrackReuslt.LiteLimit);
+                        return (null, AddTrackResult.LiteLimit);
                     }
                 }
                 else
                 {
                     if (MainViewModel.MaxNumAudioTrack <= sequence.NumAudioTrack)
                     {
-                        return (null, AddTrackReuslt.LiteLimit);
+                        return (null, AddTrackResult.LiteLimit);
                     }
                 }
             }
 
             var track = sequence.InsertTrackEx(trackIndex, trackType, defaultTrackName ?? "");
-            if (track is null) { return (null, AddTrackReuslt.FailedToAddTrack); }
+            if (track is null) { return (null, AddTrackResult.FailedToAddTrack); }
             track.Color = color;
 
-            return (track, AddTrackReuslt.NoError);
+            return (track, AddTrackResult.NoError);
         }
 
         /// <summary>
@@ -1173,9 +1173,9 @@ namespace Ralleria.VOCALOID.TrackEditor
                 for (ulong loopTrackIndex = 0; loopTrackIndex < param.TrackCount; loopTrackIndex++)
                 {
                     (var track, var addResult) = AddTrackByIndex(param.TrackType, trackIndex + loopTrackIndex);
-                    if (track is not WIVSMAudioTrack audioTrack || addResult != AddTrackReuslt.NoError)
+                    if (track is not WIVSMAudioTrack audioTrack || addResult != AddTrackResult.NoError)
                     {
-                        if (addResult != AddTrackReuslt.LiteLimit)
+                        if (addResult != AddTrackResult.LiteLimit)
                         {
                             MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Add_Track_Error);
                         }
@@ -1213,11 +1213,11 @@ namespace Ralleria.VOCALOID.TrackEditor
                 for (ulong loopTrackIndex = 0; loopTrackIndex < param.TrackCount; loopTrackIndex++)
                 {
                     WIVSMTrack track;
-                    AddTrackReuslt addResult;
+                    AddTrackResult addResult;
                     (track, addResult) = AddTrackByIndex(param.TrackType, trackIndex + loopTrackIndex);
-                    if (track is not WIVSMMidiTrack midiTrack || addResult != AddTrackReuslt.NoError)
+                    if (track is not WIVSMMidiTrack midiTrack || addResult != AddTrackResult.NoError)
                     {
-                        if (addResult != AddTrackReuslt.LiteLimit)
+                        if (addResult != AddTrackResult.LiteLimit)
                         {
                             MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Add_Track_Error);
                         }
@@ -1327,7 +1327,7 @@ namespace Ralleria.VOCALOID.TrackEditor
                 using (Transaction transaction = new Transaction(vsmSequence))
                 {
                     (WIVSMTrack track, var addResult) = AddTrack(type, false);
-                    if (addResult == AddTrackReuslt.LiteLimit)
+                    if (addResult == AddTrackResult.LiteLimit)
                     {
                         MessageBoxDeliverer.GeneralWarning(Ralleria.VOCALOID.Properties.Resources.MsgBox_TrackCouldNotBeAdded);
                         transaction.Result = false;
@@ -2847,16 +2847,16 @@ namespace Ralleria.VOCALOID.TrackEditor
         {
             if (VSMSequence is not { } vsmSequence || MainVM is not { } mainvm || clip is null) { return; }
 
-            WIVSMTrack selecedTrack = null;
+            WIVSMTrack selectedTrack = null;
             foreach (var track in vsmSequence.Tracks)
             {
                 if (track.IsSelected && track.IsEqualType(clip.PartType))
                 {
-                    selecedTrack = track;
+                    selectedTrack = track;
                     break;
                 }
             }
-            MediaImporter.InsertClip(this, clip, selecedTrack, mainvm.SongPosition);
+            MediaImporter.InsertClip(this, clip, selectedTrack, mainvm.SongPosition);
         }
 
         /// <summary>
@@ -3089,13 +3089,13 @@ namespace Ralleria.VOCALOID.TrackEditor
                         return;
                     }
                     (var newUnknownTrack, var addResult) = AddTrack(VSMTrackType.Audio, isAddLast: true);
-                    if (newUnknownTrack is WIVSMAudioTrack newAudioTrack && addResult == AddTrackReuslt.NoError)
+                    if (newUnknownTrack is WIVSMAudioTrack newAudioTrack && addResult == AddTrackResult.NoError)
                     {
                         newSoundTrack = newAudioTrack;
                     }
                     else
                     {
-                        if (addResult != AddTrackReuslt.LiteLimit)
+                        if (addResult != AddTrackResult.LiteLimit)
                         {
                             MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Add_AudioTrack_Error);
                         }
@@ -3204,13 +3204,13 @@ namespace Ralleria.VOCALOID.TrackEditor
                             break;
                         }
                         (var newUnknownTrack, var addResult) = AddTrack(VSMTrackType.Audio, isAddLast: true);
-                        if (newUnknownTrack is WIVSMAudioTrack newAudioTrack && addResult == AddTrackReuslt.NoError)
+                        if (newUnknownTrack is WIVSMAudioTrack newAudioTrack && addResult == AddTrackResult.NoError)
                         {
                             workAudioTrack = newAudioTrack;
                         }
                         else
                         {
-                            if (addResult != AddTrackReuslt.LiteLimit)
+                            if (addResult != AddTrackResult.LiteLimit)
                             {
                                 MessageBoxDeliverer.GeneralError(Ralleria.VOCALOID.Properties.Resources.MsgBox_Add_AudioTrack_Error);
                             }

@@ -83,11 +83,11 @@ public class UITempo : Control
         // 既定のテンポ線を描画
         var tempoMax = Maximum;
         var tempoMin = Minimum;
-        var beakPointHeight = Design.UI.BreakPoint.height / 2.0;
+        var breakPointHeight = Design.UI.BreakPoint.height / 2.0;
         var fixViewHeight = ViewHeight - Design.UI.BreakPoint.height;
         // These values depend only on Default, so they are worked out once and used by both the
         // empty path and the path with points.
-        var defaultLineYBase = (Default - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + beakPointHeight;
+        var defaultLineYBase = (Default - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + breakPointHeight;
         var defaultBpYBase = fixViewHeight - defaultLineYBase;
         var defaultBpTopBase = defaultBpYBase + Design.UI.BreakPoint.height;
 
@@ -135,7 +135,7 @@ public class UITempo : Control
             if (cCtrl != null)
             {
                 // いくつか事前計算できる再計算を減らして軽量化
-                var viewPos = (cCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + beakPointHeight;
+                var viewPos = (cCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + breakPointHeight;
                 tmpRect.X = vp(cCtrl);
                 tmpRect.Y = fixViewHeight - viewPos;
                 tmpRect.Width = Design.UI.BreakPoint.width;
@@ -184,7 +184,7 @@ public class UITempo : Control
                     }
                     else
                     {
-                        var prevViewPos = (prevCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + beakPointHeight;
+                        var prevViewPos = (prevCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + breakPointHeight;
 
                         tmpRectPrev.X = vp(prevCtrl);
                         tmpRectPrev.Y = fixViewHeight - prevViewPos;
@@ -302,7 +302,7 @@ public class UITempo : Control
             }
             else
             {
-                var prevViewPos = (prevCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + beakPointHeight;
+                var prevViewPos = (prevCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + breakPointHeight;
                 tmpPtPrev.X = vp(prevCtrl);
                 tmpPtPrev.Y = fixViewHeight - prevViewPos + Design.UI.BreakPoint.height;
 
@@ -331,7 +331,7 @@ public class UITempo : Control
         // highlight follows the same selection rule.
         if (prevCtrl != null)
         {
-            var prevViewPos = (prevCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + beakPointHeight;
+            var prevViewPos = (prevCtrl.Value - tempoMin) * (fixViewHeight / (tempoMax - tempoMin)) + breakPointHeight;
             tmpRectPrev.X = vp(prevCtrl);
             tmpRectPrev.Y = fixViewHeight - prevViewPos;
             tmpRectPrev.Width = Design.UI.BreakPoint.width;

@@ -80,7 +80,7 @@ namespace Ralleria.VOCALOID.VCSLib
         /// Returns the cached page when present; otherwise fetches it and caches it only when the
         /// response, its status block and its total are all present and successful.
         /// </summary>
-        public async Task<ArticlesResult> GetArticlces(int pageIndex)
+        public async Task<ArticlesResult> GetArticles(int pageIndex)
         {
             if (articlesByPage.ContainsKey(pageIndex))
             {

@@ -48,12 +48,12 @@ namespace Ralleria.VOCALOID.VMM
         /// 値の設定
         /// </summary>
         /// <param name="mutableMidiEvent">MutableMidiEventへのポインタ</param>
-        /// <param name="vakue">設定する値</param>
+        /// <param name="value">設定する値</param>
         /// <returns>成功ならtrue</returns>
         [DllImport("vmm", CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UserDirectories)]
         [return: MarshalAs(UnmanagedType.U1)]
-        private static extern bool VIS_VMM_MutableMidiEvent_setValue(IntPtr mutableMidiEvent, int vakue);
+        private static extern bool VIS_VMM_MutableMidiEvent_setValue(IntPtr mutableMidiEvent, int value);
 
         /// <summary>
         /// MutableMidiEventクラスのコンストラクタ

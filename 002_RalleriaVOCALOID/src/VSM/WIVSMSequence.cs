@@ -307,7 +307,7 @@ namespace Ralleria.VOCALOID.VSM {
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl,
             EntryPoint = "VIS_VSM_WIVSMSequence_chaseTickPositionTolerance")]
         [System.Runtime.InteropServices.DefaultDllImportSearchPaths(System.Runtime.InteropServices.DllImportSearchPath.UserDirectories)]
-        private static extern int VIS_VSM_WIVSMSequence_chaseTickPositionTolerance(nint cppobjcptr);
+        private static extern int VIS_VSM_WIVSMSequence_chaseTickPositionTolerance(nint cppobjptr);
 
         [System.Runtime.InteropServices.DllImport("vsm",
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl,

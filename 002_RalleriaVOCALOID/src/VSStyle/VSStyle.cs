@@ -63,11 +63,11 @@ public class MutableEffect
     /// methods that build a wrapper from a native result throw ArgumentException when the native
     /// call returns zero rather than handing back an unusable object.
     /// </summary>
-    internal MutableEffect(IntPtr pMutagleEffect)
+    internal MutableEffect(IntPtr pMutableEffect)
     {
-        if (pMutagleEffect == IntPtr.Zero)
+        if (pMutableEffect == IntPtr.Zero)
             throw new ArgumentException("アンマネージオブジェクトではない");
-        CppObjPtr = pMutagleEffect;
+        CppObjPtr = pMutableEffect;
     }
     /// <summary>
     /// The copy constructor shares the native pointer rather than duplicating the native object, so

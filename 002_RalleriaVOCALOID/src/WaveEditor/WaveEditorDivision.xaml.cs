@@ -415,7 +415,7 @@ public partial class WaveEditorDivision : UserControl
         // Only width changes affect the smallest horizontal zoom allowed, so height changes are
         // ignored.
         if (e.WidthChanged)
-            xWaveView?.OptimizeHorizontalZoomIndexMinumum();
+            xWaveView?.OptimizeHorizontalZoomIndexMinimum();
     }
     #endregion
 

@@ -779,7 +779,7 @@ namespace Ralleria.VOCALOID.WaveEditor
         /// <summary>
         /// This method stands on the exsisting horizontal zoom setting
         /// </summary>
-        public void OptimizeHorizontalZoomIndexMinumum()
+        public void OptimizeHorizontalZoomIndexMinimum()
         {
             if (!(DataContext is WaveEditorViewModel vm))
                 return;
