@@ -70,7 +70,7 @@ namespace Ralleria.VOCALOID.MIDIInput
                 uint count = midiInGetNumDevs();
                 for (uint id = 0; id < count; id++)
                 {
-                    if (midiInGetDevCaps((UIntPtr)id, out MIDIINCAPS caps, (uint)Marshal.SizeOf<MIDIINCAPS>()) == MMResult.NoError)
+                    if (midiInGetDevCaps(id, out MIDIINCAPS caps, (uint)Marshal.SizeOf<MIDIINCAPS>()) == MMResult.NoError)
                     {
                         names.Add(caps.szPname);
                     }
@@ -89,7 +89,7 @@ namespace Ralleria.VOCALOID.MIDIInput
             uint count = midiInGetNumDevs();
             for (uint id = 0; id < count; id++)
             {
-                midiInOpen(out IntPtr handle, (UIntPtr)id, callback, IntPtr.Zero, CallbackFunction).Throw();
+                midiInOpen(out IntPtr handle, id, callback, IntPtr.Zero, CallbackFunction).Throw();
                 openDevices.Add(handle);
                 midiInStart(handle).Throw();
             }

@@ -1321,7 +1321,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             // gives 2 beats plus 20 px, which is 960+240 = 1200 ticks, before quantizing.
             int measure = (int) (x / this.BeatWidth);
             int offset = (int) ((x - (measure * this.BeatWidth)) * Design.Sequence.resolution / this.BeatWidth);
-            VSMAbsTick absTick = (VSMAbsTick) (long) (measure * Design.Sequence.resolution + offset);
+            VSMAbsTick absTick = (VSMAbsTick) (measure * Design.Sequence.resolution + offset);
             // Without a sequence, the unquantized tick is returned.
             return this.VSMSequence?.GetQuantizedTick (absTick, strategy, quantize) ?? absTick;
         }

@@ -1370,7 +1370,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
          // Maps a view y to a value. A y of 0, after the top offset is removed, gives max, and a y
          // of DrawHeight gives min. Example: min 0, max 127 and DrawHeight 254 give a scale of
          // 0.5, so y = offset + 54 gives (254 - 54) * 0.5 = 100.
-         double scale = (double)(max - min) / viewHeight;
+         double scale = (max - min) / viewHeight;
          y -= Design.UI.ControlParamter.maxLineTopOffset;
 
          int value = (int)Math.Round(((double)viewHeight - y) * scale + min, MidpointRounding.AwayFromZero);

@@ -46,7 +46,7 @@ namespace Ralleria.VOCALOID.MusicalEditor
             if (drawingContext == null || VM == null || VSMSequence == null || Part == null || ScoreEnumerator == null) return;
 
             long numScores = ScoreEnumerator.NumScores;
-            double frameSec = (double)VSMSequence.NumSampleInFrame / (double)VSMSequence.GetSamplingRate();
+            double frameSec = VSMSequence.NumSampleInFrame / (double)VSMSequence.GetSamplingRate();
             if (numScores <= 0 || frameSec <= 0) return;
 
             double left = Canvas.GetLeft(this);

@@ -179,7 +179,7 @@ namespace Ralleria.VOCALOID.VSM
         private void OnNotified(IntPtr client, VSMNotifyType notifyType, VSMObjectType objectType, IntPtr objects, UIntPtr numObjects)
         {
             var list = new List<object>();
-            ulong count = (ulong)numObjects;
+            ulong count = numObjects;
             for (ulong i = 0; i < count; ++i)
             {
                 IntPtr ptr = Marshal.ReadIntPtr(objects, (int)(i * (ulong)IntPtr.Size));

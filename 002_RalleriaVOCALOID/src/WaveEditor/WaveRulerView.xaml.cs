@@ -307,7 +307,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 				}
 
 				// 長さの最小化
-				VSMRelTick mintick = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
+				VSMRelTick mintick = (VSMRelTick)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
 				if (duration < mintick)
 				{
 					duration = mintick;
@@ -342,7 +342,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 				}
 
 				// 長さの最小化
-				VSMRelTick mintick = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
+				VSMRelTick mintick = (VSMRelTick)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
 				if (uiPart.DurationTick < mintick)
 				{
 					uiPart.DurationTick = mintick;
@@ -393,7 +393,7 @@ namespace Ralleria.VOCALOID.WaveEditor
 				return 0;
 			}
 
-			VSMRelTick durationmin = (VSMRelTick)(long)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
+			VSMRelTick durationmin = (VSMRelTick)Math.Max(WaveEditorViewModel.TickPerQuantize, Design.Sequence.minPartTick);
 			VSMRelTick duration = VSMRelTick.Max(uiPart.DurationTick, durationmin);
 			// The factor is new length in seconds over the clip's original seconds. For example, a
 			// 2.0 s clip dragged over ticks worth 3.0 s gives 1.5, which is then clamped to the
