@@ -382,7 +382,7 @@ namespace Ralleria.VOCALOID
                 return;
             }
             VEAudioEngine.GetBusInfo(out VEBusInfo busInfo);
-            busInfo.BusBits ??= new uint[4];
+            busInfo.BusBits ??= new uint[VEBusInfoConstant.BusBitsCount];
             Array.Clear(busInfo.BusBits);
             foreach (var track in vsmSequence.Tracks)
             {

@@ -214,10 +214,10 @@ namespace Ralleria.VOCALOID.WaveEditor
         /// </summary>
         public double WidthPerQuantize => Math.Max(WholeNoteWidth / Quantize.GetDenom(), 0.1);
         /// <summary>
-        /// Quantize is always Off here, so this value comes only from GetTickPerQuantize with Off
-        /// and 1920, which is 0 ticks; one tick is the step, as CalcQuantizedTick divides by it.
+        /// Quantize is always Off here, so this value comes only from GetTickPerQuantize with Off,
+        /// which is 0 ticks; one tick is the step, as CalcQuantizedTick divides by it.
         /// </summary>
-        public static int TickPerQuantize => Math.Max(1, MainViewModel.GetTickPerQuantize(Quantize, 1920));
+        public static int TickPerQuantize => Math.Max(1, MainViewModel.GetTickPerQuantize(Quantize));
 
 
 
