@@ -39,7 +39,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
             // Recomputes the nominee positions from the press point; the offsets it hands back
             // decide the write order on release.
-            AssociatedObject.UpdateMoveNominee(ptViewNow, PtDownOnView, TargetBreakPoint, ref horizontalOffset, ref verticalOffset);
+            AssociatedObject.UpdateMoveNominee(ptViewNow, PtDownOnViewCanvasGrid, TargetBreakPoint, ref horizontalOffset, ref verticalOffset);
             AssociatedObject.UpdateMouseCursorGuide(ptViewNow, targetNomineeBreakPoint);
 
             AssociatedObject.Cursor = ((Keyboard.Modifiers & ModifierKeys.Alt) != 0)

@@ -38,7 +38,7 @@ namespace Ralleria.VOCALOID.TrackEditor
 
 			// The offsets are updated by reference; on release their sign decides which way the
 			// points are written.
-			this.AssociatedObject.UpdateMoveNominee(currentPoint, PtDownOnView, TargetTempo, ref horizontalOffset, ref verticalOffset);
+			this.AssociatedObject.UpdateMoveNominee(currentPoint, PtDownOnViewCanvasGrid, TargetTempo, ref horizontalOffset, ref verticalOffset);
 			this.AssociatedObject.UpdateMouseCursorGuide(currentPoint, targetNomineeTempo);
 			this.AssociatedObject.Cursor = (Keyboard.Modifiers & ModifierKeys.Alt) != 0 ? VocCursors.Duplicate : Cursors.Hand;
 

@@ -77,7 +77,7 @@ namespace Ralleria.VOCALOID.VMM
         /// MutableMidiControllerクラスのコンストラクタ
         /// </summary>
         /// <param name="mutableMidiController">MutableMidiControllerクラスのインスタンス</param>
-        public MutableMidiController(MidiController mutableMidiController) : base(mutableMidiController) { }
+        public MutableMidiController(MutableMidiController mutableMidiController) : base(mutableMidiController) { }
 
         /// <summary>
         /// 親MIDIパートプロパティ
